@@ -1,0 +1,9 @@
+using DatabaseObjects;
+
+namespace Scripting.Differences.Interfaces
+{
+    public class ColumnCommentDifference : DatabaseObjectName
+    {
+        public string TableName { get; set; }
+    }
+}

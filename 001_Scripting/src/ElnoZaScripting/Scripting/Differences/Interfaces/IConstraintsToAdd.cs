@@ -1,0 +1,10 @@
+using DatabaseObjects;
+using System.Collections.Generic;
+
+namespace Scripting.Differences.Interfaces
+{
+    public interface IConstraintsToAdd
+    {
+        List<IForeignKeyConstraint> ConstraintsToAdd { get; set; }
+    }
+}

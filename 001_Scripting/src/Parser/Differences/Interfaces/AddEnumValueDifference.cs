@@ -1,0 +1,13 @@
+using DatabaseObjects;
+
+namespace Scripting.Differences.Interfaces
+{
+    public class AddEnumValueDifference : DatabaseObjectName
+    {
+        public string EnumValueToAdd { get; set; }
+
+        public AddEnumValueDifference()
+        {
+        }
+    }
+}

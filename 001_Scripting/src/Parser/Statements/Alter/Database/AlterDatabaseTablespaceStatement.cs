@@ -1,0 +1,15 @@
+using Scripting.Differences.Interfaces;
+using Scripting.Statements.Alter.Database.Builders;
+using Scripting.Statements.Clauses;
+
+namespace Scripting.Statements.Alter.Database
+{
+    public class AlterDatabaseTablespaceStatement() : Statement<IDatabaseTablespaceDifference>
+        (new KeywordBuilder<IDatabaseTablespaceDifference>(KeyWords.ALTER),
+         new KeywordBuilder<IDatabaseTablespaceDifference>(KeyWords.DATABASE),
+         new NameableIdentifierBuilder<IDatabaseTablespaceDifference>(),
+         new AlterDatabaseTablespaceBuilder(),
+         new StatementTerminatorBuilder<IDatabaseTablespaceDifference>()
+        )
+    { }
+}

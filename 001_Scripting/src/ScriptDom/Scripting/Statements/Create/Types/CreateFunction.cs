@@ -1,0 +1,21 @@
+using DatabaseObjects;
+using Scripting.Differences.Interfaces;
+using Scripting.ParseTree;
+using Scripting.Scripting.Statements.Create.Table;
+using Scripting.Statements.Clauses;
+
+namespace Scripting.Statements.Create.Table
+{
+    public class CreateFunctionBuilder : ClauseBuilder<DropAndRecreateFunction>
+    {
+        public CreateFunctionBuilder(ScriptingOptions options) : base(NonTerminalType.CREATE_FUNCTION) { Options = options; }
+        private ScriptingOptions Options { get; }
+
+
+        protected override Node BuildClause(DropAndRecreateFunction dropAndRecreateFunction)
+        {
+            var createViewStatement = new CreateFunctionStatement(Options);
+            return createViewStatement.Build(dropAndRecreateFunction.FunctionToCreate);
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using Scripting.Statements.Clauses;
+using Scripting.Statements.Create.Table;
+
+namespace Scripting.Statements.Create.Table.Builders.TableDefinition
+{
+    public class DeployTableDefinitionBuilder : ClauseBuilder<DatabaseObjects.ITable>
+    {
+        public DeployTableDefinitionBuilder(ScriptingOptions scriptingOptions) : base(
+            NonTerminalType.TABLE_DEFINITION,
+            new SpecialCharacterBuilder<DatabaseObjects.ITable>(SpecialCharacterTypes.OPEN_PARENTHESIS,
+                NonTerminalType.TABLE_DEFINITION_OPEN_PARENTHESIS),
+            new ColumnsBuilder<DatabaseObjects.ITable>(new ColumnBuilder(), scriptingOptions),
+            new TableConstraintsBuilder(new CheckConstraintBuilder(), new UniqueConstraintBuilder(),
+                new PrimaryKeyConstraintBuilder()),
+            new SpecialCharacterBuilder<DatabaseObjects.ITable>(SpecialCharacterTypes.CLOSE_PARENTHESIS,
+                NonTerminalType.TABLE_DEFINITION_CLOSE_PARENTHESIS))
+        {
+        }
+    }
+}

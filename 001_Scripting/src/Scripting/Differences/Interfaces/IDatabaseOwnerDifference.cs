@@ -1,0 +1,10 @@
+using DatabaseObjects;
+
+namespace Scripting.Differences.Interfaces
+{
+    public interface IDatabaseOwnerDifference : INameable
+    {
+        bool IsOwnerDifferent { get; }
+        string NewOwner { get; }
+    }
+}

@@ -1,0 +1,10 @@
+using DatabaseObjects;
+
+namespace Scripting.Differences.Interfaces
+{
+    public interface IDatabaseTablespaceDifference : INameable
+    {
+        string NewTablespaceName { get; }
+        string DatabaseToAlter { get; }
+    }
+}

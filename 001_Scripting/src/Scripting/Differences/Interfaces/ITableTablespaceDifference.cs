@@ -1,0 +1,9 @@
+using DatabaseObjects;
+
+namespace Scripting.Differences.Interfaces
+{
+    public interface ITableTablespaceDifference :INameable
+    {
+        string Tablespace { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Scripting
+{
+    public class RoleOptions
+    {
+    }
+}

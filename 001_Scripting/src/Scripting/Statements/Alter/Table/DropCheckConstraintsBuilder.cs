@@ -1,0 +1,35 @@
+using Scripting.Category.Base;
+using Scripting.Differences.Interfaces;
+using Scripting.ParseTree;
+using Scripting.Statements.Clauses;
+using Scripting.Statements.Create.Table.Builders.TableDefinition;
+
+namespace Scripting.Statements.Alter.Table
+{
+    internal class DropCheckConstraintsBuilder : ClauseBuilder<DropCheckConstraintsDifference>
+    {
+        public DropCheckConstraintsBuilder() : base(NonTerminalType.TABLE_CONSTRAINTS)
+        { }
+
+        protected override Node BuildClause(DropCheckConstraintsDifference constraints)
+        {
+            for (int constraintCounter = 0; constraintCounter < constraints.ConstraintsToDrop.Count; constraintCounter++)
+            {
+                if (constraintCounter > 0)
+                {
+                    ClauseTypeNode.AddChild(NodeFactory.CreateSpecialCharacterNode(SpecialCharacterTypes.COMMA));
+                }
+
+                var constraint = constraints.ConstraintsToDrop[constraintCounter];
+
+                ClauseTypeNode.AddChildren(new Node[]
+                {
+                    NodeFactory.CreateKeywordNode(KeyWords.DROP, KeyWords.CONSTRAINT),
+                    NodeFactory.CreateIdentifierNode(NameUtils.GetName(constraint.Name))
+                });
+            }
+
+            return ClauseTypeNode;
+        }
+    }
+}

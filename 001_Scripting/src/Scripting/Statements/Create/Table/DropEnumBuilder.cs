@@ -1,0 +1,17 @@
+using DatabaseObjects;
+using Scripting.Differences.Interfaces;
+using Scripting.ParseTree;
+using Scripting.Statements.Clauses;
+
+namespace Scripting.Statements.Create.Table {
+    public class DropEnumBuilder : ClauseBuilder<DropAndRecreateEnum> {
+        public DropEnumBuilder() : base(NonTerminalType.DROP_ENUM)
+        {
+        }
+
+        protected override Node BuildClause(DropAndRecreateEnum dropAndRecreateEnum) {
+            var dropTableStatement = new DropObjectStatement<IEnum>(KeyWords.TYPE);
+            return dropTableStatement.Build(dropAndRecreateEnum.EnumToDrop);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using DatabaseObjects;
+using Scripting.Differences.Interfaces;
+using Scripting.ParseTree;
+using Scripting.Statements.Clauses;
+using Scripting.Strategies.Interfaces;
+
+namespace Scripting.Statements.Create.Table {
+    public class DropRecreateIndexStatement : Statement<DropAndRecreateIndex> {
+
+        public DropRecreateIndexStatement(ScriptingOptions options) : base(
+            new DropIndexBuilder(),
+            new CreateIndexBuilder(options)) {
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using DatabaseObjects;
+
+using Scripting.ParseTree;
+using Scripting.Statements.Clauses;
+using Scripting.Statements.Create.Table;
+
+namespace Scripting.Statements.Create.Table
+{
+    public class PolicyCommandClause : ClauseBuilder<IPolicy>
+    {
+        public PolicyCommandClause() : base(NonTerminalType.POLICY_COMMAND)
+        {
+        }
+
+        protected override Node BuildClause(IPolicy policy)
+        {
+            if (policy.ForCommand == CommandType.All)
+            {
+                return ClauseTypeNode;
+            }
+
+            return ClauseTypeNode.AddChildren(
+                NodeFactory.CreateKeywordNode(KeyWords.FOR),
+                GetCommandNode(policy.ForCommand)
+            );
+        }
+
+        private Node GetCommandNode(CommandType commandType)
+        {
+            switch (commandType)
+            {
+                case CommandType.Delete:
+                    return NodeFactory.CreateKeywordNode(KeyWords.DELETE);
+                case CommandType.Insert:
+                    return NodeFactory.CreateKeywordNode(KeyWords.INSERT);
+                case CommandType.Select:
+                    return NodeFactory.CreateKeywordNode(KeyWords.SELECT);
+                case CommandType.Update:
+                    return NodeFactory.CreateKeywordNode(KeyWords.UPDATE);
+                case CommandType.All:
+                default:
+                    return NodeFactory.CreateKeywordNode(KeyWords.ALL);
+            }
+        }
+    }
+}

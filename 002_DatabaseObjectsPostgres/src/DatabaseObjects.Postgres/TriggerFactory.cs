@@ -1,0 +1,101 @@
+using System.Collections.Generic;
+using Catalogs;
+
+namespace DatabaseObjects.Postgres
+{
+  public class TriggerFactory
+  {
+    public ITrigger CreateTrigger(PgTrigger pgTrigger)
+    {
+      ITrigger trigger = new Trigger
+      {
+        Name = pgTrigger.TgName,
+        Oid = pgTrigger.Oid.Value,
+        Events = new List<ITriggerEvent>(),
+        Enabled = pgTrigger.TgEnabled != "D",
+        ReferencingNewTable = pgTrigger.TgNewTable ?? string.Empty,
+        ReferencingOldTable = pgTrigger.TgOldTable ?? string.Empty
+      };
+
+      SetRelationName(trigger, pgTrigger);
+      SetFunctionName(trigger, pgTrigger);
+      SetTriggerWhen(trigger, pgTrigger);
+      SetTriggerForEach(trigger, pgTrigger);
+      SetTriggerEvents(trigger, pgTrigger);
+
+      trigger.ActionCondition = pgTrigger.TgQual ?? string.Empty;
+
+      return trigger;
+    }
+
+    private void SetTriggerEvents(ITrigger trigger, PgTrigger pgTrigger)
+    {
+      if ((pgTrigger.TgType & 4) == 4)
+      {
+        trigger.Events.Add(new DatabaseObjectName
+        {
+          Name = "INSERT"
+        });
+      }
+
+      if ((pgTrigger.TgType & 8) == 8)
+      {
+        trigger.Events.Add(new DatabaseObjectName
+        {
+          Name = "DELETE"
+        });
+      }
+
+      if ((pgTrigger.TgType & 16) == 16)
+      {
+        trigger.Events.Add(new DatabaseObjectName
+        {
+          Name = "UPDATE"
+        });
+      }
+    }
+
+    private void SetTriggerForEach(ITrigger trigger, PgTrigger pgTrigger)
+    {
+      if ((pgTrigger.TgType & 1) == 1)
+      {
+        trigger.ForEach = TriggerForEach.Row;
+      }
+      else
+      {
+        trigger.ForEach = TriggerForEach.Statement;
+      }
+    }
+
+    private void SetTriggerWhen(ITrigger trigger, PgTrigger pgTrigger)
+    {
+      int number = (pgTrigger.TgType & 66);
+
+      if (number == (1 << 1))
+      {
+        trigger.When = TriggerWhen.Before;
+      }
+      else if (number == (1 << 6))
+      {
+        trigger.When = TriggerWhen.InsteadOf;
+      }
+      else
+      {
+        trigger.When = TriggerWhen.After;
+      }
+    }
+
+    private void SetFunctionName(ITrigger trigger, PgTrigger pgTrigger)
+    {
+      trigger.FunctionName = pgTrigger.FunctionName;
+      trigger.FunctionSchema = pgTrigger.FunctionNspName;
+    }
+
+    private void SetRelationName(ITrigger trigger, PgTrigger pgTrigger)
+    {
+      trigger.RelationName = pgTrigger.RelationName;
+      trigger.SchemaName = pgTrigger.RelationNspName;
+    }
+
+  }
+}

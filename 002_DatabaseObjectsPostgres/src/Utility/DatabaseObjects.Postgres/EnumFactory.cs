@@ -1,0 +1,18 @@
+using Catalogs;
+
+namespace DatabaseObjects.Postgres
+{
+    public static class EnumFactory
+    {
+        public static IEnum Create(PgCatalog catalog, PgType enumType)
+        {
+            return new DbEnum
+            {
+                Oid = enumType.Oid.Value,
+                Name = enumType.TypName,
+                SchemaName = catalog.PgNamespaces[enumType.TypNamespace].NspName,
+                Owner = catalog.PgRoles[enumType.TypOwner].RolName
+            };
+        }
+    }
+}

@@ -1,0 +1,137 @@
+using System.Collections.Generic;
+using Utils;
+
+namespace ScriptPlanning;
+
+public class StatementType : Enumeration<StatementType>
+{
+    public static readonly StatementType AnyStatement = new(-1, "", DestructiveLevel.Safe);
+    public static readonly StatementType AlterDatabaseName = new(0, "Alter Database Name");
+    public static readonly StatementType AlterDatabaseTablespace = new(1, "Alter Database Tablespace");
+    public static readonly StatementType AlterDatabaseOwner = new(2, "Alter Database Owner");
+    public static readonly StatementType AlterDatabaseOptions = new(3, "Alter Database Options");
+    public static readonly StatementType AlterDatabaseConfiguration = new(4, "Alter Database Configuration");
+    public static readonly StatementType CreateDatabase = new(5, "Create Database");
+    public static readonly StatementType CreateTable = new(6, "Create Table");
+    public static readonly StatementType DropTable = new(7, "Drop Table", DestructiveLevel.Destructive);
+    public static readonly StatementType AddColumn = new(8, "Add Column");
+    public static readonly StatementType BeginTransaction = new(9, "Begin Transaction");
+    public static readonly StatementType CommitTransaction = new(10, "Commit Transaction");
+    public static readonly StatementType DropColumn = new(11, "Drop Column", DestructiveLevel.Destructive);
+    public static readonly StatementType CreateView = new(12, "Create View");
+    public static readonly StatementType CreateTrigger = new(13, "Create Trigger");
+    public static readonly StatementType CreateFunction = new(14, "Create Function");
+    public static readonly StatementType CreateRole = new(15, "Create Role");
+    public static readonly StatementType CreateIndex = new(16, "Create Index");
+    public static readonly StatementType CreateSchema = new(17, "Create Schema");
+    public static readonly StatementType CreateCompositeType = new(18, "Create Composite Type");
+    public static readonly StatementType CreateDomain = new(19, "Create Domain");
+    public static readonly StatementType CreateExtension = new(20, "Create Extension");
+    public static readonly StatementType CreateMaterializedView = new(21, "Create Materialized View");
+    public static readonly StatementType AlterTableOids = new(22, "Alter Table Oids");
+    public static readonly StatementType AlterTableTablespace = new(23, "Alter Table Tablespace");
+    public static readonly StatementType ObjectComment = new(24, "Comment on Object");
+    public static readonly StatementType AlterTableOwner = new(25, "Alter Table Owner");
+    public static readonly StatementType AlterTableClusteredOnIndex = new(26, "Alter Table Clustered On");
+    public static readonly StatementType AlterColumnDatatype = new(27, "Alter Column Datatype", DestructiveLevel.Warning);
+    public static readonly StatementType AlterColumnDefault = new(28, "Alter Column Default");
+    public static readonly StatementType AlterColumnNullability = new(29, "Alter Column NOT NULL", DestructiveLevel.Warning);
+    public static readonly StatementType AlterColumnStatistics = new(30, "Alter Column Statistics");
+    public static readonly StatementType AlterColumnStorage = new(31, "Alter Column Storage");
+    public static readonly StatementType AlterTableInherit = new(32, "Alter Table INHERIT");
+    public static readonly StatementType AlterTableNoInherit = new(33, "Alter Table NO INHERIT");
+    public static readonly StatementType AlterTableRowLevelSecurityEnabled = new(34, "Alter Table RLS Enabled");
+    public static readonly StatementType AlterTableRowLevelSecurityForced = new(35, "Alter Table RLS Forced");
+    public static readonly StatementType CreateOrReplaceFunction = new(36, "Create or Replace Function", DestructiveLevel.Warning);
+    public static readonly StatementType DropFunction = new(37, "Drop Function", DestructiveLevel.Warning);
+    public static readonly StatementType CreateAccessMethod = new(38, "Create Access Method");
+    public static readonly StatementType CreateCast = new(39, "Create Cast");
+    public static readonly StatementType CreateConversion = new(40, "Create Conversion");
+    public static readonly StatementType CreateForeignDataWrapper = new(41, "Create Foreign Data Wrapper");
+    public static readonly StatementType CreateOperatorFamily = new(42, "Create Operator Family");
+    public static readonly StatementType CreateTablespace = new(43, "Create Tablespace");
+    public static readonly StatementType CreateServer = new(44, "Create Server");
+    public static readonly StatementType CreateTextSearchParser = new(45, "Create Text Search Parser");
+    public static readonly StatementType CreateTextSearchTemplate = new(46, "Create Text Search Template");
+    public static readonly StatementType CreateTextSearchConfiguration = new(47, "Create Text Search Configuration");
+    public static readonly StatementType CreateTextSearchDictionary = new(48, "Create Text Search Dictionary");
+    public static readonly StatementType CreateUserMapping = new(49, "Create User Mapping");
+    public static readonly StatementType CreatePublication = new(50, "Create Publication");
+    public static readonly StatementType CreateSubscription = new(51, "Create Subscription");
+    public static readonly StatementType CreateStatistics = new(52, "Create Statistics");
+    public static readonly StatementType CreatePolicy = new(53, "Create Policy");
+    public static readonly StatementType CreateEnum = new(54, "Create Enum");
+    public static readonly StatementType CreateCollation = new(55, "Create Collation");
+    public static readonly StatementType CreateSequence = new(56, "Create Sequence");
+    public static readonly StatementType CreateOperator = new(57, "Create Operator");
+    public static readonly StatementType CreateForeignTable = new(58, "Create Foriegn Table");
+    public static readonly StatementType DropMaterializedView = new(59, "Drop Materialized View", DestructiveLevel.Warning);
+    public static readonly StatementType RefreshMaterializedView = new(60, "Refresh Materialized View");
+    public static readonly StatementType AlterMaterializedViewOwner = new(61, "Alter Materialized View Owner");
+    public static readonly StatementType AlterMaterializedViewTablespace = new(62, "Alter Materialized View Tablespace");
+    public static readonly StatementType DropEnum = new(63, "Drop Enum", DestructiveLevel.Warning);
+    public static readonly StatementType AlterEnum = new(64, "Alter Enum");
+    public static readonly StatementType DropTrigger = new(65, "Drop Trigger", DestructiveLevel.Warning);
+    public static readonly StatementType DropType = new(66, "Drop Type", DestructiveLevel.Warning);
+    public static readonly StatementType DropSequence = new(67, "Drop Sequence", DestructiveLevel.Warning);
+    public static readonly StatementType CreateOrReplaceView = new(68, "Create or Replace View", DestructiveLevel.Warning);
+    public static readonly StatementType DropView = new(69, "Drop View", DestructiveLevel.Warning);
+    public static readonly StatementType AddUniqueConstraint = new(70, "Add Unique Constraint");
+    public static readonly StatementType AddForeignKeyConstraint = new(71, "Add Foreign Key Constraint");
+    public static readonly StatementType CreateEventTrigger = new(72, "Create Event Trigger");
+    public static readonly StatementType DropCreateView = new(73, "Drop & Create View", DestructiveLevel.Warning);
+    public static readonly StatementType DropCreateFunction = new(74, "Drop & Create Function", DestructiveLevel.Warning);
+    public static readonly StatementType DropCreateEnum = new(75, "Drop & Create Enum", DestructiveLevel.Warning);
+    public static readonly StatementType AlterForeignKeyConstraint = new(76, "Alter Fk Constraint");
+    public static readonly StatementType AddCheckConstraint = new(77, "Add Check Constraint");
+    public static readonly StatementType AlterUniqueConstraint = new(78, "Alter Unique Constraint");
+    public static readonly StatementType AlterCheckConstraint = new(79, "Alter Check Constraint");
+    public static readonly StatementType DropUniqueConstraint = new(80, "Drop Unique Constraint", DestructiveLevel.Warning);
+    public static readonly StatementType DropCheckConstraint = new(81, "Drop Check Constraint", DestructiveLevel.Warning);
+    public static readonly StatementType DropFkConstraint = new(82, "Drop Foreign Key Constraint", DestructiveLevel.Warning);
+    public static readonly StatementType AlterForeignKeyDeferrabilityConstraint = new(83, "Alter Foreign Key Deferrability");
+    public static readonly StatementType AddPrimaryKeyConstraint = new(84, "Add Primary Key Constraint");
+    public static readonly StatementType AlterColumnIdentity = new(85, "Alter Column Identity");
+    public static readonly StatementType AlterColumnSerialType = new(86, "Alter Column Serial");
+    public static readonly StatementType DropIndex = new(87, "Drop Index", DestructiveLevel.Warning);
+    public static readonly StatementType RenamePrimaryKeyConstraint = new(88, "Rename Primary Key");
+    public static readonly StatementType DropPolicy = new(89, "Drop Policy", DestructiveLevel.Warning);
+    public static readonly StatementType DropCreateTable = new(90, "Drop & Create Table", DestructiveLevel.Destructive);
+    public static readonly StatementType RenameTable = new(91, "Rename Table");
+    public static readonly StatementType DropPublication = new(92, "Drop Publication", DestructiveLevel.Warning);
+    public static readonly StatementType DropSchema = new(93, "Drop Schema", DestructiveLevel.Destructive);
+    public static readonly StatementType AlterPrimaryKeyConstraint = new(94, "Alter Primary Key");
+    public static readonly StatementType CreateAggregate = new(95, "Create Aggregate");
+    public static readonly StatementType DropAggregate = new(96, "Drop Aggregate", DestructiveLevel.Warning);
+    public static readonly StatementType GrantPrivileges = new(97, "Grant Privileges");
+    public static readonly StatementType CreateRange = new(98, "Create Range");
+    public static readonly StatementType CreatePartition = new(99, "Create Partition");
+    public static readonly StatementType DropPartition = new(100, "Drop Partition", DestructiveLevel.Destructive);
+    public static readonly StatementType ConfigurationParameters = new(101, "Configuration Parameters");
+    public static readonly StatementType SectionHeader = new(102, "Section Header");
+    public static readonly StatementType DependencyComment = new(103, "Dependency Comment");
+    public static readonly StatementType DropCreateIndex = new(104, "Drop & Create Index", DestructiveLevel.Warning);
+    public static readonly StatementType ProgressNotice = new(105, "Progress Notice");
+    public static readonly StatementType SchemaComplete = new(106, "Schema Complete");
+    public static readonly StatementType MigrationComplete = new(107, "Migration Complete");
+    public static readonly StatementType ReorderTableColumns = new(108, "Reorder Table Columns", DestructiveLevel.Destructive);
+    public static readonly StatementType DropOperator = new(109, "Drop Operator", DestructiveLevel.Warning);
+    public static readonly StatementType DropCast = new(110, "Drop Cast", DestructiveLevel.Warning);
+    public static readonly StatementType DropEventTrigger = new(111, "Drop Event Trigger", DestructiveLevel.Warning);
+    public static readonly StatementType AddExclusionConstraint = new(112, "Add Exclusion Constraint");
+    public static readonly StatementType DropExclusionConstraint = new(113, "Drop Exclusion Constraint", DestructiveLevel.Warning);
+    public static readonly StatementType DropDomain = new(114, "Drop Domain", DestructiveLevel.Destructive);
+    public static readonly StatementType DropRange = new(115, "Drop Range", DestructiveLevel.Destructive);
+    public bool IsDropStatement => this == DropMaterializedView;
+    public bool IsTriggerCreateOrAlter => new List<StatementType> { CreateTrigger }.Contains(this);
+    public bool IsFunctionDrop => new List<StatementType> { DropFunction }.Contains(this);
+
+    public bool IsTriggerDrop => new List<StatementType> { DropTrigger }.Contains(this);
+    public DestructiveLevel Destructiveness { get; }
+
+    public StatementType(int value, string displayName, DestructiveLevel destructiveness = DestructiveLevel.Safe) :
+        base(value, displayName)
+    {
+        Destructiveness = destructiveness;
+    }
+}

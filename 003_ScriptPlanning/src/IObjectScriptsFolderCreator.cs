@@ -1,0 +1,8 @@
+using Catalogs;
+
+namespace ScriptPlanning;
+
+public interface IObjectScriptsFolderCreator
+{
+    void Create(PgCatalog pgCatalog, ScriptsFolderOptions scriptsFolderOptions, DirectoryInfo outputDirectory, Action<string> progressReporter);
+}

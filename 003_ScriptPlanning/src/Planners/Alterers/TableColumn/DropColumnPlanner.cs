@@ -1,0 +1,36 @@
+using Comparison;
+using Comparison.Comparers.Cluster;
+using DatabaseObjects;
+using Scripting.Statements.Alter.Table;
+using Scripting.Statements.Create.Table;
+
+namespace ScriptPlanning;
+
+public class DropColumnPlanner : IAlterPlanner<ITable>
+{
+    public void Plan(ScriptPlan script, ScriptingOptions scriptingOptions, Comparison<ITable> tableToBeAltered)
+    {
+        DiffStatus newColumnStatus = script.Direction == ScriptingDirection.DeployingToX ? DiffStatus.OnlyInX : DiffStatus.OnlyInY;
+        ITable table = (newColumnStatus == DiffStatus.OnlyInY
+            ? tableToBeAltered.YObject
+            : tableToBeAltered.XObject) as ITable;
+
+        var columnsToBeDropped = table.Columns.Where(c => c.IsScriptable && tableToBeAltered.SubComparisons.Any(s => s.ComparisonObjectType == ComparisonObjectType.Column && s.Status() == newColumnStatus && s.Name == c.Name)).ToList();
+
+        if (columnsToBeDropped.Count == 0)
+            return;
+
+        var dropColumnStatement = new ScriptStatement(
+            statementType: StatementType.DropColumn,
+            parseTree: DropColumnSqlWriter.Write(
+                schemaName: table.SchemaName,
+                tableName: table.Name,
+                columns: columnsToBeDropped
+            ));
+
+        script.AddScriptStatement(
+            scriptStatement: dropColumnStatement,
+            mainObject: table,
+            comparison: tableToBeAltered);
+    }
+}

@@ -1,0 +1,8 @@
+namespace ScriptPlanning;
+
+public enum ScriptingDirection
+{
+    DeployingToX = 1,
+
+    DeployingToY = 2
+}

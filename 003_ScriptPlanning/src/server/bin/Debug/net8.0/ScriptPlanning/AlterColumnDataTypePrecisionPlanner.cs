@@ -1,0 +1,36 @@
+using Comparison.Comparers.Cluster;
+using Comparison.Difference;
+using DatabaseObjects;
+using Scripting;
+using Scripting.Differences.Interfaces;
+using Scripting.Statements.Alter.Table;
+using Scripting.Statements.Create.Table;
+
+namespace ScriptPlanning;
+
+public class AlterColumnDataTypePrecisionPlanner : IAlterPlanner<ITable>
+{
+    public void Plan(ScriptPlan script, ScriptingOptions scriptingOptions, Comparison.Comparison<ITable> tableComparison)
+    {
+        var columnDifferences = ScriptPlannerFunctions.FindColumnDataTypePrecisionDifferences(tableComparison);
+        if (columnDifferences.Count() == 0)
+        {
+            return;
+        }
+
+        var table = script.Direction == ScriptingDirection.DeployingToY ? tableComparison.Y : tableComparison.X;
+
+        var columnsToAlter = columnDifferences.Select(c => new ColumnDataTypeDifference()
+        {
+            Name = c.Name,
+            ColumnToAlter = script.Direction == ScriptingDirection.DeployingToY
+                ? c.XObject as IColumn
+                : c.YObject as IColumn
+        });
+
+        var scriptStatement = new ScriptStatement(StatementType.AlterColumnDatatype,
+            AlterColumnDataTypeSqlWriter.Write(table.SchemaName, table.Name, columnsToAlter.ToList()));
+
+        script.AddScriptStatement(scriptStatement, table, tableComparison);
+    }
+}

@@ -1,0 +1,13 @@
+namespace Catalogs
+{
+    public struct PgDepend
+    {
+        public Oid ClassId { get; set; }
+        public Oid ObjId { get; set; }
+        public int ObjSubId { get; set; }
+        public Oid RefClassId { get; set; }
+        public Oid RefObjId { get; set; }
+        public int RefObjSubId { get; set; }
+        public string DepType { get; set; }
+    }
+}

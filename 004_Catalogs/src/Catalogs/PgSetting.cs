@@ -1,0 +1,8 @@
+namespace Catalogs
+{
+    public struct PgSetting
+    {
+        public string Name { get; set; }
+        public string Setting { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Catalogs
+{
+    public struct PgShSecLabel
+    {
+        public Oid ObjOid { get; set; }
+
+    }
+}

@@ -1,0 +1,20 @@
+using System.Data.Common;
+
+namespace Catalogs
+{
+    public struct PgAuthId
+    {
+        public Oid Oid { get; set; }
+        public string RolName { get; set; }
+        public bool RolSuper { get; set; }
+
+        public bool RolInherit { get; set; }
+        public bool RolCreateRole { get; set; }
+        public bool RolCreateDb { get; set; }
+        public bool RolCanLogin { get; set; }
+        public bool RolReplication { get; set; }
+        public int RolConnLimit { get; set; }
+        public string RolPassword { get; set; }
+        public string RolValidUntil { get; set; }
+    }
+}

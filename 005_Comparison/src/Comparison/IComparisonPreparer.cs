@@ -1,0 +1,9 @@
+using DatabaseObjects;
+
+namespace Comparison;
+
+public interface IComparisonPreparer<T>
+    where T:INameable
+{
+    void Prepare(Comparison<T> comparison);
+}

@@ -1,0 +1,7 @@
+namespace DatabaseObjects {
+    public enum CastContext{
+        Explicit,
+        Assignment,
+        Implicit,
+    }
+}

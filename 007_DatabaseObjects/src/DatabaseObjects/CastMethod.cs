@@ -1,0 +1,7 @@
+namespace DatabaseObjects {
+    public enum CastMethod{
+        Function,
+        InOut,
+        BinaryCoercible,
+    }
+}

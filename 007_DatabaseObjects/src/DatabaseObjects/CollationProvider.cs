@@ -1,0 +1,5 @@
+namespace DatabaseObjects {
+    public enum CollationProvider {
+        DATABASE,LIBC,ICU
+    }
+}

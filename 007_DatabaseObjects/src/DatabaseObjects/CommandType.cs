@@ -1,0 +1,5 @@
+namespace DatabaseObjects {
+    public enum CommandType {
+        ALL,SELECT,UPDATE,INSERT,DELETE
+    }
+}

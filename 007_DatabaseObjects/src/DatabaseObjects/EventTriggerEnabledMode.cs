@@ -1,0 +1,8 @@
+namespace DatabaseObjects {
+    public enum EventTriggerEnabledMode {
+        Disabled,
+        Origin,
+        Replica,
+        Always,
+    }
+}

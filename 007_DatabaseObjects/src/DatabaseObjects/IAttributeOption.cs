@@ -1,0 +1,5 @@
+namespace DatabaseObjects {
+    public interface IAttributeOption: INameable {
+        public string Value { get; }
+    }
+}

@@ -1,0 +1,5 @@
+namespace DatabaseObjects {
+    public interface IColumnsConstraint : IConstraint {
+        public List<IColumnName> Columns { get; }
+    }
+}

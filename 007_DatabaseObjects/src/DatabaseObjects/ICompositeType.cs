@@ -1,0 +1,5 @@
+namespace DatabaseObjects {
+    public interface ICompositeType : IRelation, INameable, IPrivileageable {
+        string Comment { get; set; }
+    }
+}

@@ -1,0 +1,5 @@
+namespace DatabaseObjects {
+    public interface IConfigurationParameter : INameable {
+        string Value { get; set; }
+    }
+}

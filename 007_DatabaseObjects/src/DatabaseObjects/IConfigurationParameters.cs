@@ -1,0 +1,5 @@
+namespace DatabaseObjects {
+    public interface IConfigurationParameters : INameable {
+        List<IConfigurationParameter> Parameters { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DatabaseObjects {
+    public interface IConstraint : INameable {
+        bool Deferrable { get; }
+        bool InitiallyDeferred { get; }
+        bool Validated { get; }
+    }
+}

@@ -1,0 +1,5 @@
+namespace DatabaseObjects {
+    public interface IExtension : INameable {
+        string Version { get; set; }
+    }
+}

@@ -1,0 +1,5 @@
+namespace DatabaseObjects {
+    public interface IPrimaryKeyConstraint : IUniqueConstraint {
+        string ConstraintName { get; set; }
+    }
+}

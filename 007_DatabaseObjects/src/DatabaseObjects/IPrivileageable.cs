@@ -1,0 +1,5 @@
+namespace DatabaseObjects {
+    public interface IPrivileageable {
+        List<ObjectAcl> Privileges { get; set; }
+    }
+}

@@ -1,0 +1,5 @@
+namespace DatabaseObjects {
+    public interface ISchema : INameable, IPrivileageable {
+        string Owner { get; }
+    }
+}

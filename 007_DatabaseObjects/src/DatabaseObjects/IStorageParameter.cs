@@ -1,0 +1,5 @@
+namespace DatabaseObjects {
+    public interface IStorageParameter : INameable {
+        string Value { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace DatabaseObjects {
+    public interface IUniqueConstraint : IColumnsConstraint {
+        string IndexTablespace { get; }
+        List<IStorageParameter> StorageParameters { get; }
+    }
+}

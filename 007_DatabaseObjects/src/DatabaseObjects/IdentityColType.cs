@@ -1,0 +1,5 @@
+namespace DatabaseObjects {
+    public enum IdentityColType {
+        None, GeneratedByDefault, GeneratedAlways
+    }
+}

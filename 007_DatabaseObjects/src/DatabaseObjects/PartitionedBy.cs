@@ -1,0 +1,5 @@
+namespace DatabaseObjects {
+    public enum PartitionedBy {
+        NotPartitioned,Hash,Range,List
+    }
+}

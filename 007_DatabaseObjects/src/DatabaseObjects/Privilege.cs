@@ -1,0 +1,5 @@
+namespace DatabaseObjects {
+    public class Privilege : DatabaseObjectName {
+        public bool WithGrantOption { get; set; }
+    }
+}

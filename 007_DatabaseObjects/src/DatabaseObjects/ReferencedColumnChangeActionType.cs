@@ -1,0 +1,9 @@
+namespace DatabaseObjects {
+    public enum ReferencedColumnChangeActionType {
+        NoAction, 
+        Restrict,
+        Cascade,
+        SetNull,
+        SetDefault,
+    }
+}

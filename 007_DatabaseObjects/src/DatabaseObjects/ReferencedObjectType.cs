@@ -1,0 +1,4 @@
+namespace DatabaseObjects;
+public enum ReferencedObjectType {
+    View, Table, Function, MView
+}

@@ -1,0 +1,7 @@
+namespace DatabaseObjects;
+public enum ReplicaIdentityType {
+    Default,
+    Full,
+    Nothing,
+    UsingIndex,
+}

@@ -1,0 +1,5 @@
+namespace DatabaseObjects {
+    public enum StatisticsKind {
+        NDISTINCT,DEPENDENCIES,ALL
+    }
+}

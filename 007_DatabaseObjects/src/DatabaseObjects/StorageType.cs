@@ -1,0 +1,6 @@
+namespace DatabaseObjects {
+    public enum StorageType
+    {
+        Plain,External,Extended,Main
+    }
+}

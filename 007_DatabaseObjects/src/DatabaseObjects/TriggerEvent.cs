@@ -1,0 +1,5 @@
+namespace DatabaseObjects {
+    public enum TriggerEvent {
+        INSERT,UPDATE,DELETE,TRUNCATE
+    }
+}

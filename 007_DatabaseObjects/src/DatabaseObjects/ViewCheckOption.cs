@@ -1,0 +1,5 @@
+namespace DatabaseObjects;
+public enum ViewCheckOption
+{
+    None, Cascaded, Local
+}

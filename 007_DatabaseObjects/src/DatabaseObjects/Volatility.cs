@@ -1,0 +1,4 @@
+namespace DatabaseObjects;
+public enum Volatility {
+    Volatile, Immutable, Stable 
+}

@@ -1,0 +1,7 @@
+namespace DraraVia.Dto
+{
+    public class NoteDto
+    {
+        public string Note { get; set; }
+    }
+}

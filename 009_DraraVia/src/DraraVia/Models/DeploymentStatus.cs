@@ -1,0 +1,8 @@
+namespace DraraVia.Models;
+
+public enum DeploymentStatus
+{
+    Success,
+    Fail,
+    Cancelled
+}

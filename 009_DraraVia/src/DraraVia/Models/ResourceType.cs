@@ -1,0 +1,11 @@
+namespace DraraVia.Models;
+
+public enum ResourceType
+{
+    Snapshot, 
+    Comparison,
+    DataComparison,
+    Deployment,
+    Script,
+    ScriptsFolder
+}

@@ -1,0 +1,9 @@
+namespace DraraVia.Models;
+
+public enum TaskStatus
+{
+    Running,
+    Success,
+    Fail,
+    Cancelled
+}

@@ -1,0 +1,8 @@
+using DraraVia.Models;
+
+namespace DraraVia.Controllers;
+
+public interface IDbContextCreator
+{
+    public PgCompareContext Create();
+}

@@ -1,0 +1,9 @@
+using Scripting.Formatting;
+
+namespace DraraVia.Controllers;
+
+public interface IDraftScriptService
+{
+    public FormattedScript GetDraft(int draftId);
+    public int AddDraft(FormattedScript formattedScript);
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace DraraVia.Services;
+
+public interface IDependencyGraphService
+{
+    // Returns (nodes, edges) for the dependency subgraph around the difference, or null
+    // when the comparison doesn't exist. Nodes/edges match the frontend GraphResponse shape.
+    (IList<object> nodes, IList<object> edges)? GetRelatedObjects(int comparisonId, int differenceId);
+}

@@ -1,0 +1,8 @@
+using DraraVia.Models;
+
+namespace DraraVia.Services;
+
+public interface ISchemaListGetter
+{
+    public SchemaListGetterResult GetSchemaList(ConnectionDetails connectionDetails, string databaseName);
+}

@@ -1,0 +1,7 @@
+namespace DraraVia.Dto
+{
+    public class StarDto
+    {
+        public bool IsStarred { get; set; }
+    }
+}

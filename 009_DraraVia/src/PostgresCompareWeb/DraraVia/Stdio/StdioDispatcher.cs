@@ -1,0 +1,222 @@
+using Microsoft.Extensions.DependencyInjection;
+using DraraVia.Controllers;
+using DraraVia.Models;
+using DraraVia.Services;
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading.Tasks;
+using TaskStatus = DraraVia.Models.TaskStatus;
+
+namespace WebApplication1.Stdio
+{
+    public partial class StdioDispatcher
+    {
+        // === Tasks ===
+        [StdioRoute("get", "/api/tasks/{id}")]
+        public Task<object> GetTaskStatus(DispatchContext ctx)
+        {
+            var task = ctx.Scope.GetRequiredService<ITaskService>().GetTaskByJobId(ctx.PathStr("id"));
+            return Task.FromResult<object>(new
+            {
+                isRunning = task.TaskStatus == TaskStatus.Running,
+                isComplete = task.TaskStatus == TaskStatus.Success,
+                isCancelled = task.TaskStatus == TaskStatus.Cancelled,
+                errorMessage = task.ErrorMessage,
+                progressMessages = new[] { task.ProgressMessage },
+                numProgressUpdates = task.NumProgressUpdates,
+                lastNoticeMessage = task.LastNoticeMessage,
+                resourceId = task.ResourceId
+            });
+        }
+
+        [StdioRoute("post", "/api/tasks/{id}/cancel")]
+        public Task<object> CancelTask(DispatchContext ctx)
+        {
+            ctx.Scope.GetRequiredService<ITaskService>().CancelTask(ctx.PathStr("id"));
+            return Task.FromResult<object>(null);
+        }
+
+        [StdioRoute("post", "/api/tasks/{id}/snapshot")]
+        public Task<object> SubmitSnapshotTask(DispatchContext ctx)
+        {
+            var task = ctx.Scope.GetRequiredService<ITaskService>().GetTaskByJobId(ctx.PathStr("id"));
+            return Task.FromResult<object>(new
+            {
+                isRunning = task.TaskStatus == TaskStatus.Running,
+                isComplete = task.TaskStatus == TaskStatus.Success,
+                isCancelled = task.TaskStatus == TaskStatus.Cancelled,
+                errorMessage = task.ErrorMessage,
+                progressMessages = new[] { task.ProgressMessage },
+                numProgressUpdates = task.NumProgressUpdates,
+                lastNoticeMessage = task.LastNoticeMessage,
+                resourceId = task.ResourceId
+            });
+        }
+
+        // === Projects ===
+        [StdioRoute("get", "/api/projects")]
+        public Task<object> GetProjects(DispatchContext ctx) =>
+            Task.FromResult<object>(ctx.Scope.GetRequiredService<IProjectService>().GetAll());
+
+        [StdioRoute("post", "/api/projects/sample")]
+        public Task<object> EnsureSampleProject(DispatchContext ctx) =>
+            Task.FromResult<object>(ctx.Scope.GetRequiredService<IProjectService>().CreateSample());
+
+        [StdioRoute("get", "/api/projects/{id}/comparisons")]
+        public Task<object> GetComparisonsForProject(DispatchContext ctx)
+        {
+            var db = ctx.Scope.GetRequiredService<PgCompareContext>();
+            var pid = ctx.PathInt("id");
+            var list = db.Comparisons
+                .Where(c => c.Active && c.ProjectId == pid)
+                .OrderByDescending(c => c.CreatedAt)
+                .Select(c => (object)new
+                {
+                    id = c.Id,
+                    createdAt = c.CreatedAt.ToLocalTime().ToString("o"),
+                    c.Status,
+                    c.ProjectId,
+                    c.IsSingleSchemaComparison,
+                    xSnapshotId = c.XSnapshotId,
+                    XDatabaseName = c.XDatabaseName,
+                    XSchemaName = c.XSchemaName,
+                    ySnapshotId = c.YSnapshotId,
+                    YDatabaseName = c.YDatabaseName,
+                    YSchemaName = c.YSchemaName,
+                    c.InProgress,
+                    c.Duration,
+                    c.IsStarred,
+                    c.Note
+                })
+                .ToList();
+            return Task.FromResult<object>(list);
+        }
+
+        // === Deployments ===
+        [StdioRoute("get", "/api/projects/{id}/deployments")]
+        public Task<object> GetDeploymentsForProject(DispatchContext ctx)
+        {
+            var db = ctx.Scope.GetRequiredService<PgCompareContext>();
+            var pid = ctx.PathInt("id");
+            var deployments = db.Deployments
+                .Where(d => d.ProjectId == pid)
+                .OrderByDescending(d => d.CreatedAt)
+                .AsEnumerable()
+                .Select(d => DeploymentPayload(d, db))
+                .ToList();
+            return Task.FromResult<object>(deployments);
+        }
+
+        [StdioRoute("get", "/api/projects/{id}")]
+        public Task<object> GetProject(DispatchContext ctx) =>
+            Task.FromResult<object>(ctx.Scope.GetRequiredService<IProjectService>().Get(ctx.PathInt("id")));
+
+        [StdioRoute("post", "/api/projects")]
+        public Task<object> CreateProject(DispatchContext ctx) =>
+            Task.FromResult<object>(ctx.Scope.GetRequiredService<IProjectService>().Create(ctx.Body<Project>()));
+
+        [StdioRoute("put", "/api/projects/{id}")]
+        public Task<object> UpdateProject(DispatchContext ctx) =>
+            Task.FromResult<object>(ctx.Scope.GetRequiredService<IProjectService>().Update(ctx.PathInt("id"), ctx.Body<Project>()));
+
+        [StdioRoute("delete", "/api/projects/{id}")]
+        public Task<object> DeleteProject(DispatchContext ctx)
+        {
+            ctx.Scope.GetRequiredService<IProjectService>().Delete(ctx.PathInt("id"));
+            return Task.FromResult<object>(null);
+        }
+
+        // === Pipelines ===
+        [StdioRoute("get", "/api/pipelines")]
+        public Task<object> GetPipelines(DispatchContext ctx) =>
+            Task.FromResult<object>(ctx.Scope.GetRequiredService<IPipelineService>().GetAll());
+
+        [StdioRoute("get", "/api/pipelines/{id}")]
+        public Task<object> GetPipeline(DispatchContext ctx) =>
+            Task.FromResult<object>(ctx.Scope.GetRequiredService<IPipelineService>().Get(ctx.PathInt("id")));
+
+        [StdioRoute("post", "/api/pipelines")]
+        public Task<object> CreatePipeline(DispatchContext ctx) =>
+            Task.FromResult<object>(ctx.Scope.GetRequiredService<IPipelineService>().Create(ctx.Body<Pipeline>()));
+
+        [StdioRoute("put", "/api/pipelines/{id}")]
+        public Task<object> UpdatePipeline(DispatchContext ctx) =>
+            Task.FromResult<object>(ctx.Scope.GetRequiredService<IPipelineService>().Update(ctx.PathInt("id"), ctx.Body<Pipeline>()));
+
+        [StdioRoute("delete", "/api/pipelines/{id}")]
+        public Task<object> DeletePipeline(DispatchContext ctx)
+        {
+            ctx.Scope.GetRequiredService<IPipelineService>().Delete(ctx.PathInt("id"));
+            return Task.FromResult<object>(null);
+        }
+
+        [StdioRoute("post", "/api/pipelines/{id}/duplicate")]
+        public Task<object> DuplicatePipeline(DispatchContext ctx) =>
+            Task.FromResult<object>(ctx.Scope.GetRequiredService<IPipelineService>().Duplicate(ctx.PathInt("id")));
+
+        [StdioRoute("get", "/api/pipelines/{id}/runs")]
+        public Task<object> GetPipelineRuns(DispatchContext ctx) =>
+            Task.FromResult<object>(ctx.Scope.GetRequiredService<IPipelineService>().GetRuns(ctx.PathInt("id")));
+
+        [StdioRoute("delete", "/api/pipelines/{id}/runs")]
+        public Task<object> ClearPipelineRuns(DispatchContext ctx)
+        {
+            ctx.Scope.GetRequiredService<IPipelineService>().ClearRuns(ctx.PathInt("id"));
+            return Task.FromResult<object>(null);
+        }
+
+        [StdioRoute("put", "/api/pipelines/{id}/stages/reorder")]
+        public Task<object> ReorderStages(DispatchContext ctx)
+        {
+            var body = ctx.Body<int[]>();
+            ctx.Scope.GetRequiredService<IPipelineService>().ReorderStages(ctx.PathInt("id"), body);
+            return Task.FromResult<object>(null);
+        }
+
+        [StdioRoute("put", "/api/pipelines/{id}/stages/positions")]
+        public Task<object> UpdateStagePositions(DispatchContext ctx)
+        {
+            var body = ctx.Body<StagePositionUpdate[]>();
+            ctx.Scope.GetRequiredService<IPipelineService>().UpdateStagePositions(ctx.PathInt("id"), body);
+            return Task.FromResult<object>(null);
+        }
+
+        [StdioRoute("post", "/api/pipelines/{id}/stages")]
+        public Task<object> AddPipelineStage(DispatchContext ctx) =>
+            Task.FromResult<object>(ctx.Scope.GetRequiredService<IPipelineService>().AddStage(ctx.PathInt("id"), ctx.Body<PipelineStage>()));
+
+        [StdioRoute("delete", "/api/pipelines/{id}/stages/{stageId}")]
+        public Task<object> DeletePipelineStage(DispatchContext ctx) =>
+            Task.FromResult<object>(ctx.Scope.GetRequiredService<IPipelineService>().DeleteStage(ctx.PathInt("id"), ctx.PathInt("stageId")));
+
+        [StdioRoute("get", "/api/pipeline-runs/{id}")]
+        public Task<object> GetPipelineRun(DispatchContext ctx) =>
+            Task.FromResult<object>(ctx.Scope.GetRequiredService<IPipelineService>().GetRun(ctx.PathInt("id")));
+
+        [StdioRoute("get", "/api/comparisons/search")]
+        public Task<object> SearchDifferences(DispatchContext ctx) =>
+            Task.FromResult<object>(
+                ctx.Scope.GetRequiredService<IComparisonService>()
+                   .SearchDifferences(ctx.Q("q") ?? "", ctx.Q("status") ?? "", ctx.Q("type") ?? ""));
+
+        [StdioRoute("get", "/api/comparisons/delta")]
+        public Task<object> GetDelta(DispatchContext ctx) =>
+            Task.FromResult<object>(
+                ctx.Scope.GetRequiredService<IComparisonDeltaService>()
+                   .GetDelta(int.Parse(ctx.Q("comparisonAId") ?? "0"),
+                             int.Parse(ctx.Q("comparisonBId") ?? "0"),
+                             int.Parse(ctx.Q("projectId") ?? "0")));
+
+        [StdioRoute("get", "/api/version")]
+        public Task<object> GetVersion(DispatchContext ctx) =>
+            Task.FromResult<object>(new { version = typeof(StdioDispatcher).Assembly.GetName().Version?.ToString() });
+
+        [StdioRoute("post", "/api/internal/kill")]
+        public Task<object> KillApp(DispatchContext ctx)
+        {
+            Process.GetCurrentProcess().Kill();
+            return Task.FromResult<object>(null);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using DraraVia.Models;
+
+namespace WebApplication1;
+
+public interface IDbContextCreator
+{
+    PgCompareContext Create();
+}
