@@ -2,7 +2,7 @@ using DatabaseObjects;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Catalogs = DatabaseObjects.Impls.Postgres.V1.Catalogs;
+using Catalogs;
 
 namespace DatabaseObjects.Postgres
 {
@@ -81,7 +81,7 @@ namespace DatabaseObjects.Postgres
          column.Privileges = FactoryUtils.CreatePrivileges(pgAttribute.AttAcl);
          if (pgAttribute.AttIdentity != '\0' && pgAttribute.AttIdentity != ' ')
          {
-            column.IdentityCol = (pgAttribute.AttIdentity == 'd' ? IdentityColType.Default : IdentityColType.Always);
+            column.IdentityCol = (pgAttribute.AttIdentity == 'd' ? IdentityColType.GeneratedByDefault : IdentityColType.GeneratedAlways);
          }
 
          SetStorage(column, pgAttribute, catalog);
@@ -266,7 +266,7 @@ namespace DatabaseObjects.Postgres
 
          if (pgOrdinaryAttribute.AttIdentity != '\0' && pgOrdinaryAttribute.AttIdentity != ' ')
          {
-            column.IdentityCol = (pgOrdinaryAttribute.AttIdentity == 'd' ? IdentityColType.Default : IdentityColType.Always);
+            column.IdentityCol = (pgOrdinaryAttribute.AttIdentity == 'd' ? IdentityColType.GeneratedByDefault : IdentityColType.GeneratedAlways);
          }
 
          if (pgOrdinaryAttribute.AttGenerated == 's')

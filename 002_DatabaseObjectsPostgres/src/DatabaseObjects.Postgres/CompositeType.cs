@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Catalogs = DatabaseObjects.Impls.Postgres.V1.Catalogs;
+using Catalogs;
 
 namespace DatabaseObjects.Postgres
 {

@@ -1,4 +1,4 @@
-using Catalogs = DatabaseObjects.Impls.Postgres.V1.Catalogs;
+using Catalogs;
 using DatabaseObjects;
 
 namespace DatabaseObjects.Postgres

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using DatabaseObjects;
-using Catalogs = DatabaseObjects.Impls.Postgres.V1.Catalogs;
+using Catalogs;
 using Newtonsoft.Json;
 
 namespace DatabaseObjects.Postgres

@@ -1,4 +1,4 @@
-using Catalogs = DatabaseObjects.Impls.Postgres.V1.Catalogs;
+using Catalogs;
 using System;
 using DatabaseObjects;
 

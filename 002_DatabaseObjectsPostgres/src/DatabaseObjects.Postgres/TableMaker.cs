@@ -78,7 +78,7 @@ namespace DatabaseObjects.Postgres
         case "d":
           return ReplicaIdentityType.Default;
         case "i":
-          return ReplicaIdentityType.Index;
+          return ReplicaIdentityType.UsingIndex;
         case "f":
           return ReplicaIdentityType.Full;
         case "n":
@@ -184,7 +184,7 @@ namespace DatabaseObjects.Postgres
           else if (fk.Value.ConFMatchType == "p")
             foreignKeyConstraint.MatchType = MatchType.Partial;
           else
-            foreignKeyConstraint.MatchType = MatchType.NoMatch;
+            foreignKeyConstraint.MatchType = MatchType.Simple;
 
           foreignKeyConstraint.OnDelete = GetAction(fk.Value.ConFDelType);
           foreignKeyConstraint.OnUpdate = GetAction(fk.Value.ConFUpdType);

@@ -59,11 +59,11 @@ namespace DatabaseObjects.Postgres
     {
       if ((pgTrigger.TgType & 1) == 1)
       {
-        trigger.ForEach = TriggerForEach.Row;
+        trigger.ForEach = TriggerForEach.ROW;
       }
       else
       {
-        trigger.ForEach = TriggerForEach.Statement;
+        trigger.ForEach = TriggerForEach.STATEMENT;
       }
     }
 
@@ -73,15 +73,15 @@ namespace DatabaseObjects.Postgres
 
       if (number == (1 << 1))
       {
-        trigger.When = TriggerWhen.Before;
+        trigger.When = TriggerWhen.BEFORE;
       }
       else if (number == (1 << 6))
       {
-        trigger.When = TriggerWhen.InsteadOf;
+        trigger.When = TriggerWhen.INSTEAD;
       }
       else
       {
-        trigger.When = TriggerWhen.After;
+        trigger.When = TriggerWhen.AFTER;
       }
     }
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using DatabaseObjects.Catalogs;
+using Catalogs;
 
 namespace DatabaseObjects.Postgres
 {

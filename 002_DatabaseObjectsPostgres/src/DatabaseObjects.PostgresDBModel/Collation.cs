@@ -1,4 +1,4 @@
-using DatabaseObjects.Catalogs;
+using Catalogs;
 
 namespace DatabaseObjects.Postgres
 {

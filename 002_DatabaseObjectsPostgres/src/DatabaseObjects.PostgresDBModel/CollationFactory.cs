@@ -1,4 +1,4 @@
-using DatabaseObjects.Catalogs;
+using Catalogs;
 
 namespace DatabaseObjects.Postgres
 {
@@ -21,11 +21,11 @@ namespace DatabaseObjects.Postgres
         private static CollationProvider GetCollationProvder (PgCollation pgCollation)
         {     
             if (pgCollation.CollProvider == 'c')   
-                return CollationProvider.libc;
+                return CollationProvider.LIBC;
             else if (pgCollation.CollProvider == 'i') 
-                    return CollationProvider.icu;
+                    return CollationProvider.ICU;
             else    
-                return CollationProvider.Default;
+                return CollationProvider.DATABASE;
         }
     }
 }

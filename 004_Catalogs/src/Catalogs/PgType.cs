@@ -1,4 +1,5 @@
 using System.Reflection.Metadata;
+using Newtonsoft.Json;
 
 namespace Catalogs
 {
@@ -21,6 +22,7 @@ namespace Catalogs
         public string? Comment { get; set; }
         public string TypAcl { get; set; }
         [NotASystemField]
+        [JsonIgnore]
         public TypeType TypeType => (TypeType)TypType[0];
     }
     public struct PgFunctionArgumentType

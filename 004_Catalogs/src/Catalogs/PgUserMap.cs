@@ -1,6 +1,6 @@
 namespace Catalogs
 {
-    public struct PgUserMap
+    public struct PgUserMapping
     {
         public Oid UmId { get; set; }
         public Oid SrvId { get; set; }

@@ -1773,6 +1773,7 @@ AND n.nspname not like 'pg_%'";
     private const string m_PgPolicy = @"SELECT	      
               p.oid
              ,polname
+             ,polrelid
              ,c.relname as policyTable
              ,n.nspname as policyNamespace
              ,polcmd
@@ -1789,6 +1790,7 @@ AND n.nspname not like 'pg_%'";
     private const string m_PgPolicyPre10 = @"SELECT	      
               p.oid
              ,polname
+             ,polrelid
              ,c.relname as policyTable
              ,n.nspname as policyNamespace
              ,polcmd
@@ -1846,4 +1848,403 @@ AND n.nspname not like 'pg_%'";
              WHERE n.nspname not in ('information_schema')
              AND n.nspname not like 'pg_%'
              AND c.relname !~ '_seq\d*$'";
+    private const string m_PgClass = @"SELECT
+              c.oid
+             ,c.relname
+             ,c.relnamespace
+             ,c.reltype
+             ,c.reloftype
+             ,c.relowner
+             ,c.relam
+             ,c.reltablespace
+             ,c.relpersistence
+             ,c.relkind
+             ,false as relhasoids
+             ,c.relrowsecurity
+             ,c.relforcerowsecurity
+             ,c.relispopulated
+             ,c.relreplident
+             ,c.relacl::text
+             ,c.reloptions
+             ,obj_description(c.oid, 'pg_class') as comment
+             ,CASE WHEN c.relkind IN ('v', 'm') THEN pg_get_viewdef(c.oid) END as viewdefinition
+              FROM pg_class c
+              INNER JOIN pg_catalog.pg_namespace n ON c.relnamespace = n.oid
+              WHERE c.relkind IN ('r', 'i', 'S', 'v', 'm', 'c', 'f', 'p', 'I')
+              AND n.nspname NOT IN ('pg_catalog', 'information_schema')
+              AND n.nspname NOT LIKE 'pg_%'";
+    private const string m_PgClassPre12 = @"SELECT
+              c.oid
+             ,c.relname
+             ,c.relnamespace
+             ,c.reltype
+             ,c.reloftype
+             ,c.relowner
+             ,c.relam
+             ,c.reltablespace
+             ,c.relpersistence
+             ,c.relkind
+             ,c.relhasoids
+             ,c.relrowsecurity
+             ,c.relforcerowsecurity
+             ,c.relispopulated
+             ,c.relreplident
+             ,c.relacl::text
+             ,c.reloptions
+             ,obj_description(c.oid, 'pg_class') as comment
+             ,CASE WHEN c.relkind IN ('v', 'm') THEN pg_get_viewdef(c.oid) END as viewdefinition
+              FROM pg_class c
+              INNER JOIN pg_catalog.pg_namespace n ON c.relnamespace = n.oid
+              WHERE c.relkind IN ('r', 'i', 'S', 'v', 'm', 'c', 'f', 'p', 'I')
+              AND n.nspname NOT IN ('pg_catalog', 'information_schema')
+              AND n.nspname NOT LIKE 'pg_%'";
+    private const string m_PgClassPre95 = @"SELECT
+              c.oid
+             ,c.relname
+             ,c.relnamespace
+             ,c.reltype
+             ,c.reloftype
+             ,c.relowner
+             ,c.relam
+             ,c.reltablespace
+             ,c.relpersistence
+             ,c.relkind
+             ,c.relhasoids
+             ,false as relrowsecurity
+             ,false as relforcerowsecurity
+             ,c.relispopulated
+             ,c.relreplident
+             ,c.relacl::text
+             ,c.reloptions
+             ,obj_description(c.oid, 'pg_class') as comment
+             ,CASE WHEN c.relkind IN ('v', 'm') THEN pg_get_viewdef(c.oid) END as viewdefinition
+              FROM pg_class c
+              INNER JOIN pg_catalog.pg_namespace n ON c.relnamespace = n.oid
+              WHERE c.relkind IN ('r', 'i', 'S', 'v', 'm', 'c', 'f', 'p', 'I')
+              AND n.nspname NOT IN ('pg_catalog', 'information_schema')
+              AND n.nspname NOT LIKE 'pg_%'";
+    private const string m_PgAttribute = @"SELECT
+              a.attrelid
+             ,a.attname
+             ,a.atttypid
+             ,a.attstattarget
+             ,a.attnum
+             ,a.attndims
+             ,a.atttypmod
+             ,a.attstorage
+             ,a.attnotnull
+             ,a.atthasdef
+             ,a.attisdropped
+             ,a.attidentity
+             ,a.attcollation
+             ,a.attacl::text
+             ,a.attoptions
+             ,col_description(a.attrelid, a.attnum) as comment
+             FROM pg_attribute a
+             INNER JOIN pg_class c ON c.oid = a.attrelid
+             INNER JOIN pg_namespace n ON c.relnamespace = n.oid
+             WHERE a.attnum > 0
+             AND c.relkind IN ('r', 'v', 'm', 'c', 'f', 'p')
+             AND n.nspname NOT IN ('pg_catalog', 'information_schema')
+             AND n.nspname NOT LIKE 'pg_%'
+             {0}
+             ORDER BY a.attrelid, a.attnum";
+    private const string m_PgAttributePre10 = @"SELECT
+              a.attrelid
+             ,a.attname
+             ,a.atttypid
+             ,a.attstattarget
+             ,a.attnum
+             ,a.attndims
+             ,a.atttypmod
+             ,a.attstorage
+             ,a.attnotnull
+             ,a.atthasdef
+             ,a.attisdropped
+             ,' ' as attidentity
+             ,a.attcollation
+             ,a.attacl::text
+             ,a.attoptions
+             ,col_description(a.attrelid, a.attnum) as comment
+             FROM pg_attribute a
+             INNER JOIN pg_class c ON c.oid = a.attrelid
+             INNER JOIN pg_namespace n ON c.relnamespace = n.oid
+             WHERE a.attnum > 0
+             AND c.relkind IN ('r', 'v', 'm', 'c', 'f', 'p')
+             AND n.nspname NOT IN ('pg_catalog', 'information_schema')
+             AND n.nspname NOT LIKE 'pg_%'
+             {0}
+             ORDER BY a.attrelid, a.attnum";
+    private const string m_PgAttrDef = @"SELECT
+              ad.oid
+             ,ad.adrelid
+             ,ad.adnum
+             ,pg_get_expr(ad.adbin, ad.adrelid) as adsrc
+             FROM pg_attrdef ad
+             INNER JOIN pg_class c ON c.oid = ad.adrelid
+             INNER JOIN pg_namespace n ON c.relnamespace = n.oid
+             WHERE n.nspname NOT IN ('pg_catalog', 'information_schema')
+             AND n.nspname NOT LIKE 'pg_%'";
+    private const string m_PgType = @"SELECT
+              t.oid
+             ,t.typname
+             ,t.typnamespace
+             ,t.typowner
+             ,t.typtype
+             ,t.typrelid
+             ,t.typarray
+             ,t.typstorage
+             ,t.typnotnull
+             ,t.typbasetype
+             ,t.typtypmod
+             ,t.typndims
+             ,t.typcollation
+             ,t.typdefault
+             ,t.typacl::text
+             ,obj_description(t.oid, 'pg_type') as comment
+             FROM pg_type t";
+    private const string m_PgProc = @"SELECT
+                  p.oid
+                , p.proname
+                , p.pronamespace
+                , p.proowner
+                , p.prolang
+                , p.procost
+                , p.prorows
+                , p.provariadic
+                , p.prosecdef
+                , p.proleakproof
+                , p.proisstrict
+                , CASE WHEN p.prokind = 'w' THEN true ELSE false END as proiswindow
+                , p.proretset
+                , p.provolatile
+                , p.pronargs
+                , p.pronargdefaults
+                , p.prorettype
+                , p.proargtypes::text
+                , p.proallargtypes
+                , p.proargmodes
+                , p.proargnames
+                , pg_catalog.pg_get_expr(p.proargdefaults, 0) as proargdefaults
+                , p.prosrc
+                , p.probin
+                , p.proconfig
+                , p.proacl::text
+                , p.prokind
+                , p.proparallel
+                , obj_description(p.oid, 'pg_proc') as comment
+               FROM pg_proc p
+               INNER JOIN pg_catalog.pg_namespace n ON n.oid = p.pronamespace
+                WHERE n.nspname NOT IN ('pg_catalog', 'information_schema')
+                AND n.nspname NOT LIKE 'pg_%'";
+    private const string m_PgProcPre11 = @"SELECT
+                  p.oid
+                , p.proname
+                , p.pronamespace
+                , p.proowner
+                , p.prolang
+                , p.procost
+                , p.prorows
+                , p.provariadic
+                , p.prosecdef
+                , p.proleakproof
+                , p.proisstrict
+                , p.proiswindow
+                , p.proretset
+                , p.provolatile
+                , p.pronargs
+                , p.pronargdefaults
+                , p.prorettype
+                , p.proargtypes::text
+                , p.proallargtypes
+                , p.proargmodes
+                , p.proargnames
+                , pg_catalog.pg_get_expr(p.proargdefaults, 0) as proargdefaults
+                , p.prosrc
+                , p.probin
+                , p.proconfig
+                , p.proacl::text
+                , 'f' as prokind
+                , p.proparallel
+                , obj_description(p.oid, 'pg_proc') as comment
+               FROM pg_proc p
+               INNER JOIN pg_catalog.pg_namespace n ON n.oid = p.pronamespace
+                WHERE n.nspname NOT IN ('pg_catalog', 'information_schema')
+                AND n.nspname NOT LIKE 'pg_%'";
+    private const string m_PgProcPre96 = @"SELECT
+                  p.oid
+                , p.proname
+                , p.pronamespace
+                , p.proowner
+                , p.prolang
+                , p.procost
+                , p.prorows
+                , p.provariadic
+                , p.prosecdef
+                , p.proleakproof
+                , p.proisstrict
+                , p.proiswindow
+                , p.proretset
+                , p.provolatile
+                , p.pronargs
+                , p.pronargdefaults
+                , p.prorettype
+                , p.proargtypes::text
+                , p.proallargtypes
+                , p.proargmodes
+                , p.proargnames
+                , pg_catalog.pg_get_expr(p.proargdefaults, 0) as proargdefaults
+                , p.prosrc
+                , p.probin
+                , p.proconfig
+                , p.proacl::text
+                , 'f' as prokind
+                , 'u' as proparallel
+                , obj_description(p.oid, 'pg_proc') as comment
+               FROM pg_proc p
+               INNER JOIN pg_catalog.pg_namespace n ON n.oid = p.pronamespace
+                WHERE n.nspname NOT IN ('pg_catalog', 'information_schema')
+                AND n.nspname NOT LIKE 'pg_%'";
+    private const string m_PgTriggerV1 = @"SELECT
+            t.oid,
+            t.tgrelid,
+            t.tgname,
+            t.tgfoid,
+            t.tgtype,
+            t.tgenabled,
+            t.tgisinternal,
+            t.tgconstrrelid,
+            t.tgconstraint,
+            t.tgdeferrable,
+            t.tginitdeferred,
+            t.tgnargs,
+            t.tgattr::text,
+            t.tgargs,
+            ((regexp_match(pg_get_triggerdef(t.oid), '.{35,} WHEN \((.+)\) EXECUTE [PROCEDURE|FUNCTION]'::text))[1])::information_schema.character_data AS tgqual,
+            t.tgoldtable,
+            t.tgnewtable,
+            p.proname as functionname,
+            n1.nspname as functionnspname,
+            c.relname as relationname,
+            n.nspname as relationnspname
+            FROM pg_trigger t
+            inner join pg_catalog.pg_class c on c.oid = t.tgrelid
+            inner join pg_catalog.pg_namespace n on n.oid = c.relnamespace
+            inner join pg_catalog.pg_proc p on t.tgfoid = p.oid
+            inner join pg_catalog.pg_namespace n1 on n1.oid = p.pronamespace
+            WHERE t.tgisinternal = FALSE";
+    private const string m_PgTriggerV1Pre10 = @"SELECT
+            t.oid,
+            t.tgrelid,
+            t.tgname,
+            t.tgfoid,
+            t.tgtype,
+            t.tgenabled,
+            t.tgisinternal,
+            t.tgconstrrelid,
+            t.tgconstraint,
+            t.tgdeferrable,
+            t.tginitdeferred,
+            t.tgnargs,
+            t.tgattr::text,
+            t.tgargs,
+            (SELECT ((regexp_matches(pg_get_triggerdef(t.oid), '.{35,} WHEN \((.+)\) EXECUTE [PROCEDURE|FUNCTION]'::text))::information_schema.character_data)) AS tgqual,
+            NULL AS tgoldtable,
+            NULL AS tgnewtable,
+            p.proname as functionname,
+            n1.nspname as functionnspname,
+            c.relname as relationname,
+            n.nspname as relationnspname
+            FROM pg_trigger t
+            inner join pg_catalog.pg_class c on c.oid = t.tgrelid
+            inner join pg_catalog.pg_namespace n on n.oid = c.relnamespace
+            inner join pg_catalog.pg_proc p on t.tgfoid = p.oid
+            inner join pg_catalog.pg_namespace n1 on n1.oid = p.pronamespace
+            WHERE t.tgisinternal = FALSE";
+    private const string m_PgIndex = @"SELECT
+              i.indexrelid
+            , i.indrelid
+            , i.indnkeyatts
+            , i.indisunique
+            , i.indisprimary
+            , i.indisexclusion
+            , i.indimmediate
+            , i.indisclustered
+            , i.indkey::text
+            , i.indclass::text
+            , pg_get_expr(i.indexprs, i.indrelid) as indexpr
+            , pg_get_expr(i.indpred, i.indrelid, true) as indpred
+        FROM pg_index i
+        INNER JOIN pg_class cl ON cl.oid = i.indexrelid
+        INNER JOIN pg_catalog.pg_namespace n ON n.oid = cl.relnamespace
+        WHERE n.nspname NOT IN ('pg_catalog', 'information_schema')
+        AND n.nspname NOT LIKE 'pg_%'";
+    private const string m_PgIndexPre11 = @"SELECT
+              i.indexrelid
+            , i.indrelid
+            , i.indnatts as indnkeyatts
+            , i.indisunique
+            , i.indisprimary
+            , i.indisexclusion
+            , i.indimmediate
+            , i.indisclustered
+            , i.indkey::text
+            , i.indclass::text
+            , pg_get_expr(i.indexprs, i.indrelid) as indexpr
+            , pg_get_expr(i.indpred, i.indrelid, true) as indpred
+        FROM pg_index i
+        INNER JOIN pg_class cl ON cl.oid = i.indexrelid
+        INNER JOIN pg_catalog.pg_namespace n ON n.oid = cl.relnamespace
+        WHERE n.nspname NOT IN ('pg_catalog', 'information_schema')
+        AND n.nspname NOT LIKE 'pg_%'";
+    private const string m_PgPartitionedTable = @"SELECT
+              p.partrelid
+             ,p.partstrat
+             ,p.partnatts
+             ,p.partdefid
+             ,p.partattrs
+             ,p.partclass
+             ,p.partcollation
+             ,pg_get_expr(p.partexprs, p.partrelid) as partexprs
+             FROM pg_partitioned_table p
+             INNER JOIN pg_catalog.pg_class c ON c.oid = p.partrelid
+             INNER JOIN pg_catalog.pg_namespace n ON n.oid = c.relnamespace
+             WHERE n.nspname NOT IN ('pg_catalog', 'information_schema')
+             AND n.nspname NOT LIKE 'pg_%'";
+    private const string m_PgPartitionedTablePre11 = @"SELECT
+              p.partrelid
+             ,p.partstrat
+             ,p.partnatts
+             ,0::oid as partdefid
+             ,p.partattrs
+             ,p.partclass
+             ,p.partcollation
+             ,pg_get_expr(p.partexprs, p.partrelid) as partexprs
+             FROM pg_partitioned_table p
+             INNER JOIN pg_catalog.pg_class c ON c.oid = p.partrelid
+             INNER JOIN pg_catalog.pg_namespace n ON n.oid = c.relnamespace
+             WHERE n.nspname NOT IN ('pg_catalog', 'information_schema')
+             AND n.nspname NOT LIKE 'pg_%'";
+    private const string m_PgLang = @"SELECT
+              l.oid
+             ,l.lanname
+             ,l.lanowner
+             ,l.lanispl
+             ,l.lanpltrusted
+             ,l.lanplcallfoid
+             ,l.laninline
+             ,l.lanvalidator
+             ,l.lanacl::text
+             FROM pg_language l";
+    private const string m_PgDepend = @"SELECT
+              d.classid
+             ,d.objid
+             ,d.objsubid
+             ,d.refclassid
+             ,d.refobjid
+             ,d.refobjsubid
+             ,d.deptype
+             FROM pg_catalog.pg_depend d
+             WHERE d.objid >= 16384
+             AND (d.deptype = 'e' OR d.classid = 'pg_catalog.pg_rewrite'::pg_catalog.regclass)";
 }

@@ -168,6 +168,36 @@ public partial class Queries
 
     private string PgFkReferencedColumns => m_PgFkReferencedColumns + IncludeSchemasFilter();
 
+    private string PgClass => m_PgClass + IncludeSchemasFilter();
+
+    private string PgClassPre12 => m_PgClassPre12 + IncludeSchemasFilter();
+
+    private string PgClassPre95 => m_PgClassPre95 + IncludeSchemasFilter();
+
+    private string PgAttribute => string.Format(m_PgAttribute, IncludeSchemasFilter());
+
+    private string PgAttributePre10 => string.Format(m_PgAttributePre10, IncludeSchemasFilter());
+
+    private string PgAttrDef => m_PgAttrDef + IncludeSchemasFilter();
+
+    private string PgProc => m_PgProc + IncludeSchemasFilter();
+
+    private string PgProcPre11 => m_PgProcPre11 + IncludeSchemasFilter();
+
+    private string PgProcPre96 => m_PgProcPre96 + IncludeSchemasFilter();
+
+    private string PgTriggerV1 => m_PgTriggerV1 + IncludeSchemasFilter();
+
+    private string PgTriggerV1Pre10 => m_PgTriggerV1Pre10 + IncludeSchemasFilter();
+
+    private string PgIndex => m_PgIndex + IncludeSchemasFilter();
+
+    private string PgIndexPre11 => m_PgIndexPre11 + IncludeSchemasFilter();
+
+    private string PgPartitionedTable => m_PgPartitionedTable + IncludeSchemasFilter();
+
+    private string PgPartitionedTablePre11 => m_PgPartitionedTablePre11 + IncludeSchemasFilter();
+
     private void SetupQueriesByType()
     {
         m_Queries[typeof(Catalogs.V2.PgClassOrdinaryTable)] = v =>
@@ -320,6 +350,36 @@ public partial class Queries
         m_Queries[typeof(Catalogs.PgNamespace)] = v => new Query(PgNamespace);
         m_Queries[typeof(Catalogs.PgCast)] = v => new Query(PgCast);
         m_Queries[typeof(Catalogs.PgSetting)] = v => new Query(m_PgSettings);
+
+        m_Queries[typeof(Catalogs.PgClass)] = v =>
+        {
+            if (v < Version9_5) return new Query(PgClassPre95);
+            if (v < Version12) return new Query(PgClassPre12);
+            return new Query(PgClass);
+        };
+        m_Queries[typeof(Catalogs.PgAttribute)] = v => v < Version10 ? new Query(PgAttributePre10) : new Query(PgAttribute);
+        m_Queries[typeof(Catalogs.PgAttrDef)] = v => new Query(PgAttrDef);
+        m_Queries[typeof(Catalogs.PgType)] = v => new Query(m_PgType);
+
+        m_Queries[typeof(Catalogs.PgProc)] = v =>
+        {
+            if (v < Version9_6) return new Query(PgProcPre96);
+            if (v < Version11) return new Query(PgProcPre11);
+            return new Query(PgProc);
+        };
+
+        m_Queries[typeof(Catalogs.PgLang)] = v => new Query(m_PgLang);
+        m_Queries[typeof(Catalogs.PgTrigger)] = v => v < Version10 ? new Query(PgTriggerV1Pre10) : new Query(PgTriggerV1);
+        m_Queries[typeof(Catalogs.PgIndex)] = v => v < Version11 ? new Query(PgIndexPre11) : new Query(PgIndex);
+
+        m_Queries[typeof(Catalogs.PgPartitionedTable)] = v =>
+        {
+            if (v < Version10) return new Query(string.Empty) {NoOp = true};
+            if (v < Version11) return new Query(PgPartitionedTablePre11);
+            return new Query(PgPartitionedTable);
+        };
+
+        m_Queries[typeof(Catalogs.PgDepend)] = v => new Query(m_PgDepend);
     }
 
     internal Query GetQueryForType(Type type, Version serverVersion) => m_Queries[type].Invoke(serverVersion);

@@ -2,6 +2,10 @@ using System.Data.Common;
 using Catalogs;
 using Catalogs.V2;
 using Comparison.Comparers;
+using Snapshotting;
+using V2 = Catalogs.V2;
+
+namespace CatalogBuilders;
 
 public class CatalogBuilder
 {
@@ -21,6 +25,27 @@ public class CatalogBuilder
 			]);
 		}
 
+		if (objectsToInclude.CompareTables || objectsToInclude.CompareViews || objectsToInclude.CompareMaterializedViews
+			|| objectsToInclude.CompareIndexes || objectsToInclude.CompareCompositeTypes)
+		{
+			ObjectReaders.AddRange([
+				new ObjectReader<PgClass>(catalogQueries, "pg_class"),
+				new ObjectReader<PgAttribute>(catalogQueries, "pg_attribute"),
+				new ObjectReader<PgAttrDef>(catalogQueries, "pg_attrdef"),
+			]);
+		}
+
+		if (objectsToInclude.CompareTables || objectsToInclude.CompareIndexes)
+		{
+			ObjectReaders.Add(new ObjectReader<PgIndex>(catalogQueries, "pg_index"));
+		}
+
+		if (objectsToInclude.CompareTables || objectsToInclude.CompareFunctions || objectsToInclude.CompareProcedures
+			|| objectsToInclude.CompareDomains || objectsToInclude.CompareEnums || objectsToInclude.CompareCompositeTypes)
+		{
+			ObjectReaders.Add(new ObjectReader<PgType>(catalogQueries, "pg_type"));
+		}
+
 		if (objectsToInclude.CompareTables)
 		{
 			ObjectReaders.AddRange([
@@ -30,6 +55,7 @@ public class CatalogBuilder
 				new ObjectReader<PgFkReferencedColumn>(catalogQueries, "fk referenced columns"),
 				new ObjectReader<RuleTableDependency>(catalogQueries, "rule dependencies"),
 				new ObjectReader<SequenceOwnership>(catalogQueries, "sequence ownerships"),
+				new ObjectReader<PgPartitionedTable>(catalogQueries, "pg_partitioned_table"),
 			]);
 			if (objectsToInclude.IncludePartitions)
 				ObjectReaders.Add(new ObjectReader<PgTablePartition>(catalogQueries, "partitions"));
@@ -51,14 +77,18 @@ public class CatalogBuilder
 
 		if (objectsToInclude.CompareTriggers)
 		{
-			ObjectReaders.Add(new ObjectReader<PgTrigger>(catalogQueries, "triggers"));
+			ObjectReaders.Add(new ObjectReader<V2.PgTrigger>(catalogQueries, "triggers"));
+			ObjectReaders.Add(new ObjectReader<Catalogs.PgTrigger>(catalogQueries, "pg_trigger"));
 		}
 
 		if (objectsToInclude.CompareFunctions || objectsToInclude.CompareProcedures)
 		{
 			ObjectReaders.AddRange([
 				new ObjectReader<PgFunctionArgumentType>(catalogQueries, "function argument types"),
-				new ObjectReader<PgProc>(catalogQueries, "functions"),
+				new ObjectReader<V2.PgProc>(catalogQueries, "functions"),
+				new ObjectReader<Catalogs.PgProc>(catalogQueries, "pg_proc"),
+				new ObjectReader<PgLang>(catalogQueries, "pg_language"),
+				new ObjectReader<PgDepend>(catalogQueries, "pg_depend"),
 			]);
 		}
 
@@ -126,14 +156,14 @@ public class CatalogBuilder
 		if (objectsToInclude.CompareTextSearchDictionaries)
 		{
 			ObjectReaders.AddRange([
-				new ObjectReader<PgTsDict>(catalogQueries, "pg_ts_dict"),
+				new ObjectReader<V2.PgTsDict>(catalogQueries, "pg_ts_dict"),
 			]);
 		}
 
 		if (objectsToInclude.CompareTextSearchConfigurations)
 		{
 			ObjectReaders.AddRange([
-				new ObjectReader<PgTsConfig>(catalogQueries, "pg_ts_config"),
+				new ObjectReader<V2.PgTsConfig>(catalogQueries, "pg_ts_config"),
 			]);
 		}
 
@@ -141,14 +171,14 @@ public class CatalogBuilder
 		{
 			ObjectReaders.AddRange([
 				new ObjectReader<PgStatisticsTableAttribute>(catalogQueries, "statistics table attributes"),
-				new ObjectReader<PgStatisticExt>(catalogQueries, "pg_statistic_ext"),
+				new ObjectReader<V2.PgStatisticExt>(catalogQueries, "pg_statistic_ext"),
 			]);
 		}
 
 		if (objectsToInclude.ComparePolicies)
 		{
 			ObjectReaders.AddRange([
-				new ObjectReader<PgPolicy>(catalogQueries, "pg_policy"),
+				new ObjectReader<V2.PgPolicy>(catalogQueries, "pg_policy"),
 				new ObjectReader<PgPolicyRole>(catalogQueries, "policy roles"),
 			]);
 		}
@@ -163,7 +193,7 @@ public class CatalogBuilder
 		if (objectsToInclude.CompareSequences)
 		{
 			ObjectReaders.AddRange([
-				new ObjectReader<PgSequence>(catalogQueries, "pg_sequence"),
+				new ObjectReader<V2.PgSequence>(catalogQueries, "pg_sequence"),
 			]);
 		}
 
@@ -178,7 +208,7 @@ public class CatalogBuilder
 		{
 			ObjectReaders.AddRange([
 				new ObjectReader<PgForeignTableInheritance>(catalogQueries, "foreign table inheritances"),
-				new ObjectReader<PgForeignTable>(catalogQueries, "foreign tables"),
+				new ObjectReader<V2.PgForeignTable>(catalogQueries, "foreign tables"),
 				new ObjectReader<PgOrdinaryForeignTableAttribute>(catalogQueries, "foreign table attributes"),
 			]);
 		}
@@ -339,6 +369,7 @@ public class CatalogBuilder
 	private static long WeightHint(string description) => description switch
 	{
 		"ordinary attributes" => 50,
+		"pg_attribute" => 50,
 		"pg_constraint" => 12,
 		"view attributes" => 8,
 		"function argument types" => 6,

@@ -1,6 +1,9 @@
 using System.Data.Common;
 using System.Reflection;
 using Catalogs;
+using Snapshotting;
+
+namespace CatalogBuilders;
 
 public class ObjectReader<T>(Queries queries, string objectDescription) : IObjectReader
 {

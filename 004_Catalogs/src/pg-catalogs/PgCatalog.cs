@@ -236,7 +236,5 @@ namespace Catalogs
         public IList<PgTimezoneName> PgTimezoneNames { get; } = new List<PgTimezoneName>();
 
         public IDictionary<Oid, PgUser> PgUsers { get; } = new Dictionary<Oid, PgUser>();
-
-        public IDictionary<Oid, PgUserMap> PgUserMaps { get; } = new Dictionary<Oid, PgUserMap>();
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using Catalogs;
-using Comparing;
 using Newtonsoft.Json;
 
 namespace Catalogs
@@ -120,6 +119,7 @@ namespace Catalogs
 
 
         [NotASystemField]
+        [JsonIgnore]
         public RelationKind RelationKind => (RelationKind)this.RelKind[0];
 
     }

@@ -1,5 +1,7 @@
 using Comparing.ComparableDatabaseObjects.Interfaces;
 using DatabaseObjects;
+using ITable = DatabaseObjects.ITable;
+using IDatabase = DatabaseObjects.IDatabase;
 
 namespace Comparison;
 

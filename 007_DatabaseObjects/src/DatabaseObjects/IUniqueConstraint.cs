@@ -1,6 +1,6 @@
 namespace DatabaseObjects {
     public interface IUniqueConstraint : IColumnsConstraint {
         string IndexTablespace { get; }
-        List<IStorageParameter> StorageParameters { get; }
+        List<IStorageParameter> StorageParameters { get; set; }
     }
 }

@@ -1,4 +1,4 @@
-using DatabaseObjects.Postgres.Catalogs;
+using Catalogs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -57,7 +57,7 @@ namespace DatabaseObjects.Postgres
                         }
                         else if (d.depkind == "m")
                         {
-                            refObjType = ReferencedObjectType.MaterializedView;
+                            refObjType = ReferencedObjectType.MView;
                         }
 
                         view.ReferencedObjects.Add(new ViewReferencedObject

@@ -1,4 +1,4 @@
-using DatabaseObjects.Catalogs;
+using Catalogs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -52,22 +52,22 @@ namespace DatabaseObjects.Postgres
         }
         private string GetFunctionName(string proName, List<IFunctionArgument> arguments)
         {
-            var args = arguments.Where(a => a.ArgumentMode != ArgMode.t).Select(a => (( a.ArgumentMode == ArgMode.i ? string.Empty : a.ArgumentMode.ToString()) + " " + (a.Name ?? string.Empty) + " " + a.ArgumentType).Trim());
+            var args = arguments.Where(a => a.ArgumentMode != ArgMode.TABLE).Select(a => (( a.ArgumentMode == ArgMode.IN ? string.Empty : a.ArgumentMode.ToString()) + " " + (a.Name ?? string.Empty) + " " + a.ArgumentType).Trim());
             return proName + "(" + string.Join(", ", args) + ")";
         }
         private void SetVolatility(Function function, PgProc pgFunction)
         {
             if (pgFunction.ProVolatile == "i")
             {
-                function.FunctionVolatility = Volatility.IMMUTABLE;
+                function.FunctionVolatility = Volatility.Immutable;
             }
             else if (pgFunction.ProVolatile == "s")
             {
-                function.FunctionVolatility = Volatility.STABLE;
+                function.FunctionVolatility = Volatility.Stable;
             }
             else
             {
-                function.FunctionVolatility = Volatility.VOLATILE;
+                function.FunctionVolatility = Volatility.Volatile;
             }
         }
 
@@ -99,7 +99,7 @@ namespace DatabaseObjects.Postgres
                         return new FunctionArgument()
                         {
                             ArgumentType = DataType.GetDataTypeCommonName(argType.TypName),
-                            ArgumentMode = ArgMode.i,
+                            ArgumentMode = ArgMode.IN,
                             Name = pgFunction.ProArgNames?[i] ?? string.Empty,
                             SchemaName = catalog.PgNamespaces[argType.TypNamespace].NspName,
                             IsArray = argType.TypArray == Oid.Zero && argType.TypName.StartsWith('_')
@@ -126,7 +126,7 @@ namespace DatabaseObjects.Postgres
             {
                 if (pgFunction.ProNArgDefaults == 1) // optimisation to avoid extra string manipulation
                 {
-                    function.Arguments.FindLast(a => (a.ArgumentMode == ArgMode.i || a.ArgumentMode == ArgMode.b) 
+                    function.Arguments.FindLast(a => (a.ArgumentMode == ArgMode.IN || a.ArgumentMode == ArgMode.INOUT) 
                         && string.IsNullOrWhiteSpace(a.Default)).Default = pgFunction.ProArgDefaults.Trim();
                 }
                 else
@@ -134,7 +134,7 @@ namespace DatabaseObjects.Postgres
                     var defaults = Regex.Split(pgFunction.ProArgDefaults, @"(?![^)(]*\([^)(]*?\)\)), (?![^\[]*\])").ToList();
                     for(int i = defaults.Count - 1; i > -1; i--)
                     {
-                        function.Arguments.FindLast(a => (a.ArgumentMode == ArgMode.i || a.ArgumentMode == ArgMode.b)
+                        function.Arguments.FindLast(a => (a.ArgumentMode == ArgMode.IN || a.ArgumentMode == ArgMode.INOUT)
                         && string.IsNullOrWhiteSpace(a.Default)).Default = defaults[i].Trim();
                     }
                 }

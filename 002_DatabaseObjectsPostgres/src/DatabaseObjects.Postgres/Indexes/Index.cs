@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace DatabaseObjects.Postgres
 {
-    internal class Index : Indexing.IIndex
+    internal class Index : IIndex
     {
         public string ExclusionDefinition { get; set; } = string.Empty;
         public Index()

@@ -1,4 +1,4 @@
-using DatabaseObjects.Catalogs;
+using Catalogs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +8,7 @@ namespace DatabaseObjects.Postgres
 {
     public class IndexFactory
     {
-        public static Indexing.IIndex CreateIndex(Catalogs.PgCatalog pgCatalog, Catalogs.PgClass pgClass)
+        public static IIndex CreateIndex(Catalogs.PgCatalog pgCatalog, Catalogs.PgClass pgClass)
         {
             var pgIndex = pgCatalog.PgIndexes[pgClass.Oid];
             var accessMethod = pgCatalog.PgAccessMethods.ContainsKey(pgClass.RelAm) ? pgCatalog.PgAccessMethods[pgClass.RelAm].AmName : "btree";
@@ -32,7 +32,7 @@ namespace DatabaseObjects.Postgres
         }
 
         /// <summary>Creates an index from parsed SQL (e.g. schema dump).</summary>
-        public static Indexing.IIndex CreateFromDump(string name, string schemaName, string tableName, bool isUnique, string accessMethod, List<IColumnName> columns, List<IColumnName>? includedColumns = null, string? predicate = null)
+        public static IIndex CreateFromDump(string name, string schemaName, string tableName, bool isUnique, string accessMethod, List<IColumnName> columns, List<IColumnName>? includedColumns = null, string? predicate = null)
         {
             return new Index
             {

@@ -1,4 +1,4 @@
-using DatabaseObjects.Catalogs;
+using Catalogs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +8,7 @@ namespace DatabaseObjects.Postgres
 {
     public class IndexMaker
     {
-        public static Indexing.IIndex CreateIndex(Catalogs.V2.PgClassIndex pgClassIndex, IDictionary<Oid, List<Catalogs.V2.PgClassIndexAttribute>> indexAttributes, IDictionary<Oid, PgOpClass> oprClasses, string? exclusionDefinition = null)
+        public static IIndex CreateIndex(Catalogs.V2.PgClassIndex pgClassIndex, IDictionary<Oid, List<Catalogs.V2.PgClassIndexAttribute>> indexAttributes, IDictionary<Oid, PgOpClass> oprClasses, string? exclusionDefinition = null)
         {
             var index = new Index
             {

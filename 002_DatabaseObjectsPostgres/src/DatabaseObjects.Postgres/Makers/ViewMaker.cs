@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using DatabaseObjects.Postgres.Catalogs;
-using Catalogs = DatabaseObjects.Postgres.Catalogs.V2;
+using Catalogs;
 
 namespace DatabaseObjects.Postgres
 {
@@ -10,9 +9,9 @@ namespace DatabaseObjects.Postgres
     /// </summary>
     public class ViewMaker
     {
-        public IView CreateView(Catalogs.PgClassView pgClassView
+        public IView CreateView(Catalogs.V2.PgClassView pgClassView
             , IDictionary<Oid, List<ViewDependency>> viewDependencies
-            , IDictionary<Oid, List<Catalogs.PgViewAttribute>> pgViewAttributes)
+            , IDictionary<Oid, List<Catalogs.V2.PgViewAttribute>> pgViewAttributes)
         {
             View view = new View
             {
@@ -61,11 +60,11 @@ namespace DatabaseObjects.Postgres
                         }
                         else if (d.depkind == "m")
                         {
-                            refObjType = ReferencedObjectType.MaterializedView;
+                            refObjType = ReferencedObjectType.MView;
                         }
                         else if (d.depkind == "f")
                         {
-                            refObjType = ReferencedObjectType.ForeignTable;
+                            refObjType = ReferencedObjectType.Function;
                         }
 
                         view.ReferencedObjects.Add(new ViewReferencedObject
@@ -81,7 +80,7 @@ namespace DatabaseObjects.Postgres
             }
         }
 
-        private void SetSecurityBarrier(IView view, Catalogs.PgClassView pgClass)
+        private void SetSecurityBarrier(IView view, Catalogs.V2.PgClassView pgClass)
         {
             var securityBarrierSetting = pgClass.RelOptions?
                 .Select(o =>
@@ -101,7 +100,7 @@ namespace DatabaseObjects.Postgres
             }
         }
 
-        private void SetCheckOptionType(IView view, Catalogs.PgClassView pgClass)
+        private void SetCheckOptionType(IView view, Catalogs.V2.PgClassView pgClass)
         {
             var checkOptionSeting = pgClass.RelOptions?
                 .Select(o =>

@@ -37,7 +37,7 @@ namespace DatabaseObjects.Postgres
                     if (d.depkind == "v")
                         type = ReferencedObjectType.View;
                     else if (d.depkind == "m")
-                        type = ReferencedObjectType.MaterializedView;
+                        type = ReferencedObjectType.MView;
                     else if (d.depkind == "f")
                         type = ReferencedObjectType.Function;
 

@@ -1,5 +1,6 @@
 using Catalogs;
 using Catalogs.V2;
+using PgPolicy = Catalogs.V2.PgPolicy;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,6 @@
 using Catalogs;
 using Catalogs.V2;
+using PgStatisticExt = Catalogs.V2.PgStatisticExt;
 using Utils;
 
 namespace DatabaseObjects.Postgres
@@ -28,11 +29,11 @@ namespace DatabaseObjects.Postgres
             };
 
             if (statistics.StxKind.Contains('f') && statistics.StxKind.Contains('d'))
-                stat.StatisticsKindValue = StatisticsKind.FunctionalAndNDistinct;
+                stat.StatisticsKindValue = StatisticsKind.ALL;
             else if (statistics.StxKind.Contains('f'))
-                stat.StatisticsKindValue = StatisticsKind.Functional;
+                stat.StatisticsKindValue = StatisticsKind.DEPENDENCIES;
             else if (statistics.StxKind.Contains('d'))
-                stat.StatisticsKindValue = StatisticsKind.NDistinct;
+                stat.StatisticsKindValue = StatisticsKind.NDISTINCT;
 
             return stat;
         }

@@ -25,19 +25,19 @@ namespace DatabaseObjects.Postgres
             switch (pgSubscription.SubSyncCommit)
             {
                 case "off":
-                    subscription.SyncCommitValue = SyncCommit.off;
+                    subscription.SyncCommitValue = SyncCommit.OFF;
                     break;
                 case "on":
-                    subscription.SyncCommitValue = SyncCommit.on;
+                    subscription.SyncCommitValue = SyncCommit.ON;
                     break;
                 case "remote_apply":
-                    subscription.SyncCommitValue = SyncCommit.remote_apply;
+                    subscription.SyncCommitValue = SyncCommit.REMOTE_APPLY;
                     break;
                 case "remote_write":
-                    subscription.SyncCommitValue = SyncCommit.remote_write;
+                    subscription.SyncCommitValue = SyncCommit.REMOTE_WRITE;
                     break;
                 case "local":
-                    subscription.SyncCommitValue = SyncCommit.local;
+                    subscription.SyncCommitValue = SyncCommit.LOCAL;
                     break;
                 default:
                     throw new Exception();

@@ -15,7 +15,7 @@ namespace DatabaseObjects.Postgres
                 Name = enumType.TypName,
                 SchemaName = enumType.TypNamespace,
                 Owner = enumType.TypOwner,
-                Labels = enumLabels[enumType.Oid]?.Select(e=>new DatabaseObjectName(e.EnumLabel)).ToList<IEnumLabel>() ?? new List<IEnumLabel>(),
+                Labels = (enumLabels.TryGetValue(enumType.Oid, out var labels) ? labels : null)?.Select(e=>new DatabaseObjectName(e.EnumLabel)).ToList<IEnumLabel>() ?? new List<IEnumLabel>(),
                 Comment = enumType.Comment,
             };
         }

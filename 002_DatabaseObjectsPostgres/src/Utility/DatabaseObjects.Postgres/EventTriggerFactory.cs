@@ -21,7 +21,7 @@ namespace DatabaseObjects.Postgres
                 SchemaName = string.Empty,
                 EventName = eventName,
                 FunctionName = functionName,
-                EnabledMode = EventTriggerEnabledMode.Enabled
+                EnabledMode = EventTriggerEnabledMode.Origin
             };
         }
 
@@ -48,7 +48,7 @@ namespace DatabaseObjects.Postgres
                     retval.EnabledMode = EventTriggerEnabledMode.Replica;
                     break;
                 default:
-                    retval.EnabledMode = EventTriggerEnabledMode.Enabled;
+                    retval.EnabledMode = EventTriggerEnabledMode.Origin;
                     break;
             }
 

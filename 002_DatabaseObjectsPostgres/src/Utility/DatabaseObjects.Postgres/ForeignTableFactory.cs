@@ -1,5 +1,6 @@
 using Catalogs;
 using Catalogs.V2;
+using PgForeignTable = Catalogs.V2.PgForeignTable;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -83,7 +84,7 @@ namespace DatabaseObjects.Postgres
 
             return new ForeignTable
             {
-                Oid = pgForeignTable.FtRelId,
+                Oid = pgForeignTable.FtRelId.Value,
                 Name = pgForeignTable.RelName,
                 SchemaName = pgForeignTable.RelNamespace,
                 Table = new TableMaker().CreateTable(castedInheritances.ToList(), castedFtAttributes, pgCheckConstraints, 

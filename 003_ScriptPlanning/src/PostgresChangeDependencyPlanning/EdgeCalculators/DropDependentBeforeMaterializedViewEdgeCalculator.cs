@@ -40,7 +40,7 @@ namespace ScriptPlanning
 
                 foreach (var rel in refs)
                 {
-                    if (rel.ReferencedObjectType != DatabaseObjects.ReferencedObjectType.MaterializedView)
+                    if (rel.ReferencedObjectType != DatabaseObjects.ReferencedObjectType.MView)
                         continue;
 
                     if (rel.ReferencedObject.SchemaName == mv.SchemaName && rel.ReferencedObject.Name == mv.Name)

@@ -21,7 +21,7 @@ namespace ScriptPlanning {
                     );
                     foreach (var i in depTypeIndexes) {
                         var dependentScriptChange = allChanges[i];
-                        if (refObj.ReferencedObjectType == ReferencedObjectType.MaterializedView &&
+                        if (refObj.ReferencedObjectType == ReferencedObjectType.MView &&
                             dependentScriptChange.Statement.StatementType == StatementType.CreateMaterializedView) {
                             var changeView = (dependentScriptChange.Comparison.XObject ?? dependentScriptChange.Comparison.YObject) as IMaterializedView;
                             if (changeView.SchemaName == refObj.ReferencedObject.SchemaName && changeView.Name == refObj.ReferencedObject.Name) {

@@ -33,7 +33,7 @@ namespace ScriptPlanning {
                             if (changeTable.SchemaName == refObj.ReferencedObject.SchemaName && changeTable.Name == refObj.ReferencedObject.Name) {
                                 ret.Add(i);
                             }
-                        } else if (refObj.ReferencedObjectType == ReferencedObjectType.MaterializedView &&
+                        } else if (refObj.ReferencedObjectType == ReferencedObjectType.MView &&
                             dependentScriptChange.Statement.StatementType == StatementType.CreateMaterializedView) {
                             var changeView = (dependentScriptChange.Comparison.XObject ?? dependentScriptChange.Comparison.YObject) as IMaterializedView;
                             if (changeView.SchemaName == refObj.ReferencedObject.SchemaName && changeView.Name == refObj.ReferencedObject.Name) {

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using Catalogs;
 using V2 = Catalogs.V2;
 
+namespace CatalogBuilders;
+
 internal class ObjectAdder
 {
     private readonly Catalogs.PgCatalog m_DataStore;
@@ -26,7 +28,7 @@ internal class ObjectAdder
             }
             m_DataStore.PgClasses.Add(pgClass.Oid, pgClass);
         }
-        if (o is V2.PgTablePartition)
+        else if (o is V2.PgTablePartition)
         {
             var pgTablePartition = (V2.PgTablePartition)o;
             if (!m_DataStore.PgTablePartitions.ContainsKey(pgTablePartition.ParentOid))
@@ -261,6 +263,7 @@ internal class ObjectAdder
         else if (o is PgConstraint)
         {
             var pgConstraint = (PgConstraint)o;
+            m_DataStore.PgConstraints.Add(pgConstraint.Oid, pgConstraint);
             switch (pgConstraint.ConType)
             {
             case "c":
@@ -288,7 +291,6 @@ internal class ObjectAdder
                 break;
 
             default:
-                m_DataStore.PgConstraints.Add(pgConstraint.Oid, pgConstraint);
                 break;
             }
 
@@ -606,11 +608,6 @@ internal class ObjectAdder
         {
             var pgUser = (PgUser)o;
             m_DataStore.PgUsers.Add(pgUser.UseSysId, pgUser);
-        }
-        else if (o is PgUserMap)
-        {
-            var pgUserMap = (PgUserMap)o;
-            m_DataStore.PgUserMaps.Add(pgUserMap.UmId, pgUserMap);
         }
         else
         {

@@ -65,10 +65,10 @@ public class StatisticsKindClause : ClauseBuilder<IStatistics>
 	}
 
 	protected override Node BuildClause(IStatistics statistics) =>
-		statistics.StatisticsKindValue == StatisticsKind.No_Statistics ? ClauseTypeNode
+		statistics.StatisticsKindValue == StatisticsKind.ALL ? ClauseTypeNode
 		: ClauseTypeNode.AddChildren(
 			NodeFactory.CreateSpecialCharacterNode(SpecialCharacterTypes.OPEN_PARENTHESIS)
-			, NodeFactory.CreateIdentifierNode(statistics.StatisticsKindValue == StatisticsKind.Dependencies
+			, NodeFactory.CreateIdentifierNode(statistics.StatisticsKindValue == StatisticsKind.DEPENDENCIES
 				? "dependencies" : "ndistinct"
 			)
 			, NodeFactory.CreateSpecialCharacterNode(SpecialCharacterTypes.CLOSE_PARENTHESIS)

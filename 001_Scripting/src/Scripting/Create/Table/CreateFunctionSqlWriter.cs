@@ -43,11 +43,11 @@ namespace Scripting.Statements.Create.Table
 
 			sb.Append(NL).Append("LANGUAGE ").Append(f.Language);
 
-			if (f.FunctionVolatility == Volatility.IMMUTABLE)
+			if (f.FunctionVolatility == Volatility.Immutable)
 			{
 				sb.Append(NL).Append("IMMUTABLE");
 			}
-			else if (f.FunctionVolatility == Volatility.STABLE)
+			else if (f.FunctionVolatility == Volatility.Stable)
 			{
 				sb.Append(NL).Append("STABLE");
 			}

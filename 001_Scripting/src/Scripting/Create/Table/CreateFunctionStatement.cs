@@ -277,9 +277,9 @@ namespace Scripting.Statements.Create.Table
 
 		protected override Node BuildClause(IFunction function)
 		{
-			if (function.FunctionVolatility != Volatility.VOLATILE)
+			if (function.FunctionVolatility != Volatility.Volatile)
 			{
-				return ClauseTypeNode.AddChildren(NodeFactory.CreateKeywordNode(function.FunctionVolatility == Volatility.IMMUTABLE
+				return ClauseTypeNode.AddChildren(NodeFactory.CreateKeywordNode(function.FunctionVolatility == Volatility.Immutable
 					? KeyWords.IMMUTABLE
 					: KeyWords.STABLE));
 			}

@@ -1,4 +1,3 @@
-using DatabaseObjects.Views;
 using System.Collections;
 using System.Collections.Generic;
 

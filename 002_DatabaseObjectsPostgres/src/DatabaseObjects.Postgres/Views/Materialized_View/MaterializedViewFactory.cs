@@ -1,5 +1,4 @@
-using DatabaseObjects.Catalogs;
-using DatabaseObjects.Views;
+using Catalogs;
 
 namespace DatabaseObjects.Postgres
 {

@@ -11,11 +11,11 @@ public static class CreateCastSqlWriter
 		var lines = new List<String>();
 		lines.Add($"CREATE CAST ( {c.SourceType} AS {c.TargetType} )");
 		var withFunctionType = c.WithFunction == string.Empty ? "WITHOUT FUNCTION"
-			: c.CastMethodType == CastMethod.FUNCTION ? $"WITH FUNCTION {c.WithFunction}" : "WITH INOUT";
+			: c.CastMethodType == CastMethod.Function ? $"WITH FUNCTION {c.WithFunction}" : "WITH INOUT";
 		lines.Add($"    {withFunctionType}");
-		if (c.CastContextType != CastContext.EXPLICIT)
+		if (c.CastContextType != CastContext.Explicit)
 		{
-			var castContext = c.CastContextType == CastContext.AS_ASSIGNMENT ? "ASSIGNMENT" : "IMPLICIT";
+			var castContext = c.CastContextType == CastContext.Assignment ? "ASSIGNMENT" : "IMPLICIT";
 			lines.Add($"    AS {castContext}");
 		}
 

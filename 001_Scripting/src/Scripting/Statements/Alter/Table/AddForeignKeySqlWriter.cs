@@ -41,17 +41,17 @@ public static class AddForeignKeySqlWriter
 
     private static string? Match(MatchType m) => m switch
     {
-        MatchType.FULL => "MATCH FULL",
-        MatchType.PARTIAL => "MATCH PARTIAL",
+        MatchType.Full => "MATCH FULL",
+        MatchType.Partial => "MATCH PARTIAL",
         _ => null
     };
 
     private static string? Action(ReferencedColumnChangeActionType a) => a switch
     {
-        ReferencedColumnChangeActionType.CASCADE => "CASCADE",
-        ReferencedColumnChangeActionType.RESTRICT => "RESTRICT",
-        ReferencedColumnChangeActionType.SET_NULL => "SET NULL",
-        ReferencedColumnChangeActionType.SET_DEFAULT => "SET DEFAULT",
+        ReferencedColumnChangeActionType.Cascade => "CASCADE",
+        ReferencedColumnChangeActionType.Restrict => "RESTRICT",
+        ReferencedColumnChangeActionType.SetNull => "SET NULL",
+        ReferencedColumnChangeActionType.SetDefault => "SET DEFAULT",
         _ => null
     };
 }

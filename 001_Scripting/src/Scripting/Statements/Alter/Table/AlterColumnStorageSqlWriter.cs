@@ -13,10 +13,10 @@ public static class AlterColumnStorageSqlWriter
 
     private static string Storage(StorageType s) => s switch
     {
-        StorageType.EXTENDED => "EXTENDED",
-        StorageType.EXTERNAL => "EXTERNAL",
-        StorageType.MAIN => "MAIN",
-        StorageType.PLAIN => "PLAIN",
+        StorageType.Extended => "EXTENDED",
+        StorageType.External => "EXTERNAL",
+        StorageType.Main => "MAIN",
+        StorageType.Plain => "PLAIN",
         _ => ""
     };
 }

@@ -57,14 +57,14 @@ public class CastContextClause : ClauseBuilder<ICast>
     
     protected override Node BuildClause(ICast cast)
     {
-        if (cast.CastContextType == CastContext.EXPLICIT)
+        if (cast.CastContextType == CastContext.Explicit)
         {
             return ClauseTypeNode;
         }
         
         return ClauseTypeNode.AddChildren(new Node[]
         {
-            NodeFactory.CreateKeywordNode(KeyWords.AS, cast.CastContextType == CastContext.ASSIGNMENT ? KeyWords.ASSIGNMENT : KeyWords.IMPLICIT),
+            NodeFactory.CreateKeywordNode(KeyWords.AS, cast.CastContextType == CastContext.Assignment ? KeyWords.ASSIGNMENT : KeyWords.IMPLICIT),
         });
     }
 }
@@ -86,7 +86,7 @@ public class CastMethodClause : ClauseBuilder<ICast>
                 NodeFactory.CreateKeywordNode(KeyWords.WITHOUT, KeyWords.FUNCTION),
             });
         }
-        if (cast.CastMethodType == CastMethod.WITH_FUNCTION)
+        if (cast.CastMethodType == CastMethod.Function)
         {
             // with function
             return ClauseTypeNode.AddChildren(new Node[]

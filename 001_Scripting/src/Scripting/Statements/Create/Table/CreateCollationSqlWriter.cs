@@ -9,7 +9,7 @@ public static class CreateCollationSqlWriter
     {
         var sql = "CREATE COLLATION " + NameUtils.GetName(c) + " (" + Environment.NewLine +
                   "    LOCALE = '" + c.LcCollate?.Replace("'", "''") + "'";
-        if (c.CollationProviderValue != CollationProvider.UNDEFINED && c.CollationProviderValue != CollationProvider.DEFAULT)
+        if (c.CollationProviderValue != CollationProvider.DATABASE && c.CollationProviderValue != CollationProvider.DATABASE)
         {
             sql += " , PROVIDER = icu";
         }

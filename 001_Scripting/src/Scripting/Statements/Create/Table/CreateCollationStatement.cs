@@ -37,8 +37,8 @@ public class CollationProviderClause : ClauseBuilder<ICollation>
     
     protected override Node BuildClause(ICollation collation) 
     {
-        if (collation.CollationProviderValue == CollationProvider.UNDEFINED 
-            || collation.CollationProviderValue == CollationProvider.DEFAULT)
+        if (collation.CollationProviderValue == CollationProvider.DATABASE 
+            || collation.CollationProviderValue == CollationProvider.DATABASE)
         {
             return ClauseTypeNode;
         }

@@ -34,7 +34,7 @@ namespace Scripting.Statements.Create.Table
         {
             // Only specify the WITH options when a parameter deviates from its default.
             // If both parameters are still at their defaults, leave the clause empty.
-            if (subscription.Enabled && subscription.SyncCommitValue == SyncCommit.Off)
+            if (subscription.Enabled && subscription.SyncCommitValue == SyncCommit.OFF)
             {
                 return ClauseTypeNode;
             }
@@ -46,7 +46,7 @@ namespace Scripting.Statements.Create.Table
                 ClauseTypeNode.AddChild(NodeFactory.CreateExpression(NodeFactory.CreateIdentifierNode("enabled"), false));
             }
 
-            if (subscription.SyncCommitValue != SyncCommit.Off)
+            if (subscription.SyncCommitValue != SyncCommit.OFF)
             {
                 if (!subscription.Enabled)
                 {

@@ -152,7 +152,7 @@ namespace Scripting.Statements.Create.Table
 
 			if (col.IdentityCol != IdentityColType.None)
 			{
-				var always = col.IdentityCol == IdentityColType.Always ? "ALWAYS" : "BY DEFAULT";
+				var always = col.IdentityCol == IdentityColType.GeneratedAlways ? "ALWAYS" : "BY DEFAULT";
 				parts.Add("GENERATED " + always + " AS IDENTITY");
 			}
 
@@ -228,9 +228,9 @@ namespace Scripting.Statements.Create.Table
 		{
 			switch (by)
 			{
-				case PartitionedBy.PartitionByList:
+				case PartitionedBy.List:
 					return "LIST";
-				case PartitionedBy.PartitionByHash:
+				case PartitionedBy.Hash:
 					return "HASH";
 				default:
 					return "RANGE";

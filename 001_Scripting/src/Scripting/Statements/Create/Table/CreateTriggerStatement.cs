@@ -143,7 +143,7 @@ namespace Scripting.Statements.Create.Table
                     return NodeFactory.CreateKeywordNode(KeyWords.BEFORE);
                 case TriggerWhen.AFTER:
                     return NodeFactory.CreateKeywordNode(KeyWords.AFTER );
-                case TriggerWhen.INSTEAD_OF:
+                case TriggerWhen.INSTEAD:
                     return NodeFactory.CreateKeywordNode(KeyWords.INSTEAD, KeyWords.OF);
             }
             throw new NotImplementedException();

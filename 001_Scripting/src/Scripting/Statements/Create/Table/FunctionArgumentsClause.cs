@@ -58,7 +58,7 @@ public class FunctionArgumentsClause : ClauseBuilder<IFunction>
 
     private KeyWords GetArgModeKeyWord(ArgMode argMode)
     {
-        if (argMode == ArgMode.BOTH)
+        if (argMode == ArgMode.INOUT)
         {
             return KeyWords.INOUT;
         }

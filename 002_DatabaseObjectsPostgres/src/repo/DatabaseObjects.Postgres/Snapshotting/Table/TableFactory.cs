@@ -1,6 +1,6 @@
 using DatabaseObjects;
 using Utils;
-using DatabaseObjects.Postgres.Catalogs;
+using Catalogs;
 using System.Collections.Generic;
 using Snapshotting;
 using System.Linq;
@@ -60,7 +60,7 @@ namespace DatabaseObjects.Postgres
             switch (pgClass.RelReplident)
             {
                 case "i":
-                    return ReplicaIdentityType.Index;
+                    return ReplicaIdentityType.UsingIndex;
                 case "f":
                     return ReplicaIdentityType.Full;
                 case "n":
@@ -160,7 +160,7 @@ namespace DatabaseObjects.Postgres
 
             foreach (KeyValuePair<Oid, PgConstraint> foreignKey in pgForeignKeys)
             {
-                PgClass? referencedTable = catalog.PgClasses[foreignKey.Value.ConFRelId];
+                PgClass referencedTable = catalog.PgClasses[foreignKey.Value.ConFRelId];
                 string referencedTableName = referencedTable.RelName;
                 string referencedTableSchemaName = catalog.PgNamespaces[referencedTable.RelNamespace].NspName;
 
@@ -200,7 +200,7 @@ namespace DatabaseObjects.Postgres
                     MatchType = foreignKey.Value.ConFMatchType == "f" ?
                                     MatchType.Full : foreignKey.Value.ConFMatchType == "p"
                                                                  ? MatchType.Partial
-                                                                 : MatchType.None,
+                                                                 : MatchType.Simple,
                     OnDelete = GetAction(foreignKey.Value.ConFDelType),
                     OnUpdate = GetAction(foreignKey.Value.ConFUpdType),
                 };

@@ -19,7 +19,7 @@ public static class AlterColumnIdentitySqlWriter
         var clauses = new List<string>();
         foreach (var col in cols)
         {
-            if (col.IdentityCol == IdentityColType.NOT_IDENTITY)
+            if (col.IdentityCol == IdentityColType.None)
             {
                 clauses.Add("ALTER COLUMN " + NameUtils.GetName(col.Name) + " DROP IDENTITY");
             }
@@ -27,7 +27,7 @@ public static class AlterColumnIdentitySqlWriter
             {
                 clauses.Add("ALTER COLUMN " + NameUtils.GetName(col.Name) + " DROP DEFAULT");
                 clauses.Add("ALTER COLUMN " + NameUtils.GetName(col.Name) + " ADD GENERATED "
-                    + (col.IdentityCol == IdentityColType.PRIMARY_KEY_IDENTITY ? "ALWAYS" : "BY DEFAULT") + " AS IDENTITY");
+                    + (col.IdentityCol == IdentityColType.GeneratedAlways ? "ALWAYS" : "BY DEFAULT") + " AS IDENTITY");
             }
         }
         var sql = "ALTER TABLE " + NameUtils.GetName(schema, name) + " " + clauses[0];

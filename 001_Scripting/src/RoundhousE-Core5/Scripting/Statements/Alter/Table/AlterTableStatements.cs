@@ -138,7 +138,7 @@ internal class AlterColumnsIdentityBuilder : ClauseBuilder<ColumnsIdentityDiffer
 
             var c = columnsToAlter.ColumnsToAlter[i];
 
-            if (c.IdentityCol == IdentityColType.NOT_IDENTITY)
+            if (c.IdentityCol == IdentityColType.None)
             {
                 ClauseTypeNode.AddChildren(
                     NodeFactory.CreateKeywordNode(KeyWords.ALTER, KeyWords.COLUMN),
@@ -155,7 +155,7 @@ internal class AlterColumnsIdentityBuilder : ClauseBuilder<ColumnsIdentityDiffer
                     NodeFactory.CreateSpecialCharacterNode(SpecialCharacterTypes.COMMA),
                     NodeFactory.CreateKeywordNode(KeyWords.ALTER, KeyWords.COLUMN),
                     NodeFactory.CreateIdentifierNode(NameUtils.GetName(c.Name)),
-                    NodeFactory.CreateKeywordNode(KeyWords.ADD, KeyWords.GENERATED, c.IdentityCol == IdentityColType.PRIMARY_KEY_IDENTITY ? KeyWords.ALWAYS : KeyWords.BY_DEFAULT, KeyWords.AS, KeyWords.IDENTITY)
+                    NodeFactory.CreateKeywordNode(KeyWords.ADD, KeyWords.GENERATED, c.IdentityCol == IdentityColType.GeneratedAlways ? KeyWords.ALWAYS : KeyWords.BY_DEFAULT, KeyWords.AS, KeyWords.IDENTITY)
                 );
             }
         }
@@ -240,13 +240,13 @@ internal class AlterColumnsStorageBuilder : ClauseBuilder<IColumnsStorageDiffere
     {
         switch (storageType)
         {
-            case StorageType.EXTENDED:
+            case StorageType.Extended:
                 return KeyWords.EXTENDED;
-            case StorageType.EXTERNAL:
+            case StorageType.External:
                 return KeyWords.EXTERNAL;
-            case StorageType.MAIN:
+            case StorageType.Main:
                 return KeyWords.MAIN;
-            case StorageType.PLAIN:
+            case StorageType.Plain:
                 return KeyWords.PLAIN;
             default:
                 throw new ArgumentOutOfRangeException(nameof(storageType));

@@ -14,7 +14,7 @@ namespace Scripting.Statements.Create.Table
 
         protected override Node BuildClause(IPolicy policy)
         {
-            if (policy.ForCommand == CommandType.All)
+            if (policy.ForCommand == CommandType.ALL)
             {
                 return ClauseTypeNode;
             }
@@ -29,15 +29,15 @@ namespace Scripting.Statements.Create.Table
         {
             switch (commandType)
             {
-                case CommandType.Delete:
+                case CommandType.DELETE:
                     return NodeFactory.CreateKeywordNode(KeyWords.DELETE);
-                case CommandType.Insert:
+                case CommandType.INSERT:
                     return NodeFactory.CreateKeywordNode(KeyWords.INSERT);
-                case CommandType.Select:
+                case CommandType.SELECT:
                     return NodeFactory.CreateKeywordNode(KeyWords.SELECT);
-                case CommandType.Update:
+                case CommandType.UPDATE:
                     return NodeFactory.CreateKeywordNode(KeyWords.UPDATE);
-                case CommandType.All:
+                case CommandType.ALL:
                 default:
                     return NodeFactory.CreateKeywordNode(KeyWords.ALL);
             }

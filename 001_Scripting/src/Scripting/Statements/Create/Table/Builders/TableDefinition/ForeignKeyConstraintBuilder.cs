@@ -49,13 +49,13 @@ namespace Scripting.Statements.Create.Table.Builders.TableDefinition
 
             node.AddChild(NodeFactory.CreateSpecialCharacterNode(SpecialCharacterTypes.CLOSE_PARENTHESIS));
 
-            if (constraint.MatchType != MatchType.NONE)
+            if (constraint.MatchType != MatchType.Simple)
             {
-                var matchType = constraint.MatchType == MatchType.FULL ? KeyWords.MATCH_FULL : KeyWords.MATCH_PARTIAL;
+                var matchType = constraint.MatchType == MatchType.Full ? KeyWords.MATCH_FULL : KeyWords.MATCH_PARTIAL;
                 node.AddChild(NodeFactory.CreateKeywordNode(matchType));
             }
 
-            if (constraint.OnDelete != ReferencedColumnChangeActionType.NO_ACTION)
+            if (constraint.OnDelete != ReferencedColumnChangeActionType.NoAction)
             {
                 var action = this.GetAction(constraint.OnDelete);
 
@@ -63,7 +63,7 @@ namespace Scripting.Statements.Create.Table.Builders.TableDefinition
                     NodeFactory.CreateKeywordNode(action));
             }
 
-            if (constraint.OnUpdate != ReferencedColumnChangeActionType.NO_ACTION)
+            if (constraint.OnUpdate != ReferencedColumnChangeActionType.NoAction)
             {
                 var action = this.GetAction(constraint.OnUpdate);
 
@@ -78,10 +78,10 @@ namespace Scripting.Statements.Create.Table.Builders.TableDefinition
         {
             switch (action)
             {
-                case ReferencedColumnChangeActionType.CASCADE: return KeyWords.CASCADE;
-                case ReferencedColumnChangeActionType.RESTRICT: return KeyWords.RESTRICT;
-                case ReferencedColumnChangeActionType.SET_NULL: return KeyWords.SET_NULL;
-                case ReferencedColumnChangeActionType.SET_DEFAULT: return KeyWords.SET_DEFAULT;
+                case ReferencedColumnChangeActionType.Cascade: return KeyWords.CASCADE;
+                case ReferencedColumnChangeActionType.Restrict: return KeyWords.RESTRICT;
+                case ReferencedColumnChangeActionType.SetNull: return KeyWords.SET_NULL;
+                case ReferencedColumnChangeActionType.SetDefault: return KeyWords.SET_DEFAULT;
                 default: return KeyWords.NO_ACTION;
             }
         }

@@ -12,8 +12,8 @@ namespace Scripting.Statements.Create.Table.Builders.TableDefinition
 
         protected override Node BuildClause(IColumn column)
         {
-            if (column.IdentityCol == IdentityColType.NotIdentity) return this.ClauseTypeNode;
-            var type = column.IdentityCol == IdentityColType.AlwaysIdentity
+            if (column.IdentityCol == IdentityColType.None) return this.ClauseTypeNode;
+            var type = column.IdentityCol == IdentityColType.GeneratedAlways
                 ? KeyWords.ALWAYS
                 : KeyWords.BY_DEFAULT;
 

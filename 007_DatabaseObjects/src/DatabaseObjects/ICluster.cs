@@ -1,0 +1,6 @@
+namespace DatabaseObjects {
+    public interface ICluster : INameable {
+        IList<IRole> Roles { get; }
+        IList<ITableSpace> TableSpaces { get; }
+    }
+}
