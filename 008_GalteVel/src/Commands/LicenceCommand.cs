@@ -41,10 +41,13 @@ public class LicenseCommand : Command<LicenseSettings>
 
         // Check if license checker reports invalid
         var checker = new LicenseChecker();
+        checker.ShowLicenseStatus();
         if (!checker.IsLicenseValid)
         {
+            checker.ShowLicenseError();
             AnsiConsole.WriteLine();
-            if (AnsiConsole.Confirm("Would you like to activate a license key?", false))
+            if (AnsiConsole.Profile.Capabilities.Interactive &&
+                AnsiConsole.Confirm("Would you like to activate a license key?", false))
             {
                 return InteractiveActivation();
             }

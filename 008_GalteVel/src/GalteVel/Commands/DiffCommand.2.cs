@@ -290,7 +290,7 @@ public class DiffCommand : AsyncCommand<DiffSettings>
         return options;
     }
 
-    private static string NormalizeObjectType(string input)
+    internal static string NormalizeObjectType(string input)
     {
         var normalized = input.Trim().ToLowerInvariant();
         return normalized switch

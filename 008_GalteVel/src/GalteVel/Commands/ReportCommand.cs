@@ -4,7 +4,6 @@ using Comparing;
 using DatabaseObjects;
 using Newtonsoft.Json;
 using Npgsql;
-using GalteVel.Config;
 using Snapshotting;
 using Spectre.Console;
 using Spectre.Console.Cli;
