@@ -1,0 +1,181 @@
+using GalteVel;
+using Npgsql;
+using Spectre.Console;
+using Xunit;
+
+namespace Tests;
+
+[CollectionDefinition("pgc", DisableParallelization = true)]
+public class PgcCollection { }
+
+// pgc run as its start configures it: Program.Main for the licence check, Program.CreateApp() behind it.
+// Each test gets its own home (~/.pgc), data folder (licence) and working directory.
+[Collection("pgc")]
+public sealed class CliTests : IDisposable
+{
+    private readonly string m_Dir = Directory.CreateTempSubdirectory("pgc-cli-").FullName;
+    private readonly string m_OldDir = Directory.GetCurrentDirectory();
+    private readonly string m_OldHome = Environment.GetEnvironmentVariable("HOME");
+    private readonly string m_OldData = Environment.GetEnvironmentVariable("PGCOMPARE_DATA_FOLDER");
+
+    public CliTests()
+    {
+        Environment.SetEnvironmentVariable("HOME", m_Dir);
+        Environment.SetEnvironmentVariable("PGCOMPARE_DATA_FOLDER", Path.Combine(m_Dir, "data"));
+        Directory.SetCurrentDirectory(m_Dir);
+    }
+
+    public void Dispose()
+    {
+        Directory.SetCurrentDirectory(m_OldDir);
+        Environment.SetEnvironmentVariable("HOME", m_OldHome);
+        Environment.SetEnvironmentVariable("PGCOMPARE_DATA_FOLDER", m_OldData);
+        Directory.Delete(m_Dir, true);
+    }
+
+    internal static (int Code, string Output) Run(Func<string[], int> start, params string[] args)
+    {
+        var writer = new StringWriter();
+        var oldOut = Console.Out;
+        var oldConsole = AnsiConsole.Console;
+        Console.SetOut(writer);
+        AnsiConsole.Console = AnsiConsole.Create(new AnsiConsoleSettings
+        {
+            Ansi = AnsiSupport.No,
+            ColorSystem = ColorSystemSupport.NoColors,
+            Interactive = InteractionSupport.No,
+            Out = new AnsiConsoleOutput(writer)
+        });
+        AnsiConsole.Console.Profile.Width = 250;
+        try
+        {
+            return (start(args), writer.ToString());
+        }
+        finally
+        {
+            Console.SetOut(oldOut);
+            AnsiConsole.Console = oldConsole;
+        }
+    }
+
+    internal static (int Code, string Output) Pgc(params string[] args) => Run(a => Program.CreateApp().Run(a), args);
+
+    internal static string Uri(PgTestDatabase db)
+    {
+        var b = new NpgsqlConnectionStringBuilder(db.ConnectionString);
+        return $"postgres://{b.Username}:{b.Password}@{b.Host}:{b.Port}/{b.Database}";
+    }
+
+    [Fact]
+    public void TheStartRefusesLicensedCommandsAndLicenseShowsTheInactiveLicence()
+    {
+        var (code, output) = Run(Program.Main, "env", "list");
+        Assert.Equal(2, code);
+        Assert.Contains("Licence inactive", output);
+
+        (code, output) = Run(Program.Main, "license");
+        Assert.Equal(0, code);
+        Assert.Contains("Machine ID", output);
+        Assert.Contains("no licence key has been saved", output);
+
+        (code, output) = Run(Program.Main, "license", "--activate", "not.a.key");
+        Assert.Equal(1, code);
+        Assert.Contains("Invalid license key signature", output);
+        Assert.False(File.Exists(Path.Combine(m_Dir, "data", "licence.dat")));
+
+        Assert.Equal(0, Run(Program.Main, "--help").Code);
+        Assert.Equal(0, Run(Program.Main, "--version").Code);
+    }
+
+    [Fact]
+    public void ConfigInitWritesPgcYamlThatShowAndValidateRead()
+    {
+        Assert.Equal(0, Pgc("config", "init").Code);
+        Assert.True(File.Exists(Path.Combine(m_Dir, "pgc.yaml")));
+
+        var (code, output) = Pgc("config", "show");
+        Assert.Equal(0, code);
+        Assert.Contains("@prod", output);
+        Assert.Contains("postgres://prod-host/mydb", output);
+
+        (code, output) = Pgc("validate", "pgc.yaml", "-f", "json");
+        Assert.Equal(0, code);
+        Assert.Contains("\"environments\": 3", output);
+
+        (code, output) = Pgc("config", "init");
+        Assert.Equal(1, code);
+        Assert.Contains("already exists", output);
+    }
+
+    [Fact]
+    public void EnvAddListRemove()
+    {
+        Assert.Equal(0, Pgc("env", "add", "staging", "--uri", "postgres://u:p@db.example:5433/app", "--readonly", "--description", "Staging").Code);
+        Assert.True(File.Exists(Path.Combine(m_Dir, ".pgc", "environments.json")));
+
+        var (code, output) = Pgc("env", "list");
+        Assert.Equal(0, code);
+        Assert.Contains("@staging", output);
+        Assert.Contains("db.example/app", output);
+        Assert.Contains("readonly", output);
+
+        (code, output) = Pgc("env", "list", "--json");
+        Assert.Contains("\"readOnly\": true", output);
+
+        Assert.NotEqual(0, Pgc("env", "add", "nouri").Code);
+
+        Assert.Equal(0, Pgc("env", "remove", "staging", "--force").Code);
+        Assert.Contains("No environments configured", Pgc("env", "list").Output);
+
+        (code, output) = Pgc("env", "remove", "staging", "--force");
+        Assert.Equal(1, code);
+        Assert.Contains("not found", output);
+    }
+
+    [Fact]
+    public void HealthAndValidateConnectToTheDatabase()
+    {
+        using var db = new PgTestDatabase();
+        Assert.Equal(0, Pgc("env", "add", "test", "--uri", Uri(db)).Code);
+
+        var (code, output) = Pgc("health", "@test", "-f", "json");
+        Assert.Equal(0, code);
+        Assert.Contains("\"healthy\": true", output);
+
+        (code, output) = Pgc("health", "--all-envs");
+        Assert.Equal(0, code);
+        Assert.Contains("All checks passed", output);
+
+        (code, output) = Pgc("validate", "@test");
+        Assert.Equal(0, code);
+        Assert.Contains("PostgreSQL", output);
+
+        (code, output) = Pgc("health", Uri(db).Replace(db.Name, db.Name + "_missing"));
+        Assert.Equal(1, code);
+        Assert.Contains("1 check(s) failed", output);
+
+        (code, output) = Pgc("health", "@nosuchenv");
+        Assert.Equal(1, code);
+        Assert.Contains("not found", output);
+    }
+
+    [Fact]
+    public void ValidateSqlFile()
+    {
+        File.WriteAllText("ok.sql", "CREATE TABLE t (id int);\nINSERT INTO t VALUES (';');\n");
+        var (code, output) = Pgc("validate", "ok.sql", "-f", "json");
+        Assert.Equal(0, code);
+        Assert.Contains("\"statements\": 2", output);
+
+        File.WriteAllText("risky.sql", "BEGIN;\nTRUNCATE t;\n");
+        (code, output) = Pgc("validate", "risky.sql");
+        Assert.Equal(0, code);
+        Assert.Contains("TRUNCATE", output);
+        Assert.Contains("Unbalanced transactions", output);
+        Assert.Equal(1, Pgc("validate", "risky.sql", "--strict").Code);
+
+        (code, output) = Pgc("validate", "missing.sql");
+        Assert.Equal(2, code);
+        Assert.Contains("File not found", output);
+    }
+}
