@@ -1,3 +1,4 @@
+using Comparison.Comparers.Cluster;
 using DataCompare.Sources;
 using DatabaseObjects;
 using System;

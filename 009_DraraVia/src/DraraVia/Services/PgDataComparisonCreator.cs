@@ -71,9 +71,9 @@ namespace DraraVia.Services
             new DataComparer(new DataReaderFactory(xConnection), new DataReaderFactory(yConnection))
                 .Compare(dataComparables, shouldCancel: shouldCancel,
                     progressReporter: progressReporter,
-                    newComparison: newDataComparison,
-                    comparisonComplete: dataComparisonComplete,
-                    saveDifferenceRow: saveDataDifferenceRow);
+                    onNewDataComparison: newDataComparison,
+                    onDataComparisonComplete: dataComparisonComplete,
+                    onDataRowDifference: saveDataDifferenceRow);
         }
 
         private static void CompareParallel(
@@ -118,9 +118,9 @@ namespace DraraVia.Services
                             comparer.Compare(
                             new[] { dc },
                             progressReporter: null,
-                            newComparison: c => result.Comparison = c,
-                            comparisonComplete: c => result.Comparison = c,
-                            saveDifferenceRow: (r, _) =>
+                            onNewDataComparison: c => result.Comparison = c,
+                            onDataComparisonComplete: c => result.Comparison = c,
+                            onDataRowDifference: (r, _) =>
                             {
                                 // Honor the per-table Ignore* filters.
                                 if (!ShouldPersist(r, dc)) return;
