@@ -36,9 +36,10 @@ namespace DataCompare
 
 				progressReporter("Comparing  " + (c.XObject?.Name ?? c.YObject?.Name));
 
+				DataReaderInfo xDataReaderInfo = null;
 				try
 				{
-					var xDataReaderInfo = string.IsNullOrEmpty(c.XCsvFilePath)
+					xDataReaderInfo = string.IsNullOrEmpty(c.XCsvFilePath)
 						? CreateXDataReader.Create(c.XObject, c.XSortColumns, c.ExcludeColumns)
 						: OpenCsvReader(c.XCsvFilePath, c.XCsvDelimiter, c.XCsvHasHeader, c.XSortColumns, c.ExcludeColumns);
 					var yDataReaderInfo = string.IsNullOrEmpty(c.YCsvFilePath)
@@ -55,6 +56,7 @@ namespace DataCompare
 				}
 				catch (Exception ex)
 				{
+					xDataReaderInfo?.DataReader?.Dispose(); // the X reader stays open on its connection when Y fails
 					//ignore missing table errors, but not other exceptions
 					if (!ex.Message.Contains("does not exist"))
 					{
