@@ -212,7 +212,7 @@ public class InteractiveCommand : AsyncCommand<InteractiveSettings>
         AnsiConsole.MarkupLine("[dim]Press any key to return...[/]");
         AnsiConsole.WriteLine();
 
-        var formatter = new SqlOutputFormatter(includeHeader: true);
+        var formatter = new SqlOutputFormatter();
         formatter.WriteResult(result, Console.Out);
 
         Console.ReadKey(true);

@@ -292,7 +292,7 @@ public class DiffCommand : AsyncCommand<DiffSettings>
 
     internal static string NormalizeObjectType(string input)
     {
-        var normalized = input.Trim().ToLowerInvariant();
+        var normalized = input.Trim().ToLowerInvariant().Replace("_", "");
         return normalized switch
         {
             "tables" => "table",
@@ -303,7 +303,7 @@ public class DiffCommand : AsyncCommand<DiffSettings>
             "procedures" => "procedure",
             "indexes" => "index",
             "sequences" => "sequence",
-            "types" => "type",
+            "types" or "type" => "compositetype",
             "domains" => "domain",
             "enums" => "enum",
             "extensions" => "extension",

@@ -1,10 +1,7 @@
 using Catalogs;
 using Comparing.ComparableDatabaseObjects.Postgres;
 using GalteVel.Commands;
-using GalteVel.Models;
-using PgParser.Change.Script;
 using Scripting.Formatting;
-using PgParser.StatementParsing.Parsers;
 using ScriptPlanning;
 using System.Text;
 
@@ -55,9 +52,8 @@ public class ScriptGeneratorService
             scriptOptions.Direction,
             pgDepends,
             scriptOptionsCore,
-            customTransforms: null,
-            includeCreateViewDependencies: pgDepends.Count > 0 || ruleDependencies.Count > 0 || sequenceOwnerships.Count > 0,
-            wrapInTransaction: scriptOptions.WrapTransaction,
+            calculateDependencies: pgDepends.Count > 0 || ruleDependencies.Count > 0 || sequenceOwnerships.Count > 0,
+            includeTransactionStatements: scriptOptions.WrapTransaction,
             ruleDependencies: ruleDependencies,
             sequenceOwnerships: sequenceOwnerships);
 

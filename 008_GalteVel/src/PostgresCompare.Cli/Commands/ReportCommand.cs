@@ -132,7 +132,7 @@ public class ReportCommand : AsyncCommand<ReportSettings>
         if (!string.IsNullOrEmpty(settings.OnlyTypes))
         {
             options.ObjectTypes = settings.OnlyTypes.Split(',', StringSplitOptions.RemoveEmptyEntries)
-                .Select(s => s.Trim().ToLowerInvariant())
+                .Select(DiffCommand.NormalizeObjectType)
                 .ToHashSet();
         }
 

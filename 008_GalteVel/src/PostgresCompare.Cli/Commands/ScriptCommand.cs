@@ -171,8 +171,8 @@ END $$;
             // Determine scripting direction
             var direction = settings.Direction.ToLowerInvariant() switch
             {
-                "to-source" or "tosource" or "reverse" => ScriptingDirection.ToSource,
-                _ => ScriptingDirection.ToTarget
+                "to-source" or "tosource" or "reverse" => ScriptingDirection.DeployingToX,
+                _ => ScriptingDirection.DeployingToY
             };
 
             // Generate script
@@ -218,7 +218,7 @@ END $$;
             }
 
             // Exit code: 0 = success (migration script generated), 2 = error
-            return script.Contains("No changes detected") ? 0 : 0;
+            return script.Contains("No changes detected") ? 0 : 1;
         }
         catch (Exception ex)
         {
@@ -349,7 +349,7 @@ END $$;
 
     private static string NormalizeObjectType(string input)
     {
-        var normalized = input.Trim().ToLowerInvariant();
+        var normalized = input.Trim().ToLowerInvariant().Replace("_", "");
         return normalized switch
         {
             "tables" => "table",
@@ -360,7 +360,7 @@ END $$;
             "procedures" => "procedure",
             "indexes" => "index",
             "sequences" => "sequence",
-            "types" => "type",
+            "types" or "type" => "compositetype",
             "domains" => "domain",
             "enums" => "enum",
             "extensions" => "extension",

@@ -53,7 +53,7 @@ public class CompareSchemasTool
             SchemaFilter = schemas,
             ExcludePattern = excludePattern,
             ObjectTypes = only is null ? null : new HashSet<string>(
-                only.Split(',').Select(s => s.Trim().ToLowerInvariant()),
+                only.Split(',').Select(DiffCommand.NormalizeObjectType),
                 StringComparer.OrdinalIgnoreCase)
         };
 

@@ -196,7 +196,7 @@ public class ComparisonService : IComparisonService
         }
 
         // Object type filter
-        if (options.ObjectTypes != null && options.ObjectTypes.Count > 0 && !options.ObjectTypes.Contains(objectType, StringComparer.OrdinalIgnoreCase))
+        if (options.ObjectTypes != null && options.ObjectTypes.Count > 0 && !options.ObjectTypes.Contains(objectType.Replace(" ", ""), StringComparer.OrdinalIgnoreCase))
             return false;
 
         // Include pattern (objects must match at least one)

@@ -20,7 +20,7 @@ public class ScriptGeneratorOptions
     /// <summary>
     /// Direction of comparison: X->Y or Y->X.
     /// </summary>
-    public ScriptingDirection Direction { get; set; } = ScriptingDirection.XY;
+    public ScriptingDirection Direction { get; set; } = ScriptingDirection.DeployingToY;
 
     /// <summary>
     /// Additional SQL to run before the comparison script (from --script-before).

@@ -6,7 +6,11 @@ public class HumanOutputFormatter : IOutputFormatter
 {
     public void WriteResult(ComparisonResultSummary result, TextWriter writer)
     {
-        AnsiConsole.Write(
+        var console = writer == Console.Out
+            ? AnsiConsole.Console
+            : AnsiConsole.Create(new AnsiConsoleSettings { Ansi = AnsiSupport.No, ColorSystem = ColorSystemSupport.NoColors, Out = new AnsiConsoleOutput(writer) });
+
+        console.Write(
             new Panel(
                 new Markup($"""
                     [bold]Source:[/] {Markup.Escape(result.SourceName)}
@@ -19,24 +23,24 @@ public class HumanOutputFormatter : IOutputFormatter
                 Border = BoxBorder.Rounded
             });
         
-        AnsiConsole.WriteLine();
+        console.WriteLine();
         
         // Summary table
-        WriteSummary(result.Stats);
+        WriteSummary(console, result.Stats);
         
-        AnsiConsole.WriteLine();
+        console.WriteLine();
         
         if (!result.Stats.HasChanges)
         {
-            AnsiConsole.MarkupLine("[green]✓ Schemas are identical[/]");
+            console.MarkupLine("[green]✓ Schemas are identical[/]");
             return;
         }
 
         // Group by type
-        WriteDifferencesByType(result.Differences);
+        WriteDifferencesByType(console, result.Differences);
     }
 
-    private static void WriteSummary(DiffStats stats)
+    private static void WriteSummary(IAnsiConsole console, DiffStats stats)
     {
         var table = new Table()
             .Border(TableBorder.Rounded)
@@ -55,7 +59,7 @@ public class HumanOutputFormatter : IOutputFormatter
         
         table.AddRow("[dim]═ Identical[/]", $"[dim]{stats.Identical}[/]");
 
-        AnsiConsole.Write(
+        console.Write(
             new Panel(table)
             {
                 Header = new PanelHeader("[bold]Summary[/]"),
@@ -63,7 +67,7 @@ public class HumanOutputFormatter : IOutputFormatter
             });
     }
 
-    private static void WriteDifferencesByType(List<ObjectDiff> differences)
+    private static void WriteDifferencesByType(IAnsiConsole console, List<ObjectDiff> differences)
     {
         var grouped = differences
             .Where(d => d.DiffType != DiffType.Identical)
@@ -72,7 +76,7 @@ public class HumanOutputFormatter : IOutputFormatter
 
         foreach (var group in grouped)
         {
-            AnsiConsole.MarkupLine($"[bold]{group.Key}s:[/]");
+            console.MarkupLine($"[bold]{group.Key}s:[/]");
             
             foreach (var diff in group.OrderBy(d => d.Schema).ThenBy(d => d.ObjectName))
             {
@@ -96,10 +100,10 @@ public class HumanOutputFormatter : IOutputFormatter
                     _ => ""
                 };
 
-                AnsiConsole.MarkupLine($"  [{color}]{icon}[/] {Markup.Escape(qualifiedName),-40} [{color}]{statusLabel}[/]");
+                console.MarkupLine($"  [{color}]{icon}[/] {Markup.Escape(qualifiedName),-40} [{color}]{statusLabel}[/]");
             }
             
-            AnsiConsole.WriteLine();
+            console.WriteLine();
         }
     }
 
