@@ -33,7 +33,7 @@ public class GetSchemaTool
 		var ds = DataSource.Parse(source, this.envManager);
 		var progress = new Progress<string>(_ => { });
 
-		var loaded = await this.loader.LoadAsync(ds, cache: null, noCache: null, progress, cancellationToken);
+		var loaded = await this.loader.LoadAsync(ds, filterOptions: null, snapshotOptions: null, progress, cancellationToken);
 		var schemaSource = loaded.SchemaSource;
 
 		var schemaFilter = schemas?.Split(',').Select(s => s.Trim()).ToList();
