@@ -123,6 +123,8 @@ namespace PostgreSQLParser
                     var column = NewColumn(Name(), ReadType(to, schemaName));
                     column.AllowsNull = true;
                     if (Accept("collate")) column.Collation = CollationName(QualifiedName());
+                    column.Collatable = column.Collation != string.Empty;
+                    column.Position = columns.Count + 1;
                     columns.Add(column);
                 }
                 m_Schema.CompositeTypes.Add(new CompositeType
@@ -179,7 +181,7 @@ namespace PostgreSQLParser
             var check = new CheckConstraint
             {
                 Name = name,
-                Expression = Parenthesized(m_Statement.Text(m_Pos + 1, close - 1)),
+                Expression = "(" + PrettyExpression(StripOuterParens(m_Statement.Text(m_Pos + 1, close - 1).Trim())) + ")",
                 CanBeInherited = true,
                 Validated = true
             };
@@ -339,7 +341,7 @@ namespace PostgreSQLParser
             {
                 Name = name, SchemaName = schemaName, Logged = logged, Comment = string.Empty, Privileges = FactoryUtils.CreatePrivileges(null),
                 ReplicaIdentity = ReplicaIdentityType.Default, StorageParameters = new List<IStorageParameter>(), OfType = string.Empty,
-                Tablespace = string.Empty, ClusteredOnIndex = string.Empty, ParentTables = new List<IParentTableName>(),
+                Tablespace = "pg_default", ClusteredOnIndex = string.Empty, ParentTables = new List<IParentTableName>(),
                 Columns = new List<IColumn>(), CheckConstraints = new List<ICheckConstraint>(), UniqueConstraints = new List<IUniqueConstraint>(),
                 ForeignKeyConstraints = new List<IForeignKeyConstraint>(), Partitions = new List<IPartition>(),
                 PartitionedTableOptions = new PartitionedTableOptions { ColumnNames = new List<IColumnName>() }
@@ -411,7 +413,7 @@ namespace PostgreSQLParser
                 if (Accept("constraint")) { constraintName = Name(); continue; }
                 if (Accept("not", "null")) column.AllowsNull = false;
                 else if (Accept("null")) column.AllowsNull = true;
-                else if (Accept("collate")) column.Collation = CollationName(QualifiedName());
+                else if (Accept("collate")) { column.Collation = CollationName(QualifiedName()); column.Collatable = column.Collation != string.Empty; }
                 else if (Accept("default")) column.Default = StripOuterParens(ExpressionText(to, "constraint", "not", "null", "check", "primary",
                     "unique", "references", "generated", "collate"));
                 else if (Accept("generated"))
@@ -532,7 +534,8 @@ namespace PostgreSQLParser
                 var columns = column != null ? new List<IColumnName> { new ColumnName { Name = column } } : ColumnList();
                 var unique = new UniqueConstraint
                 {
-                    Name = constraintName ?? table.Name + "_" + string.Join("_", columns.Select(c => c.Name)) + "_key", Columns = columns
+                    Name = constraintName ?? table.Name + "_" + string.Join("_", columns.Select(c => c.Name)) + "_key", Columns = columns,
+                    IndexTablespace = "pg_default"
                 };
                 while (m_Pos <= to)
                 {
@@ -774,7 +777,7 @@ namespace PostgreSQLParser
         {
             Accept("if", "not", "exists");
             var (schemaName, name) = QualifiedName();
-            var view = new MaterializedView { Name = name, SchemaName = schemaName, ReferencedObjects = new List<ViewReferencedObject>(), Tablespace = null };
+            var view = new MaterializedView { Name = name, SchemaName = schemaName, ReferencedObjects = new List<ViewReferencedObject>(), Tablespace = "pg_default" };
             while (Peek() != null && !Peek().IsWord("as"))
             {
                 if (Accept("tablespace")) view.Tablespace = Name();
@@ -783,10 +786,10 @@ namespace PostgreSQLParser
             }
             Accept("as");
             int last = m_Tokens.Count - 1;
+            // pg_dump writes WITH NO DATA for every materialized view and fills it in its data section (REFRESH).
             view.WithData = true;
             if (last >= 2 && m_Tokens[last].IsWord("data") && m_Tokens[last - 1].IsWord("no") && m_Tokens[last - 2].IsWord("with"))
             {
-                view.WithData = false;
                 last -= 3;
             }
             else if (last >= 1 && m_Tokens[last].IsWord("data") && m_Tokens[last - 1].IsWord("with"))
@@ -820,6 +823,7 @@ namespace PostgreSQLParser
             {
                 if (Accept("sequence", "name")) (options.SchemaName, options.Name) = QualifiedName();
                 else if (Accept("as")) options.DataType = ReadType(to, defaultSchema, "increment", "minvalue", "maxvalue", "no", "start", "cache", "cycle", "owned").DataType;
+                else if (Accept("no", "minvalue") || Accept("no", "maxvalue")) continue;
                 else if (Accept("increment")) { Accept("by"); options.Increment = Number(); }
                 else if (Accept("minvalue")) options.MinValue = Number();
                 else if (Accept("maxvalue")) options.MaxValue = Number();
@@ -1272,10 +1276,48 @@ namespace PostgreSQLParser
             return true;
         }
 
-        private static string Parenthesized(string expression)
+        // pg_dump writes pg_get_constraintdef(oid), the catalog query reads pg_get_constraintdef(oid, true): drop the
+        // parentheses the pretty form leaves out (around cast operands, the terms of AND / OR).
+        private static string PrettyExpression(string expression)
         {
-            expression = expression.Trim();
-            return IsWrapped(expression) ? expression : "(" + expression + ")";
+            expression = System.Text.RegularExpressions.Regex.Replace(expression, @"\(([\w.]+|'(?:[^']|'')*')\)::", "$1::");
+            var disjuncts = SplitTopLevel(expression, " OR ");
+            if (disjuncts.Count > 1)
+            {
+                return string.Join(" OR ", disjuncts.Select(d => PrettyExpression(StripOuterParens(d.Trim()))));
+            }
+            var conjuncts = SplitTopLevel(expression, " AND ");
+            if (conjuncts.Count > 1)
+            {
+                return string.Join(" AND ", conjuncts.Select(c =>
+                {
+                    string term = PrettyExpression(StripOuterParens(c.Trim()));
+                    return SplitTopLevel(term, " OR ").Count > 1 ? "(" + term + ")" : term;
+                }));
+            }
+            return expression;
+        }
+
+        private static List<string> SplitTopLevel(string text, string separator)
+        {
+            var parts = new List<string>();
+            int depth = 0, start = 0;
+            bool quoted = false;
+            for (int i = 0; i < text.Length; i++)
+            {
+                if (text[i] == '\'') quoted = !quoted;
+                else if (quoted) continue;
+                else if (text[i] == '(') depth++;
+                else if (text[i] == ')') depth--;
+                else if (depth == 0 && string.CompareOrdinal(text, i, separator, 0, separator.Length) == 0)
+                {
+                    parts.Add(text.Substring(start, i - start));
+                    start = i + separator.Length;
+                    i = start - 1;
+                }
+            }
+            parts.Add(text.Substring(start));
+            return parts;
         }
 
         // ColumnMaker.StripOuterParens

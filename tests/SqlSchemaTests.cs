@@ -1,0 +1,123 @@
+using System.Diagnostics;
+using Catalogs;
+using DatabaseObjects;
+using DatabaseObjects.Postgres;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Npgsql;
+using PostgreSQLParser;
+using Xunit;
+
+namespace Tests;
+
+public class SqlSchemaTests
+{
+    private const string ExtraSchema = @"
+CREATE TYPE app.address AS (street varchar(80), zip integer);
+CREATE TABLE app.event (
+    id bigint GENERATED ALWAYS AS IDENTITY PRIMARY KEY,
+    title character varying(50) NOT NULL,
+    at timestamp(3) without time zone DEFAULT now(),
+    tags text[],
+    flag boolean DEFAULT false NOT NULL,
+    home app.address,
+    customer_id integer,
+    CONSTRAINT event_title_check CHECK (length(title) > 2 AND id > 0),
+    CONSTRAINT event_customer_fk FOREIGN KEY (customer_id) REFERENCES app.customer(id) MATCH FULL ON UPDATE SET NULL DEFERRABLE INITIALLY DEFERRED
+);
+COMMENT ON TABLE app.event IS 'things that happen';
+COMMENT ON COLUMN app.event.title IS 'the title';
+CREATE UNIQUE INDEX event_lower_title ON app.event (lower(title) DESC, at) WHERE flag;
+CREATE VIEW app.customer_names AS SELECT c.id, upper(c.email) AS email_upper FROM app.customer c JOIN app.orders o ON o.customer_id = c.id;
+CREATE MATERIALIZED VIEW app.order_totals AS SELECT customer_id, sum(amount) AS total FROM app.orders GROUP BY customer_id;
+CREATE FUNCTION app.greet(who text DEFAULT 'you', times integer DEFAULT 1) RETURNS SETOF text LANGUAGE sql STABLE STRICT AS $$ SELECT 'hi ' || who $$;
+CREATE PROCEDURE app.reset(INOUT n integer) LANGUAGE plpgsql AS $$BEGIN n := 0; END$$;
+CREATE TRIGGER event_touch AFTER UPDATE ON app.event FOR EACH ROW WHEN (OLD.title IS DISTINCT FROM NEW.title) EXECUTE FUNCTION app.touch();
+CREATE TABLE public.note (id serial PRIMARY KEY, body text COLLATE ""C"");
+";
+
+    private static string PgDump(PgTestDatabase database)
+    {
+        var server = new NpgsqlConnectionStringBuilder(PgTestDatabase.ServerConnectionString);
+        var start = new ProcessStartInfo("pg_dump") { RedirectStandardOutput = true, RedirectStandardError = true };
+        foreach (var argument in new[] { "--schema-only", "-h", server.Host, "-p", server.Port.ToString(), "-U", server.Username, database.Name })
+        {
+            start.ArgumentList.Add(argument);
+        }
+        start.Environment["PGPASSWORD"] = server.Password;
+        using var process = Process.Start(start);
+        string dump = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+        Assert.True(process.ExitCode == 0, process.StandardError.ReadToEnd());
+        return dump;
+    }
+
+    // Every property but Oid (the file has no oids), as JSON.
+    private static JToken Properties(object model)
+    {
+        var token = JToken.FromObject(model, JsonSerializer.Create(new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore }));
+        // (this server gives every column an attoption pg_attver, which pg_dump leaves out)
+        foreach (var property in token.SelectTokens("$..Oid").Concat(token.SelectTokens("$..AttributeOptions")).ToList())
+        {
+            property.Parent.Remove();
+        }
+        foreach (var referenced in token.SelectTokens("$..ReferencedObjects").OfType<JArray>().ToList())
+        {
+            referenced.Replace(new JArray(referenced.OrderBy(r => r.ToString())));
+        }
+        return token;
+    }
+
+    private static void AssertSame<T>(IEnumerable<T> live, IEnumerable<T> parsed, Func<T, string> key, List<string> differences)
+    {
+        var parsedByKey = parsed.ToDictionary(key);
+        foreach (var liveObject in live)
+        {
+            if (!parsedByKey.TryGetValue(key(liveObject), out var parsedObject))
+            {
+                differences.Add($"missing {typeof(T).Name} {key(liveObject)}");
+                continue;
+            }
+            var a = Properties(liveObject);
+            var b = Properties(parsedObject);
+            foreach (var leaf in a.SelectTokens("$..*").Where(t => !t.HasValues))
+            {
+                var other = b.SelectToken(leaf.Path);
+                if (other == null || !JToken.DeepEquals(leaf, other))
+                {
+                    differences.Add($"{typeof(T).Name} {key(liveObject)} {leaf.Path}: live {leaf.ToString(Formatting.None)}, parsed {other?.ToString(Formatting.None)}");
+                }
+            }
+        }
+    }
+
+    [Fact]
+    public void APgDumpParsesIntoTheObjectsTheMakersReadFromTheDatabase()
+    {
+        using var database = new PgTestDatabase(ModelTests.SampleSchema + ExtraSchema);
+        var catalog = ModelTests.ReadCatalog(database);
+        var schema = new SqlSchemaLoader().LoadFromString(PgDump(database));
+        var differences = new List<string>();
+
+        AssertSame(catalog.PgClassOrdinaryTables.Values.Select(t => new TableMaker().CreateTable(catalog.PgInheritances, catalog.PgOrdinaryTableAttributes,
+            catalog.PgCheckConstraints, catalog.PgUniqueConstraints, catalog.PgFkConstraints, catalog.PgFkReferencedColumns, catalog.PgTablePartitions, t)),
+            schema.Tables, t => t.SchemaName + "." + t.Name, differences);
+        AssertSame(catalog.PgClassViews.Values.Select(v => new ViewMaker().CreateView(v, catalog.ViewDependencies, catalog.PgViewAttributes)),
+            schema.Views, v => v.Name, differences);
+        AssertSame(catalog.PgClassMaterializedViews.Values.Select(v => new MaterializedViewMaker().Create(v, catalog.ViewDependencies)),
+            schema.MaterializedViews, v => v.Name, differences);
+        AssertSame(catalog.PgFunctions.Values.Select(f => new FunctionMaker().CreateFunction(f, catalog.PgFunctionArgumentTypes)),
+            schema.Functions, f => f.Name, differences);
+        AssertSame(catalog.PgClassIndexes.Values.Select(i => IndexMaker.CreateIndex(i, catalog.PgClassIndexAttributes, catalog.PgOpClasses)),
+            schema.Indexes, i => i.Name, differences);
+        AssertSame(catalog.PgSequences.Values.Select(SequenceFactory.Create), schema.Sequences, s => s.Name, differences);
+        AssertSame(catalog.PgEnumTypes.Values.Select(e => EnumMaker.Create(e, catalog.PgEnumLabels)), schema.Enums, e => e.Name, differences);
+        AssertSame(catalog.PgDomains.Values.Select(d => DomainMaker.CreateDomain(d, catalog.PgDomainCheckConstraints)), schema.Domains, d => d.Name, differences);
+        AssertSame(catalog.PgClassCompositeTypes.Values.Select(c => new CompositeTypeMaker().CreateCompositeType(c, catalog.PgCompositeTypeAttributes)),
+            schema.CompositeTypes, c => c.Name, differences);
+        AssertSame(catalog.PgV2Triggers.Values.Select(t => new TriggerMaker().CreateTrigger(t)), schema.Triggers, t => t.Name, differences);
+        AssertSame(catalog.PgNamespaces.Values.Where(n => n.NspName == "app").Select(n => new SchemaFactory().CreateSchema(n)), schema.Schemas, s => s.Name, differences);
+
+        Assert.True(differences.Count == 0, string.Join("\n", differences));
+    }
+}
