@@ -120,4 +120,47 @@ CREATE TABLE public.note (id serial PRIMARY KEY, body text COLLATE ""C"");
 
         Assert.True(differences.Count == 0, string.Join("\n", differences));
     }
+
+    [Fact]
+    public void AFolderOfHandWrittenFilesReadsInlineAndAddedConstraintsAndSkipsUnknownStatements()
+    {
+        var folder = Directory.CreateTempSubdirectory("pgc_sql_").FullName;
+        try
+        {
+            File.WriteAllText(Path.Combine(folder, "1_tables.sql"), @"
+CREATE TABLE parent (id serial PRIMARY KEY, code varchar(10) NOT NULL DEFAULT 'x');
+GRANT SELECT ON parent TO PUBLIC;
+CREATE POLICY p ON parent USING (true);
+CREATE TABLE child (id integer, parent_id integer REFERENCES parent ON DELETE SET NULL, note text CHECK (note <> ''));");
+            File.WriteAllText(Path.Combine(folder, "2_constraints.sql"), @"
+ALTER TABLE ONLY public.child ADD CONSTRAINT child_pkey PRIMARY KEY (id), ADD CONSTRAINT child_note_key UNIQUE (note);");
+
+            var schema = new SqlSchemaLoader().LoadFromFolder(folder);
+
+            var parent = schema.Tables.Single(t => t.Name == "parent");
+            Assert.Equal("public", parent.SchemaName);
+            Assert.Equal(("serial", true, false), (parent.Columns[0].DataType, parent.Columns[0].IsSerial, parent.Columns[0].AllowsNull));
+            Assert.Equal(("character varying", 10, "'x'"), (parent.Columns[1].DataType, parent.Columns[1].MaxLength, parent.Columns[1].Default));
+            Assert.Contains(schema.Sequences, s => s.Name == "parent_id_seq" && s.DataType == "integer");
+            var child = schema.Tables.Single(t => t.Name == "child");
+            var foreignKey = Assert.Single(child.ForeignKeyConstraints);
+            Assert.Equal(("parent", "id", ReferencedColumnChangeActionType.SetNull), (foreignKey.ReferencedTable, foreignKey.ReferencedColumns.Single().Name, foreignKey.OnDelete));
+            Assert.Equal("(note <> '')", Assert.Single(child.CheckConstraints).Expression);
+            Assert.Equal("id", child.PrimaryKeyConstraint.Columns.Single().Name);
+            Assert.Equal("child_note_key", Assert.Single(child.UniqueConstraints).Name);
+            Assert.Empty(schema.Policies);
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
+
+    [Fact]
+    public void AFileThatDoesNotExistGivesFileNotFound()
+    {
+        var path = Path.Combine(Path.GetTempPath(), "pgc_no_such_schema.sql");
+        var error = Assert.Throws<FileNotFoundException>(() => new SqlSchemaLoader().LoadFromFile(path));
+        Assert.Equal(path, error.FileName);
+    }
 }
