@@ -51,6 +51,8 @@ public static class Program
         config.SetApplicationName("pgc");
         config.SetApplicationVersion(typeof(Program).Assembly.GetName().Version?.ToString(3) ?? "unknown");
 
+        config.AddCommand<ApplyCommand>("apply")
+            .WithDescription("Apply a migration script to a database (--dry-run, --confirm)");
         config.AddCommand<ValidateCommand>("validate")
             .WithDescription("Validate a .sql file, a pgc.yaml config, a snapshot or a connection");
         config.AddCommand<HealthCommand>("health")

@@ -178,4 +178,35 @@ public sealed class CliTests : IDisposable
         Assert.Equal(2, code);
         Assert.Contains("File not found", output);
     }
+
+    [Fact]
+    public void ApplyDryRunThenConfirmAndRefusedForAReadOnlyEnv()
+    {
+        using var db = new PgTestDatabase();
+        File.WriteAllText("m.sql", "CREATE TABLE a (id int PRIMARY KEY);\nCREATE TABLE b (id int);\nDROP TABLE b;\n");
+
+        var (code, output) = Pgc("apply", Uri(db), "m.sql", "--dry-run", "-f", "json");
+        Assert.Equal(0, code);
+        Assert.Contains("\"statements\": 3", output);
+        Assert.Contains("\"drops\": 1", output);
+
+        (code, output) = Pgc("apply", Uri(db), "m.sql");
+        Assert.Equal(4, code);
+        Assert.Contains("CONFIRMATION_REQUIRED", output);
+        Assert.Equal(4, Pgc("apply", Uri(db), "m.sql", "--confirm", "--max-drops", "0").Code);
+
+        Assert.Equal(0, Pgc("apply", Uri(db), "m.sql", "--confirm").Code);
+        using (var connection = db.Open())
+        using (var command = new NpgsqlCommand("SELECT count(*) FROM pg_tables WHERE tablename IN ('a', 'b')", connection))
+            Assert.Equal(1L, command.ExecuteScalar());
+
+        Assert.Equal(0, Pgc("env", "add", "prod", "--uri", Uri(db), "--readonly").Code);
+        (code, output) = Pgc("apply", "prod", "m.sql", "--confirm");
+        Assert.Equal(4, code);
+        Assert.Contains("READONLY_TARGET", output);
+
+        (code, output) = Pgc("apply", Uri(db), "missing.sql", "--confirm");
+        Assert.Equal(2, code);
+        Assert.Contains("SCRIPT_NOT_FOUND", output);
+    }
 }

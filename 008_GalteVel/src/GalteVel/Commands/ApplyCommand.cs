@@ -104,9 +104,9 @@ public class ApplyCommand : AsyncCommand<ApplySettings>
             }
 
             // Check readonly
-            if (settings.Target.StartsWith('@'))
+            if (dbSource.ProfileName != null)
             {
-                var env = envManager.GetEnvironment(settings.Target[1..]);
+                var env = envManager.GetEnvironment(dbSource.ProfileName);
                 if (env?.ReadOnly == true)
                 {
                     return WriteError("READONLY_TARGET",
@@ -291,7 +291,7 @@ public class ApplyCommand : AsyncCommand<ApplySettings>
         }
         else
         {
-            AnsiConsole.MarkupLine($"[red]Error [{code}]:[/] {message}");
+            AnsiConsole.MarkupLine($"[red]Error [[{code}]]:[/] {Markup.Escape(message)}");
         }
         return exitCode;
     }
