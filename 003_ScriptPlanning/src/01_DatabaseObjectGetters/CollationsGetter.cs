@@ -25,6 +25,6 @@ public static class CollationsGetter
             });
         }
         
-        return collations;
+        return schemaNames?.Count > 0 ? collations.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : collations;
     }
 }

@@ -2,7 +2,6 @@ using Catalogs;
 using Comparison.Comparers;
 using DatabaseObjects;
 using DatabaseObjects.Postgres;
-using ScriptPlanning.Outputs;
 
 namespace ScriptPlanning;
 
@@ -27,6 +26,6 @@ public static class ExtensionsGetter
             });
         }
         
-        return extensions;
+        return schemaNames?.Count > 0 ? extensions.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : extensions;
     }
 }

@@ -2,7 +2,6 @@ using Catalogs;
 using Comparison.Comparers;
 using DatabaseObjects;
 using DatabaseObjects.Postgres;
-using ScriptPlanning.Outputs;
 
 namespace ScriptPlanning;
 
@@ -28,6 +27,6 @@ public static class ForeignTablesGetter
             });
         }
         
-        return foreignTables;
+        return schemaNames?.Count > 0 ? foreignTables.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : foreignTables;
     }
 }

@@ -2,7 +2,6 @@ using Catalogs;
 using Comparison.Comparers;
 using DatabaseObjects;
 using DatabaseObjects.Postgres;
-using ScriptPlanning.Outputs;
 
 namespace ScriptPlanning;
 
@@ -26,6 +25,6 @@ public static class OperatorsGetter
             });
         }
         
-        return operators;
+        return schemaNames?.Count > 0 ? operators.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : operators;
     }
 }

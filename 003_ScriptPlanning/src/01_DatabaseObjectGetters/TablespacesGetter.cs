@@ -2,7 +2,6 @@ using Catalogs;
 using Comparison.Comparers;
 using DatabaseObjects;
 using DatabaseObjects.Postgres;
-using ScriptPlanning.Outputs;
 
 namespace ScriptPlanning;
 

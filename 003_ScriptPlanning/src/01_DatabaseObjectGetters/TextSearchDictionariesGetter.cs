@@ -2,7 +2,6 @@ using Catalogs;
 using Comparison.Comparers;
 using DatabaseObjects;
 using DatabaseObjects.Postgres;
-using ScriptPlanning.Outputs;
 
 namespace ScriptPlanning;
 
@@ -29,6 +28,6 @@ public static class TextSearchDictionariesGetter
             });
         }
         
-        return textSearchDictionaries;
+        return schemaNames?.Count > 0 ? textSearchDictionaries.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : textSearchDictionaries;
     }
 }

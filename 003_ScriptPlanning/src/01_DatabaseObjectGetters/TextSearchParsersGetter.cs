@@ -2,7 +2,6 @@ using Catalogs;
 using Comparison.Comparers;
 using DatabaseObjects;
 using DatabaseObjects.Postgres;
-using ScriptPlanning.Outputs;
 
 namespace ScriptPlanning;
 
@@ -28,6 +27,6 @@ public static class TextSearchParsersGetter
             });
         }
         
-        return textSearchParsers;
+        return schemaNames?.Count > 0 ? textSearchParsers.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : textSearchParsers;
     }
 }

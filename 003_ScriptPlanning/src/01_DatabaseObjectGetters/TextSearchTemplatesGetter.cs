@@ -27,6 +27,6 @@ public static class TextSearchTemplatesGetter
             });
         }
         
-        return textSearchTemplates;
+        return schemaNames?.Count > 0 ? textSearchTemplates.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : textSearchTemplates;
     }
 }

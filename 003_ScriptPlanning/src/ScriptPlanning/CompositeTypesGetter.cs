@@ -27,7 +27,7 @@ namespace ScriptPlanning
                         );
             }
 
-            return types;
+            return schemaNames?.Count > 0 ? types.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : types;
         }
 
     }

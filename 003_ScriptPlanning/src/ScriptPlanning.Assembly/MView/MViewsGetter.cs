@@ -26,7 +26,7 @@ namespace ScriptPlanning
                 });
             }
 
-            return mviews;
+            return schemaNames?.Count > 0 ? mviews.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : mviews;
         }
     }
 }

@@ -27,7 +27,7 @@ namespace ScriptPlanning
                 });
             }
 
-            return domains;
+            return schemaNames?.Count > 0 ? domains.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : domains;
         }
     }
 }

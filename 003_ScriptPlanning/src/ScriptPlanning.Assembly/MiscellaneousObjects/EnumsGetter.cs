@@ -25,7 +25,7 @@ namespace ScriptPlanning
                 });
             }
 
-            return enums;
+            return schemaNames?.Count > 0 ? enums.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : enums;
         }
     }
 }

@@ -27,7 +27,7 @@ namespace ScriptPlanning
                 });
             }
 
-            return ranges;
+            return schemaNames?.Count > 0 ? ranges.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : ranges;
         }
     }
 }

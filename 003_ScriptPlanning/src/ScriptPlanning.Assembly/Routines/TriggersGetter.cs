@@ -28,7 +28,7 @@ namespace ScriptPlanning
                 });
             }
 
-            return triggers;
+            return schemaNames?.Count > 0 ? triggers.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : triggers;
         }
     }
 }

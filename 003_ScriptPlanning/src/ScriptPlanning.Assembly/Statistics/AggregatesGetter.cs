@@ -29,7 +29,7 @@ namespace ScriptPlanning
                 });
             }
 
-            return aggregates;
+            return schemaNames?.Count > 0 ? aggregates.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : aggregates;
         }
     }
 }

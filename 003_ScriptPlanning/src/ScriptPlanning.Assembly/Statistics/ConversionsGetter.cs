@@ -29,7 +29,7 @@ namespace ScriptPlanning
                 });
             }
 
-            return conversions;
+            return schemaNames?.Count > 0 ? conversions.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : conversions;
         }
     }
 }

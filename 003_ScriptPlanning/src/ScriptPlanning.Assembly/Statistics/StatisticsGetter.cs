@@ -27,7 +27,7 @@ namespace ScriptPlanning
                 });
             }
 
-            return statisticsEx;
+            return schemaNames?.Count > 0 ? statisticsEx.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : statisticsEx;
         }
     }
 }

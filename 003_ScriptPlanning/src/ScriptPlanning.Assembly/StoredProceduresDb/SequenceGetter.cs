@@ -29,7 +29,7 @@ namespace ScriptPlanning
                 });
             }
 
-            return sequences;
+            return schemaNames?.Count > 0 ? sequences.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : sequences;
         }
     }
 }

@@ -27,7 +27,7 @@ namespace ScriptPlanning
                 });
             }
 
-            return TextSearchConfigurations;
+            return schemaNames?.Count > 0 ? TextSearchConfigurations.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : TextSearchConfigurations;
         }
     }
 }

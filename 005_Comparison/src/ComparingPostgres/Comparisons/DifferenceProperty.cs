@@ -25,7 +25,7 @@ public class DifferenceProperty: Enumeration<DifferenceProperty>
     public static readonly DifferenceProperty Position = new(15, "Position");
     public static readonly DifferenceProperty Storage = new(16, "Storage");
     public static readonly DifferenceProperty RowLevelSecurity = new(17, "RowLevelSecurityEnabled");
-    public static readonly DifferenceProperty TableType = new(17, "OfType");
+    public static readonly DifferenceProperty TableType = new(65, "OfType");
     public static readonly DifferenceProperty Schema = new(18, "Schema");
     public static readonly DifferenceProperty ForceRowLevelSecurity = new(19, "RowLevelSecurityForced");
     public static readonly DifferenceProperty ClusteredOnIndex = new(20, "ClusteredOnIndex");

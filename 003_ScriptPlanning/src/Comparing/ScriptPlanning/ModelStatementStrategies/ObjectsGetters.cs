@@ -48,7 +48,7 @@ public static class TablesGetter
             );
         }
 
-        return tableDescriptors;
+        return schemaNames?.Count > 0 ? tableDescriptors.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : tableDescriptors;
     }
 }
 
@@ -85,7 +85,7 @@ public static class ViewsGetter
             );
         }
 
-        return viewDescriptors;
+        return schemaNames?.Count > 0 ? viewDescriptors.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : viewDescriptors;
     }
 }
 
@@ -135,7 +135,7 @@ public static class FunctionsGetter
             );
         }
 
-        return functionDescriptors;
+        return schemaNames?.Count > 0 ? functionDescriptors.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : functionDescriptors;
     }
 }
 
@@ -184,7 +184,7 @@ public static class IndexesGetter
                         });
         }
 
-        return indexes;
+        return schemaNames?.Count > 0 ? indexes.Where(d => schemaNames.Contains(d.SchemaName)).ToList() : indexes;
     }
 
 }

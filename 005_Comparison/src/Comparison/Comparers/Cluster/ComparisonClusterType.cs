@@ -34,7 +34,7 @@ public class ComparisonObjectType : Enumeration<ComparisonObjectType>
         new(7, "Column");
 
     public static readonly ComparisonObjectType Rule =
-        new(8, "Rule");
+        new(63, "Rule");
 
     public static readonly ComparisonObjectType CheckConstraint =
         new(8, "Check constraint");
