@@ -54,7 +54,7 @@ public class ComparisonTests
 CREATE TABLE same_t (id integer PRIMARY KEY, name text);
 ";
         using var x = new PgTestDatabase(common + @"
-CREATE TABLE changed_t (id integer PRIMARY KEY, amount integer, note text);
+CREATE TABLE changed_t (id integer PRIMARY KEY, amount integer CHECK (amount > 0), note text);
 CREATE TABLE added_t (id integer);
 CREATE INDEX changed_t_note_idx ON changed_t (note);
 CREATE FUNCTION f(a integer) RETURNS integer LANGUAGE sql AS 'SELECT a + 1';
@@ -73,8 +73,11 @@ CREATE FUNCTION f(a integer) RETURNS integer LANGUAGE sql AS 'SELECT a + 2';
 
         var table = Find(comparisons, ComparisonObjectType.Table, "changed_t");
         Assert.Equal(DiffStatus.Different, table.Status());
-        var column = Assert.Single(table.SubComparisons, s => s.Status() != DiffStatus.Identical);
-        Assert.Equal(ComparisonObjectType.Column, column.ComparisonObjectType);
+        var changed = table.SubComparisons.Where(s => s.Status() != DiffStatus.Identical).ToList();
+        Assert.Equal(2, changed.Count);
+        var check = Assert.Single(changed, s => s.ComparisonObjectType == ComparisonObjectType.CheckConstraint);
+        Assert.Equal(DiffStatus.OnlyInX, check.Status());
+        var column = Assert.Single(changed, s => s.ComparisonObjectType == ComparisonObjectType.Column);
         Assert.Equal("amount", column.Name);
         var dataType = Assert.Single(column.Differences, d => d.DifferenceProperty == DifferenceProperty.ColumnDatatype);
         Assert.Equal(("integer", "bigint"), (dataType.XValue, dataType.YValue));
@@ -100,5 +103,59 @@ CREATE FUNCTION f(a integer) RETURNS integer LANGUAGE sql AS 'SELECT a + 2';
                                           && c.SubComparisons.Any(s => s.ComparisonObjectType == ComparisonObjectType.ForeignKeyConstraint) == false
                                           && c.SubComparisons.Count(s => s.ComparisonObjectType == ComparisonObjectType.Column) == 4);
         Assert.All(comparisons, c => Assert.True(c.Status() == DiffStatus.Identical, $"{c.ComparisonObjectType} {c.Name}: {c.Status()}"));
+    }
+
+    [Fact]
+    public void ComparesOneSchemaWithAnotherOfAnotherName()
+    {
+        using var x = new PgTestDatabase("CREATE SCHEMA a; CREATE TABLE a.t (id integer);");
+        using var y = new PgTestDatabase("CREATE SCHEMA b; CREATE TABLE b.t (id integer); CREATE TABLE public.other (id integer);");
+        var options = new ComparisonOptions { PairedSchemas = { new SchemaPair { XSchema = "a", YSchema = "b" } } };
+
+        var tables = CompareAll(x, y, options, "a", "b").Where(c => c.ComparisonObjectType == ComparisonObjectType.Table);
+
+        Assert.Equal(DiffStatus.Identical, Assert.Single(tables).Status());
+    }
+
+    [Fact]
+    public void PrivilegesAreComparedUnlessIgnoredAndProceduresApartFromFunctions()
+    {
+        using var x = new PgTestDatabase(@"CREATE TABLE t (id integer); GRANT SELECT ON t TO PUBLIC;
+CREATE PROCEDURE p() LANGUAGE sql AS 'SELECT 1';");
+        using var y = new PgTestDatabase(@"CREATE TABLE t (id integer); REVOKE ALL ON t FROM PUBLIC;
+CREATE PROCEDURE p() LANGUAGE sql AS 'SELECT 2';");
+
+        Assert.Equal(DiffStatus.Identical, Find(CompareAll(x, y), ComparisonObjectType.Table, "t").Status());
+        var comparisons = CompareAll(x, y, new ComparisonOptions { IgnorePrivileges = false });
+        var acl = Assert.Single(Find(comparisons, ComparisonObjectType.Table, "t").SubComparisons,
+            s => s.ComparisonObjectType == ComparisonObjectType.AclItem && s.Status() != DiffStatus.Identical);
+        Assert.Equal(("PUBLIC", DiffStatus.OnlyInX), (((ObjectAcl)acl.XObject).Grantee, acl.Status()));
+        Assert.Equal("SELECT", Assert.Single(acl.SubComparisons).Name);
+
+        Assert.Equal(DiffStatus.Different, Find(comparisons, ComparisonObjectType.Procedure, "p").Status());
+        Assert.DoesNotContain(comparisons, c => c.ComparisonObjectType == ComparisonObjectType.Function);
+    }
+
+    private class RenamedTables(params RenamedObject[] renamed) : IComparisonModelsQuerier
+    {
+        public List<RenamedObject> GetRenamedObjects() => renamed.ToList();
+        public RenamedObject GetRenamedInfo(string XName, string XSchema, Catalogs.Oid XOid) => null;
+    }
+
+    [Fact]
+    public void ARenamedTablePairsWithItsOldName()
+    {
+        using var x = new PgTestDatabase("CREATE TABLE new_name (id integer);");
+        using var y = new PgTestDatabase("CREATE TABLE old_name (id integer);");
+        var querier = new RenamedTables(new RenamedObject { XName = "new_name", XSchema = "public", YName = "old_name", YSchema = "public" });
+        var tables = new List<Comparison.Comparison>();
+
+        new TableFullComparisonBuilder(new PgCatalogSchemaSource(ModelTests.ReadCatalog(x)), new PgCatalogSchemaSource(ModelTests.ReadCatalog(y)), null, null, querier)
+            .Build(s => { }, tables.Add, () => false, e => throw e, new ComparisonOptions());
+
+        var table = Assert.Single(tables);
+        Assert.Equal(DiffStatus.Different, table.Status());
+        var name = Assert.Single(table.Differences);
+        Assert.Equal(("Name", "new_name", "old_name"), (name.PropertyName, name.XValue, name.YValue));
     }
 }
