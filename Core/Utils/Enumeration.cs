@@ -35,6 +35,7 @@ namespace Utils
 
     public static class Enumeration<T, TValue> where T : Enumeration<T>
     {
-        public static T Parse(string displayName) => Enumeration<T>.Parse(displayName);
+        // Null for a name that is no value of T: differences carry property names of every kind.
+        public static T Parse(string displayName) => Enumeration<T>.GetAll().FirstOrDefault(e => e.DisplayName == displayName);
     }
 }
