@@ -53,6 +53,8 @@ public static class Program
 
         config.AddCommand<ApplyCommand>("apply")
             .WithDescription("Apply a migration script to a database (--dry-run, --confirm)");
+        config.AddCommand<SnapshotCommand>("snapshot")
+            .WithDescription("Save a snapshot (.json) of a database's schema");
         config.AddCommand<ValidateCommand>("validate")
             .WithDescription("Validate a .sql file, a pgc.yaml config, a snapshot or a connection");
         config.AddCommand<HealthCommand>("health")
@@ -65,6 +67,12 @@ public static class Program
             branch.SetDescription("Manage the pgc.yaml config file");
             branch.AddCommand<ConfigInitCommand>("init").WithDescription("Create a pgc.yaml in the current directory");
             branch.AddCommand<ConfigShowCommand>("show").WithDescription("Show the config in effect");
+        });
+
+        config.AddBranch("docs", branch =>
+        {
+            branch.SetDescription("Documentation");
+            branch.AddCommand<DocsGenerateCommand>("generate").WithDescription("Generate markdown or html documentation of a schema");
         });
 
         config.AddBranch("env", branch =>

@@ -209,4 +209,43 @@ public sealed class CliTests : IDisposable
         Assert.Equal(2, code);
         Assert.Contains("SCRIPT_NOT_FOUND", output);
     }
+
+    internal const string Schema =
+        "CREATE TABLE t1 (id int PRIMARY KEY, name text NOT NULL DEFAULT 'x', CHECK (id > 0));" +
+        "CREATE VIEW v1 AS SELECT id FROM t1; CREATE TYPE mood AS ENUM ('sad', 'ok');" +
+        "CREATE FUNCTION f1(a int) RETURNS int LANGUAGE sql AS 'select a + 1';";
+
+    [Fact]
+    public void SnapshotThenValidateAndDocumentIt()
+    {
+        using var db = new PgTestDatabase(Schema);
+        var (code, output) = Pgc("snapshot", Uri(db), "-o", "snap.json", "-q");
+        Assert.Equal(0, code);
+
+        (code, output) = Pgc("validate", "snap.json", "-f", "json");
+        Assert.Equal(0, code);
+        Assert.Contains("\"tables\": 1", output);
+        Assert.Contains("\"views\": 1", output);
+
+        (code, output) = Pgc("docs", "generate", "snap.json", "--include-ddl", "-q");
+        Assert.Equal(0, code);
+        Assert.Contains("### public.t1", output);
+        Assert.Contains("| name | text | no | 'x'::text |", output);
+        Assert.Contains("CONSTRAINT t1_id_check CHECK (id > 0)", output);
+        Assert.Contains("| public.mood | sad, ok |", output);
+
+        Assert.Equal(0, Pgc("docs", "generate", Uri(db), "-f", "html", "-o", "docs.html", "--title", "Shop", "-q").Code);
+        var html = File.ReadAllText("docs.html");
+        Assert.Contains("<title>Shop</title>", html);
+        Assert.Contains("<h3>public.v1</h3>", html);
+
+        File.WriteAllText("schema.sql", Schema);
+        (code, output) = Pgc("snapshot", "schema.sql");
+        Assert.Equal(2, code);
+        Assert.Contains("requires a database connection", output);
+
+        (code, output) = Pgc("docs", "generate", "nosuchsource");
+        Assert.Equal(2, code);
+        Assert.Contains("Cannot determine data source type", output);
+    }
 }

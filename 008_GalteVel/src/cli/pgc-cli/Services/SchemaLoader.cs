@@ -1,5 +1,6 @@
 using Comparison.Comparers;
 using Catalogs;
+using CatalogBuilders;
 using Npgsql;
 using GalteVel.Infrastructure;
 using PostgreSQLParser;

@@ -242,10 +242,13 @@ public class ValidateCommand : AsyncCommand<ValidateSettings>
             
             result.Info["bytes"] = json.Length;
             
-            if (doc.RootElement.TryGetProperty("Tables", out var tables))
-                result.Info["tables"] = tables.GetArrayLength();
-            if (doc.RootElement.TryGetProperty("Views", out var views))
-                result.Info["views"] = views.GetArrayLength();
+            if (doc.RootElement.TryGetProperty("Catalog", out var catalog))
+            {
+                if (catalog.TryGetProperty("PgClassOrdinaryTables", out var tables))
+                    result.Info["tables"] = tables.EnumerateObject().Count(p => !p.Name.StartsWith('$'));
+                if (catalog.TryGetProperty("PgClassViews", out var views))
+                    result.Info["views"] = views.EnumerateObject().Count(p => !p.Name.StartsWith('$'));
+            }
             
             result.Valid = true;
         }
