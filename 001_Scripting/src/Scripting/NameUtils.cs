@@ -41,7 +41,7 @@ namespace Scripting
             return false;
         }
 
-        public static string GetName(string name)
+        public static string GetName(this string name)
         {
             if (!RequiresQuotes(name))
             {
@@ -91,7 +91,7 @@ namespace Scripting
         /// Returns a version of the datatype name that does NOT include things like the length qualifier or the parameter qualifier.
         /// All that should remain is the datatype name and possibly a [] notation for array types.
         /// </summary>
-        public static string GetDatatypeCommonName(string dataTypeName)
+        public static string GetDatatypeCommonName(this string dataTypeName)
         {
             return DataType.GetDataTypeCommonName(dataTypeName);
         }
@@ -127,7 +127,7 @@ namespace Scripting
         /// Get the name given an object that is an extended DatabaseObject.
         /// This uses the SchemaName and the Name properties of the object to determine the name.
         /// </summary>
-        public static string GetName(INameable nameable)
+        public static string GetName(this INameable nameable)
         {
             string name = GetName(nameable.Name);
             if (!string.IsNullOrWhiteSpace(nameable.SchemaName) && ("pg_catalog" != nameable.SchemaName))

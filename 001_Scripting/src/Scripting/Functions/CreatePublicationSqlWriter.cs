@@ -1,6 +1,6 @@
 using DatabaseObjects;
 
-namespace Scripting.Functions;
+namespace Scripting.Statements.Create.Table;
 
 public static class CreatePublicationSqlWriter
 {

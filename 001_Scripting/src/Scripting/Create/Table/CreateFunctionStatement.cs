@@ -1,12 +1,7 @@
 using System.Linq;
 using Scripting.ParseTree;
-using Scripting.Statements.Base;
 using DatabaseObjects;
 using Scripting.Statements.Clauses;
-using Scripting.Statements.NonTerminims;
-using Scripting.Statements.Terminal.KeywordNodes;
-using Scripting.Statements.Terminal.OperatorNodes;
-using Scripting.Statements.Terminal.SpecialCharacterNodes;
 
 namespace Scripting.Statements.Create.Table
 {

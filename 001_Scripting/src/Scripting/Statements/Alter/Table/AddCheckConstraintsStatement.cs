@@ -2,7 +2,6 @@ using Scripting.Differences.Interfaces;
 using Scripting.ParseTree;
 using Scripting.Statements.Create.Table.Builders.TableDefinition;
 using Scripting.Statements.Clauses;
-using Scripting.Category.Base;
 
 namespace Scripting.Statements.Alter.Table
 {

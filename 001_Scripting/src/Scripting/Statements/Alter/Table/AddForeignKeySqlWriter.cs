@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DatabaseObjects;
+using MatchType = DatabaseObjects.MatchType;
 
 namespace Scripting.Statements.Alter.Table;
 

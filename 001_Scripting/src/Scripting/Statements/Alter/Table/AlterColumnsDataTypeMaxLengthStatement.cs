@@ -1,4 +1,3 @@
-using Comparing.Difference.Interfaces;
 using DatabaseObjects;
 using Scripting.Differences.Interfaces;
 using Scripting.ParseTree;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using DatabaseObjects;
 using Scripting.Differences.Interfaces;
-using Scripting.Category.Base;
 using Scripting.Statements.Clauses;
 using Scripting.ParseTree;
 

@@ -1,4 +1,3 @@
-using Scripting.Category.Base;
 using Scripting.Differences.Interfaces;
 using Scripting.Statements.Clauses;
 

@@ -1,4 +1,3 @@
-using Comparing.Difference.Interfaces;
 using DatabaseObjects;
 using Utils;
 using Scripting.Differences.Interfaces;

@@ -19,7 +19,7 @@ public class CreateCompositeTypeStatement : Statement<ICompositeType>
         new StatementTerminatorBuilder<ICompositeType>(),
         new AlterCompositeTypeOwner(scriptingOptions ?? new()),
         new PrivilegesBuilder<ICompositeType>(KeyWords.TYPE, scriptingOptions),
-        new CommentOnObjectBuilder<ICompositeType>(_ => KeyWords.TYPE, addTerminator: true),
+        new CommentOnObjectBuilder<ICompositeType>(_ => KeyWords.TYPE),
     })
     {
     }

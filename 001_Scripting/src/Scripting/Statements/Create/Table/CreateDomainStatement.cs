@@ -21,7 +21,7 @@ public class CreateDomainStatement : Statement<IDomain>
         new StatementTerminatorBuilder<IDomain>(),
         new AlterOwner<IDomain>(scriptingOptions ?? new(), KeyWords.DOMAIN, t => t.Owner),
         new GrantDomainPrivilegesBuilder(scriptingOptions ?? new()),
-        new CommentOnObjectBuilder<IDomain>(c => KeyWords.DOMAIN, addTerminator: true),
+        new CommentOnObjectBuilder<IDomain>(c => KeyWords.DOMAIN),
     })
     {
     }

@@ -17,7 +17,7 @@ namespace Scripting.Statements.Create.Table
                new ExtensionSchemaBuilder(),
                new ExtensionVersionBuilder(),
                new StatementTerminatorBuilder<IExtension>(),
-               new CommentOnObjectBuilder<IExtension>(c => KeyWords.EXTENSION, addSeparator:true)
+               new CommentOnObjectBuilder<IExtension>(c => KeyWords.EXTENSION)
         )
         {
         }

@@ -9,4 +9,20 @@ public class CreateIndexStatement : Statement<IIndex>
     {
     }
 
+    public CreateIndexStatement(ScriptingOptions options) : this(
+        new KeywordBuilder<IIndex>(KeyWords.CREATE),
+        new KeywordBuilder<IIndex>(KeyWords.UNIQUE, i => i.IsUnique),
+        new KeywordBuilder<IIndex>(KeyWords.INDEX),
+        new IndexNameClause(),
+        new IndexOnTableClause(),
+        new IndexMethodClause(),
+        new IndexColumnsClause(),
+        new IndexIncludeClause(),
+        new IndexTablespaceClause(options ?? new ScriptingOptions()),
+        new IndexPredicateClause(),
+        new StatementTerminatorBuilder<IIndex>(),
+        new CommentOnObjectBuilder<IIndex>(_ => KeyWords.INDEX))
+    {
+    }
+
 }

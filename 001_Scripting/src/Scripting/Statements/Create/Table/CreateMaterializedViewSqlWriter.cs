@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using DatabaseObjects;
-using DatabaseObjects.Relations;
 
 namespace Scripting.Statements.Create.Table
 {

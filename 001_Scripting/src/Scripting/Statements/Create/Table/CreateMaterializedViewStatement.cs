@@ -5,7 +5,7 @@ namespace Scripting.Statements.Create.Table;
 
 public class CreateMaterializedViewStatement : Statement<IMaterializedView>
 {
-    public CreateMaterializedViewStatement(ScriptingOptions options) : base(new KeywordBuilder<IMaterializedView>(KeyWords.CREATE),
+    public CreateMaterializedViewStatement(ScriptingOptions options = null) : base(new KeywordBuilder<IMaterializedView>(KeyWords.CREATE),
         new KeywordBuilder<IMaterializedView>(KeyWords.MATERIALIZED_VIEW),
         new NameableIdentifierBuilder<IMaterializedView>(),
         new KeywordBuilder<IMaterializedView>(KeyWords.AS),

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using DatabaseObjects;
-using DatabaseObjects.Relations;
 
 namespace Scripting.Statements.Create.Table
 {

@@ -1,13 +1,12 @@
 using System;
 using DatabaseObjects;
-using DatabaseObjects.Relations;
 using Scripting.ParseTree;
 using Scripting.Statements.Clauses;
 
 namespace Scripting.Statements.Create.Table {
     public class CreateViewStatement : Statement<IView> {
 
-        public CreateViewStatement(ScriptingOptions options=null, bool orReplace=false) : base(
+        public CreateViewStatement(ScriptingOptions scriptingOptions=null, bool orReplace=false) : base(
             new KeywordBuilder<IView>(KeyWords.CREATE),
             new KeywordBuilder<IView>(KeyWords.ORREPLACE, _ => orReplace),
             new KeywordBuilder<IView>( KeyWords.VIEW),
@@ -16,8 +15,8 @@ namespace Scripting.Statements.Create.Table {
             new KeywordBuilder<IView>(KeyWords.AS),
             new QueryClauseBuilder(),
             new CheckOptionBuilder(),
-            new AlterOwner<IView>(options??new ScriptingOptions(), KeyWords.VIEW, t => t.Owner),
-            new GrantViewPrivilegesBuilder(options??new ScriptingOptions()),
+            new AlterOwner<IView>(scriptingOptions??new ScriptingOptions(), KeyWords.VIEW, t => t.Owner),
+            new GrantViewPrivilegesBuilder(scriptingOptions??new ScriptingOptions()),
             new CommentOnObjectBuilder<IView>( _ => KeyWords.VIEW)
         ) {
         }

@@ -1,5 +1,4 @@
 using DatabaseObjects;
-using DatabaseObjects.Relations;
 using Scripting.Statements.Clauses;
 using Scripting.Statements.Create.Table.Builders;
 using Scripting.Statements.Create.Table.Builders.TableDefinition;

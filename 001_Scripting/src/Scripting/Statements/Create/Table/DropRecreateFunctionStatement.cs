@@ -3,7 +3,6 @@ using Scripting.Differences.Interfaces;
 using Scripting.ParseTree;
 using Scripting.Statements.Clauses;
 using Scripting.Statements.Create.Table.Builders.TableDefinition;
-using Scripting.Strategies.Interfaces;
 
 namespace Scripting.Statements.Create.Table {
     public class DropRecreateFunctionStatement : Statement<DropAndRecreateFunction> {

@@ -2,7 +2,6 @@ using DatabaseObjects;
 using Scripting.Differences.Interfaces;
 using Scripting.ParseTree;
 using Scripting.Statements.Clauses;
-using Scripting.Strategies.Interfaces;
 
 namespace Scripting.Statements.Create.Table {
     public class DropRecreateIndexStatement : Statement<DropAndRecreateIndex> {

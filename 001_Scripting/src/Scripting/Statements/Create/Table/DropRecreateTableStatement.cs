@@ -1,10 +1,8 @@
 using DatabaseObjects;
-using Scripting.Check;
 using Scripting.Differences.Interfaces;
 using Scripting.ParseTree;
 using Scripting.Statements.Clauses;
 using Scripting.Statements.Create.Table.Builders.TableDefinition;
-using Scripting.Strategies.Interfaces;
 
 namespace Scripting.Statements.Create.Table {
     public class DropRecreateTableStatement : Statement<DropAndRecreateTable> {

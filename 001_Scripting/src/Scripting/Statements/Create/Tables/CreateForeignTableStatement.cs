@@ -1,7 +1,6 @@
 using DatabaseObjects;
 using Scripting.ParseTree;
 using Scripting.Statements.Clauses;
-using Scripting.Statements.Create.Builders;
 
 namespace Scripting.Statements.Create.Table
 {

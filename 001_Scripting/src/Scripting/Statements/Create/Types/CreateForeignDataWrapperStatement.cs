@@ -6,7 +6,7 @@ namespace Scripting.Statements.Create.Table
 {
     public class CreateForeignDataWrapperStatement : Statement<IForeignDataWrapper>
     {
-        public CreateForeignDataWrapperStatement(ScriptingOptions options = null) :
+        public CreateForeignDataWrapperStatement(ScriptingOptions scriptingOptions = null) :
             base(new ClauseBuilder<IForeignDataWrapper>[]
             {
                   new KeywordBuilder<IForeignDataWrapper>(KeyWords.CREATE),
@@ -15,7 +15,7 @@ namespace Scripting.Statements.Create.Table
                   new HandlerClause(),
                   new ValidatorClause(),
                   new StatementTerminatorBuilder<IForeignDataWrapper>(),
-                  new GrantFdwPrivilegesBuilder(options??new ScriptingOptions())
+                  new GrantFdwPrivilegesBuilder(scriptingOptions??new ScriptingOptions())
             })
         { }
     }

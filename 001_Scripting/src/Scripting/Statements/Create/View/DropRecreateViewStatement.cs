@@ -3,7 +3,6 @@ using Scripting.Differences.Interfaces;
 using Scripting.ParseTree;
 using Scripting.Statements.Clauses;
 using Scripting.Statements.Create.Table;
-using Scripting.Statements.Drop;
 
 namespace Scripting.Statements.Create.Table
 {

@@ -1,7 +1,6 @@
 using DatabaseObjects;
 using Scripting.Differences.Interfaces;
 using Scripting.ParseTree;
-using Scripting.Scripting.Statements.Create;
 using Scripting.Statements.Clauses;
 using Scripting.Statements.Create.Table.Builders;
 
@@ -31,7 +30,7 @@ namespace Scripting.Statements.Create.Table
                    new KeywordBuilder<IEnum>(KeyWords.ENUM),
                    new EnumLabelsClause(),
                    new StatementTerminatorBuilder<IEnum>(),
-                   new CommentOnObjectBuilder<IEnum>( oper => KeyWords.TYPE, addSeparator: true),
+                   new CommentOnObjectBuilder<IEnum>( oper => KeyWords.TYPE),
                    new AlterOwner<IEnum>( scriptingOptions ?? new ScriptingOptions(), KeyWords.TYPE, s => s.Owner)
             })
         { }

@@ -1,7 +1,6 @@
 using DatabaseObjects;
 using Scripting.Differences.Interfaces;
 using Scripting.ParseTree;
-using Scripting.Scripting.Statements.Create.Table;
 using Scripting.Statements.Clauses;
 
 namespace Scripting.Statements.Create.Table

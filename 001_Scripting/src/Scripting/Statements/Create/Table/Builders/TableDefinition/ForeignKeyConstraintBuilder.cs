@@ -1,4 +1,5 @@
 using DatabaseObjects;
+using MatchType = DatabaseObjects.MatchType;
 using Scripting.ParseTree;
 using Scripting.Statements.Clauses;
 
