@@ -7,7 +7,7 @@ public static class CreatePolicySqlWriter
     public static string Write(IPolicy p)
     {
         var sql = new List<string>();
-        sql.Add("CREATE POLICY " + p.Name + " ON " + NameUtils.GetName(p.Table) + (p.Permissive ? "" : " RESTRICTIVE"));
+        sql.Add("CREATE POLICY " + p.Name + " ON " + NameUtils.GetName(p.Table) + (p.Permissive ? "" : " AS RESTRICTIVE"));
 
         if (p.ForCommand != CommandType.ALL)
         {

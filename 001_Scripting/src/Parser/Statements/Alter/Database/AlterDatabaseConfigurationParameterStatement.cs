@@ -8,7 +8,8 @@ namespace Scripting.Statements.Alter.Database
         (new KeywordBuilder<IDatabaseConfigurationParameterDifference>(KeyWords.ALTER),
          new KeywordBuilder<IDatabaseConfigurationParameterDifference>(KeyWords.DATABASE),
          new NameableIdentifierBuilder<IDatabaseConfigurationParameterDifference>(),
-         new AlterDatabaseConfigurationParameterBuilder()
+         new AlterDatabaseConfigurationParameterBuilder(),
+         new StatementTerminatorBuilder<IDatabaseConfigurationParameterDifference>()
         )
     { }
 }

@@ -11,7 +11,8 @@ namespace Scripting.Statements.Alter.Database
          new KeywordBuilder<IDatabaseOptionsDifference>(KeyWords.WITH),
          new AlterDatabaseAllowConnectionsBuilder(),
          new AlterDatabaseConnectionsLimitBuilder(),
-         new AlterDatabaseIsTemplateBuilder()
+         new AlterDatabaseIsTemplateBuilder(),
+         new StatementTerminatorBuilder<IDatabaseOptionsDifference>()
         )
     { }
 }

@@ -7,7 +7,7 @@ namespace Scripting.Statements.Alter.Database
     public class AlterDatabaseTablespaceStatement() : Statement<IDatabaseTablespaceDifference>
         (new KeywordBuilder<IDatabaseTablespaceDifference>(KeyWords.ALTER),
          new KeywordBuilder<IDatabaseTablespaceDifference>(KeyWords.DATABASE),
-         new NameableIdentifierBuilder<IDatabaseTablespaceDifference>(),
+         new IdentifierBuilder<IDatabaseTablespaceDifference>(d => d.DatabaseToAlter),
          new AlterDatabaseTablespaceBuilder(),
          new StatementTerminatorBuilder<IDatabaseTablespaceDifference>()
         )

@@ -5,7 +5,7 @@ namespace Scripting.Statements.Alter.Database.Builders
 {
     internal class AlterDatabaseConfigurationParameterBuilder() : ClauseBuilder<IDatabaseConfigurationParameterDifference>(NonTerminalType.DATABASE_CONFIGURATION_PARAMETER)
     {
-        public override ParseTree.Node Build(IDatabaseConfigurationParameterDifference statement)
+        protected override ParseTree.Node BuildClause(IDatabaseConfigurationParameterDifference statement)
         {
             if (!statement.ParameterIsDifferent)
                 return ClauseTypeNode;

@@ -16,6 +16,7 @@ namespace Scripting.Statements.Create.Table
             new KeywordBuilder<IPolicy>(KeyWords.POLICY),
             new IdentifierBuilder<IPolicy>(p => p.Name),
             new PolicyOnTableClause(),
+            new KeywordBuilder<IPolicy>(KeyWords.AS, p => !p.Permissive),
             new KeywordBuilder<IPolicy>(KeyWords.RESTRICTIVE, p => !p.Permissive),
             new PolicyCommandClause(),
             new PolicyRolesClause(),

@@ -23,7 +23,7 @@ namespace Scripting.Statements.Create.Table.Builders.TableDefinition
                     if (i > 0) node.AddChild(NodeFactory.CreateSpecialCharacterNode(SpecialCharacterTypes.COMMA));
                     var storageParameter = constraint.StorageParameters[i];
                     node.AddChildren(NodeFactory.CreateExpression(NodeFactory.CreateIdentifierNode(storageParameter.Name),
-                        int.Parse(storageParameter.Value)));
+                        int.TryParse(storageParameter.Value, out int numericValue) ? numericValue : storageParameter.Value));
 
                 }
 

@@ -7,8 +7,8 @@ namespace Scripting.Statements.Create.Table.Builders.TableDefinition
     public class PrimaryKeyConstraintBuilder : ClauseBuilder<IPrimaryKeyConstraint>
     {
         public PrimaryKeyConstraintBuilder() : base(NonTerminalType.TABLE_CONSTRAINT,
-            new DeferrableBuilder<IPrimaryKeyConstraint>(), new IndexTablespaceBuilder<IPrimaryKeyConstraint>(),
-            new IndexStorageParameterBuilder<IPrimaryKeyConstraint>())
+            new IndexStorageParameterBuilder<IPrimaryKeyConstraint>(), new IndexTablespaceBuilder<IPrimaryKeyConstraint>(),
+            new DeferrableBuilder<IPrimaryKeyConstraint>())
         {
         }
 

@@ -7,8 +7,8 @@ namespace Scripting.Statements.Create.Table.Builders.TableDefinition
     public class UniqueConstraintBuilder : ClauseBuilder<IUniqueConstraint>
     {
         public UniqueConstraintBuilder() : base(NonTerminalType.TABLE_CONSTRAINT,
-            new DeferrableBuilder<IUniqueConstraint>(), new IndexTablespaceBuilder<IUniqueConstraint>(),
-            new IndexStorageParameterBuilder<IUniqueConstraint>())
+            new IndexStorageParameterBuilder<IUniqueConstraint>(), new IndexTablespaceBuilder<IUniqueConstraint>(),
+            new DeferrableBuilder<IUniqueConstraint>())
         {
         }
 
