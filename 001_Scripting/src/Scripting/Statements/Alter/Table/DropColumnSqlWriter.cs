@@ -6,14 +6,14 @@ namespace Scripting.Statements.Alter.Table;
 
 public static class DropColumnSqlWriter
 {
-    public static string? Write(string schema, string name, IList<IColumn>? cols)
+    public static string? Write(string schemaName, string tableName, IList<IColumn>? columns)
     {
-        if (cols is null || cols.Count == 0) return null;
+        if (columns is null || columns.Count == 0) return null;
         var clauses = new List<string>
         {
-            "ALTER TABLE " + NameUtils.GetName(schema, name)
+            "ALTER TABLE " + NameUtils.GetName(schemaName, tableName)
         };
-        for (var i = 0; i < cols.Count; ++i) clauses.Add("    DROP COLUMN " + cols[i].Name.GetName() + (i < cols.Count - 1 ? "," : ";"));
+        for (var i = 0; i < columns.Count; ++i) clauses.Add("    DROP COLUMN " + columns[i].Name.GetName() + (i < columns.Count - 1 ? "," : ";"));
         return string.Join(Environment.NewLine, clauses);
     }
 }
