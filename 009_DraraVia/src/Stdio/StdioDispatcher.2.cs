@@ -4,7 +4,7 @@ namespace WebApplication1.Stdio;
 
 public partial class StdioDispatcher
 {
-    internal Task<object?> GetComparisonSummary(DispatchContext ctx)
+    internal Task<object?> ComparisonStatistics(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<DraraVia.Models.PgCompareContext>();
         int id = ctx.PathInt("id");
@@ -25,6 +25,7 @@ public partial class StdioDispatcher
         });
     }
 
+#if !START_ONLY
     internal Task<object?> GenerateReport(DispatchContext ctx)
     {
         ctx.Scope.GetRequiredService<DraraVia.Services.IComparisonService>()
@@ -76,8 +77,9 @@ public partial class StdioDispatcher
             .ToList();
         return Task.FromResult<object?>(result);
     }
+#endif
 
-    internal Task<object?> DeleteComparison(DispatchContext ctx)
+    internal Task<object?> ComparisonDelete(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<DraraVia.Models.PgCompareContext>();
         var comparison = db.Comparisons.FirstOrDefault(x => x.Id == ctx.PathInt("id"));
@@ -85,7 +87,7 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(null);
     }
 
-    internal Task<object?> SetComparisonStar(DispatchContext ctx)
+    internal Task<object?> ComparisonStar(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<DraraVia.Models.PgCompareContext>();
         var dto = ctx.Body<DraraVia.Dto.StarDto>();
@@ -94,7 +96,7 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(null);
     }
 
-    internal Task<object?> SetComparisonNote(DispatchContext ctx)
+    internal Task<object?> ComparisonNote(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<DraraVia.Models.PgCompareContext>();
         var dto = ctx.Body<DraraVia.Dto.NoteDto>();
@@ -106,12 +108,12 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(null);
     }
 
-    internal Task<object?> DetectEnvironment(DispatchContext ctx) =>
+    internal Task<object?> ConnectionsDetect(DispatchContext ctx) =>
         Task.FromResult<object?>(ctx.Scope.GetRequiredService<DraraVia.Services.IPgEnvironmentDetector>().Detect());
-    internal Task<object?> ListConnections(DispatchContext ctx) =>
+    internal Task<object?> ConnectionsList(DispatchContext ctx) =>
         Task.FromResult<object?>(DraraVia.Services.VisibleConnections.List(ctx.Scope.GetRequiredService<DraraVia.Models.PgCompareContext>()));
 
-    internal Task<object?> TestSavedConnection(DispatchContext ctx)
+    internal Task<object?> ConnectionTest(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<DraraVia.Models.PgCompareContext>();
         var connectionDetails = db.ConnectionDetails.FirstOrDefault(c => c.Id == ctx.PathInt("id"));
@@ -120,7 +122,7 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(new { success = result.TestSuccessful, error = result.ErrorMessage });
     }
 
-    internal Task<object?> GetSavedConnectionDatabases(DispatchContext ctx)
+    internal Task<object?> ConnectionDatabases(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<DraraVia.Models.PgCompareContext>();
         var connectionDetails = db.ConnectionDetails.FirstOrDefault(c => c.Id == ctx.PathInt("id"));
@@ -129,7 +131,7 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(new { Databases = result.Databases, Error = result.ErrorMessage });
     }
 
-    internal Task<object?> GetSavedConnectionObjectCounts(DispatchContext ctx)
+    internal Task<object?> ConnectionDatabaseObjectCounts(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<DraraVia.Models.PgCompareContext>();
         var connectionDetails = db.ConnectionDetails.FirstOrDefault(c => c.Id == ctx.PathInt("id"));
@@ -137,7 +139,7 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(new { counts = ctx.Scope.GetRequiredService<DraraVia.Services.IDatabaseListGetter>().GetDatabaseObjectCounts(connectionDetails) });
     }
 
-    internal Task<object?> GetSavedConnectionSchemas(DispatchContext ctx)
+    internal Task<object?> ConnectionSchemas(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<DraraVia.Models.PgCompareContext>();
         var connectionDetails = db.ConnectionDetails.FirstOrDefault(c => c.Id == ctx.PathInt("id"));
@@ -146,7 +148,7 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(new { Schemas = result.Schemas, ObjectCounts = result.ObjectCounts, Error = result.ErrorMessage });
     }
 
-    internal Task<object?> CreateDatabase(DispatchContext ctx)
+    internal Task<object?> ConnectionCreateDatabase(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<DraraVia.Models.PgCompareContext>();
         var connectionDetails = db.ConnectionDetails.FirstOrDefault(c => c.Id == ctx.PathInt("id"));
@@ -171,21 +173,21 @@ public partial class StdioDispatcher
         }
     }
 
-    internal Task<object?> TestConnection(DispatchContext ctx)
+    internal Task<object?> ConnectionTestUnsaved(DispatchContext ctx)
     {
         var connectionDetails = ctx.Body<DraraVia.Models.ConnectionDetails>();
         var result = ctx.Scope.GetRequiredService<DraraVia.Services.IConnectionTester>().TestConnection(connectionDetails);
         return Task.FromResult<object?>(new { success = result.TestSuccessful, error = result.ErrorMessage });
     }
 
-    internal Task<object?> GetDatabases(DispatchContext ctx)
+    internal Task<object?> ConnectionDatabasesUnsaved(DispatchContext ctx)
     {
         var connectionDetails = ctx.Body<DraraVia.Models.ConnectionDetails>();
         var result = ctx.Scope.GetRequiredService<DraraVia.Services.IDatabaseListGetter>().GetDatabaseList(connectionDetails);
         return Task.FromResult<object?>(new { Databases = result.Databases, Error = result.ErrorMessage });
     }
 
-    internal Task<object?> AddConnection(DispatchContext ctx)
+    internal Task<object?> ConnectionCreate(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<DraraVia.Models.PgCompareContext>();
         var connectionDetails = ctx.Body<DraraVia.Models.ConnectionDetails>();
@@ -195,7 +197,7 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(connectionDetails);
     }
 
-    internal Task<object?> UpdateConnection(DispatchContext ctx)
+    internal Task<object?> ConnectionUpdate(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<DraraVia.Models.PgCompareContext>();
         var connectionDetails = ctx.Body<DraraVia.Models.ConnectionDetails>();

@@ -79,6 +79,7 @@ public partial class StdioDispatcher
         Get("/api/tasks/(?<id>[^/]+)/cancel", TaskCancel);
         Get("/api/tasks/(?<id>[^/]+)", TaskGet);
 
+#if !START_ONLY
         Get("/api/projects", ProjectsList);
         Post("/api/projects/sample", ProjectsCreateSample);
         Get(@"/api/projects/(?<id>\d+)/comparisons", ProjectComparisons);
@@ -117,11 +118,14 @@ public partial class StdioDispatcher
         Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/related", DifferenceRelated);
         Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/children", DifferenceChildren);
         Get(@"/api/comparisons/(?<id>\d+)/differences", ComparisonDifferences);
+#endif
         Get(@"/api/comparisons/(?<id>\d+)/statistics", ComparisonStatistics);
+#if !START_ONLY
         Post(@"/api/comparisons/(?<cid>\d+)/report", ComparisonReport);
         Get(@"/api/comparisons/(?<id>\d+)", ComparisonGet);
         Get("/api/comparisons", ComparisonsList);
         Post("/api/comparisons", ComparisonCreate);
+#endif
         Delete(@"/api/comparisons/(?<id>\d+)", ComparisonDelete);
         Patch(@"/api/comparisons/(?<id>\d+)/star", ComparisonStar);
         Patch(@"/api/comparisons/(?<id>\d+)/note", ComparisonNote);
@@ -132,7 +136,9 @@ public partial class StdioDispatcher
         Get(@"/api/connections/(?<id>\d+)/databases", ConnectionDatabases);
         Get(@"/api/connections/(?<id>\d+)/databaseobjectcounts", ConnectionDatabaseObjectCounts);
         Get(@"/api/connections/(?<id>\d+)/(?<dbName>[^/]+)/schemas", ConnectionSchemas);
+#if !START_ONLY
         Post(@"/api/connections/(?<id>\d+)/createScriptsFolder", ConnectionCreateScriptsFolder);
+#endif
         Post(@"/api/connections/(?<id>\d+)/databases/create", ConnectionCreateDatabase);
         Post("/api/connections/test", ConnectionTestUnsaved);
         Post("/api/connections/databases", ConnectionDatabasesUnsaved);
@@ -145,6 +151,7 @@ public partial class StdioDispatcher
         Get("/api/licence", LicenceGet);
         Post("/api/licence", LicenceSet);
 
+#if !START_ONLY
         Get("/api/snapshots", SnapshotsList);
         Get(@"/api/snapshots/(?<id>\d+)/(?<pid>\d+)/(?<type>[^/]+)/(?<oid>\d+)", SnapshotObject);
         Get(@"/api/snapshots/(?<id>\d+)", SnapshotGet);
@@ -192,5 +199,6 @@ public partial class StdioDispatcher
         Post("/api/datascripts/run", DataScriptRun);
         Post("/api/datascripts/text", DataScriptText);
         Put(@"/api/deployments/(?<id>\d+)/retry", DeploymentRetry);
+#endif
     }
 }

@@ -22,6 +22,7 @@ public class PipelineRun
 
 	public DateTime CreatedAt { get; set; }
 
+	[System.ComponentModel.DataAnnotations.Required]
 	public string Status { get; set; }
 
 	// Serialized snapshot of the pipeline configuration at execution time.

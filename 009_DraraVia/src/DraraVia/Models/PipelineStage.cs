@@ -26,9 +26,11 @@ public class PipelineStage
 	public string Label { get; set; }
 
 	// Stage-specific database name override.
+	[Required]
 	public string? DatabaseName { get; set; }
 
 	// Stage-specific schema filter.
+	[Required]
 	public string? SchemaName { get; set; }
 
 	// Execution order of the stage within the pipeline.

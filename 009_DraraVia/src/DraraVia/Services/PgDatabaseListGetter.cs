@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using System.Collections.Concurrent;
 using Npgsql;
-using DraraVia.Interfaces;
 using DraraVia.Models;
 
 namespace DraraVia.Services;

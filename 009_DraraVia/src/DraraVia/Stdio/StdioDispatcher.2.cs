@@ -12,7 +12,9 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using DraraVia.Controllers;
 using DraraVia.Models;
+#if !START_ONLY
 using DraraVia.Presentation;
+#endif
 using DraraVia.Services;
 
 namespace WebApplication1.Stdio
@@ -31,6 +33,7 @@ namespace WebApplication1.Stdio
     /// </summary>
     public partial class StdioDispatcher
     {
+#if !START_ONLY
         private static DraftScript BuildDraft(IServiceProvider scope, DraftScriptOptions opts)
         {
             var comparison =
@@ -93,6 +96,7 @@ namespace WebApplication1.Stdio
             };
             return new DraftScript(formattedScript, draftId, meta);
         }
+#endif
 
         private static string BackgroundJob(IServiceProvider sp, Func<IServiceProvider, Task> work)
         {
@@ -106,6 +110,7 @@ namespace WebApplication1.Stdio
             return jobId;
         }
 
+#if !START_ONLY
         private Task<object> CompareProjectSnapshot(DispatchContext ctx)
         {
             int projectId = ctx.PathInt("id");
@@ -186,6 +191,7 @@ namespace WebApplication1.Stdio
             });
             return new { x = pair.Item1, y = pair.Item2 };
         }
+#endif
 
         private static readonly object WriteLock = new object();
         private static readonly Regex ProjectCompareRoute =
@@ -340,12 +346,14 @@ namespace WebApplication1.Stdio
                 Write(id, null, ex.Message);
             }
         }
+#if !START_ONLY
         internal static NewComparisonOptions? ParseComparisonOptions(string? comparisonOptionsJson)
         {
             if (!string.IsNullOrEmpty(comparisonOptionsJson))
                 return JsonConvert.DeserializeObject<NewComparisonOptions>(comparisonOptionsJson);
             return null;
         }
+#endif
 
     }
 }

@@ -4,9 +4,13 @@ using Microsoft.Extensions.Logging;
 using DraraVia.Controllers;
 using DraraVia.Models;
 using DraraVia.Services;
+#if !START_ONLY
 using ScriptPlanning;
+#endif
 using Utils;
+#if !START_ONLY
 using Scripting.Formatting;
+#endif
 using System.Collections.Concurrent;
 using TaskStatus = DraraVia.Models.TaskStatus;
 
@@ -84,11 +88,14 @@ public static class StdioHost
             ServiceLifetime.Transient,
             ServiceLifetime.Scoped);
 
+#if !START_ONLY
         services.AddTransient<ISnapshotter,               PgSnapshotter>();
+#endif
         services.AddTransient<IConnectionTester,          PgConnectionTester>();
         services.AddTransient<IDatabaseListGetter,        PgDatabaseListGetter>();
         services.AddTransient<ISchemaListGetter,          PgSchemaListGetter>();
         services.AddTransient<IPgEnvironmentDetector,     PgEnvironmentDetector>();
+#if !START_ONLY
         services.AddTransient<IComparisonCreator,         PgComparisonCreator>();
         services.AddTransient<IDataComparisonCreator,     PgDataComparisonCreator>();
         services.AddTransient<ICreateScriptCreator,       PgCreateScriptCreator>();
@@ -129,8 +136,10 @@ public static class StdioHost
         services.AddTransient<ICreateSequenceScripter,    CreateSequenceScripter>();
         services.AddTransient<ICreateOperatorScripter,    CreateOperatorScripter>();
         services.AddTransient<ICreateForeignTableScripter, CreateForeignTableScripter>();
+#endif
 
         services.AddSingleton<ITaskService,               TaskService>();
+#if !START_ONLY
         services.AddSingleton<IDraftScriptService,        DraftScriptService>();
         services.AddSingleton<IDraftScriptCacheService,   DraftScriptCacheService>();
         services.AddSingleton<ICreateScriptCacheService,  CreateScriptCacheService>();
@@ -138,6 +147,7 @@ public static class StdioHost
         services.AddSingleton<IDraftDataCompareOptionsService, DraftDataCompareOptionsService>();
         services.AddSingleton<IDataDraftScriptService,    DataDraftScriptService>();
         services.AddSingleton<IScriptsFolderCreator,      PgScriptsFolderCreator>();
+#endif
 
         ILicenceService licenceService;
         var testLicence = Environment.GetEnvironmentVariable("PGCOMPARE_TEST_LICENCE");
@@ -154,6 +164,7 @@ public static class StdioHost
 
         services.AddTransient<IDbContextCreator,          DbContextCreator>();
         services.AddTransient<ISentryLogger,              SentryLogger>();
+#if !START_ONLY
         services.AddTransient<IDeployer,                  PgDeployer>();
         services.AddTransient<IComparisonOrchestrationService, ComparisonOrchestrationService>();
         services.AddTransient<IComparisonDeltaService,    ComparisonDeltaService>();
@@ -161,6 +172,7 @@ public static class StdioHost
         services.AddTransient<IProjectService,             ProjectService>();
         services.AddTransient<IComparisonService,          ComparisonService>();
         services.AddTransient<IPipelineService,            PipelineService>();
+#endif
 
         return services.BuildServiceProvider();
     }

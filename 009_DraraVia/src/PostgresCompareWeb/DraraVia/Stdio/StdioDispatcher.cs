@@ -14,7 +14,7 @@ namespace WebApplication1.Stdio
     {
         // === Tasks ===
         [StdioRoute("get", "/api/tasks/{id}")]
-        public Task<object> GetTaskStatus(DispatchContext ctx)
+        public Task<object> TaskGet(DispatchContext ctx)
         {
             var task = ctx.Scope.GetRequiredService<ITaskService>().GetTaskByJobId(ctx.PathStr("id"));
             return Task.FromResult<object>(new
@@ -31,14 +31,14 @@ namespace WebApplication1.Stdio
         }
 
         [StdioRoute("post", "/api/tasks/{id}/cancel")]
-        public Task<object> CancelTask(DispatchContext ctx)
+        public Task<object> TaskCancel(DispatchContext ctx)
         {
             ctx.Scope.GetRequiredService<ITaskService>().CancelTask(ctx.PathStr("id"));
             return Task.FromResult<object>(null);
         }
 
         [StdioRoute("post", "/api/tasks/{id}/snapshot")]
-        public Task<object> SubmitSnapshotTask(DispatchContext ctx)
+        public Task<object> TaskProgress(DispatchContext ctx)
         {
             var task = ctx.Scope.GetRequiredService<ITaskService>().GetTaskByJobId(ctx.PathStr("id"));
             return Task.FromResult<object>(new
@@ -54,6 +54,7 @@ namespace WebApplication1.Stdio
             });
         }
 
+#if !START_ONLY
         // === Projects ===
         [StdioRoute("get", "/api/projects")]
         public Task<object> GetProjects(DispatchContext ctx) =>
@@ -207,13 +208,14 @@ namespace WebApplication1.Stdio
                    .GetDelta(int.Parse(ctx.Q("comparisonAId") ?? "0"),
                              int.Parse(ctx.Q("comparisonBId") ?? "0"),
                              int.Parse(ctx.Q("projectId") ?? "0")));
+#endif
 
         [StdioRoute("get", "/api/version")]
-        public Task<object> GetVersion(DispatchContext ctx) =>
+        public Task<object> TasksPing(DispatchContext ctx) =>
             Task.FromResult<object>(new { version = typeof(StdioDispatcher).Assembly.GetName().Version?.ToString() });
 
         [StdioRoute("post", "/api/internal/kill")]
-        public Task<object> KillApp(DispatchContext ctx)
+        public Task<object> TasksKill(DispatchContext ctx)
         {
             Process.GetCurrentProcess().Kill();
             return Task.FromResult<object>(null);

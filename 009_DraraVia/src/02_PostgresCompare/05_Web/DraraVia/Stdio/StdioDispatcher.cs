@@ -3,16 +3,20 @@ using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using DraraVia.Controllers;
 using DraraVia.Models;
+#if !START_ONLY
 using DraraVia.Presentation;
+#endif
 using DraraVia.Services;
+#if !START_ONLY
 using Scripting.Formatting;
+#endif
 using Utils;
 
 namespace WebApplication1.Stdio;
 
 public partial class StdioDispatcher
 {
-    public Task<object?> ListProjects(DispatchContext ctx)
+    public Task<object?> ConnectionDependents(DispatchContext ctx)
     {
         var context = ctx.Scope.GetRequiredService<PgCompareContext>();
         var id = ctx.PathInt("id");
@@ -31,14 +35,14 @@ public partial class StdioDispatcher
         });
     }
 
-    public Task<object?> GetConnectionDetails(DispatchContext ctx)
+    public Task<object?> ConnectionGet(DispatchContext ctx)
     {
         var context = ctx.Scope.GetRequiredService<PgCompareContext>();
         var id = ctx.PathInt("id");
         return Task.FromResult<object?>(context.ConnectionDetails.FirstOrDefault(c => c.Id == id));
     }
 
-    public Task<object?> DeleteConnectionDetails(DispatchContext ctx)
+    public Task<object?> ConnectionDelete(DispatchContext ctx)
     {
         var context = ctx.Scope.GetRequiredService<PgCompareContext>();
         var id = ctx.PathInt("id");
@@ -51,13 +55,13 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(null);
     }
 
-    public Task<object?> GetLicence(DispatchContext ctx)
+    public Task<object?> LicenceGet(DispatchContext ctx)
     {
         var service = ctx.Scope.GetRequiredService<ILicenceService>();
         return Task.FromResult<object?>(service.GetLicenceInfo());
     }
 
-    public Task<object?> SaveLicence(DispatchContext ctx)
+    public Task<object?> LicenceSet(DispatchContext ctx)
     {
         var service = ctx.Scope.GetRequiredService<ILicenceService>();
         var body = ctx.Body<JObject>();
@@ -73,6 +77,7 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(service.GetLicenceInfo());
     }
 
+#if !START_ONLY
     // --- snapshots ---
 
     public Task<object?> ListSnapshots(DispatchContext ctx)
@@ -263,4 +268,5 @@ public partial class StdioDispatcher
             degrees = draftDataCompareOptionsService.GetDraft(comparisonId)
         });
     }
+#endif
 }
