@@ -47,7 +47,10 @@ namespace WebApplication1.Http
 
             var dispatcher = new StdioDispatcher(services);
 
-            // The web host reads the listen URLs from this env var.
+            // The web host reads the listen URLs from this env var, which needs http://host:port;
+            // --http takes 8080, :8080 or 127.0.0.1:8080.
+            if (!url.Contains("://"))
+                url = "http://" + (url.All(char.IsDigit) ? "localhost:" + url : url.StartsWith(":") ? "localhost" + url : url);
             Environment.SetEnvironmentVariable("ASPNETCORE_URLS", url);
 
             var builder = WebApplication.CreateSlimBuilder();
