@@ -1,3 +1,4 @@
+using Comparison.Comparers.Cluster;
 using DataCompare.Sources;
 using DatabaseObjects;
 using System;
@@ -35,9 +36,10 @@ namespace DataCompare
 
 				progressReporter("Comparing  " + (c.XObject?.Name ?? c.YObject?.Name));
 
+				DataReaderInfo xDataReaderInfo = null;
 				try
 				{
-					var xDataReaderInfo = string.IsNullOrEmpty(c.XCsvFilePath)
+					xDataReaderInfo = string.IsNullOrEmpty(c.XCsvFilePath)
 						? CreateXDataReader.Create(c.XObject, c.XSortColumns, c.ExcludeColumns)
 						: OpenCsvReader(c.XCsvFilePath, c.XCsvDelimiter, c.XCsvHasHeader, c.XSortColumns, c.ExcludeColumns);
 					var yDataReaderInfo = string.IsNullOrEmpty(c.YCsvFilePath)
@@ -54,6 +56,7 @@ namespace DataCompare
 				}
 				catch (Exception ex)
 				{
+					xDataReaderInfo?.DataReader?.Dispose(); // the X reader stays open on its connection when Y fails
 					//ignore missing table errors, but not other exceptions
 					if (!ex.Message.Contains("does not exist"))
 					{
