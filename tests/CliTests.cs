@@ -8,7 +8,7 @@ namespace Tests;
 [CollectionDefinition("pgc", DisableParallelization = true)]
 public class PgcCollection { }
 
-// pgc run as its start configures it: Program.Main for the licence check, Program.CreateApp() behind it.
+// pgc run as its start configures it: GalteVel.Program.Main for the licence check, GalteVel.Program.CreateApp() behind it.
 // Each test gets its own home (~/.pgc), data folder (licence) and working directory.
 [Collection("pgc")]
 public sealed class CliTests : IDisposable
@@ -58,7 +58,7 @@ public sealed class CliTests : IDisposable
         }
     }
 
-    internal static (int Code, string Output) Pgc(params string[] args) => Run(a => Program.CreateApp().Run(a), args);
+    internal static (int Code, string Output) Pgc(params string[] args) => Run(a => GalteVel.Program.CreateApp().Run(a), args);
 
     internal static string Uri(PgTestDatabase db)
     {
@@ -69,22 +69,22 @@ public sealed class CliTests : IDisposable
     [Fact]
     public void TheStartRefusesLicensedCommandsAndLicenseShowsTheInactiveLicence()
     {
-        var (code, output) = Run(Program.Main, "env", "list");
+        var (code, output) = Run(GalteVel.Program.Main, "env", "list");
         Assert.Equal(2, code);
         Assert.Contains("Licence inactive", output);
 
-        (code, output) = Run(Program.Main, "license");
+        (code, output) = Run(GalteVel.Program.Main, "license");
         Assert.Equal(0, code);
         Assert.Contains("Machine ID", output);
         Assert.Contains("no licence key has been saved", output);
 
-        (code, output) = Run(Program.Main, "license", "--activate", "not.a.key");
+        (code, output) = Run(GalteVel.Program.Main, "license", "--activate", "not.a.key");
         Assert.Equal(1, code);
         Assert.Contains("Invalid license key signature", output);
         Assert.False(File.Exists(Path.Combine(m_Dir, "data", "licence.dat")));
 
-        Assert.Equal(0, Run(Program.Main, "--help").Code);
-        Assert.Equal(0, Run(Program.Main, "--version").Code);
+        Assert.Equal(0, Run(GalteVel.Program.Main, "--help").Code);
+        Assert.Equal(0, Run(GalteVel.Program.Main, "--version").Code);
     }
 
     [Fact]
