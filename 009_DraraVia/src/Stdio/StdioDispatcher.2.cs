@@ -32,8 +32,9 @@ public partial class StdioDispatcher
             .GenerateReport(ctx.PathInt("cid"), ctx.Body<DraraVia.Models.CsvOptions>());
         return Task.FromResult<object?>(null);
     }
+#endif
 
-    internal Task<object?> GetComparison(DispatchContext ctx)
+    internal Task<object?> ComparisonGet(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<DraraVia.Models.PgCompareContext>();
         var comparison = db.Comparisons.FirstOrDefault(x => x.Id == ctx.PathInt("id"));
@@ -51,7 +52,7 @@ public partial class StdioDispatcher
         });
     }
 
-    internal Task<object?> ListComparisons(DispatchContext ctx)
+    internal Task<object?> ComparisonsList(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<DraraVia.Models.PgCompareContext>();
         var pipelineOwned = db.PipelineRunSteps
@@ -65,19 +66,46 @@ public partial class StdioDispatcher
             .OrderByDescending(c => c.CreatedAt)
             .AsEnumerable()
             .Where(c => !pipelineOwned.Contains(c.Id))
-            .Select(c => new {
-                c.Id, createdAt = c.CreatedAt.ToLocalTime().ToString("o"), c.Status,
-                c.XSnapshotId, c.YSnapshotId, c.ProjectId, c.InProgress,
-                c.IsSingleSchemaComparison, c.XSchemaName, c.XDatabaseName,
-                c.YSchemaName, c.YDatabaseName, c.Duration, c.ComparisonOptions,
-                c.IsStarred, c.Note, c.TableName, c.XColumnType, c.YColumnType,
-                xConnectionId = c.XSnapshotId == null ? null : snapshotConnections.GetValueOrDefault(c.XSnapshotId.Value) as int?,
-                yConnectionId = c.YSnapshotId == null ? null : snapshotConnections.GetValueOrDefault(c.YSnapshotId.Value) as int?,
+            .Select(c =>
+            {
+                // The D4 projection (ComparisonListProjection.ToComparisonListItem): adds the source types,
+                // file paths and deploy scripts of the submitted options.
+                var options = StdioDispatcher.ParseComparisonOptions(c.ComparisonOptions);
+                int? ConnectionId(int? snapshotId) => snapshotId.HasValue && snapshotConnections.TryGetValue(snapshotId.Value, out var connId) ? connId : null;
+                return new
+                {
+                    Id = c.Id,
+                    CreatedAt = c.CreatedAt.ToLocalTime().ToString("o"),
+                    Status = c.Status,
+                    ProjectId = c.ProjectId,
+                    IsSingleSchemaComparison = c.IsSingleSchemaComparison,
+                    XSnapshotId = c.XSnapshotId,
+                    XConnectionDetailsId = ConnectionId(c.XSnapshotId),
+                    XDatabaseName = c.XDatabaseName,
+                    XSchemaName = c.XSchemaName,
+                    XSourceType = options?.XSourceType ?? "live",
+                    XFilePath = options?.XFilePath,
+                    YSnapshotId = c.YSnapshotId,
+                    YConnectionDetailsId = ConnectionId(c.YSnapshotId),
+                    YDatabaseName = c.YDatabaseName,
+                    YSchemaName = c.YSchemaName,
+                    YSourceType = options?.YSourceType ?? "live",
+                    YFilePath = options?.YFilePath,
+                    InProgress = c.InProgress,
+                    Duration = c.Duration,
+                    IsStarred = c.IsStarred,
+                    Note = c.Note,
+                    PreDeployScript = options?.PreDeployScript,
+                    PostDeployScript = options?.PostDeployScript,
+                    PreDeployScriptPath = options?.PreDeployScriptPath,
+                    PostDeployScriptPath = options?.PostDeployScriptPath,
+                    PreDeployScriptSource = options?.PreDeployScriptSource,
+                    PostDeployScriptSource = options?.PostDeployScriptSource
+                };
             })
             .ToList();
         return Task.FromResult<object?>(result);
     }
-#endif
 
     internal Task<object?> ComparisonDelete(DispatchContext ctx)
     {

@@ -79,7 +79,6 @@ public partial class StdioDispatcher
         Get("/api/tasks/(?<id>[^/]+)/cancel", TaskCancel);
         Get("/api/tasks/(?<id>[^/]+)", TaskGet);
 
-#if !START_ONLY
         Get("/api/projects", ProjectsList);
         Post("/api/projects/sample", ProjectsCreateSample);
         Get(@"/api/projects/(?<id>\d+)/comparisons", ProjectComparisons);
@@ -91,6 +90,7 @@ public partial class StdioDispatcher
         Put(@"/api/projects/(?<id>\d+)", ProjectUpdate);
         Delete(@"/api/projects/(?<id>\d+)", ProjectDelete);
 
+#if !START_ONLY
         Get("/api/pipelines", PipelinesList);
         Get(@"/api/pipelines/(?<id>\d+)$", PipelineGet);
         Post("/api/pipelines", PipelineCreate);
@@ -109,23 +109,27 @@ public partial class StdioDispatcher
         Post(@"/api/pipelineruns/(?<id>\d+)/report", PipelineRunReport);
 
         Get("/api/comparisons/search", ComparisonsSearch);
+#endif
         Get("/api/comparisons/delta", ComparisonsDelta);
+#if !START_ONLY
         Get(@"/api/comparisons/(?<id>\d+)/differences/(?<sinceId>\d+)$", ComparisonDifferencesSince);
         Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/details", DifferenceDetails);
         Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/change", DifferenceChange);
         Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/create", DifferenceCreate);
         Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<xOid>\d+)/(?<yOid>\d+)/create", DifferenceCreateByOids);
-        Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/related", DifferenceRelated);
-        Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/children", DifferenceChildren);
-        Get(@"/api/comparisons/(?<id>\d+)/differences", ComparisonDifferences);
 #endif
+        Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/related", DifferenceRelated);
+#if !START_ONLY
+        Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/children", DifferenceChildren);
+#endif
+        Get(@"/api/comparisons/(?<id>\d+)/differences", ComparisonDifferences);
         Get(@"/api/comparisons/(?<id>\d+)/statistics", ComparisonStatistics);
 #if !START_ONLY
         Post(@"/api/comparisons/(?<cid>\d+)/report", ComparisonReport);
+#endif
         Get(@"/api/comparisons/(?<id>\d+)", ComparisonGet);
         Get("/api/comparisons", ComparisonsList);
         Post("/api/comparisons", ComparisonCreate);
-#endif
         Delete(@"/api/comparisons/(?<id>\d+)", ComparisonDelete);
         Patch(@"/api/comparisons/(?<id>\d+)/star", ComparisonStar);
         Patch(@"/api/comparisons/(?<id>\d+)/note", ComparisonNote);
@@ -151,15 +155,19 @@ public partial class StdioDispatcher
         Get("/api/licence", LicenceGet);
         Post("/api/licence", LicenceSet);
 
-#if !START_ONLY
         Get("/api/snapshots", SnapshotsList);
+#if !START_ONLY
         Get(@"/api/snapshots/(?<id>\d+)/(?<pid>\d+)/(?<type>[^/]+)/(?<oid>\d+)", SnapshotObject);
+#endif
         Get(@"/api/snapshots/(?<id>\d+)", SnapshotGet);
         Post("/api/snapshots", SnapshotCreate);
         Delete(@"/api/snapshots/(?<id>\d+)", SnapshotDelete);
 
+#if !START_ONLY
         Get("/api/deployments", DeploymentsList);
+#endif
         Get(@"/api/comparisons/(?<id>\d+)/recompare", ComparisonRecompare);
+#if !START_ONLY
         Get(@"/api/deployments/(?<id>\d+)/recompare", DeploymentRecompare);
         Get(@"/api/deployments/(?<id>\d+)", DeploymentGet);
         Post("/api/deployments", DeploymentCreate);

@@ -6,5 +6,5 @@ public interface IDependencyGraphService
 {
     // Returns (nodes, edges) for the dependency subgraph around the difference, or null
     // when the comparison doesn't exist. Nodes/edges match the frontend GraphResponse shape.
-    (IList<object> nodes, IList<object> edges)? GetRelatedObjects(int comparisonId, int differenceId);
+    (IList<object> DependsOn, IList<object> Dependents)? GetRelatedObjects(int comparisonId, int differenceId);
 }

@@ -110,8 +110,7 @@ namespace WebApplication1.Stdio
             return jobId;
         }
 
-#if !START_ONLY
-        private Task<object> CompareProjectSnapshot(DispatchContext ctx)
+        private Task<object> ProjectCompareSnapshot(DispatchContext ctx)
         {
             int projectId = ctx.PathInt("id");
             int? snapshotId = ctx.PathInt("snapshotId");
@@ -122,7 +121,7 @@ namespace WebApplication1.Stdio
             return Task.FromResult<object>(EnqueueComparisonBackground(ctx, projectId, beforeSnapshotId, snapshotId));
         }
 
-        private Task<object> CompareProject(DispatchContext ctx)
+        private Task<object> ProjectCompare(DispatchContext ctx)
         {
             int projectId = ctx.PathInt("id");
             var project = ctx.Scope.GetRequiredService<PgCompareContext>().Projects.Find(projectId);
@@ -134,6 +133,7 @@ namespace WebApplication1.Stdio
             return Task.FromResult<object>(EnqueueComparisonBackground(ctx, projectId, null, null));
         }
 
+#if !START_ONLY
         private Task<object> RunPipeline(DispatchContext ctx)
         {
             return Task.FromResult<object>(EnqueuePipelineBackground(ctx, ctx.PathInt("id")));
@@ -346,14 +346,12 @@ namespace WebApplication1.Stdio
                 Write(id, null, ex.Message);
             }
         }
-#if !START_ONLY
         internal static NewComparisonOptions? ParseComparisonOptions(string? comparisonOptionsJson)
         {
             if (!string.IsNullOrEmpty(comparisonOptionsJson))
                 return JsonConvert.DeserializeObject<NewComparisonOptions>(comparisonOptionsJson);
             return null;
         }
-#endif
 
     }
 }

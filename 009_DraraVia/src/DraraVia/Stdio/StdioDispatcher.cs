@@ -1,7 +1,9 @@
 using Microsoft.AspNetCore.Http.HttpResults;
 using Microsoft.Extensions.DependencyInjection;
+#if !START_ONLY
 using ScriptPlanning;
 using Scripting.Formatting;
+#endif
 using Scripting.Statements.Create.Table;
 
 namespace WebApplication1.Stdio;
@@ -9,7 +11,6 @@ namespace WebApplication1.Stdio;
 using Microsoft.AspNetCore.Mvc;
 using DraraVia.Controllers;
 using DraraVia.Models;
-using DraraVia.Providers;
 
 /// <summary>
 /// Dispatches stdio protocol requests to the appropriate controller methods.
@@ -54,6 +55,7 @@ public partial class StdioDispatcher
     }
 
 
+#if !START_ONLY
     // ─────────────────────────────────────────────────────────────────────────
     // Data Script Generation
     // ─────────────────────────────────────────────────────────────────────────
@@ -170,6 +172,8 @@ public partial class StdioDispatcher
         return name;
     }
 
+#endif
+
     // ─────────────────────────────────────────────────────────────────────────
     // Data Export helpers
     // ─────────────────────────────────────────────────────────────────────────
@@ -198,6 +202,7 @@ public partial class StdioDispatcher
         return value;
     }
 
+#if !START_ONLY
     // ── DDL generation helpers ────────────────────────────────────────────────
 
     /// <summary>
@@ -213,6 +218,8 @@ public partial class StdioDispatcher
         if (obj is null) return string.Empty;
         return formatter.Format(creator.CreateChangeScript(opts, obj));
     }
+
+#endif
 
     /// <summary>Builds the full deployment payload sent to clients.</summary>
     private static object DeploymentPayload(Deployment d, PgCompareContext db)
@@ -243,10 +250,20 @@ public partial class StdioDispatcher
         };
     }
 
+    /// <summary>The connection a comparison's snapshot was taken from (0 for a file); null without a snapshot.</summary>
+    private int? SnapshotConnectionId(int? snapshotId)
+    {
+        if (!snapshotId.HasValue) return null;
+        using var scope = _sp.CreateScope();
+        return scope.ServiceProvider.GetRequiredService<PgCompareContext>().Snapshots
+            .Where(s => s.Id == snapshotId.Value).Select(s => (int?)s.ConnectionDetailsId).FirstOrDefault();
+    }
+
     // ─────────────────────────────────────────────────────────────────────────
     // Script-view endpoint helpers
     // ─────────────────────────────────────────────────────────────────────────
 
+#if !START_ONLY
     /// <summary>
     /// Generates DDL for a single snapshot object identified by its OID.
     /// Delegates to the appropriate C# controller scripter.
@@ -332,6 +349,8 @@ public partial class StdioDispatcher
             _                           => string.Empty
         };
     }
+
+#endif
 
     /// <summary>Builds the DataProject light payload with its latest finished comparison.</summary>
     private static object DataProjectPayload(DataProject project, PgCompareContext db)

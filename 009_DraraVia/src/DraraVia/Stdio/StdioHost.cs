@@ -84,19 +84,17 @@ public static class StdioHost
         var sqlitePath = ResolveSqlitePath();
 
         services.AddDbContext<PgCompareContext>(opt =>
-            opt.UseSqlite($"Data Source = {sqlitePath};Cache=Shared;Default Timeout=30"),
+            opt.UseSqlite($"Data Source = {sqlitePath};Cache=Shared;Default Timeout=30;Foreign Keys=False"),
             ServiceLifetime.Transient,
             ServiceLifetime.Scoped);
 
-#if !START_ONLY
         services.AddTransient<ISnapshotter,               PgSnapshotter>();
-#endif
         services.AddTransient<IConnectionTester,          PgConnectionTester>();
         services.AddTransient<IDatabaseListGetter,        PgDatabaseListGetter>();
         services.AddTransient<ISchemaListGetter,          PgSchemaListGetter>();
         services.AddTransient<IPgEnvironmentDetector,     PgEnvironmentDetector>();
-#if !START_ONLY
         services.AddTransient<IComparisonCreator,         PgComparisonCreator>();
+#if !START_ONLY
         services.AddTransient<IDataComparisonCreator,     PgDataComparisonCreator>();
         services.AddTransient<ICreateScriptCreator,       PgCreateScriptCreator>();
         services.AddTransient<IChangeScriptCreator,       PgChangeScriptCreator>();
@@ -166,10 +164,14 @@ public static class StdioHost
         services.AddTransient<ISentryLogger,              SentryLogger>();
 #if !START_ONLY
         services.AddTransient<IDeployer,                  PgDeployer>();
+#endif
         services.AddTransient<IComparisonOrchestrationService, ComparisonOrchestrationService>();
+#if !START_ONLY
         services.AddTransient<IComparisonDeltaService,    ComparisonDeltaService>();
         services.AddTransient<IDependencyGraphService,     DependencyGraphService>();
+#endif
         services.AddTransient<IProjectService,             ProjectService>();
+#if !START_ONLY
         services.AddTransient<IComparisonService,          ComparisonService>();
         services.AddTransient<IPipelineService,            PipelineService>();
 #endif

@@ -1,10 +1,5 @@
-using Basics;
 using Catalogs;
 using Comparing;
-using Comparing.ComparableDatabaseObjects.Postgres;
-using Dependencies;
-using DependencyAnalyzing;
-using DependencyParsing;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
@@ -12,14 +7,17 @@ using DraraVia.Controllers;
 using DraraVia.Dto;
 using DraraVia.Models;
 using DraraVia.Services;
+#if !START_ONLY
 using Scripting.Formatting;
 using ScriptPlanning;
+#endif
 using Scripting.Statements.Create.Table;
 
 namespace WebApplication1.Stdio;
 
 public partial class StdioDispatcher
 {
+#if !START_ONLY
     private static Task<object> GetComparisonModelsSince(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
@@ -152,7 +150,9 @@ public partial class StdioDispatcher
         });
     }
 
-    private static Task<object> GetRelatedObjects(DispatchContext ctx)
+#endif
+
+    private static Task<object> DifferenceRelated(DispatchContext ctx)
     {
         var related = ctx.Scope
             .GetRequiredService<IDependencyGraphService>()
@@ -166,6 +166,7 @@ public partial class StdioDispatcher
         return Task.FromResult<object>(new { dependencies, dependents });
     }
 
+#if !START_ONLY
     private static Task<object> GetChildren(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
@@ -187,7 +188,9 @@ public partial class StdioDispatcher
         return Task.FromResult<object>(new { children = comparisonService.GetChildren(comparison) });
     }
 
-    private static Task<object> GetComparisonModels(DispatchContext ctx)
+#endif
+
+    private static Task<object> ComparisonDifferences(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var id = ctx.PathInt("id");

@@ -2,11 +2,8 @@ using System.Data;
 using System.Data.Common;
 using Comparison;
 using Comparison.Comparers;
-using Comparison.ComparableDatabaseObjects.Postgres;
 using Comparison.Comparers.Cluster;
 using DatabaseObjects.Postgres;
-using DatabaseObjects.Postgres.Catalogs;
-using Comparison.Comparers.Cache;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
@@ -16,6 +13,7 @@ using DraraVia.Models;
 using Snapshotting;
 using System.Text.Json;
 using Utils;
+using TaskStatus = DraraVia.Models.TaskStatus;
 
 namespace DraraVia.Services;
 
@@ -115,8 +113,13 @@ public class ComparisonOrchestrationService : IComparisonOrchestrationService
             var ySnapshot = findYSnapshotTask.Result;
             ySnapshot.ComparisonResultId = comparisonResult.Id;
 
+            context.Snapshots.Add(xSnapshot);
+            context.Snapshots.Add(ySnapshot);
+            context.SaveChanges();
+
             comparisonResult.XSnapshotId = xSnapshot.Id;
             comparisonResult.YSnapshotId = ySnapshot.Id;
+            comparisonResult.SerializedDependencies = SerializeDependencies(xSnapshot, ySnapshot);
             comparisonResult.XDatabaseName = project.XDatabaseToCompare;
             comparisonResult.YDatabaseName = project.YDatabaseToCompare;
             comparisonResult.XSchemaName = project.XSchemaToCompare;
@@ -252,7 +255,7 @@ public class ComparisonOrchestrationService : IComparisonOrchestrationService
                 progress => m_TaskService.AddProgressMessage(taskId, progress),
                 () => task.TaskStatus == TaskStatus.Cancelled,
                 addExceptions,
-                modelsQuerier: new ComparisonModelsQuerier(context, project.ProjectId, comparisonResult.Id)
+                comparisonModelsQuerier: new ComparisonModelsQuerier(context, project.ProjectId, comparisonResult.Id)
             );
 
             m_TaskService.AddProgressMessage(taskId, "Finalizing comparison");
@@ -276,7 +279,7 @@ public class ComparisonOrchestrationService : IComparisonOrchestrationService
 
             context.SaveChanges();
 
-            task.TaskStatus = task.TaskStatus == TaskStatus.Cancelled ? TaskStatus.Cancelled : TaskStatus.Complete;
+            task.TaskStatus = task.TaskStatus == TaskStatus.Cancelled ? TaskStatus.Cancelled : TaskStatus.Success;
             m_TaskService.AddProgressMessage(taskId, "ComparisonComplete");
             m_SentryLogger.Log("Comparison created");
         }
@@ -377,6 +380,7 @@ public class ComparisonOrchestrationService : IComparisonOrchestrationService
 
             comparisonResult.XSnapshotId = xSnapshot.Id;
             comparisonResult.YSnapshotId = ySnapshot.Id;
+            comparisonResult.SerializedDependencies = SerializeDependencies(xSnapshot, ySnapshot);
             context.SaveChanges();
 
             // Open raw Sqlite connection for fast writes
@@ -440,7 +444,7 @@ public class ComparisonOrchestrationService : IComparisonOrchestrationService
                 progress => m_TaskService.AddProgressMessage(taskId, progress),
                 () => task.TaskStatus == TaskStatus.Cancelled,
                 addExceptions,
-                modelsQuerier: new ComparisonModelsQuerier(context, 0, comparisonResult.Id)
+                comparisonModelsQuerier: new ComparisonModelsQuerier(context, 0, comparisonResult.Id)
             );
 
             transaction!.Commit();
@@ -463,7 +467,7 @@ public class ComparisonOrchestrationService : IComparisonOrchestrationService
 
             context.SaveChanges();
 
-            task.TaskStatus = task.TaskStatus == TaskStatus.Cancelled ? TaskStatus.Cancelled : TaskStatus.Complete;
+            task.TaskStatus = task.TaskStatus == TaskStatus.Cancelled ? TaskStatus.Cancelled : TaskStatus.Success;
             m_TaskService.AddProgressMessage(taskId, "ComparisonComplete");
 
             UpdatePipelineRunStatus(pipelineRunId);
@@ -578,6 +582,13 @@ public class ComparisonOrchestrationService : IComparisonOrchestrationService
                 Active = false
             };
         });
+    }
+
+    // The pg_depend rows of both catalogs (a file source has none), read by the change script.
+    private static string SerializeDependencies(Snapshot x, Snapshot y)
+    {
+        return JsonConvert.SerializeObject((x.Catalog?.PgDepends ?? new List<Catalogs.PgDepend>())
+            .Concat(y.Catalog?.PgDepends ?? new List<Catalogs.PgDepend>()).Distinct().ToList());
     }
 
     private static DbCommand CreateCommand(DbConnection connection)

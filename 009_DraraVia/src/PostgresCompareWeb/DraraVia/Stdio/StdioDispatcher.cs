@@ -54,18 +54,17 @@ namespace WebApplication1.Stdio
             });
         }
 
-#if !START_ONLY
         // === Projects ===
         [StdioRoute("get", "/api/projects")]
-        public Task<object> GetProjects(DispatchContext ctx) =>
+        public Task<object> ProjectsList(DispatchContext ctx) =>
             Task.FromResult<object>(ctx.Scope.GetRequiredService<IProjectService>().GetAll());
 
         [StdioRoute("post", "/api/projects/sample")]
-        public Task<object> EnsureSampleProject(DispatchContext ctx) =>
+        public Task<object> ProjectsCreateSample(DispatchContext ctx) =>
             Task.FromResult<object>(ctx.Scope.GetRequiredService<IProjectService>().CreateSample());
 
         [StdioRoute("get", "/api/projects/{id}/comparisons")]
-        public Task<object> GetComparisonsForProject(DispatchContext ctx)
+        public Task<object> ProjectComparisons(DispatchContext ctx)
         {
             var db = ctx.Scope.GetRequiredService<PgCompareContext>();
             var pid = ctx.PathInt("id");
@@ -96,7 +95,7 @@ namespace WebApplication1.Stdio
 
         // === Deployments ===
         [StdioRoute("get", "/api/projects/{id}/deployments")]
-        public Task<object> GetDeploymentsForProject(DispatchContext ctx)
+        public Task<object> ProjectDeployments(DispatchContext ctx)
         {
             var db = ctx.Scope.GetRequiredService<PgCompareContext>();
             var pid = ctx.PathInt("id");
@@ -110,24 +109,25 @@ namespace WebApplication1.Stdio
         }
 
         [StdioRoute("get", "/api/projects/{id}")]
-        public Task<object> GetProject(DispatchContext ctx) =>
+        public Task<object> ProjectGet(DispatchContext ctx) =>
             Task.FromResult<object>(ctx.Scope.GetRequiredService<IProjectService>().Get(ctx.PathInt("id")));
 
         [StdioRoute("post", "/api/projects")]
-        public Task<object> CreateProject(DispatchContext ctx) =>
+        public Task<object> ProjectCreate(DispatchContext ctx) =>
             Task.FromResult<object>(ctx.Scope.GetRequiredService<IProjectService>().Create(ctx.Body<Project>()));
 
         [StdioRoute("put", "/api/projects/{id}")]
-        public Task<object> UpdateProject(DispatchContext ctx) =>
+        public Task<object> ProjectUpdate(DispatchContext ctx) =>
             Task.FromResult<object>(ctx.Scope.GetRequiredService<IProjectService>().Update(ctx.PathInt("id"), ctx.Body<Project>()));
 
         [StdioRoute("delete", "/api/projects/{id}")]
-        public Task<object> DeleteProject(DispatchContext ctx)
+        public Task<object> ProjectDelete(DispatchContext ctx)
         {
             ctx.Scope.GetRequiredService<IProjectService>().Delete(ctx.PathInt("id"));
             return Task.FromResult<object>(null);
         }
 
+#if !START_ONLY
         // === Pipelines ===
         [StdioRoute("get", "/api/pipelines")]
         public Task<object> GetPipelines(DispatchContext ctx) =>
@@ -201,14 +201,15 @@ namespace WebApplication1.Stdio
                 ctx.Scope.GetRequiredService<IComparisonService>()
                    .SearchDifferences(ctx.Q("q") ?? "", ctx.Q("status") ?? "", ctx.Q("type") ?? ""));
 
+#endif
+
         [StdioRoute("get", "/api/comparisons/delta")]
-        public Task<object> GetDelta(DispatchContext ctx) =>
+        public Task<object> ComparisonsDelta(DispatchContext ctx) =>
             Task.FromResult<object>(
                 ctx.Scope.GetRequiredService<IComparisonDeltaService>()
                    .GetDelta(int.Parse(ctx.Q("comparisonAId") ?? "0"),
                              int.Parse(ctx.Q("comparisonBId") ?? "0"),
                              int.Parse(ctx.Q("projectId") ?? "0")));
-#endif
 
         [StdioRoute("get", "/api/version")]
         public Task<object> TasksPing(DispatchContext ctx) =>

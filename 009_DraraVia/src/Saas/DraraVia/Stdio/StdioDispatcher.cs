@@ -222,7 +222,7 @@ public partial class StdioDispatcher
                 capturedXConnId, capturedXDb, capturedXSchema,
                 capturedYConnId, capturedYDb, capturedYSchema,
                 capturedComparisonOptions, capturedSnapshotOptions,
-                pipelineRunId: capturedRunId, pipelineRunStepResultId: null,
+                pipelineRunId: capturedRunId, deploymentId: null,
                 xSourceType: "live", xFilePath: null,
                 ySourceType: "live", yFilePath: null);
         });
@@ -298,10 +298,11 @@ public partial class StdioDispatcher
                 var orchestrationService = scope.GetRequiredService<IComparisonOrchestrationService>();
                 await orchestrationService.RunAdHocAsync(
                     capturedTaskId, capturedResultId,
-                    xConn, capturedXDb, capturedXSchema,
-                    yConn, capturedYDb, capturedYSchema,
+                    xConn.Value, capturedXDb, capturedXSchema,
+                    yConn.Value, capturedYDb, capturedYSchema,
                     capturedComparisonOptions,
                     capturedSnapshotOptions,
+                    pipelineRunId: 0, deploymentId: deploymentId,
                     xSourceType: xIsFile ? "file" : "live",
                     xFilePath: xIsFile ? opts.XFilePath : null,
                     ySourceType: yIsFile ? "file" : "live",
@@ -350,6 +351,7 @@ public partial class StdioDispatcher
         taskService.UpdateTaskJobId(task.Id, jobId);
         return new { message = "/api/tasks/" + jobId, comparisonId = newComparison.Id };
     }
+#if !START_ONLY
     /// <summary>
     /// A draft request may be served from cache only if it carries no
     /// user-specific state: with normalized Models.DraftScriptOptions the old
@@ -359,4 +361,5 @@ public partial class StdioDispatcher
     private static bool IsCacheableDraft(DraraVia.Models.DraftScriptOptions opts)
         => !opts.IncludeProgressLogging &&
            (opts.IncludedDifferences == null || opts.IncludedDifferences.Count == 0);
+#endif
 }

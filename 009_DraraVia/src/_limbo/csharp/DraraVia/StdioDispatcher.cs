@@ -17,7 +17,7 @@ public partial class StdioDispatcher
     /// Starts an ad-hoc comparison. The submitted options are persisted on a new
     /// <see cref="DraraVia.Models.ComparisonResult"/> row and the comparison runs in the background.
     /// </summary>
-    private Task<object?> CreateAdHocComparison(DispatchContext ctx)
+    private Task<object?> ComparisonCreate(DispatchContext ctx)
     {
         var context = ctx.Scope.GetRequiredService<PgCompareContext>();
         var taskService = ctx.Scope.GetRequiredService<ITaskService>();
@@ -81,6 +81,7 @@ public partial class StdioDispatcher
         return Task.FromResult<object>(new { TaskHref = $"/api/tasks/{jobId}", ComparisonResultId = resultId });
     }
 
+#if !START_ONLY
     /// <summary>
     /// Extracts the catalog script files from the connection, then records them as a
     /// <see cref="DraraVia.Models.ScriptsFolder"/>.
@@ -132,10 +133,12 @@ public partial class StdioDispatcher
         return Task.FromResult<object>(new { TaskHref = $"/api/tasks/{jobId}" });
     }
 
+#endif
+
     /// <summary>
     /// Takes a snapshot of the connection's database, then records it.
     /// </summary>
-    private Task<object?> CreateSnapshot(DispatchContext ctx)
+    private Task<object?> SnapshotCreate(DispatchContext ctx)
     {
         var context = ctx.Scope.GetRequiredService<PgCompareContext>();
         var taskService = ctx.Scope.GetRequiredService<ITaskService>();
@@ -190,7 +193,7 @@ public partial class StdioDispatcher
     /// <summary>
     /// Runs a new comparison against the persisted submission.
     /// </summary>
-    private Task<object?> RecompareAdHoc(DispatchContext ctx)
+    private Task<object?> ComparisonRecompare(DispatchContext ctx)
     {
         var context = ctx.Scope.GetRequiredService<PgCompareContext>();
         var id = ctx.PathInt("id");
@@ -226,6 +229,7 @@ public partial class StdioDispatcher
         return Task.FromResult<object>(EnqueueAdHocRecompare(ctx, priorComparison, deploymentId));
     }
 
+#if !START_ONLY
     /// <summary>
     /// Runs a background deployment and records the result.
     /// </summary>
@@ -409,7 +413,9 @@ public partial class StdioDispatcher
         return Task.FromResult<object>(new { TaskHref = $"/api/tasks/{jobId}" });
     }
 
-    internal static object? ToApiComparisonResult(ComparisonResult? c)
+#endif
+
+    internal static object? ComparisonResultPayload(ComparisonResult? c)
     {
         return c is null ? null : new
         {

@@ -3,9 +3,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using DraraVia.Controllers;
 using DraraVia.Models;
-#if !START_ONLY
 using DraraVia.Presentation;
-#endif
 using DraraVia.Services;
 #if !START_ONLY
 using Scripting.Formatting;
@@ -77,10 +75,9 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(service.GetLicenceInfo());
     }
 
-#if !START_ONLY
     // --- snapshots ---
 
-    public Task<object?> ListSnapshots(DispatchContext ctx)
+    public Task<object?> SnapshotsList(DispatchContext ctx)
     {
         var context = ctx.Scope.GetRequiredService<PgCompareContext>();
         return Task.FromResult<object?>(context.Snapshots.Where(s => s.Active)
@@ -88,7 +85,8 @@ public partial class StdioDispatcher
             .ToList());
     }
 
-    public Task<object?> GetSnapshot(DispatchContext ctx)
+#if !START_ONLY
+    public Task<object?> SnapshotObject(DispatchContext ctx)
     {
         var context = ctx.Scope.GetRequiredService<PgCompareContext>();
         var snapshot = context.Snapshots.AsNoTracking().FirstOrDefault(s => s.Id == ctx.PathInt("id"));
@@ -102,7 +100,9 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(new { script = SnapshotObjectScript(ctx.Scope, snapshot.Catalog, options, typeOfObject, selectedObjectId) });
     }
 
-    public Task<object?> GetActiveSnapshot(DispatchContext ctx)
+#endif
+
+    public Task<object?> SnapshotGet(DispatchContext ctx)
     {
         var context = ctx.Scope.GetRequiredService<PgCompareContext>();
         var snapshot = context.Snapshots.AsNoTracking().FirstOrDefault(x => x.Id == ctx.PathInt("id"));
@@ -117,7 +117,7 @@ public partial class StdioDispatcher
         });
     }
 
-    public Task<object?> DeleteSnapshot(DispatchContext ctx)
+    public Task<object?> SnapshotDelete(DispatchContext ctx)
     {
         var context = ctx.Scope.GetRequiredService<PgCompareContext>();
         var snapshot = context.Snapshots.AsNoTracking().FirstOrDefault(s => s.Id == ctx.PathInt("id"));
@@ -129,6 +129,7 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(null);
     }
 
+#if !START_ONLY
     // --- deployments ---
 
     public Task<object?> ListDeployments(DispatchContext ctx)
