@@ -12,7 +12,7 @@ namespace Tests;
 
 // The backend (009) through StdioDispatcher as StdioHost builds it, on a fresh data folder each time.
 // Its settings come from environment variables, so these tests stay in one class (run one at a time).
-public class BackendTests
+public partial class BackendTests
 {
     private static StdioDispatcher Start(string dataFolder, string testLicence)
     {

@@ -1,0 +1,117 @@
+using Newtonsoft.Json.Linq;
+using Npgsql;
+using WebApplication1.Stdio;
+using Xunit;
+
+namespace Tests;
+
+// Projects, comparisons and snapshots of the backend (009), on databases made here. Same class as BackendTests
+// (its settings come from environment variables, so these run one at a time).
+public partial class BackendTests
+{
+    private const string XSql = "CREATE SCHEMA app; CREATE TABLE app.customer (id int PRIMARY KEY, name text NOT NULL, email text);"
+        + " CREATE TABLE app.orders (id int PRIMARY KEY, customer_id int REFERENCES app.customer (id));"
+        + " CREATE INDEX orders_customer ON app.orders (customer_id); CREATE VIEW app.names AS SELECT name FROM app.customer;";
+    private const string YSql = "CREATE SCHEMA app; CREATE TABLE app.customer (id int PRIMARY KEY, name varchar(50));"
+        + " CREATE TABLE app.orders (id int PRIMARY KEY, customer_id int); CREATE TABLE app.legacy (id int);";
+
+    private static async Task<int> AddConnection(StdioDispatcher d, string database)
+    {
+        var server = new NpgsqlConnectionStringBuilder(PgTestDatabase.ServerConnectionString);
+        var created = await Call(d, "POST", "/api/connections", new
+        {
+            name = database, host = server.Host, port = server.Port.ToString(), username = server.Username,
+            password = server.Password, database,
+        });
+        return (int)created["id"];
+    }
+
+    // Polls a task (its href or its jobId) until it stops running.
+    private static async Task<JToken> WaitTask(StdioDispatcher d, string href)
+    {
+        if (!href.StartsWith("/api/tasks/")) href = "/api/tasks/" + href;
+        for (var i = 0; i < 600; i++)
+        {
+            var task = await Call(d, "GET", href);
+            if (!(bool)task["isRunning"]) return task;
+            await Task.Delay(100);
+        }
+        throw new TimeoutException(href);
+    }
+
+    [Fact]
+    public async Task Projects_CreateCompareListUpdateDelete()
+    {
+        using var x = new PgTestDatabase(XSql);
+        using var y = new PgTestDatabase(YSql);
+        var d = Start(NewFolder(), "active");
+        int xc = await AddConnection(d, x.Name), yc = await AddConnection(d, y.Name);
+
+        var project = await Call(d, "POST", "/api/projects", new
+        {
+            name = "p", xConnectionId = xc, yConnectionId = yc, xDatabaseToCompare = x.Name, yDatabaseToCompare = y.Name,
+        });
+        int pid = (int)project["projectId"];
+        Assert.Contains(await Call(d, "GET", "/api/projects"), p => (int)p["projectId"] == pid);
+
+        var started = await Call(d, "GET", $"/api/projects/{pid}/compare");
+        var task = await WaitTask(d, (string)started["message"]);
+        Assert.True((bool)task["isComplete"], (string)task["errorMessage"]);
+        int cid = (int)started["comparisonId"];
+
+        var comparison = await Call(d, "GET", $"/api/comparisons/{cid}");
+        Assert.Equal("Different", (string)comparison["status"]);
+        Assert.NotNull(comparison["xSnapshotId"]);
+        Assert.Equal(xc, (int)comparison["xConnectionId"]);
+        var items = (JArray)(await Call(d, "GET", $"/api/comparisons/{cid}/differences"))["items"];
+        Assert.Contains(items, i => (string)i["n"] == "legacy" && (string)i["s"] == "Only in Y");
+        Assert.Contains(items, i => (string)i["n"] == "customer" && (string)i["s"] == "Different");
+        Assert.Contains(await Call(d, "GET", $"/api/projects/{pid}/comparisons"), c => (int)c["id"] == cid);
+        Assert.Equal(1, (int)(await Call(d, "GET", $"/api/projects/{pid}"))["comparisonsRunCount"]);
+
+        await Call(d, "PUT", $"/api/projects/{pid}", new
+        {
+            name = "renamed", xConnectionId = xc, yConnectionId = yc, xDatabaseToCompare = x.Name, yDatabaseToCompare = y.Name,
+        });
+        Assert.Equal("renamed", (string)(await Call(d, "GET", $"/api/projects/{pid}"))["name"]);
+        Assert.Empty(await Call(d, "GET", $"/api/projects/{pid}/deployments"));
+
+        await Call(d, "DELETE", $"/api/projects/{pid}");
+        Assert.Equal(JTokenType.Null, (await Call(d, "GET", $"/api/projects/{pid}")).Type);
+    }
+
+    [Fact]
+    public async Task AdHocComparison_TwoLiveDatabases_AndASqlFileAgainstALiveDatabase()
+    {
+        using var x = new PgTestDatabase(XSql);
+        using var y = new PgTestDatabase(YSql);
+        var d = Start(NewFolder(), "active");
+        int xc = await AddConnection(d, x.Name), yc = await AddConnection(d, y.Name);
+
+        var started = await Call(d, "POST", "/api/comparisons", new
+        {
+            xConnectionId = xc, xDatabase = x.Name, xSchema = "app", yConnectionId = yc, yDatabase = y.Name, ySchema = "app",
+        });
+        var task = await WaitTask(d, (string)started["taskHref"]);
+        Assert.True((bool)task["isComplete"], (string)task["errorMessage"]);
+        int cid = (int)started["comparisonResultId"];
+        var listed = (await Call(d, "GET", "/api/comparisons")).Single(c => (int)c["id"] == cid);
+        Assert.Equal("Different", (string)listed["status"]);
+        Assert.Equal("live", (string)listed["xSourceType"]);
+        Assert.Equal(yc, (int)listed["yConnectionDetailsId"]);
+
+        var file = Path.Combine(NewFolder(), "x.sql");
+        File.WriteAllText(file, XSql.Replace("; ", ";\n"));
+        started = await Call(d, "POST", "/api/comparisons", new
+        {
+            xSourceType = "file", xFilePath = file, yConnectionId = yc, yDatabase = y.Name,
+        });
+        task = await WaitTask(d, (string)started["taskHref"]);
+        Assert.True((bool)task["isComplete"], (string)task["errorMessage"]);
+        cid = (int)started["comparisonResultId"];
+        var comparison = await Call(d, "GET", $"/api/comparisons/{cid}");
+        Assert.Equal("x.sql", (string)comparison["xDatabaseName"]);
+        var items = (JArray)(await Call(d, "GET", $"/api/comparisons/{cid}/differences"))["items"];
+        Assert.Contains(items, i => (string)i["n"] == "names" && (string)i["s"] == "Only in X");
+    }
+}
