@@ -2,6 +2,9 @@ using System.Diagnostics;
 using Catalogs;
 using DatabaseObjects;
 using DatabaseObjects.Postgres;
+using GalteVel.Infrastructure;
+using GalteVel.Output;
+using GalteVel.Services;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Npgsql;
@@ -141,7 +144,7 @@ ALTER TABLE ONLY public.child ADD CONSTRAINT child_pkey PRIMARY KEY (id), ADD CO
             Assert.Equal("public", parent.SchemaName);
             Assert.Equal(("serial", true, false), (parent.Columns[0].DataType, parent.Columns[0].IsSerial, parent.Columns[0].AllowsNull));
             Assert.Equal(("character varying", 10, "'x'"), (parent.Columns[1].DataType, parent.Columns[1].MaxLength, parent.Columns[1].Default));
-            Assert.Contains(schema.Sequences, s => s.Name == "parent_id_seq" && s.DataType == "integer");
+            Assert.DoesNotContain(schema.Sequences, s => s.Name == "parent_id_seq");
             var child = schema.Tables.Single(t => t.Name == "child");
             var foreignKey = Assert.Single(child.ForeignKeyConstraints);
             Assert.Equal(("parent", "id", ReferencedColumnChangeActionType.SetNull), (foreignKey.ReferencedTable, foreignKey.ReferencedColumns.Single().Name, foreignKey.OnDelete));
@@ -156,11 +159,57 @@ ALTER TABLE ONLY public.child ADD CONSTRAINT child_pkey PRIMARY KEY (id), ADD CO
         }
     }
 
+    // pgc diff schema.sql postgres://...: both sources through SchemaLoader, compared by ComparisonService with diff's default ignores.
+    private static async Task<List<ObjectDiff>> Diff(string file, LoadedSchema y)
+    {
+        var x = await new SchemaLoader().LoadAsync(DataSource.Parse(file));
+        var errors = new List<string>();
+        var options = new GalteVel.ComparisonOptions { IgnoreOwner = true, IgnoreTablespace = true, IgnorePrivileges = true,
+            IgnoreColumnOrder = true, IgnoreWhitespace = true, IgnoreComments = true };
+        var summary = new ComparisonService().Compare(x, y, options, new Progress(errors));
+        Assert.Empty(errors);
+        // pg_dump --schema-only writes no roles
+        return summary.Differences.Where(d => d.ObjectType != "Role").ToList();
+    }
+
+    private class Progress(List<string> errors) : IProgress<string>
+    {
+        public void Report(string value) { if (value.StartsWith("Error")) errors.Add(value); }
+    }
+
     [Fact]
-    public void AFileThatDoesNotExistGivesFileNotFound()
+    public async Task APgDumpFileComparesIdenticalWithItsDatabaseAndAChangedColumnMakesItsTableDifferent()
+    {
+        using var database = new PgTestDatabase(ModelTests.SampleSchema + ExtraSchema + @"COMMENT ON SCHEMA app IS 'the app';
+CREATE FUNCTION app.first_of(VARIADIC xs integer[], OUT n integer) LANGUAGE sql AS 'SELECT xs[1]';");
+        var file = Path.Combine(Path.GetTempPath(), database.Name + ".sql");
+        try
+        {
+            var dump = PgDump(database);
+            File.WriteAllText(file, dump);
+            var live = await new SchemaLoader().LoadAsync(DataSource.Parse(CliTests.Uri(database)));
+            var differences = await Diff(file, live);
+            Assert.Contains(differences, d => d.ObjectType == "Function" && d.ObjectName.StartsWith("first_of"));
+            Assert.Contains(differences, d => d.ObjectType == "Schema" && d.ObjectName == "public");
+            Assert.All(differences, d => Assert.True(d.DiffType == DiffType.Identical, $"{d.ObjectType} {d.Schema}.{d.ObjectName}: {d.DiffType} "
+                + string.Join(", ", (d.PropertyDiffs ?? new()).Select(p => $"{p.PropertyName} {p.SourceValue} | {p.TargetValue}"))));
+
+            Assert.Contains("amount numeric(10,2)", dump);
+            File.WriteAllText(file, dump.Replace("amount numeric(10,2)", "amount numeric(12,2)"));
+            var changed = Assert.Single(await Diff(file, live), d => d.DiffType != DiffType.Identical);
+            Assert.Equal(("Table", "orders", DiffType.Modified), (changed.ObjectType, changed.ObjectName, changed.DiffType));
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+    }
+
+    [Fact]
+    public void AFileThatDoesNotExistIsRefusedAsASource()
     {
         var path = Path.Combine(Path.GetTempPath(), "pgc_no_such_schema.sql");
-        var error = Assert.Throws<FileNotFoundException>(() => new SqlSchemaLoader().LoadFromFile(path));
-        Assert.Equal(path, error.FileName);
+        var error = Assert.Throws<FileNotFoundException>(() => DataSource.Parse(path));
+        Assert.Equal($"SQL file not found: {path}", error.Message);
     }
 }

@@ -1061,6 +1061,8 @@ namespace PostgreSQLParser
             {
                 view.ReferencedObjects = ReferencedObjects(view.RawQuery, view.SchemaName, view.Name);
             }
+            // the catalog's pg_sequence query leaves out sequences named like a serial's (relname !~ '_seq\d*$')
+            m_Schema.Sequences.RemoveAll(s => System.Text.RegularExpressions.Regex.IsMatch(s.Name, @"_seq\d*$"));
         }
 
         // The relations and functions of this file that a view's query names (ViewMaker reads them from pg_depend).

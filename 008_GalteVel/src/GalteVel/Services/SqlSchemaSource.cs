@@ -27,7 +27,8 @@ public class SqlSchemaSource : ISchemaSource
         => Wrap(_schema.Views, v => v.Name, v => v.SchemaName, schemaNames);
 
     public List<DatabaseObjectCreator<IFunction>> GetFunctions(List<string>? schemaNames = null)
-        => Wrap(_schema.Functions, f => f.Name, f => f.SchemaName, schemaNames);
+        => Wrap(_schema.Functions, f => f.BaseName + " " + string.Join(',', f.Arguments
+               .Where(a => a.ArgumentMode is ArgMode.IN or ArgMode.INOUT or ArgMode.VARIADIC).Select(a => a.ArgumentType)), f => f.SchemaName, schemaNames);
 
     public List<DatabaseObjectCreator<IIndex>> GetIndexes(List<string>? schemaNames = null)
         => Wrap(_schema.Indexes, i => i.Name, i => i.SchemaName, schemaNames);
@@ -141,7 +142,9 @@ public class SqlSchemaSource : ISchemaSource
                 () => new SqlFileSchema
                 {
                     Name = kvp.Key,
-                    Owner = string.IsNullOrEmpty(kvp.Value) ? "pg_database_owner" : kvp.Value
+                    Owner = string.IsNullOrEmpty(kvp.Value) ? "pg_database_owner" : kvp.Value,
+                    Comment = _schema.Schemas.FirstOrDefault(s => s.Name == kvp.Key)?.Comment
+                              ?? (kvp.Key == "public" ? "standard public schema" : "")
                 })
             {
                 Name = kvp.Key,

@@ -108,7 +108,7 @@ public class ComparisonService : IComparisonService
                     .Where(d => d.Status != DiffStatus.Identical)
                     .Select(d => new PropertyDiff
                     {
-                        PropertyName = d.DifferenceProperty.ToString(),
+                        PropertyName = d.DifferenceProperty?.ToString() ?? d.PropertyName,
                         SourceValue = d.XValue?.ToString(),
                         TargetValue = d.YValue?.ToString()
                     })
