@@ -31,7 +31,8 @@ namespace DraraVia.Services
             Wrap(m_Schema.Views, v => v.Name, v => v.SchemaName, schemaNames);
 
         public List<DatabaseObjectCreator<IFunction>> GetFunctions(List<string> schemaNames = null) =>
-            Wrap(m_Schema.Functions, f => f.Name, f => f.SchemaName, schemaNames);
+            Wrap(m_Schema.Functions, f => f.BaseName + " " + string.Join(',', f.Arguments
+                .Where(a => a.ArgumentMode is ArgMode.IN or ArgMode.INOUT or ArgMode.VARIADIC).Select(a => a.ArgumentType)), f => f.SchemaName, schemaNames);
 
         public List<DatabaseObjectCreator<IIndex>> GetIndexes(List<string> schemaNames = null) =>
             Wrap(m_Schema.Indexes, i => i.Name, i => i.SchemaName, schemaNames);
@@ -142,6 +143,8 @@ namespace DraraVia.Services
             {
                 Name = kv.Key,
                 Owner = string.IsNullOrEmpty(kv.Value) ? "pg_database_owner" : kv.Value,
+                Comment = m_Schema.Schemas.FirstOrDefault(s => s.Name == kv.Key)?.Comment
+                          ?? (kv.Key == "public" ? "standard public schema" : ""),
             })
             {
                 Name = kv.Key,
