@@ -76,6 +76,14 @@ public partial class BackendTests
         Assert.Equal("renamed", (string)(await Call(d, "GET", $"/api/projects/{pid}"))["name"]);
         Assert.Empty(await Call(d, "GET", $"/api/projects/{pid}/deployments"));
 
+        // Its connection gone, the comparison fails and says why.
+        await Call(d, "DELETE", $"/api/connections/{yc}");
+        started = await Call(d, "GET", $"/api/projects/{pid}/compare");
+        task = await WaitTask(d, (string)started["message"]);
+        Assert.False((bool)task["isComplete"]);
+        Assert.Contains("Connection not found", (string)task["errorMessage"]);
+        Assert.Equal("Failed", (string)(await Call(d, "GET", $"/api/comparisons/{(int)started["comparisonId"]}"))["status"]);
+
         await Call(d, "DELETE", $"/api/projects/{pid}");
         Assert.Equal(JTokenType.Null, (await Call(d, "GET", $"/api/projects/{pid}")).Type);
     }
@@ -113,5 +121,27 @@ public partial class BackendTests
         Assert.Equal("x.sql", (string)comparison["xDatabaseName"]);
         var items = (JArray)(await Call(d, "GET", $"/api/comparisons/{cid}/differences"))["items"];
         Assert.Contains(items, i => (string)i["n"] == "names" && (string)i["s"] == "Only in X");
+    }
+
+    [Fact]
+    public async Task Snapshots_CreateListGetDelete()
+    {
+        using var x = new PgTestDatabase(XSql);
+        var d = Start(NewFolder(), "active");
+        int xc = await AddConnection(d, x.Name);
+
+        var started = await Call(d, "POST", "/api/snapshots", new { connectionDetailsId = xc, name = "baseline" });
+        var task = await WaitTask(d, (string)started["taskHref"]);
+        Assert.True((bool)task["isComplete"], (string)task["errorMessage"]);
+        int sid = (int)task["resourceId"];
+
+        var listed = (await Call(d, "GET", "/api/snapshots")).Single(s => (int)s["id"] == sid);
+        Assert.Equal("baseline", (string)listed["name"]);
+        var snapshot = await Call(d, "GET", $"/api/snapshots/{sid}");
+        Assert.Equal(xc, (int)snapshot["connectionDetailsId"]);
+        Assert.IsType<JArray>(snapshot["cluster"]["databases"]);   // read only when databases are compared
+
+        await Call(d, "DELETE", $"/api/snapshots/{sid}");
+        Assert.DoesNotContain(await Call(d, "GET", "/api/snapshots"), s => (int)s["id"] == sid);
     }
 }

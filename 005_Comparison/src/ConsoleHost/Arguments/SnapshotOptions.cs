@@ -11,6 +11,7 @@ public class SnapshotOptions
         IncludeTablesLike = string.Empty;
         IncludeTables = true;
         MaxParallelConnections = 1;
+        ObjectsToInclude = new ObjectTypeFilterOptions();
     }
     
     public bool IgnoreTablePartitions { get; set; }
