@@ -1,19 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Comparison;
 using Comparison.Comparers.Cluster;
-using Comparison.Comparers.Table;
-using Comparison.Comparers.Table.Postgres;
 using DatabaseObjects;
 using Scripting;
 using Scripting.Statements.Alter.Table;
 using Scripting.Statements.Create.Table;
 
-using ScriptableDatabaseObjects.Postgres.Table;
-using ScriptableDatabaseObjects.Postgres;
 
 namespace ScriptPlanning;
+
+using Comparison;
 
 public class AddColumnPlanner : IAlterPlanner<ITable>
 {

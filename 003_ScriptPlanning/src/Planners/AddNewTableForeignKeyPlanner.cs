@@ -1,9 +1,6 @@
 using Scripting.Statements.Create.Table;
 using DatabaseObjects;
-using Comparison.Comparers.Table;
 using Scripting;
-using ScriptableDatabaseObjects.Postgres.Table;
-using ScriptableDatabaseObjects.Postgres;
 using Scripting.Statements.Alter.Table;
 
 namespace ScriptPlanning;

@@ -1,17 +1,15 @@
-using Comparison;
 using Comparison.Comparers.Cluster;
-using Comparison.Comparers.Table;
 using DatabaseObjects;
 using Scripting;
 using Scripting.Statements.Alter.Table;
 using Scripting.Statements.Create.Table;
 
 using System.Linq;
-using ScriptableDatabaseObjects.Postgres.Table;
-using ScriptableDatabaseObjects.Postgres;
 
 
 namespace ScriptPlanning;
+
+using Comparison;
 
 public class AddParentsPlanner : IAlterPlanner<ITable>
 {
@@ -35,7 +33,8 @@ public class AddParentsPlanner : IAlterPlanner<ITable>
                 newParents.Select(p => new DatabaseObjectName{
                     SchemaName = p.SchemaName,
                     Name = p.Name,
-                }).ToList()
+                }).ToList(),
+                false
             )
         );
 

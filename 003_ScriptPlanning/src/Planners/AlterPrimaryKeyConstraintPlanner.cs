@@ -1,15 +1,13 @@
-using Comparison;
 using Comparison.Comparers.Cluster;
-using Comparison.Comparers.Table;
 using DatabaseObjects;
 using Scripting.Statements.Alter.Table;
 using Scripting.Statements.Create.Table;
 
 using System.Linq;
-using ScriptableDatabaseObjects.Postgres.Table;
-using ScriptableDatabaseObjects.Postgres;
 
 namespace ScriptPlanning;
+
+using Comparison;
 
 public class AlterPrimaryKeyConstraintPlanner : IAlterPlanner<ITable>
 {

@@ -1,6 +1,4 @@
-using Comparison;
 using Comparison.Comparers.Cluster;
-using Comparison.Comparers.Table;
 using DatabaseObjects;
 using Scripting;
 using Scripting.Statements.Alter.Table;
@@ -10,8 +8,8 @@ using System.Linq;
 
 namespace ScriptPlanning;
 
-using ScriptableDatabaseObjects.Postgres;
-using ScriptableDatabaseObjects.Postgres.Table;
+using Comparison;
+
 
 public class CreatePartitionsPlanner : IAlterPlanner<ITable>
 {

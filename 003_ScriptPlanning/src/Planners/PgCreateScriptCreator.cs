@@ -1,17 +1,11 @@
 using System;
 using System.Collections.Generic;
 using Comparison;
-using Comparison.Comparers.Database.Postgres;
-using Comparison.Comparers.ExecutableObject;
-using Comparison.Comparers.Schemata.Postgres;
-using Comparison.Comparers.Table;
-using Comparison.Comparers.Table.Postgres;
 using DatabaseObjects;
 using Scripting.Statements.Create.Database;
 using Scripting.Statements.Create.Table;
 using Scripting;
 
-using ScriptableDatabaseObjects.Postgres;
 using System.Data.SqlTypes;
 
 

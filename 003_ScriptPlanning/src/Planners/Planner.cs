@@ -1,4 +1,3 @@
-using Comparison;
 using Comparison.Comparers.Cluster;
 using Comparison.Difference;
 using DatabaseObjects;
@@ -6,6 +5,8 @@ using Scripting;
 using Scripting.Statements.Create.Table;
 
 namespace ScriptPlanning;
+
+using Comparison;
 
 public abstract class Planner
 {

@@ -1,15 +1,13 @@
-using Comparison;
 using Comparison.Comparers.Cluster;
-using Comparison.Comparers.Table;
 using Scripting.Statements.Alter.Table;
 using Scripting.Statements.Create.Table;
 
 using System.Linq;
 using DatabaseObjects;
-using ScriptableDatabaseObjects.Postgres.Table;
-using ScriptableDatabaseObjects.Postgres;
 
 namespace ScriptPlanning;
+
+using Comparison;
 
 public class RenamePrimaryKeyConstraintPlanner : IAlterPlanner<ITable>
 {

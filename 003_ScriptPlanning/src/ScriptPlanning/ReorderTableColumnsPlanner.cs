@@ -1,4 +1,3 @@
-using Comparison;
 using Comparison.Comparers.Cluster;
 using DatabaseObjects;
 using Scripting;
@@ -8,6 +7,8 @@ using System.Linq;
 using System.Text;
 
 namespace ScriptPlanning;
+
+using Comparison;
 
 /// <summary>
 /// Handles column reordering by emitting a script that recreates the table under a temporary
@@ -193,9 +194,9 @@ public class ReorderTableColumnsPlanner : IAlterPlanner<ITable>
 		sb.Append(string.Join(", ", fk.ReferencedColumns.Select(c => c.IsExpression ? c.Expression : NameUtils.GetName(c.Name))));
 		sb.Append(")");
 
-		if (fk.MatchType == MatchType.Full)
+		if (fk.MatchType == DatabaseObjects.MatchType.Full)
 			sb.Append(" MATCH FULL");
-		else if (fk.MatchType == MatchType.Partial)
+		else if (fk.MatchType == DatabaseObjects.MatchType.Partial)
 			sb.Append(" MATCH PARTIAL");
 
 		if (fk.OnDelete != ReferencedColumnChangeActionType.NoAction)

@@ -1,8 +1,9 @@
-using Comparison;
 using Comparison.Comparers.Cluster;
 using DatabaseObjects;
 
 namespace ScriptPlanning;
+
+using Comparison;
 
 internal static class ScriptPlannerFunctions
 {

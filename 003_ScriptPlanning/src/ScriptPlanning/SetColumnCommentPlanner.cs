@@ -1,4 +1,3 @@
-using Comparison;
 using Comparison.Comparers.Cluster;
 using DatabaseObjects;
 using Scripting;
@@ -6,6 +5,8 @@ using Scripting.Statements.Alter.Table;
 using Scripting.Statements.Create.Table;
 
 namespace ScriptPlanning;
+
+using Comparison;
 
 /// <summary>
 /// ScriptPlanner for Column subcomparisons with differences in COMMENT

@@ -2,11 +2,8 @@ using Catalogs;
 using Comparison;
 using Comparison.Comparers.Cluster;
 using DatabaseObjects;
-using DatabaseObjects.Postgres.IdentifierResolution;
-using DatabaseObjects.Postgres.Ordering;
 using Scripting;
 using Scripting.ParseTree;
-using Scripting.Statements.Alter.Column;
 using Scripting.Statements.Alter.Table;
 
 namespace ScriptPlanning;

@@ -26,7 +26,7 @@ namespace ScriptPlanning
 
                         var grantStatement = new ScriptStatement(
                             statementType: StatementType.GrantPrivileges, 
-                            parseTree: grantStatementBuilder.Build(new NewPrivilegesDifference
+                            rootOfStatement: grantStatementBuilder.Build(new NewPrivilegesDifference
                             {
                                 ComparisonObjectType = diff.ComparisonObjectType,
                                 Privileges = grantee.SubComparisons.Where(s => s.Status() == DiffStatus.OnlyInX).Select(s => s.Name).ToList(),
@@ -36,9 +36,9 @@ namespace ScriptPlanning
                             }));
 
                         script.AddScriptStatement(
-                            scriptStatement: grantStatement,
-                            mainObject: grantee.XObject,
-                            comparison: diff);
+                            statement: grantStatement,
+                            affectedObject: grantee.XObject,
+                            relatedComparison: diff);
                     });
                 }
             });

@@ -26,7 +26,7 @@ namespace ScriptPlanning
 
                         var revokeStatement = new ScriptStatement(
                             statementType: StatementType.GrantPrivileges,
-                            parseTree: revokeStatementBuilder.Build(new NewPrivilegesDifference
+                            rootOfStatement: revokeStatementBuilder.Build(new NewPrivilegesDifference
                             {
                                 ComparisonObjectType = diff.ComparisonObjectType,
                                 Privileges = grantee.SubComparisons.Where(s => s.Status() == DiffStatus.OnlyInY).Select(s => s.Name).ToList(),
@@ -36,9 +36,9 @@ namespace ScriptPlanning
                             }));
 
                         script.AddScriptStatement(
-                            scriptStatement: revokeStatement,
-                            mainObject: grantee.YObject,
-                            comparison: diff);
+                            statement: revokeStatement,
+                            affectedObject: grantee.YObject,
+                            relatedComparison: diff);
                     });
                 }
             });

@@ -5,7 +5,6 @@ using Scripting.ScriptableDifferences.Interfaces;
 using Scripting.Statements.Alter.Database;
 using DatabaseObjects;
 using Comparing;
-using Comparing.ComparableDatabaseObjects.Interfaces;
 
 namespace ScriptPlanning;
 
@@ -31,9 +30,9 @@ public class RenameDatabasePlanner : Planner
             var alterDatabaseStatement = new AlterDatabaseNameStatement().Build(dbNameDifference);
 
             script.AddScriptStatement(
-                scriptStatement: new ScriptStatement(alterDatabaseStatement, StatementType.AlterDatabaseName),
-                mainObject: script.Direction == ScriptingDirection.DeployingToY ? nameDifference.Y : nameDifference.X,
-                comparison: dbToBeAltered,
+                statement: new ScriptStatement(alterDatabaseStatement, StatementType.AlterDatabaseName),
+                affectedObject: script.Direction == ScriptingDirection.DeployingToY ? nameDifference.Y : nameDifference.X,
+                relatedComparison: dbToBeAltered,
                 new[] { nameDifference });
         }
     }

@@ -53,7 +53,7 @@ namespace ScriptPlanning
             Comparison.Comparison relatedComparison,
             IEnumerable<IDifference> relatedDifferences = null)
         {
-            List<IDifference> diffSource = new List<IDifference>();
+            List<IDifference> diffSource = relatedDifferences?.ToList() ?? new List<IDifference>();
             Changes.Add(new ScriptChange(statement, relatedComparison, affectedObject, diffSource));
         }
 
@@ -63,7 +63,7 @@ namespace ScriptPlanning
             Comparison.Comparison relatedComparison,
             IEnumerable<IDifference> relatedDifferences = null)
         {
-            List<IDifference> diffSource = new List<IDifference>();
+            List<IDifference> diffSource = relatedDifferences?.ToList() ?? new List<IDifference>();
             Changes.Add(new ScriptChange(statement, relatedComparison, affectedObjects, diffSource));
         }
     }

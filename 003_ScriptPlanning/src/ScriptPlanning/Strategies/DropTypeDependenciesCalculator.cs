@@ -106,7 +106,7 @@ public class DropTypeDependenciesCalculator : IEdgeCalculator
     private static bool QueryRefersToType(string query, string typeName)
     {
         return !string.IsNullOrWhiteSpace(query) && !string.IsNullOrWhiteSpace(typeName) &&
-            Utils.DependencyRegexCache.WholeWordMatch(query, typeName);
+            DependencyRegexCache.WholeWordMatch(query, typeName);
     }
 
     private static bool SubTypeMatches(string subType, string typeSchema, string typeName)

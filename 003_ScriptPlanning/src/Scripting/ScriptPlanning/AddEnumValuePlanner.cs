@@ -1,4 +1,3 @@
-using Comparison;
 using Comparison.Comparers.Cluster;
 using DatabaseObjects;
 using Utils;
@@ -7,6 +6,7 @@ using Scripting.Statements.Create.Table;
 
 namespace ScriptPlanning
 {
+    using Comparison;
     public class AddEnumValuePlanner : IAlterPlanner<IEnum>
     {
         public void Plan(ScriptPlan script, ScriptingOptions scriptingOptions, Comparison<IEnum> enumComparison)

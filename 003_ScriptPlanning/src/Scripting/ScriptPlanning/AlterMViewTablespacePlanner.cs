@@ -1,4 +1,3 @@
-using Comparison;
 using Comparison.Comparers.Cluster;
 using DatabaseObjects;
 using Utils;
@@ -8,6 +7,7 @@ using Scripting.Differences.Interfaces;
 
 namespace ScriptPlanning
 {
+    using Comparison;
     public class AlterMViewTablespacePlanner : IAlterPlanner<IMaterializedView>
     {
         public void Plan(ScriptPlan script, ScriptingOptions scriptingOptions, Comparison<IMaterializedView> mViewComparison)

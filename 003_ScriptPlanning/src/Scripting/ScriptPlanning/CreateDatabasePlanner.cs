@@ -2,7 +2,6 @@ using Scripting.Statements.Create.Table;
 using Scripting.Statements.Create.Database;
 using Comparing.ComparableDatabaseObjects.Interfaces;
 using Comparison;
-using Scripting.ScriptableDatabaseObjects.Postgres;
 
 namespace ScriptPlanning
 {

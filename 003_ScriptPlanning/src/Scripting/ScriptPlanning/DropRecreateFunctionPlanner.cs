@@ -1,4 +1,3 @@
-using Comparison;
 using Comparison.Comparers.Cluster;
 using DatabaseObjects;
 using Scripting.Statements.Create.Table;
@@ -7,6 +6,7 @@ using Utils;
 
 namespace ScriptPlanning
 {
+    using Comparison;
     public class DropRecreateFunctionPlanner : IAlterPlanner<IFunction>
     {
         public void Plan(ScriptPlan script, ScriptingOptions scriptingOptions, Comparison<IFunction> functionComparison)

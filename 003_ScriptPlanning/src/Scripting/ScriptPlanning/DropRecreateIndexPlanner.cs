@@ -1,10 +1,10 @@
-using Comparison;
 using DatabaseObjects;
 using Scripting.Statements.Create.Table;
 using Scripting.Differences.Interfaces;
 
 namespace ScriptPlanning
 {
+    using Comparison;
     public class DropRecreateIndexPlanner : IAlterPlanner<IIndex>
     {
         public void Plan(ScriptPlan script, ScriptingOptions scriptingOptions, Comparison<IIndex> indexComparison)

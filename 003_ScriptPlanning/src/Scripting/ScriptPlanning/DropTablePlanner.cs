@@ -1,5 +1,4 @@
 using Comparing.ComparableDatabaseObjects.Interfaces;
-using Scripting.ScriptableDatabaseObjects.Postgres;
 using Scripting.Statements.Create.Table;
 using Scripting.Differences.Interfaces;
 
@@ -14,8 +13,6 @@ namespace ScriptPlanning
             tablesToBeDropped.ForEach(c =>
             {
                 var table = (c.XObject ?? c.YObject) as ITable;
-                
-                var scriptableTableFactory = new TableFactory();
 
                 var builder = new DropTableStatement();
                 var sqlText = builder.Build(table);

@@ -1,10 +1,11 @@
-using Comparison;
 using Comparison.Comparers.Cluster;
 using DatabaseObjects;
 using Scripting.Statements.Alter.Table;
 using Scripting.Statements.Create.Table;
 
 namespace ScriptPlanning;
+
+using Comparison;
 
 public class DropColumnPlanner : IAlterPlanner<ITable>
 {
@@ -22,15 +23,15 @@ public class DropColumnPlanner : IAlterPlanner<ITable>
 
         var dropColumnStatement = new ScriptStatement(
             statementType: StatementType.DropColumn,
-            parseTree: DropColumnSqlWriter.Write(
+            preRenderedText: DropColumnSqlWriter.Write(
                 schemaName: table.SchemaName,
                 tableName: table.Name,
                 columns: columnsToBeDropped
             ));
 
         script.AddScriptStatement(
-            scriptStatement: dropColumnStatement,
-            mainObject: table,
-            comparison: tableToBeAltered);
+            statement: dropColumnStatement,
+            affectedObject: table,
+            relatedComparison: tableToBeAltered);
     }
 }

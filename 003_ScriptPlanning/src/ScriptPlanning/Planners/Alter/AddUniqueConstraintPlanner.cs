@@ -1,4 +1,3 @@
-using Comparison;
 using Comparison.Comparers.Cluster;
 using DatabaseObjects;
 using Scripting;
@@ -7,6 +6,8 @@ using Scripting.Statements.Create.Table;
 using Utils;
 
 namespace ScriptPlanning;
+
+using Comparison;
 
 public class AddUniqueConstraintPlanner : IAlterPlanner<ITable>
 {

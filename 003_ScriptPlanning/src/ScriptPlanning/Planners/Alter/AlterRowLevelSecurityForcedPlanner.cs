@@ -1,10 +1,11 @@
-using Comparison;
 using DatabaseObjects;
 using Scripting;
 using Scripting.Statements.Alter.Table;
 using Scripting.Statements.Create.Table;
 
 namespace ScriptPlanning;
+
+using Comparison;
 
 public class AlterRowLevelSecurityForcedPlanner : IAlterPlanner<ITable>
 {

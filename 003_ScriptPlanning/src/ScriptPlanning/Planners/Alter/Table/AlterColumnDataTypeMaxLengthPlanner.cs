@@ -1,4 +1,4 @@
-using Comparison;
+using Comparison.Comparers.Cluster;
 using DatabaseObjects;
 using Scripting;
 using Scripting.Differences.Interfaces;
@@ -7,6 +7,8 @@ using Scripting.Statements.Create.Table;
 using Utils;
 
 namespace ScriptPlanning;
+
+using Comparison;
 
 public class AlterColumnDataTypeMaxLengthPlanner : IAlterPlanner<ITable>
 {
