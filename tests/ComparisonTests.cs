@@ -11,7 +11,7 @@ namespace Tests;
 public class ComparisonTests
 {
     // Every builder, as the backend's PgComparisonCreator lists them.
-    private static List<Comparison.Comparison> CompareAll(PgTestDatabase xDatabase, PgTestDatabase yDatabase,
+    internal static List<Comparison.Comparison> CompareAll(PgTestDatabase xDatabase, PgTestDatabase yDatabase,
         ComparisonOptions options = null, string xSchema = null, string ySchema = null)
     {
         ISchemaSource x = new PgCatalogSchemaSource(ModelTests.ReadCatalog(xDatabase));

@@ -22,7 +22,7 @@ namespace ScriptPlanning
                 return _StartNodeSignatures;
             }
 
-            DatabaseObjects.ITable table = scriptChange.Comparison.YObject as DatabaseObjects.ITable;
+            DatabaseObjects.ITable table = (scriptChange.Comparison.YObject ?? scriptChange.Comparison.XObject) as DatabaseObjects.ITable;
             if (table == null)
             {
                 return _StartNodeSignatures;
@@ -37,7 +37,7 @@ namespace ScriptPlanning
                 {
                     if (allChanges[i].Statement.StatementType != StatementType.DropTable)
                         continue;
-                    DatabaseObjects.ITable t2 = allChanges[i].Comparison.YObject as DatabaseObjects.ITable;
+                    DatabaseObjects.ITable t2 = (allChanges[i].Comparison.YObject ?? allChanges[i].Comparison.XObject) as DatabaseObjects.ITable;
                     if (t2 == null)
                         continue;
                     if (t2.SchemaName != d.OwnerSchema || t2.Name != d.OwnerName)

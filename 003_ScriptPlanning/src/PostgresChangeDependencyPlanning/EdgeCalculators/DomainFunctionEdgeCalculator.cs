@@ -30,7 +30,7 @@ namespace ScriptPlanning
             }
             else if (type == StatementType.DropFunction)
             {
-                var func = scriptChange.Comparison.YObject as DatabaseObjects.IFunction;
+                var func = (scriptChange.Comparison.YObject ?? scriptChange.Comparison.XObject) as DatabaseObjects.IFunction;
                 if (func == null)
                     return result;
 
@@ -38,7 +38,7 @@ namespace ScriptPlanning
                 {
                     if (allChanges[index].Statement.StatementType != StatementType.DropType) continue;
 
-                    var domain = allChanges[index].Comparison.YObject as DatabaseObjects.IDomain;
+                    var domain = (allChanges[index].Comparison.YObject ?? allChanges[index].Comparison.XObject) as DatabaseObjects.IDomain;
                     var exprs = DomainExpressions(domain);
                     if (exprs.Any(e => DependencyExpressionMatcher.ReferencesFunction(e, func.BaseName)))
                         result.Add(index);

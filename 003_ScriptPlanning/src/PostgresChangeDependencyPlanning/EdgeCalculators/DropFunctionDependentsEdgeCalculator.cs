@@ -12,7 +12,7 @@ namespace ScriptPlanning
             if (scriptChange.Statement.StatementType != StatementType.DropFunction)
                 return result;
 
-            var func = scriptChange.Comparison.YObject as DatabaseObjects.IFunction;
+            var func = (scriptChange.Comparison.YObject ?? scriptChange.Comparison.XObject) as DatabaseObjects.IFunction;
             if (func == null)
                 return result;
 
@@ -23,22 +23,22 @@ namespace ScriptPlanning
 
                 if (type == StatementType.DropOperator)
                 {
-                    var op = allChanges[index].Comparison.YObject as DatabaseObjects.IOperator;
+                    var op = (allChanges[index].Comparison.YObject ?? allChanges[index].Comparison.XObject) as DatabaseObjects.IOperator;
                     dependsOn = op?.Function != null && string.Equals(op.Function.Name, func.BaseName, StringComparison.Ordinal);
                 }
                 else if (type == StatementType.DropCast)
                 {
-                    var cast = allChanges[index].Comparison.YObject as DatabaseObjects.ICast;
+                    var cast = (allChanges[index].Comparison.YObject ?? allChanges[index].Comparison.XObject) as DatabaseObjects.ICast;
                     dependsOn = cast != null && RefersTo(cast.WithFunction, func.BaseName);
                 }
                 else if (type == StatementType.DropEventTrigger)
                 {
-                    var et = allChanges[index].Comparison.YObject as DatabaseObjects.IEventTrigger;
+                    var et = (allChanges[index].Comparison.YObject ?? allChanges[index].Comparison.XObject) as DatabaseObjects.IEventTrigger;
                     dependsOn = et != null && RefersTo(et.FunctionName, func.BaseName);
                 }
                 else if (type == StatementType.DropTable)
                 {
-                    var table = allChanges[index].Comparison.YObject as DatabaseObjects.ITable;
+                    var table = (allChanges[index].Comparison.YObject ?? allChanges[index].Comparison.XObject) as DatabaseObjects.ITable;
                     if (table != null)
                     {
                         var exprs = new List<string>();

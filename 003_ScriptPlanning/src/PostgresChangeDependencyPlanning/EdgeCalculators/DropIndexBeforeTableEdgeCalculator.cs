@@ -13,13 +13,13 @@ namespace ScriptPlanning
             string schema, name;
             if (scriptChange.Statement.StatementType == StatementType.DropTable)
             {
-                var table = scriptChange.Comparison.YObject as ITable;
+                var table = (scriptChange.Comparison.YObject ?? scriptChange.Comparison.XObject) as ITable;
                 if (table == null) return result;
                 schema = table.SchemaName; name = table.Name;
             }
             else if (scriptChange.Statement.StatementType == StatementType.DropMaterializedView)
             {
-                var mv = scriptChange.Comparison.YObject as IMaterializedView;
+                var mv = (scriptChange.Comparison.YObject ?? scriptChange.Comparison.XObject) as IMaterializedView;
                 if (mv == null) return result;
                 schema = mv.SchemaName; name = mv.Name;
             }

@@ -14,19 +14,19 @@ namespace ScriptPlanning
             string schema, name;
             if (type == StatementType.DropTable)
             {
-                var table = scriptChange.Comparison.YObject as ITable;
+                var table = (scriptChange.Comparison.YObject ?? scriptChange.Comparison.XObject) as ITable;
                 if (table == null) return result;
                 schema = table.SchemaName; name = table.Name;
             }
             else if (type == StatementType.DropView)
             {
-                var view = scriptChange.Comparison.YObject as IView;
+                var view = (scriptChange.Comparison.YObject ?? scriptChange.Comparison.XObject) as IView;
                 if (view == null) return result;
                 schema = view.SchemaName; name = view.Name;
             }
             else if (type == StatementType.DropMaterializedView)
             {
-                var mv = scriptChange.Comparison.YObject as IMaterializedView;
+                var mv = (scriptChange.Comparison.YObject ?? scriptChange.Comparison.XObject) as IMaterializedView;
                 if (mv == null) return result;
                 schema = mv.SchemaName; name = mv.Name;
             }

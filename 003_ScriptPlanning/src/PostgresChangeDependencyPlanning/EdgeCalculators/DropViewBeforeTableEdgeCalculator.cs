@@ -11,7 +11,7 @@ namespace ScriptPlanning
             if (scriptChange.Statement.StatementType != StatementType.DropTable)
                 return result;
 
-            var table = scriptChange.Comparison.YObject as DatabaseObjects.ITable;
+            var table = (scriptChange.Comparison.YObject ?? scriptChange.Comparison.XObject) as DatabaseObjects.ITable;
             if (table == null)
                 return result;
 

@@ -40,7 +40,7 @@ namespace ScriptPlanning
             }
             else if (type == StatementType.DropFunction)
             {
-                var func = scriptChange.Comparison.YObject as DatabaseObjects.IFunction;
+                var func = (scriptChange.Comparison.YObject ?? scriptChange.Comparison.XObject) as DatabaseObjects.IFunction;
                 if (func == null)
                     return result;
 
@@ -49,7 +49,7 @@ namespace ScriptPlanning
                     if (allChanges[index].Statement.StatementType != StatementType.DropPolicy)
                         continue;
 
-                    var policy = allChanges[index].Comparison.YObject as DatabaseObjects.IPolicy;
+                    var policy = (allChanges[index].Comparison.YObject ?? allChanges[index].Comparison.XObject) as DatabaseObjects.IPolicy;
                     var exprs = PolicyExpressions(policy);
                     if (exprs.Any(e => DependencyExpressionMatcher.ReferencesFunction(e, func.BaseName)))
                         result.Add(index);

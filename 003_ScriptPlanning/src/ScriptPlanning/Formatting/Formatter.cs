@@ -42,6 +42,8 @@ namespace Scripting.Formatting
 
         public string Format(ScriptStatement statement)
         {
+            if (statement.PreRenderedText != null)
+                return statement.PreRenderedText;
             if (HandledStatementType != StatementType.AnyStatement && statement.StatementType != this.HandledStatementType)
                 return string.Empty;
             var formattedText = FormatTree(statement.ParsedStatement);

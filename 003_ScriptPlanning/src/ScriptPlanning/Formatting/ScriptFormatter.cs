@@ -47,6 +47,7 @@ namespace Scripting.Formatting
                 foreach (var formatter in m_Formatters)
                 {
                     formatter.Format(statement, ret);
+                    break;
                 }
             }
 

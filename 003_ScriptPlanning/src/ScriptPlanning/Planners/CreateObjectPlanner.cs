@@ -24,7 +24,7 @@ namespace ScriptPlanning {
             if (!ObjectFilter(toBeCreated)) {
                 return;
             }
-            var obj = ( ( toBeCreated.XObject ?? toBeCreated.YObject ) as T );
+            var obj = ( ( script.Direction == ScriptingDirection.DeployingToX ? toBeCreated.YObject ?? toBeCreated.XObject : toBeCreated.XObject ?? toBeCreated.YObject ) as T );
             var statement = (DirectWriter != null) ? (new ScriptStatement(StatementType, DirectWriter(obj, scriptingOptions))) : new ScriptStatement(( m_Statement ?? ( m_Statement = StatementBuilder() ) ).Build(obj), StatementType);
             script.AddScriptStatement(statement, obj, toBeCreated);
         }

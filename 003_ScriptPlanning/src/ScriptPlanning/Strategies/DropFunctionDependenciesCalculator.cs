@@ -13,13 +13,13 @@ public class DropFunctionDependenciesCalculator : IEdgeCalculator
 
         if (scriptStatement.StatementType == StatementType.DropFunction)
         {
-            var functionObj = scriptChange.Comparison.YObject as IFunction;
+            var functionObj = (scriptChange.Comparison.YObject ?? scriptChange.Comparison.XObject) as IFunction;
             foreach (var i in typeIndex.Of(StatementType.DropAggregate))
             {
                 var changeObj = allChanges[i];
                 if (changeObj.Statement.StatementType == StatementType.DropAggregate)
                 {
-                    var aggObj = changeObj.Comparison.YObject as IAggregate;
+                    var aggObj = (changeObj.Comparison.YObject ?? changeObj.Comparison.XObject) as IAggregate;
 
                     if (functionObj.SchemaName == aggObj.SFuncSchema && functionObj.BaseName == aggObj.SFuncName)
                     {

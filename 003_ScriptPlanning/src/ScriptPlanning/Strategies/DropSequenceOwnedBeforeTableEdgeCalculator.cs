@@ -21,7 +21,7 @@ public class DropSequenceOwnedBeforeTableEdgeCalculator : IEdgeCalculator
         if (m_Ownerships.Count == 0) return result;
         if (scriptChange.Statement.StatementType != StatementType.DropTable) return result;
 
-        var droppedTable = scriptChange.Comparison.YObject as ITable;
+        var droppedTable = (scriptChange.Comparison.YObject ?? scriptChange.Comparison.XObject) as ITable;
         if (droppedTable == null) return result;
 
         foreach (var owner in m_Ownerships)
@@ -32,7 +32,7 @@ public class DropSequenceOwnedBeforeTableEdgeCalculator : IEdgeCalculator
             foreach (var i in typeIndex.Of(StatementType.DropSequence))
             {
                 if (allChanges[i].Statement.StatementType != StatementType.DropSequence) continue;
-                var seqObj = allChanges[i].Comparison.YObject as ISequence;
+                var seqObj = (allChanges[i].Comparison.YObject ?? allChanges[i].Comparison.XObject) as ISequence;
                 if (seqObj == null) continue;
 
                 if (seqObj.SchemaName == owner.SeqSchema && seqObj.Name == owner.SeqName)

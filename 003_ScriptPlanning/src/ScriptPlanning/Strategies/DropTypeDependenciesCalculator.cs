@@ -19,7 +19,7 @@ public class DropTypeDependenciesCalculator : IEdgeCalculator
             return startNodes;
         }
 
-        var typeObj = scriptChange.Comparison.YObject;
+        var typeObj = scriptChange.Comparison.YObject ?? scriptChange.Comparison.XObject;
         if (typeObj == null) return startNodes;
 
         var typeSchema = typeObj.SchemaName;
@@ -39,7 +39,7 @@ public class DropTypeDependenciesCalculator : IEdgeCalculator
 
             if (otherStmt == StatementType.DropTable)
             {
-                var table = allChanges[i].Comparison.YObject as ITable;
+                var table = (allChanges[i].Comparison.YObject ?? allChanges[i].Comparison.XObject) as ITable;
                 if (table?.Columns != null && table.Columns.Any(c => ColumnUsesType(c, typeSchema, typeName)))
                 {
                     startNodes.Add(i);
@@ -47,7 +47,7 @@ public class DropTypeDependenciesCalculator : IEdgeCalculator
             }
             else if (otherStmt == StatementType.DropType)
             {
-                var other = allChanges[i].Comparison.YObject as ICompositeType;
+                var other = (allChanges[i].Comparison.YObject ?? allChanges[i].Comparison.XObject) as ICompositeType;
                 if (other?.Columns != null && other.Columns.Any(c => ColumnUsesType(c, typeSchema, typeName)))
                 {
                     startNodes.Add(i);
@@ -55,7 +55,7 @@ public class DropTypeDependenciesCalculator : IEdgeCalculator
             }
             else if (otherStmt == StatementType.DropDomain)
             {
-                var other = allChanges[i].Comparison.YObject as IDomain;
+                var other = (allChanges[i].Comparison.YObject ?? allChanges[i].Comparison.XObject) as IDomain;
                 if (other != null && other.DataTypeSchema == typeSchema && BaseTypeName(other.DataType, false) == typeName)
                 {
                     startNodes.Add(i);
@@ -63,7 +63,7 @@ public class DropTypeDependenciesCalculator : IEdgeCalculator
             }
             else if (otherStmt == StatementType.DropRange)
             {
-                var other = allChanges[i].Comparison.YObject as IRange;
+                var other = (allChanges[i].Comparison.YObject ?? allChanges[i].Comparison.XObject) as IRange;
                 if (other != null && SubTypeMatches(other.SubType, typeSchema, typeName))
                 {
                     startNodes.Add(i);
@@ -71,7 +71,7 @@ public class DropTypeDependenciesCalculator : IEdgeCalculator
             }
             else if (otherStmt == StatementType.DropView)
             {
-                var other = allChanges[i].Comparison.YObject as IView;
+                var other = (allChanges[i].Comparison.YObject ?? allChanges[i].Comparison.XObject) as IView;
                 if (other != null)
                 {
                     var queryText = other.RawQuery ?? other.Query;
@@ -83,7 +83,7 @@ public class DropTypeDependenciesCalculator : IEdgeCalculator
             }
             else if (otherStmt == StatementType.DropMaterializedView)
             {
-                var other = allChanges[i].Comparison.YObject as IMaterializedView;
+                var other = (allChanges[i].Comparison.YObject ?? allChanges[i].Comparison.XObject) as IMaterializedView;
                 if (other != null)
                 {
                     var queryText = other.RawQuery ?? other.Query;

@@ -1,0 +1,144 @@
+using Catalogs;
+using Comparison;
+using Comparison.Comparers;
+using Comparison.Comparers.Cluster;
+using DatabaseObjects;
+using Scripting;
+using Scripting.Formatting;
+using Scripting.Statements;
+using Scripting.Statements.Create.Table;
+using ScriptPlanning;
+using Xunit;
+
+namespace Tests;
+
+public class ScriptPlanningTests
+{
+    // The planners as the CLI's PgChangeScriptCreator (008) lists them, then dependencies and the transaction.
+    internal static ScriptPlan PlanChangeScript(IEnumerable<Comparison.Comparison> comparisons, ScriptingDirection direction,
+        PgCatalog xCatalog, PgCatalog yCatalog, ScriptingOptions options = null)
+    {
+        options ??= new ScriptingOptions();
+        List<Planner> planners =
+        [
+            new CreateTablePlanner(), new RenameTablePlanner(), new GrantPrivilegesPlanner(), new RevokePrivilegesPlanner(),
+            new DropObjectPlanner<ITable>(KeyWords.TABLE, StatementType.DropTable),
+            new AlterTablePlanner([
+                new ReorderTableColumnsPlanner(), new DropRecreateTablePlanner(), new AddColumnPlanner(), new DropColumnPlanner(),
+                new AlterColumnDataTypePlanner(), new AlterColumnDataTypeMaxLengthPlanner(), new AlterColumnDataTypePrecisionPlanner(),
+                new AlterColumnDefaultPlanner(), new AlterColumnNullabilityPlanner(), new AlterColumnStatisticsPlanner(),
+                new AlterColumnStoragePlanner(), new AlterColumnGeneratedIdentityPlanner(), new AlterColumnDataTypeSerialPlanner(),
+                new AddParentsPlanner(), new DropParentsPlanner(), new AlterWithOidsPlanner(), new AlterTablespacePlanner(),
+                new SetCommentPlanner(), new SetColumnCommentPlanner(), new AlterOwnerPlanner(), new AlterClusteredOnPlanner(),
+                new AlterRowLevelSecurityPlanner(), new AlterRowLevelSecurityForcedPlanner(), new AddPrimaryKeyConstraintPlanner(),
+                new RenamePrimaryKeyConstraintPlanner(), new AlterPrimaryKeyConstraintPlanner(), new AddUniqueConstraintPlanner(),
+                new AlterUniqueConstraintPlanner(), new DropUniqueConstraintPlanner(), new AddCheckConstraintsPlanner(),
+                new AlterCheckConstraintPlanner(), new DropCheckConstraintPlanner(), new CreatePartitionsPlanner(), new DropPartitionsPlanner()
+            ]),
+            new AddNewTableForeignKeyPlanner(),
+            new AlterTablePlanner([
+                new DropForeignKeyConstraintPlanner(), new AddForeignKeyConstraintPlanner(),
+                new AlterForeignKeyDeferrabilityConstraintPlanner(), new AlterForeignKeyConstraintPlanner()]),
+            new CreateEnumPlanner(),
+            new AlterPlanner<IEnum>([new AddEnumValuePlanner(), new DropRecreateEnumPlanner()]),
+            new DropEnumPlanner(),
+            new AlterPlanner<IConfigurationParameters>([
+                new CreateObjectPlanner<IConfigurationParameters>(StatementType.ConfigurationParameters, () => new SetConfigurationParameters())]),
+            new CreateSchemaPlanner(),
+            new DropObjectPlanner<ISchema>(KeyWords.SCHEMA, StatementType.DropSchema),
+            new CreateObjectPlanner<IView>(StatementType.CreateView, () => new CreateViewStatement(options, false)),
+            new DropObjectPlanner<IView>(KeyWords.VIEW, StatementType.DropView),
+            new AlterPlanner<IView>([
+                new CreateObjectPlanner<IView>(StatementType.CreateOrReplaceView, () => new CreateViewStatement(options, true), c =>
+                {
+                    var subcomparisons = c.SubComparisons.Where(s => s.ComparisonObjectType == ComparisonObjectType.Column);
+                    return subcomparisons.Count() == 0 || subcomparisons.All(s => s.Status() == DiffStatus.Identical);
+                }),
+                new DropRecreateViewPlanner()]),
+            new CreateRolePlanner(),
+            new CreateDomainPlanner(),
+            new DropObjectPlanner<IDomain>(KeyWords.DOMAIN, StatementType.DropDomain),
+            new DropObjectPlanner<IRange>(KeyWords.TYPE, StatementType.DropRange),
+            new CreateExtensionPlanner(),
+            new CreateObjectPlanner<IIndex>(StatementType.CreateIndex, () => new CreateIndexStatement(options), c => (c.XObject ?? c.YObject) as IIndex is not { IsExclusion: true }),
+            new CreateObjectPlanner<IIndex>(StatementType.AddExclusionConstraint, () => new AddExclusionConstraintStatement(), c => (c.XObject ?? c.YObject) as IIndex is { IsExclusion: true }),
+            new DropObjectPlanner<IIndex>(KeyWords.INDEX, StatementType.DropIndex, null, i => i.IsExclusion == false),
+            new DropObjectPlanner<IIndex>(KeyWords.CONSTRAINT, StatementType.DropExclusionConstraint, () => new DropExclusionConstraintStatement(), i => i.IsExclusion),
+            new AlterPlanner<IIndex>([new DropRecreateIndexPlanner()]),
+            new CreateMaterializedViewPlanner(),
+            new AlterPlanner<IMaterializedView>([
+                new RefreshMaterializedViewPlanner(), new AlterMViewOwnerPlanner(), new AlterMViewTablespacePlanner(), new AlterMViewQueryPlanner()]),
+            new DropMaterializedViewPlanner(),
+            new CreateObjectPlanner<IFunction>(StatementType.CreateFunction, () => new CreateFunctionStatement(options)),
+            new AlterPlanner<IFunction>([
+                new CreateObjectPlanner<IFunction>(StatementType.CreateOrReplaceFunction, () => new CreateOrReplaceFunctionStatement(options), c =>
+                {
+                    var subcomparisons = c.SubComparisons.Where(s => s.ComparisonObjectType == ComparisonObjectType.FunctionArgument);
+                    if (subcomparisons.Count() == 0 || subcomparisons.All(s => s.Status() == DiffStatus.Identical))
+                        return c.Differences.Any(d => d.DifferenceProperty == DifferenceProperty.ReturnType) == false &&
+                               c.Differences.Any(d => d.DifferenceProperty == DifferenceProperty.Comment) == false;
+                    return false;
+                }),
+                new SetFunctionCommentPlaner(), new DropRecreateFunctionPlanner()]),
+            new DropFunctionPlanner(),
+            new CreateTriggerPlanner(),
+            new DropObjectPlanner<ITrigger>(KeyWords.TRIGGER, StatementType.DropTrigger, () => new DropTriggerStatement()),
+            new CreateObjectPlanner<ICompositeType>(StatementType.CreateCompositeType, () => new CreateCompositeTypeStatement(options)),
+            new DropObjectPlanner<ICompositeType>(KeyWords.TYPE, StatementType.DropType),
+            new CreateObjectPlanner<ISequence>(StatementType.CreateSequence, () => new CreateSequenceStatement(options)),
+            new DropObjectPlanner<ISequence>(KeyWords.SEQUENCE, StatementType.DropSequence),
+            new CreateObjectPlanner<IPolicy>(StatementType.CreatePolicy, () => new CreatePolicyStatement()),
+            new DropObjectPlanner<IPolicy>(KeyWords.POLICY, StatementType.DropPolicy, () => new DropPolicyStatement()),
+            new CreateObjectPlanner<IAggregate>(StatementType.CreateAggregate, () => new CreateAggregateStatement(options)),
+            new DropObjectPlanner<IAggregate>(KeyWords.AGGREGATE, StatementType.DropAggregate, () => new DropAggregateStatement()),
+            new CreateObjectPlanner<ICollation>(StatementType.CreateCollation, () => new CreateCollationStatement()),
+            new CreateObjectPlanner<IRange>(StatementType.CreateRange, () => new CreateRangeStatement(options)),
+            new CreateObjectPlanner<IStatistics>(StatementType.CreateStatistics, () => new CreateStatisticsStatement()),
+        ];
+        var dependencies = xCatalog.PgDepends.Concat(yCatalog.PgDepends).ToList();
+        planners.Add(new DependenciesPlanner(dependencies, comparisons,
+            xCatalog.RuleTableDependencies.Concat(yCatalog.RuleTableDependencies).ToList(),
+            xCatalog.SequenceOwnerships.Concat(yCatalog.SequenceOwnerships).ToList()));
+        planners.Add(new TransactionPlanner());
+        return new ScriptPlanner(planners).Plan(comparisons, direction, options);
+    }
+
+    private static string ChangeScript(PgTestDatabase x, PgTestDatabase y, ScriptingDirection direction)
+    {
+        var comparisons = ComparisonTests.CompareAll(x, y);
+        var plan = PlanChangeScript(comparisons, direction, ModelTests.ReadCatalog(x), ModelTests.ReadCatalog(y));
+        return new PgScriptFormatter().Format(plan).ScriptText(null);
+    }
+
+    private static void AssertIdentical(PgTestDatabase x, PgTestDatabase y, string script) =>
+        Assert.All(ComparisonTests.CompareAll(x, y), c => Assert.True(c.Status() == DiffStatus.Identical,
+            $"{c.ComparisonObjectType.DisplayName} {c.Name}: {c.Status().DisplayName}\n{script}"));
+
+    public const string XSchema = @"
+CREATE TABLE same_t (id integer PRIMARY KEY, name text);
+CREATE TABLE changed_t (id integer PRIMARY KEY, amount integer CHECK (amount > 0), note text);
+CREATE TABLE added_t (id integer);
+CREATE INDEX changed_t_note_idx ON changed_t (note);
+CREATE FUNCTION f(a integer) RETURNS integer LANGUAGE sql AS 'SELECT a + 1';
+";
+    public const string YSchema = @"
+CREATE TABLE same_t (id integer PRIMARY KEY, name text);
+CREATE TABLE changed_t (id integer PRIMARY KEY, amount bigint, note text);
+CREATE VIEW dropped_v AS SELECT id FROM same_t;
+CREATE FUNCTION f(a integer) RETURNS integer LANGUAGE sql AS 'SELECT a + 2';
+";
+
+    [Theory]
+    [InlineData(ScriptingDirection.DeployingToY)]
+    [InlineData(ScriptingDirection.DeployingToX)]
+    public void ChangeScriptMakesTheTargetLikeTheSource(ScriptingDirection direction)
+    {
+        using var x = new PgTestDatabase(XSchema);
+        using var y = new PgTestDatabase(YSchema);
+
+        var script = ChangeScript(x, y, direction);
+        (direction == ScriptingDirection.DeployingToY ? y : x).Execute(script);
+
+        AssertIdentical(x, y, script);
+    }
+}
