@@ -137,6 +137,50 @@ CREATE FUNCTION f(a integer) RETURNS integer LANGUAGE sql AS 'SELECT a + 2';
         using var y = new PgTestDatabase(YSchema);
 
         var script = ChangeScript(x, y, direction);
+        File.WriteAllText($"/tmp/i5/{direction}.sql", script);
+        (direction == ScriptingDirection.DeployingToY ? y : x).Execute(script);
+
+        AssertIdentical(x, y, script);
+    }
+
+    [Theory]
+    [InlineData(ScriptingDirection.DeployingToY)]
+    [InlineData(ScriptingDirection.DeployingToX)]
+    public void ChangeScriptCreatesAndDropsAWholeSchemaInDependencyOrder(ScriptingDirection direction)
+    {
+        using var x = new PgTestDatabase(ModelTests.SampleSchema);
+        using var y = new PgTestDatabase();
+
+        var script = ChangeScript(x, y, direction);
+        File.WriteAllText($"/tmp/i5/{direction}.sql", script);
+        (direction == ScriptingDirection.DeployingToY ? y : x).Execute(script);
+
+        AssertIdentical(x, y, script);
+    }
+
+    [Theory]
+    [InlineData(ScriptingDirection.DeployingToY)]
+    [InlineData(ScriptingDirection.DeployingToX)]
+    public void ChangeScriptAltersTablesEnumsViewsAndIndexes(ScriptingDirection direction)
+    {
+        using var x = new PgTestDatabase(@"
+CREATE TYPE mood AS ENUM ('sad', 'ok', 'happy');
+CREATE TABLE parent (id integer PRIMARY KEY, code text UNIQUE);
+CREATE TABLE child (id integer PRIMARY KEY, parent_id integer REFERENCES parent (id), qty integer NOT NULL DEFAULT 1,
+    label varchar(20));
+COMMENT ON TABLE child IS 'kids';
+CREATE VIEW v AS SELECT id, qty FROM child;
+CREATE INDEX child_qty_idx ON child (qty DESC);
+");
+        using var y = new PgTestDatabase(@"
+CREATE TYPE mood AS ENUM ('sad', 'ok');
+CREATE TABLE parent (id integer PRIMARY KEY, code text);
+CREATE TABLE child (id integer PRIMARY KEY, parent_id integer, qty integer, label varchar(10), old_col text);
+CREATE VIEW v AS SELECT id FROM child;
+CREATE INDEX child_qty_idx ON child (qty);
+");
+        var script = ChangeScript(x, y, direction);
+        File.WriteAllText($"/tmp/i5/alter{direction}.sql", script);
         (direction == ScriptingDirection.DeployingToY ? y : x).Execute(script);
 
         AssertIdentical(x, y, script);

@@ -368,7 +368,7 @@ public class DependenciesPlanner(
         AppendSectionIfNotEmpty(script.Changes, privileges, "Privileges");
         AppendWithPerItemHeaders(script.Changes, deleteTriggers);
         AppendWithPerItemHeaders(script.Changes, deleteFunctions);
-        AppendWithPerItemHeaders(script.Changes, objectsToDelete);
+        AppendWithPerItemHeaders(script.Changes, objectsToDelete.OrderBy(c => c.Statement.StatementType == StatementType.DropSchema).ToList());
     }
 
     private static ScriptChange CreateSectionHeader(string sectionName)

@@ -62,7 +62,7 @@ public class AlterColumnDataTypeMaxLengthPlanner : IAlterPlanner<ITable>
                     Name = c.Name,
                     DataType = direction == ScriptingDirection.DeployingToY ? (c.XObject as IColumn).DataType : (c.YObject as IColumn).DataType,
                     DataTypeSchema = direction == ScriptingDirection.DeployingToY ? (c.XObject as IColumn).DataTypeSchema : (c.YObject as IColumn).DataTypeSchema,
-                    NewMaxLength = (long)(direction == ScriptingDirection.DeployingToY ? diff.XValue : diff.YValue)
+                    NewMaxLength = Convert.ToInt64(direction == ScriptingDirection.DeployingToY ? diff.XValue : diff.YValue)
                 };
 
                 return result;

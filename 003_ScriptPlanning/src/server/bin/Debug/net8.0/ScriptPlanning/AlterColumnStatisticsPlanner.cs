@@ -50,8 +50,8 @@ public class AlterColumnStatisticsPlanner : IAlterPlanner<ITable>
             {
                 Name = c.Name,
                 Statistics = direction == ScriptingDirection.DeployingToY
-                    ? (long)difference.XValue
-                    : (long)difference.YValue
+                    ? Convert.ToInt64(difference.XValue)
+                    : Convert.ToInt64(difference.YValue)
             };
         }).ToList();
     }
