@@ -185,4 +185,33 @@ CREATE INDEX child_qty_idx ON child (qty);
 
         AssertIdentical(x, y, script);
     }
+
+    // Each object of a live database through PgCreateScriptCreator, kinds in the order they can be created.
+    private static string CreateScriptOfDatabase(PgCatalog catalog)
+    {
+        var creator = new PgCreateScriptCreator();
+        var formatter = new PgScriptFormatter();
+        var options = new ScriptingOptions();
+        IEnumerable<INameable> Objects<T>(Func<PgCatalog, List<string>, List<DatabaseObjectCreator<T>>> getter) where T : INameable =>
+            getter(catalog, null).Select(c => (INameable)c.CreateObject());
+        var objects = Objects(SchemasGetter.GetSchemas).Where(s => s.Name != "public")
+            .Concat(Objects(EnumsGetter.GetEnums)).Concat(Objects(DomainsGetter.GetDomains))
+            .Concat(Objects(SequencesGetter.GetSequences)).Concat(Objects(FunctionsGetter.GetFunctions))
+            .Concat(Objects(TablesGetter.GetTables)).Concat(Objects(ViewsGetter.GetViews))
+            .Concat(Objects(IndexesGetter.GetIndexes)).Concat(Objects(TriggersGetter.GetTriggers));
+        return string.Join(Environment.NewLine, objects.Select(o => formatter.Format(creator.CreateChangeScript(options, o))));
+    }
+
+    [Fact]
+    public void CreateScriptOfADatabaseBuildsItOnAnEmptyOne()
+    {
+        using var x = new PgTestDatabase(ModelTests.SampleSchema);
+        using var y = new PgTestDatabase();
+
+        var script = CreateScriptOfDatabase(ModelTests.ReadCatalog(x));
+        File.WriteAllText($"/tmp/i5/create.sql", script);
+        y.Execute(script);
+
+        AssertIdentical(x, y, script);
+    }
 }
