@@ -137,7 +137,6 @@ CREATE FUNCTION f(a integer) RETURNS integer LANGUAGE sql AS 'SELECT a + 2';
         using var y = new PgTestDatabase(YSchema);
 
         var script = ChangeScript(x, y, direction);
-        File.WriteAllText($"/tmp/i5/{direction}.sql", script);
         (direction == ScriptingDirection.DeployingToY ? y : x).Execute(script);
 
         AssertIdentical(x, y, script);
@@ -152,7 +151,6 @@ CREATE FUNCTION f(a integer) RETURNS integer LANGUAGE sql AS 'SELECT a + 2';
         using var y = new PgTestDatabase();
 
         var script = ChangeScript(x, y, direction);
-        File.WriteAllText($"/tmp/i5/{direction}.sql", script);
         (direction == ScriptingDirection.DeployingToY ? y : x).Execute(script);
 
         AssertIdentical(x, y, script);
@@ -180,7 +178,6 @@ CREATE VIEW v AS SELECT id FROM child;
 CREATE INDEX child_qty_idx ON child (qty);
 ");
         var script = ChangeScript(x, y, direction);
-        File.WriteAllText($"/tmp/i5/alter{direction}.sql", script);
         (direction == ScriptingDirection.DeployingToY ? y : x).Execute(script);
 
         AssertIdentical(x, y, script);
@@ -209,9 +206,36 @@ CREATE INDEX child_qty_idx ON child (qty);
         using var y = new PgTestDatabase();
 
         var script = CreateScriptOfDatabase(ModelTests.ReadCatalog(x));
-        File.WriteAllText($"/tmp/i5/create.sql", script);
+        Assert.DoesNotContain("pg_attver", script);
         y.Execute(script);
 
         AssertIdentical(x, y, script);
+    }
+
+    [Fact]
+    public void ScriptsFolderHoldsOneFilePerObject()
+    {
+        using var x = new PgTestDatabase(ModelTests.SampleSchema);
+        var output = Directory.CreateTempSubdirectory("pgc_scripts_");
+        try
+        {
+            var result = new ScriptsFolderCreator().Create(ModelTests.ReadCatalog(x), new ScriptsFolderOptions(), output);
+
+            Assert.True(result.Success);
+            var files = Directory.GetFiles(result.Directory.FullName, "*.sql", SearchOption.AllDirectories)
+                .Select(f => Path.GetRelativePath(result.Directory.FullName, f).Replace('\\', '/')).OrderBy(f => f).ToList();
+            Assert.Equal(new[]
+            {
+                "schemas/app.sql", "schemas/app/domains/positive.sql", "schemas/app/enums/empty_enum.sql", "schemas/app/enums/mood.sql",
+                "schemas/app/functions/add(a integer, b integer).sql", "schemas/app/functions/touch().sql",
+                "schemas/app/indexes/orders_customer_idx.sql", "schemas/app/sequences/counter.sql", "schemas/app/tables/customer.sql",
+                "schemas/app/tables/orders.sql", "schemas/app/triggers/orders_touch.sql", "schemas/app/views/big_orders.sql"
+            }, files.Where(f => f.StartsWith("schemas/app")));
+            Assert.StartsWith("CREATE TABLE app.orders", File.ReadAllText(Path.Combine(result.Directory.FullName, "schemas/app/tables/orders.sql")));
+        }
+        finally
+        {
+            output.Delete(true);
+        }
     }
 }
