@@ -136,7 +136,7 @@ CREATE PROCEDURE p() LANGUAGE sql AS 'SELECT 2';");
         Assert.DoesNotContain(comparisons, c => c.ComparisonObjectType == ComparisonObjectType.Function);
     }
 
-    private class RenamedTables(params RenamedObject[] renamed) : IComparisonModelsQuerier
+    internal class RenamedTables(params RenamedObject[] renamed) : IComparisonModelsQuerier
     {
         public List<RenamedObject> GetRenamedObjects() => renamed.ToList();
         public RenamedObject GetRenamedInfo(string XName, string XSchema, Catalogs.Oid XOid) => null;

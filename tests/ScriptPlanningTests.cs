@@ -8,6 +8,7 @@ using Scripting.Formatting;
 using Scripting.Statements;
 using Scripting.Statements.Create.Table;
 using ScriptPlanning;
+using Comparing.ComparableDatabaseObjects.Postgres;
 using Xunit;
 
 namespace Tests;
@@ -103,15 +104,15 @@ public class ScriptPlanningTests
         return new ScriptPlanner(planners).Plan(comparisons, direction, options);
     }
 
-    private static string ChangeScript(PgTestDatabase x, PgTestDatabase y, ScriptingDirection direction)
+    private static string ChangeScript(PgTestDatabase x, PgTestDatabase y, ScriptingDirection direction, ComparisonOptions options = null)
     {
-        var comparisons = ComparisonTests.CompareAll(x, y);
+        var comparisons = ComparisonTests.CompareAll(x, y, options);
         var plan = PlanChangeScript(comparisons, direction, ModelTests.ReadCatalog(x), ModelTests.ReadCatalog(y));
         return new PgScriptFormatter().Format(plan).ScriptText(null);
     }
 
-    private static void AssertIdentical(PgTestDatabase x, PgTestDatabase y, string script) =>
-        Assert.All(ComparisonTests.CompareAll(x, y), c => Assert.True(c.Status() == DiffStatus.Identical,
+    private static void AssertIdentical(PgTestDatabase x, PgTestDatabase y, string script, ComparisonOptions options = null) =>
+        Assert.All(ComparisonTests.CompareAll(x, y, options), c => Assert.True(c.Status() == DiffStatus.Identical,
             $"{c.ComparisonObjectType.DisplayName} {c.Name}: {c.Status().DisplayName}\n{script}"));
 
     public const string XSchema = @"
@@ -237,5 +238,38 @@ CREATE INDEX child_qty_idx ON child (qty);
         {
             output.Delete(true);
         }
+    }
+
+    [Theory]
+    [InlineData(ScriptingDirection.DeployingToY)]
+    [InlineData(ScriptingDirection.DeployingToX)]
+    public void ChangeScriptGrantsAndRevokesPrivileges(ScriptingDirection direction)
+    {
+        var options = new ComparisonOptions { IgnorePrivileges = false };
+        using var x = new PgTestDatabase("CREATE TABLE t (id integer); GRANT SELECT, UPDATE ON t TO PUBLIC;");
+        using var y = new PgTestDatabase("CREATE TABLE t (id integer); GRANT SELECT, INSERT ON t TO PUBLIC;");
+
+        var script = ChangeScript(x, y, direction, options);
+        (direction == ScriptingDirection.DeployingToY ? y : x).Execute(script);
+
+        AssertIdentical(x, y, script, options);
+    }
+
+    [Theory]
+    [InlineData(ScriptingDirection.DeployingToY)]
+    [InlineData(ScriptingDirection.DeployingToX)]
+    public void ChangeScriptRenamesATable(ScriptingDirection direction)
+    {
+        using var x = new PgTestDatabase("CREATE TABLE new_name (id integer);");
+        using var y = new PgTestDatabase("CREATE TABLE old_name (id integer);");
+        var querier = new ComparisonTests.RenamedTables(new RenamedObject { XName = "new_name", XSchema = "public", YName = "old_name", YSchema = "public" });
+        var tables = new List<Comparison.Comparison>();
+        new TableFullComparisonBuilder(new PgCatalogSchemaSource(ModelTests.ReadCatalog(x)), new PgCatalogSchemaSource(ModelTests.ReadCatalog(y)), null, null, querier)
+            .Build(s => { }, tables.Add, () => false, e => throw e, new ComparisonOptions());
+
+        var plan = PlanChangeScript(tables, direction, ModelTests.ReadCatalog(x), ModelTests.ReadCatalog(y));
+        (direction == ScriptingDirection.DeployingToY ? y : x).Execute(new PgScriptFormatter().Format(plan).ScriptText(null));
+
+        AssertIdentical(x, y, "");
     }
 }

@@ -11,10 +11,12 @@ namespace ScriptPlanning
         public override void Plan(ScriptPlan script, ScriptingOptions scriptingOptions, IComparisonModelsQuerier comparisonModelsQuerier)
         {
             var objectsToBeAltered = script.FullComparison.Where(c => c.Status() == DiffStatus.Different).ToList();
+            var toY = script.Direction == ScriptingDirection.DeployingToY;
+            var status = toY ? DiffStatus.OnlyInX : DiffStatus.OnlyInY;
 
             objectsToBeAltered.ForEach(diff =>
             {
-                var granteesToBeAdded = diff.SubComparisons.Where(s => s.ComparisonObjectType == ComparisonObjectType.AclItem && (s.Status() == DiffStatus.OnlyInX || s.Status() == DiffStatus.Different)).ToList();
+                var granteesToBeAdded = diff.SubComparisons.Where(s => s.ComparisonObjectType == ComparisonObjectType.AclItem && (s.Status() == status || s.Status() == DiffStatus.Different)).ToList();
 
                 if (granteesToBeAdded.Count > 0)
                 {
@@ -22,14 +24,14 @@ namespace ScriptPlanning
                     {
                         var grantStatementBuilder = new GrantPrivilegesStatement();
 
-                        var grantedTo = (grantee.XObject as ObjectAcl).Grantee;
+                        var grantedTo = ((toY ? grantee.XObject : grantee.YObject) as ObjectAcl).Grantee;
 
                         var grantStatement = new ScriptStatement(
                             statementType: StatementType.GrantPrivileges, 
                             rootOfStatement: grantStatementBuilder.Build(new NewPrivilegesDifference
                             {
                                 ComparisonObjectType = diff.ComparisonObjectType,
-                                Privileges = grantee.SubComparisons.Where(s => s.Status() == DiffStatus.OnlyInX).Select(s => s.Name).ToList(),
+                                Privileges = grantee.SubComparisons.Where(s => s.Status() == status).Select(s => s.Name).ToList(),
                                 Grantee = grantedTo,
                                 SchemaName = diff.SchemaName,
                                 Name = diff.Name
@@ -37,7 +39,7 @@ namespace ScriptPlanning
 
                         script.AddScriptStatement(
                             statement: grantStatement,
-                            affectedObject: grantee.XObject,
+                            affectedObject: toY ? grantee.XObject : grantee.YObject,
                             relatedComparison: diff);
                     });
                 }

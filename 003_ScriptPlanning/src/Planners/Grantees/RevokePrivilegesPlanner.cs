@@ -11,10 +11,12 @@ namespace ScriptPlanning
         public override void Plan(ScriptPlan script, ScriptingOptions scriptingOptions, IComparisonModelsQuerier comparisonModelsQuerier)
         {
             var objectsToBeAltered = script.FullComparison.Where(c => c.Status() == DiffStatus.Different).ToList();
+            var toY = script.Direction == ScriptingDirection.DeployingToY;
+            var status = toY ? DiffStatus.OnlyInY : DiffStatus.OnlyInX;
 
             objectsToBeAltered.ForEach(diff =>
             {
-                var granteesToBeDropped = diff.SubComparisons.Where(s => s.ComparisonObjectType == ComparisonObjectType.AclItem && (s.Status() == DiffStatus.OnlyInY || s.Status() == DiffStatus.Different)).ToList();
+                var granteesToBeDropped = diff.SubComparisons.Where(s => s.ComparisonObjectType == ComparisonObjectType.AclItem && (s.Status() == status || s.Status() == DiffStatus.Different)).ToList();
 
                 if (granteesToBeDropped.Count > 0)
                 {
@@ -22,14 +24,14 @@ namespace ScriptPlanning
                     {
                         var revokeStatementBuilder = new RevokePrivilegesStatement();
 
-                        var grantedTo = (grantee.YObject as ObjectAcl).Grantee;
+                        var grantedTo = ((toY ? grantee.YObject : grantee.XObject) as ObjectAcl).Grantee;
 
                         var revokeStatement = new ScriptStatement(
                             statementType: StatementType.GrantPrivileges,
                             rootOfStatement: revokeStatementBuilder.Build(new NewPrivilegesDifference
                             {
                                 ComparisonObjectType = diff.ComparisonObjectType,
-                                Privileges = grantee.SubComparisons.Where(s => s.Status() == DiffStatus.OnlyInY).Select(s => s.Name).ToList(),
+                                Privileges = grantee.SubComparisons.Where(s => s.Status() == status).Select(s => s.Name).ToList(),
                                 Grantee = grantedTo,
                                 SchemaName = diff.SchemaName,
                                 Name = diff.Name
@@ -37,7 +39,7 @@ namespace ScriptPlanning
 
                         script.AddScriptStatement(
                             statement: revokeStatement,
-                            affectedObject: grantee.YObject,
+                            affectedObject: toY ? grantee.YObject : grantee.XObject,
                             relatedComparison: diff);
                     });
                 }

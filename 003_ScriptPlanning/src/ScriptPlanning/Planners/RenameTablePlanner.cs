@@ -11,17 +11,18 @@ namespace ScriptPlanning {
                 c => c.Status() == DiffStatus.Different && c.Differences.Any(d => d.PropertyName == "Name" && d.Status == DiffStatus.Different)
             ).ToList().ForEach(
                 r => {
+                    var (source, target) = script.Direction == ScriptingDirection.DeployingToY ? (r.X, r.Y) : (r.Y, r.X);
                     var statement = new RenameTableStatement().Build(
                         new RenamedTableDifference {
-                            NewName = r.X.Name,
-                            NewSchema = r.X.SchemaName,
-                            OldName = r.Y.Name,
-                            OldSchema = r.Y.SchemaName
+                            NewName = source.Name,
+                            NewSchema = source.SchemaName,
+                            OldName = target.Name,
+                            OldSchema = target.SchemaName
                         }
                     );
 
                     var scriptStatement = new ScriptStatement(statement, StatementType.RenameTable);
-                    script.AddScriptStatement(scriptStatement, r.XObject as ITable, r);
+                    script.AddScriptStatement(scriptStatement, source, r);
                 }
             );
         }

@@ -24,7 +24,7 @@ namespace Scripting.Statements.Create.Table
                .AddChildren(NodeFactory.CreateKeywordNode(KeyWords.ALTER, KeyWords.TABLE),
                             NodeFactory.CreateIdentifierNode(NameUtils.GetName(new DatabaseObjectName() { Name = renamedTable.OldName, SchemaName = renamedTable.OldSchema })),
                             NodeFactory.CreateKeywordNode(KeyWords.RENAME, KeyWords.TO),
-                            NodeFactory.CreateIdentifierNode(NameUtils.GetName(new DatabaseObjectName() { Name = renamedTable.NewName, SchemaName = renamedTable.NewSchema })));
+                            NodeFactory.CreateIdentifierNode(NameUtils.GetName(renamedTable.NewName)));
 
          return ClauseTypeNode;
       }
