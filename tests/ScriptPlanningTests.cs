@@ -272,4 +272,14 @@ CREATE INDEX child_qty_idx ON child (qty);
 
         AssertIdentical(x, y, "");
     }
+
+    [Fact]
+    public void FormatterWritesANodeOnceAndPassesPreRenderedTextThrough()
+    {
+        var formatter = new PgScriptFormatter();
+        var node = new DropTableStatement().Build(new DatabaseObjects.Postgres.Table { SchemaName = "public", Name = "t" });
+
+        Assert.Single(formatter.Format(node).ScriptStatements());
+        Assert.Equal("ALTER TABLE t DROP COLUMN c;", formatter.Format(new ScriptStatement(StatementType.DropColumn, "ALTER TABLE t DROP COLUMN c;")));
+    }
 }
