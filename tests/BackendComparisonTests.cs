@@ -121,6 +121,14 @@ public partial class BackendTests
         Assert.Equal("x.sql", (string)comparison["xDatabaseName"]);
         var items = (JArray)(await Call(d, "GET", $"/api/comparisons/{cid}/differences"))["items"];
         Assert.Contains(items, i => (string)i["n"] == "names" && (string)i["s"] == "Only in X");
+
+        // A recompare runs the submitted options again (here the file against the database).
+        var again = await Call(d, "GET", $"/api/comparisons/{cid}/recompare");
+        task = await WaitTask(d, (string)again["message"]);
+        Assert.True((bool)task["isComplete"], (string)task["errorMessage"]);
+        var recompared = await Call(d, "GET", $"/api/comparisons/{(int)again["comparisonId"]}");
+        Assert.Equal("x.sql", (string)recompared["xDatabaseName"]);
+        Assert.Equal("Different", (string)recompared["status"]);
     }
 
     [Fact]
@@ -143,5 +151,72 @@ public partial class BackendTests
 
         await Call(d, "DELETE", $"/api/snapshots/{sid}");
         Assert.DoesNotContain(await Call(d, "GET", "/api/snapshots"), s => (int)s["id"] == sid);
+    }
+
+    [Fact]
+    public async Task Comparisons_DifferencesScriptsRelatedSearchDeltaStarNoteDelete()
+    {
+        using var x = new PgTestDatabase(XSql);
+        using var y = new PgTestDatabase(YSql);
+        var d = Start(NewFolder(), "active");
+        int xc = await AddConnection(d, x.Name), yc = await AddConnection(d, y.Name);
+        var project = await Call(d, "POST", "/api/projects", new
+        {
+            name = "p", xConnectionId = xc, yConnectionId = yc, xDatabaseToCompare = x.Name, yDatabaseToCompare = y.Name,
+            xSchemaToCompare = "app", ySchemaToCompare = "app",
+        });
+        int pid = (int)project["projectId"];
+        async Task<int> Compare()
+        {
+            var started = await Call(d, "GET", $"/api/projects/{pid}/compare");
+            Assert.True((bool)(await WaitTask(d, (string)started["message"]))["isComplete"]);
+            return (int)started["comparisonId"];
+        }
+        int first = await Compare();
+        y.Execute("DROP TABLE app.legacy");
+        int cid = await Compare();
+
+        var items = (JArray)(await Call(d, "GET", $"/api/comparisons/{cid}/differences"))["items"];
+        JToken Item(string name) => items.Single(i => (string)i["n"] == name && (string)i["t"] == "Table");
+        int customer = (int)Item("customer")["i"], orders = (int)Item("orders")["i"];
+        Assert.DoesNotContain(items, i => (string)i["n"] == "legacy");
+
+        var since = (JArray)(await Call(d, "GET", $"/api/comparisons/{cid}/differences/{customer}"))["items"];
+        Assert.DoesNotContain(since, i => (int)i["i"] <= customer);
+        Assert.Contains(since.Single(i => (int)i["i"] == orders)["children"], c => (string)c["name"] == "orders_customer_id_fkey" && (string)c["status"] == "New");
+
+        var details = await Call(d, "GET", $"/api/comparisons/{cid}/differences/{customer}/details");
+        Assert.Equal("Different", (string)details["status"]);
+        var name = details["children"].Single(c => (string)c["name"] == "name");
+        Assert.Contains(name["children"], p => (string)p["name"] == "DataType" && (string)p["xValue"] == "text");
+        Assert.Equal(details["children"].ToString(), (await Call(d, "GET", $"/api/comparisons/{cid}/differences/{customer}/children"))["children"].ToString());
+
+        var change = (string)await Call(d, "GET", $"/api/comparisons/{cid}/differences/{customer}/change");
+        Assert.Contains("ADD COLUMN email text", change);
+        Assert.Contains("ALTER COLUMN name SET NOT NULL", change);
+        var create = await Call(d, "GET", $"/api/comparisons/{cid}/differences/{customer}/create");
+        Assert.Contains("email text", (string)create["x"]);
+        Assert.Contains("character varying(50)", (string)create["y"]);
+        var byOids = await Call(d, "GET", $"/api/comparisons/{cid}/differences/{(uint)details["x"]}/{(uint)details["y"]}/create");
+        Assert.Equal((string)create["x"], (string)byOids["xScript"]);
+
+        var related = await Call(d, "GET", $"/api/comparisons/{cid}/differences/{orders}/related");
+        Assert.Equal(customer, (int)related["dependencies"].Single()["differenceId"]);
+        Assert.Contains(related["dependents"], r => (string)r["name"] == "orders_customer");
+
+        Assert.Equal(4, (int)(await Call(d, "GET", $"/api/comparisons/{cid}/statistics"))["totalObjectCount"]);
+        var (search, _) = await d.DispatchAsync("GET", "/api/comparisons/search", [new("q", "cust")], null);
+        Assert.All(JArray.Parse(search), r => Assert.Equal(cid, (int)r["comparisonId"]));
+        var (delta, _) = await d.DispatchAsync("GET", "/api/comparisons/delta",
+            [new("comparisonAId", first.ToString()), new("comparisonBId", cid.ToString()), new("projectId", pid.ToString())], null);
+        Assert.Equal("Removed", (string)JObject.Parse(delta)["items"].Single(i => (string)i["name"] == "legacy")["category"]);
+
+        await Call(d, "PATCH", $"/api/comparisons/{cid}/star", new { isStarred = true });
+        await Call(d, "PATCH", $"/api/comparisons/{cid}/note", new { note = " checked " });
+        var comparison = await Call(d, "GET", $"/api/comparisons/{cid}");
+        Assert.True((bool)comparison["isStarred"]);
+        Assert.Equal("checked", (string)comparison["note"]);
+        await Call(d, "DELETE", $"/api/comparisons/{cid}");
+        Assert.DoesNotContain(await Call(d, "GET", $"/api/projects/{pid}/comparisons"), c => (int)c["id"] == cid);
     }
 }

@@ -108,20 +108,16 @@ public partial class StdioDispatcher
         Get(@"/api/pipelineruns/(?<id>\d+)", PipelineRunGet);
         Post(@"/api/pipelineruns/(?<id>\d+)/report", PipelineRunReport);
 
-        Get("/api/comparisons/search", ComparisonsSearch);
 #endif
+        Get("/api/comparisons/search", ComparisonsSearch);
         Get("/api/comparisons/delta", ComparisonsDelta);
-#if !START_ONLY
         Get(@"/api/comparisons/(?<id>\d+)/differences/(?<sinceId>\d+)$", ComparisonDifferencesSince);
         Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/details", DifferenceDetails);
         Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/change", DifferenceChange);
         Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/create", DifferenceCreate);
         Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<xOid>\d+)/(?<yOid>\d+)/create", DifferenceCreateByOids);
-#endif
         Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/related", DifferenceRelated);
-#if !START_ONLY
         Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/children", DifferenceChildren);
-#endif
         Get(@"/api/comparisons/(?<id>\d+)/differences", ComparisonDifferences);
         Get(@"/api/comparisons/(?<id>\d+)/statistics", ComparisonStatistics);
 #if !START_ONLY

@@ -152,7 +152,9 @@ namespace WebApplication1.Stdio
             return Task.FromResult<object>(null);
         }
 
-        private async Task<object> GetCatalogDiff(DispatchContext ctx)
+#endif
+
+        private async Task<object> DifferenceCreate(DispatchContext ctx)
         {
             var svc = ctx.Scope.GetRequiredService<ICreateScriptCacheService>();
             int cid = ctx.PathInt("cid");
@@ -191,7 +193,6 @@ namespace WebApplication1.Stdio
             });
             return new { x = pair.Item1, y = pair.Item2 };
         }
-#endif
 
         private static readonly object WriteLock = new object();
         private static readonly Regex ProjectCompareRoute =

@@ -1,9 +1,7 @@
 using Microsoft.AspNetCore.Http.HttpResults;
 using Microsoft.Extensions.DependencyInjection;
-#if !START_ONLY
 using ScriptPlanning;
 using Scripting.Formatting;
-#endif
 using Scripting.Statements.Create.Table;
 
 namespace WebApplication1.Stdio;
@@ -202,7 +200,6 @@ public partial class StdioDispatcher
         return value;
     }
 
-#if !START_ONLY
     // ── DDL generation helpers ────────────────────────────────────────────────
 
     /// <summary>
@@ -219,7 +216,6 @@ public partial class StdioDispatcher
         return formatter.Format(creator.CreateChangeScript(opts, obj));
     }
 
-#endif
 
     /// <summary>Builds the full deployment payload sent to clients.</summary>
     private static object DeploymentPayload(Deployment d, PgCompareContext db)

@@ -4,13 +4,9 @@ using Microsoft.Extensions.Logging;
 using DraraVia.Controllers;
 using DraraVia.Models;
 using DraraVia.Services;
-#if !START_ONLY
 using ScriptPlanning;
-#endif
 using Utils;
-#if !START_ONLY
 using Scripting.Formatting;
-#endif
 using System.Collections.Concurrent;
 using TaskStatus = DraraVia.Models.TaskStatus;
 
@@ -96,9 +92,11 @@ public static class StdioHost
         services.AddTransient<IComparisonCreator,         PgComparisonCreator>();
 #if !START_ONLY
         services.AddTransient<IDataComparisonCreator,     PgDataComparisonCreator>();
+#endif
         services.AddTransient<ICreateScriptCreator,       PgCreateScriptCreator>();
         services.AddTransient<IChangeScriptCreator,       PgChangeScriptCreator>();
         services.AddTransient<IScriptFormatter,           PgScriptFormatter>();
+#if !START_ONLY
 
         services.AddTransient<ICreateDatabaseScripter,    CreateDatabaseScripter>();
         services.AddTransient<ICreateTableScripter,       CreateTableScripter>();
@@ -140,7 +138,9 @@ public static class StdioHost
 #if !START_ONLY
         services.AddSingleton<IDraftScriptService,        DraftScriptService>();
         services.AddSingleton<IDraftScriptCacheService,   DraftScriptCacheService>();
+#endif
         services.AddSingleton<ICreateScriptCacheService,  CreateScriptCacheService>();
+#if !START_ONLY
         services.AddSingleton<IScriptsFolderService,      ScriptsFolderService>();
         services.AddSingleton<IDraftDataCompareOptionsService, DraftDataCompareOptionsService>();
         services.AddSingleton<IDataDraftScriptService,    DataDraftScriptService>();
@@ -166,13 +166,11 @@ public static class StdioHost
         services.AddTransient<IDeployer,                  PgDeployer>();
 #endif
         services.AddTransient<IComparisonOrchestrationService, ComparisonOrchestrationService>();
-#if !START_ONLY
         services.AddTransient<IComparisonDeltaService,    ComparisonDeltaService>();
         services.AddTransient<IDependencyGraphService,     DependencyGraphService>();
-#endif
         services.AddTransient<IProjectService,             ProjectService>();
-#if !START_ONLY
         services.AddTransient<IComparisonService,          ComparisonService>();
+#if !START_ONLY
         services.AddTransient<IPipelineService,            PipelineService>();
 #endif
 

@@ -7,18 +7,15 @@ using DraraVia.Controllers;
 using DraraVia.Dto;
 using DraraVia.Models;
 using DraraVia.Services;
-#if !START_ONLY
 using Scripting.Formatting;
 using ScriptPlanning;
-#endif
 using Scripting.Statements.Create.Table;
 
 namespace WebApplication1.Stdio;
 
 public partial class StdioDispatcher
 {
-#if !START_ONLY
-    private static Task<object> GetComparisonModelsSince(DispatchContext ctx)
+    private static Task<object> ComparisonDifferencesSince(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var comparisonService = ctx.Scope.GetRequiredService<IComparisonService>();
@@ -66,7 +63,39 @@ public partial class StdioDispatcher
         });
     }
 
-    private static Task<object> GetChangeScript(DispatchContext ctx)
+    // No body in the first commit (nor a controller action): the difference's row as its neighbours give it
+    // (/differences, /differences/{sinceId}) with its property and sub-object differences (/children).
+    private static Task<object> DifferenceDetails(DispatchContext ctx)
+    {
+        var db = ctx.Scope.GetRequiredService<PgCompareContext>();
+        var comparisonService = ctx.Scope.GetRequiredService<IComparisonService>();
+        var cid = ctx.PathInt("cid");
+        var did = ctx.PathInt("did");
+
+        var model = db.ComparisonModels.FirstOrDefault(c => c.Id == did && c.ComparisonResultId == cid);
+        if (model == null)
+        {
+            return Task.FromResult<object>(null!);
+        }
+
+        var comparison = JsonConvert
+            .DeserializeObject<ComparisonDto>(model.SerializedComparison, ComparisonModel.SerializationSettings)!
+            .ToComparison();
+        return Task.FromResult<object>(new
+        {
+            id = model.Id,
+            name = model.Name,
+            objectType = model.DifferenceObjectType,
+            xSchema = model.XSchema,
+            ySchema = model.YSchema,
+            status = model.Status,
+            x = model.X,
+            y = model.Y,
+            children = comparisonService.GetChildren(comparison)
+        });
+    }
+
+    private static Task<object> DifferenceChange(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var changeScriptCreator = ctx.Scope.GetRequiredService<IChangeScriptCreator>();
@@ -86,7 +115,7 @@ public partial class StdioDispatcher
             .ToComparison();
         var plan = changeScriptCreator.CreateChangeScript(
             comparison,
-            ScriptingDirection.Right,
+            ScriptingDirection.DeployingToY,
             new List<PgDepend>(),
             project.GetScriptingOptions(),
             new ComparisonModelsQuerier(db, project.ProjectId, cid, model),
@@ -99,7 +128,7 @@ public partial class StdioDispatcher
         return Task.FromResult<object>(scriptFormatter.Format(plan).ScriptText(null));
     }
 
-    private static Task<object> GetCreateScripts(DispatchContext ctx)
+    private static Task<object> DifferenceCreateByOids(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var createScriptCreator = ctx.Scope.GetRequiredService<ICreateScriptCreator>();
@@ -150,8 +179,6 @@ public partial class StdioDispatcher
         });
     }
 
-#endif
-
     private static Task<object> DifferenceRelated(DispatchContext ctx)
     {
         var related = ctx.Scope
@@ -166,8 +193,7 @@ public partial class StdioDispatcher
         return Task.FromResult<object>(new { dependencies, dependents });
     }
 
-#if !START_ONLY
-    private static Task<object> GetChildren(DispatchContext ctx)
+    private static Task<object> DifferenceChildren(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var comparisonService = ctx.Scope.GetRequiredService<IComparisonService>();
@@ -187,8 +213,6 @@ public partial class StdioDispatcher
             .ToComparison();
         return Task.FromResult<object>(new { children = comparisonService.GetChildren(comparison) });
     }
-
-#endif
 
     private static Task<object> ComparisonDifferences(DispatchContext ctx)
     {

@@ -195,13 +195,14 @@ namespace WebApplication1.Stdio
         public Task<object> GetPipelineRun(DispatchContext ctx) =>
             Task.FromResult<object>(ctx.Scope.GetRequiredService<IPipelineService>().GetRun(ctx.PathInt("id")));
 
+#endif
+
         [StdioRoute("get", "/api/comparisons/search")]
-        public Task<object> SearchDifferences(DispatchContext ctx) =>
+        public Task<object> ComparisonsSearch(DispatchContext ctx) =>
             Task.FromResult<object>(
                 ctx.Scope.GetRequiredService<IComparisonService>()
                    .SearchDifferences(ctx.Q("q") ?? "", ctx.Q("status") ?? "", ctx.Q("type") ?? ""));
 
-#endif
 
         [StdioRoute("get", "/api/comparisons/delta")]
         public Task<object> ComparisonsDelta(DispatchContext ctx) =>
