@@ -219,4 +219,21 @@ public partial class BackendTests
         await Call(d, "DELETE", $"/api/comparisons/{cid}");
         Assert.DoesNotContain(await Call(d, "GET", $"/api/projects/{pid}/comparisons"), c => (int)c["id"] == cid);
     }
+
+    [Fact]
+    public async Task SampleProject_FromSampleDb_ComparesWithoutALicence()
+    {
+        var d = Start(NewFolder(), "inactive");
+        var sample = await Call(d, "POST", "/api/projects/sample");
+        int pid = (int)sample["projectId"];
+        Assert.True((bool)sample["isSample"]);
+        Assert.Equal(3, (await Call(d, "GET", $"/api/projects/{pid}/comparisons")).Count());
+
+        var started = await Call(d, "GET", $"/api/projects/{pid}/compare");
+        var task = await WaitTask(d, (string)started["jobId"]);
+        Assert.True((bool)task["isComplete"]);
+        var items = (JArray)(await Call(d, "GET", $"/api/comparisons/{(int)task["resourceId"]}/differences"))["items"];
+        Assert.Contains(items, i => (string)i["n"] == "customer" && (string)i["s"] == "Only in X");
+        Assert.Equal(4, (await Call(d, "GET", $"/api/projects/{pid}/comparisons")).Count());
+    }
 }
