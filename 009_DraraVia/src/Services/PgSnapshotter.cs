@@ -3,7 +3,7 @@ using System.Security.Cryptography.X509Certificates;
 using Catalogs;
 using CatalogBuilders;
 using Comparison.Comparers;
-using DatabaseObjects.Queries;
+using Snapshotting;
 using Npgsql;
 using DraraVia.Models;
 

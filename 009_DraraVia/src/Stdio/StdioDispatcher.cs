@@ -169,6 +169,7 @@ public partial class StdioDispatcher
         Post("/api/scripts/draft/prewarm", ScriptDraftPrewarm);
         Post("/api/scripts/text", ScriptText);
         Get(@"/api/scriptsfolder/(?<id>\d+)", ScriptsFolderGet);
+#endif
 
         Get("/api/dataprojects", DataProjectsList);
         Get(@"/api/dataprojects/(?<id>\d+)/comparisons", DataProjectComparisons);
@@ -198,6 +199,7 @@ public partial class StdioDispatcher
         Post("/api/datascripts/draft", DataScriptDraft);
         Post("/api/datascripts/run", DataScriptRun);
         Post("/api/datascripts/text", DataScriptText);
+#if !START_ONLY
         Put(@"/api/deployments/(?<id>\d+)/retry", DeploymentRetry);
 #endif
     }

@@ -7,7 +7,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using DraraVia.Interfaces;
 
 namespace DraraVia.Services
 {
@@ -68,12 +67,20 @@ namespace DraraVia.Services
             using var yConnection = new NpgsqlConnection(yConnectionDetails);
             xConnection.Open();
             yConnection.Open();
-            new DataComparer(new DataReaderFactory(xConnection), new DataReaderFactory(yConnection))
-                .Compare(dataComparables, shouldCancel: shouldCancel,
+            var comparer = new DataComparer(new DataReaderFactory(xConnection), new DataReaderFactory(yConnection));
+            foreach (var dc in dataComparables)
+            {
+                if (shouldCancel()) break;
+                comparer.Compare(new[] { dc }, shouldCancel: shouldCancel,
                     progressReporter: progressReporter,
                     onNewDataComparison: newDataComparison,
                     onDataComparisonComplete: dataComparisonComplete,
-                    onDataRowDifference: saveDataDifferenceRow);
+                    onDataRowDifference: (r, c) =>
+                    {
+                        // Honor the per-table Ignore* filters.
+                        if (ShouldPersist(r, dc)) saveDataDifferenceRow(r, c);
+                    });
+            }
         }
 
         private static void CompareParallel(
@@ -302,7 +309,7 @@ namespace DraraVia.Services
             return results;
         }
 
-        private System.Collections.Generic.IEqualityComparer<DatabaseObjectCreator<T>> GetObjectNameComparer<T>(bool includeSchemaName = true) where T : DatabaseObjects.INameableObject
+        private System.Collections.Generic.IEqualityComparer<DatabaseObjectCreator<T>> GetObjectNameComparer<T>(bool includeSchemaName = true) where T : DatabaseObjects.INameable
         {
             if (includeSchemaName)
             {

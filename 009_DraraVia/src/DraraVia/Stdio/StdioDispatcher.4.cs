@@ -10,227 +10,226 @@ using DraraVia.Controllers;
 using DraraVia.Models;
 using DraraVia.Services;
 using Npgsql;
-using ScriptExecution;
 using ScriptPlanning;
 
 namespace WebApplication1.Stdio;
 
 public partial class StdioDispatcher
 {
-    private sealed partial class DataComparisonHandlers
+    internal Task<object> DataComparisonStatistics(DispatchContext ctx)
     {
-        internal Task<object> GetDataComparisonSummary(DispatchContext ctx)
+        var db = ctx.Scope.GetRequiredService<PgCompareContext>();
+        var id = ctx.PathInt("id");
+        var timeTakenMs = db.DataComparisons
+            .Where(c => c.Id == id)
+            .Select(c => c.Duration)
+            .FirstOrDefault();
+        var statusCounts = db.DataComparisonModels
+            .Where(m => m.DataComparisonResultId == id && m.Status != null)
+            .GroupBy(m => m.Status)
+            .Select(g => new { Status = g.Key, Count = g.Count() })
+            .ToList();
+        var perObject = db.DataComparisonModels
+            .Where(m => m.DataComparisonResultId == id && m.Status != null)
+            .GroupBy(m => new { m.DifferenceObjectType, m.Status })
+            .Select(g => new { ObjectType = g.Key.DifferenceObjectType, g.Key.Status, Count = g.Count() })
+            .ToList();
+        var total = db.DataComparisonModels.Count(m => m.DataComparisonResultId == id);
+        return Task.FromResult<object>(new
         {
-            var db = ctx.Scope.GetRequiredService<PgCompareContext>();
-            var id = ctx.PathInt("id");
-            var timeTakenMs = db.DataComparisons
-                .Where(c => c.Id == id)
-                .Select(c => c.Duration)
-                .FirstOrDefault();
-            var statusCounts = db.DataComparisonModels
-                .Where(m => m.DataComparisonResultId == id && m.Status != null)
-                .GroupBy(m => m.Status)
-                .Select(g => new { Status = g.Key, Count = g.Count() })
-                .ToList();
-            var perObject = db.DataComparisonModels
-                .Where(m => m.DataComparisonResultId == id && m.Status != null)
-                .GroupBy(m => new { m.DifferenceObjectType, m.Status })
-                .Select(g => new { ObjectType = g.Key.DifferenceObjectType, g.Key.Status, Count = g.Count() })
-                .ToList();
-            var total = db.DataComparisonModels.Count(m => m.DataComparisonResultId == id);
-            return Task.FromResult<object>(new
-            {
-                DataComparisonResultId = id,
-                TimeTakenMs = timeTakenMs,
-                TotalTables = total,
-                StatusCounts = statusCounts,
-                PerObject = perObject
-            });
-        }
+            DataComparisonResultId = id,
+            TimeTakenMs = timeTakenMs,
+            TotalTables = total,
+            StatusCounts = statusCounts,
+            PerObject = perObject
+        });
+    }
 
-        internal Task<object> ExportDataComparison(DispatchContext ctx)
+    internal Task<object> DataComparisonExport(DispatchContext ctx)
+    {
+        var id = ctx.PathInt("id");
+        var db = ctx.Scope.GetRequiredService<PgCompareContext>();
+        var request = ctx.Body<DataExportRequest>();
+        if (string.IsNullOrWhiteSpace(request?.Filename))
+            return Task.FromResult<object>("filename is required");
+        var tables = db.DataComparisonModels
+            .Where(m => m.DataComparisonResultId == id)
+            .OrderBy(m => m.XSchema)
+            .ThenBy(m => m.Name)
+            .ToList();
+        if (request.Format == "json")
         {
-            var id = ctx.PathInt("id");
-            var db = ctx.Scope.GetRequiredService<PgCompareContext>();
-            var request = ctx.Body<DataExportRequest>();
-            if (string.IsNullOrWhiteSpace(request?.Filename))
-                return Task.FromResult<object>("filename is required");
-            var tables = db.DataComparisonModels
-                .Where(m => m.DataComparisonResultId == id)
-                .OrderBy(m => m.XSchema)
-                .ThenBy(m => m.Name)
-                .ToList();
-            if (request.Format == "json")
+            var data = tables.Select(model =>
             {
-                var data = tables.Select(model =>
-                {
-                    var comparison = Newtonsoft.Json.JsonConvert.DeserializeObject<DataCompare.DataComparison>(
-                        model.SerliazedDataComparison, DataComparisonModel.SerializationSettings);
-                    var columnNames = comparison.PairedColumns?
-                        .Select(p => DataExportStripQuotes(p.XColumn?.Name ?? "")).ToList() ?? new List<string>();
-                    var differenceRows = db.DataComparisonDifferenceModels
-                        .Where(d => d.DataComparisonModelId == model.Id)
-                        .OrderBy(d => d.Id)
-                        .ToList()
-                        .Select(row =>
-                        {
-                            var difference = Newtonsoft.Json.JsonConvert.DeserializeObject<DataCompare.DataRowDifference>(
-                                row.SerializedComparison, DataComparisonDifferenceModel.SerializationSettings);
-                            return new
-                            {
-                                Status = row.Status,
-                                Columns = difference.ColumnDifferences.Select((col, i) => new
-                                {
-                                    Column = i < columnNames.Count ? columnNames[i] : $"col_{i}",
-                                    XValue = (object)col.XValue,
-                                    YValue = (object)col.YValue,
-                                    Status = col.DataDiffStatus?.DisplayName
-                                })
-                            };
-                        });
-                    return new
-                    {
-                        Table = model.Name,
-                        Schema = model.XSchema,
-                        Status = model.Status,
-                        Statistics = comparison.Statistics,
-                        Rows = differenceRows
-                    };
-                }).ToList();
-                System.IO.File.WriteAllText(request.Filename,
-                    Newtonsoft.Json.JsonConvert.SerializeObject(data, Newtonsoft.Json.Formatting.Indented),
-                    Encoding.UTF8);
-            }
-            else if (request.Format == "csv")
-            {
-                using var writer = new StreamWriter(request.Filename, false, Encoding.UTF8);
-                writer.WriteLine("table,schema,row_status,column,x_value,y_value,column_status");
-                foreach (var model in tables)
-                {
-                    var comparison = Newtonsoft.Json.JsonConvert.DeserializeObject<DataCompare.DataComparison>(
-                        model.SerliazedDataComparison, DataComparisonModel.SerializationSettings);
-                    var columnNames = comparison.PairedColumns?
-                        .Select(p => DataExportStripQuotes(p.XColumn?.Name ?? "")).ToList() ?? new List<string>();
-                    var rows = db.DataComparisonDifferenceModels
-                        .Where(d => d.DataComparisonModelId == model.Id)
-                        .OrderBy(d => d.Id)
-                        .ToList();
-                    foreach (var row in rows)
+                var comparison = Newtonsoft.Json.JsonConvert.DeserializeObject<DataCompare.DataComparison>(
+                    model.SerliazedDataComparison, DataComparisonModel.SerializationSettings);
+                var columnNames = comparison.PairedColumns?
+                    .Select(p => DataExportStripQuotes(p.XColumn?.Name ?? "")).ToList() ?? new List<string>();
+                var differenceRows = db.DataComparisonDifferenceModels
+                    .Where(d => d.DataComparisonModelId == model.Id)
+                    .OrderBy(d => d.Id)
+                    .ToList()
+                    .Select(row =>
                     {
                         var difference = Newtonsoft.Json.JsonConvert.DeserializeObject<DataCompare.DataRowDifference>(
                             row.SerializedComparison, DataComparisonDifferenceModel.SerializationSettings);
-                        var differences = difference.ColumnDifferences;
-                        for (int i = 0; i < differences.Count; i++)
+                        return new
                         {
-                            var col = differences[i];
-                            var columnName = i < columnNames.Count ? columnNames[i] : $"col_{i}";
-                            writer.WriteLine(string.Join(",",
-                                CsvEscape(model.Name ?? ""),
-                                CsvEscape(model.XSchema ?? ""),
-                                CsvEscape(row.Status ?? ""),
-                                CsvEscape(columnName),
-                                CsvEscape(((object)col.XValue)?.ToString() ?? ""),
-                                CsvEscape(((object)col.YValue)?.ToString() ?? ""),
-                                CsvEscape(col.DataDiffStatus?.DisplayName ?? "")));
-                        }
+                            Status = row.Status,
+                            Columns = difference.ColumnDifferences.Select((col, i) => new
+                            {
+                                Column = i < columnNames.Count ? columnNames[i] : $"col_{i}",
+                                XValue = (object)col.XValue,
+                                YValue = (object)col.YValue,
+                                Status = col.DataDiffStatus?.DisplayName
+                            })
+                        };
+                    });
+                return new
+                {
+                    Table = model.Name,
+                    Schema = model.XSchema,
+                    Status = model.Status,
+                    Statistics = comparison.Statistics,
+                    Rows = differenceRows
+                };
+            }).ToList();
+            System.IO.File.WriteAllText(request.Filename,
+                Newtonsoft.Json.JsonConvert.SerializeObject(data, Newtonsoft.Json.Formatting.Indented),
+                Encoding.UTF8);
+        }
+        else if (request.Format == "csv")
+        {
+            using var writer = new StreamWriter(request.Filename, false, Encoding.UTF8);
+            writer.WriteLine("table,schema,row_status,column,x_value,y_value,column_status");
+            foreach (var model in tables)
+            {
+                var comparison = Newtonsoft.Json.JsonConvert.DeserializeObject<DataCompare.DataComparison>(
+                    model.SerliazedDataComparison, DataComparisonModel.SerializationSettings);
+                var columnNames = comparison.PairedColumns?
+                    .Select(p => DataExportStripQuotes(p.XColumn?.Name ?? "")).ToList() ?? new List<string>();
+                var rows = db.DataComparisonDifferenceModels
+                    .Where(d => d.DataComparisonModelId == model.Id)
+                    .OrderBy(d => d.Id)
+                    .ToList();
+                foreach (var row in rows)
+                {
+                    var difference = Newtonsoft.Json.JsonConvert.DeserializeObject<DataCompare.DataRowDifference>(
+                        row.SerializedComparison, DataComparisonDifferenceModel.SerializationSettings);
+                    var differences = difference.ColumnDifferences;
+                    for (int i = 0; i < differences.Count; i++)
+                    {
+                        var col = differences[i];
+                        var columnName = i < columnNames.Count ? columnNames[i] : $"col_{i}";
+                        writer.WriteLine(string.Join(",",
+                            CsvEscape(model.Name ?? ""),
+                            CsvEscape(model.XSchema ?? ""),
+                            CsvEscape(row.Status ?? ""),
+                            CsvEscape(columnName),
+                            CsvEscape(((object)col.XValue)?.ToString() ?? ""),
+                            CsvEscape(((object)col.YValue)?.ToString() ?? ""),
+                            CsvEscape(col.DataDiffStatus?.DisplayName ?? "")));
                     }
                 }
             }
-            return Task.FromResult<object>(null);
         }
+        return Task.FromResult<object>(null);
+    }
 
-        internal Task<object> StarDataComparison(DispatchContext ctx)
+    internal Task<object> DataComparisonStar(DispatchContext ctx)
+    {
+        var db = ctx.Scope.GetRequiredService<PgCompareContext>();
+        var result = db.DataComparisons.Find(ctx.PathInt("id"));
+        if (result == null) return Task.FromResult<object>(null);
+        result.IsStarred = ctx.Body<StarDataComparisonDto>()?.IsStarred ?? false;
+        db.SaveChanges();
+        return Task.FromResult<object>(null);
+    }
+
+    internal Task<object> DataComparisonNote(DispatchContext ctx)
+    {
+        var db = ctx.Scope.GetRequiredService<PgCompareContext>();
+        var note = ctx.Body<NoteDto>();
+        var result = db.DataComparisons.Find(ctx.PathInt("id"));
+        if (result != null)
         {
-            var db = ctx.Scope.GetRequiredService<PgCompareContext>();
-            var result = db.DataComparisons.Find(ctx.PathInt("id"));
-            if (result == null) return Task.FromResult<object>(null);
-            result.IsStarred = ctx.Body<StarDataComparisonDto>()?.IsStarred ?? false;
+            result.Note = string.IsNullOrWhiteSpace(note?.Note) ? null : note.Note.Trim();
             db.SaveChanges();
-            return Task.FromResult<object>(null);
         }
+        return Task.FromResult<object>(null);
+    }
 
-        internal Task<object> SetDataComparisonNote(DispatchContext ctx)
+    internal Task<object> DataComparisonDelete(DispatchContext ctx)
+    {
+        var db = ctx.Scope.GetRequiredService<PgCompareContext>();
+        var result = db.DataComparisons.Find(ctx.PathInt("id"));
+        if (result != null)
         {
-            var db = ctx.Scope.GetRequiredService<PgCompareContext>();
-            var note = ctx.Body<NoteDto>();
-            var result = db.DataComparisons.Find(ctx.PathInt("id"));
-            if (result != null)
-            {
-                result.Note = string.IsNullOrWhiteSpace(note?.Note) ? null : note.Note.Trim();
-                db.SaveChanges();
-            }
-            return Task.FromResult<object>(null);
+            db.DataComparisons.Remove(result);
+            db.SaveChanges();
         }
+        return Task.FromResult<object>(null);
+    }
 
-        internal Task<object> DeleteDataComparison(DispatchContext ctx)
+    internal Task<object> DataScriptDraft(DispatchContext ctx)
+    {
+        var db = ctx.Scope.GetRequiredService<PgCompareContext>();
+        var draftService = ctx.Scope.GetRequiredService<IDataDraftScriptService>();
+        var request = ctx.Body<DataScripting.DataScriptRequest>();
+        var (script, errorTables) = GenerateDataScript(db, request);
+        var draftId = draftService.AddDraft(script);
+        var lineCount = script.Split('\n').Length;
+        return Task.FromResult<object>(new { DraftId = draftId, LineCount = lineCount, ErrorTables = errorTables });
+    }
+
+    internal Task<object> DataScriptRun(DispatchContext ctx)
+    {
+        var db = ctx.Scope.GetRequiredService<PgCompareContext>();
+        var draftService = ctx.Scope.GetRequiredService<IDataDraftScriptService>();
+        var request = ctx.Body<DataScriptRunRequest>();
+        var script = draftService.GetDraft(request?.DraftId ?? -1);
+        if (string.IsNullOrEmpty(script))
+            return Task.FromResult<object>(new { success = false, error = "Script not found." });
+        var connection = db.ConnectionDetails.Find(request?.ConnectionId);
+        if (connection == null)
+            return Task.FromResult<object>(new { success = false, error = "Connection not found." });
+        try
         {
-            var db = ctx.Scope.GetRequiredService<PgCompareContext>();
-            var result = db.DataComparisons.Find(ctx.PathInt("id"));
-            if (result != null)
-            {
-                db.DataComparisons.Remove(result);
-                db.SaveChanges();
-            }
-            return Task.FromResult<object>(null);
+            using var conn = new NpgsqlConnection(connection.ToConnectionString(request?.DatabaseName));
+            conn.Open();
+            using var cmd = new NpgsqlCommand(script, conn);
+            cmd.CommandTimeout = 300;
+            cmd.ExecuteNonQuery();
+            return Task.FromResult<object>(new { success = true });
         }
-
-        internal Task<object> GenerateDataDraftScript(DispatchContext ctx)
+        catch (Exception ex)
         {
-            var db = ctx.Scope.GetRequiredService<PgCompareContext>();
-            var draftService = ctx.Scope.GetRequiredService<IDataDraftScriptService>();
-            var request = ctx.Body<DataScripting.DataScriptRequest>();
-            var (script, errorTables) = GenerateDataScript(db, request);
-            var draftId = draftService.AddDraft(script);
-            var lineCount = script.Split('\n').Length;
-            return Task.FromResult<object>(new { DraftId = draftId, LineCount = lineCount, ErrorTables = errorTables });
-        }
-
-        internal Task<object> RunDataDraftScript(DispatchContext ctx)
-        {
-            var db = ctx.Scope.GetRequiredService<PgCompareContext>();
-            var draftService = ctx.Scope.GetRequiredService<IDataDraftScriptService>();
-            var request = ctx.Body<DataScriptRunRequest>();
-            var script = draftService.GetDraft(request?.DraftId ?? -1);
-            if (string.IsNullOrEmpty(script))
-                return Task.FromResult<object>(new { success = false, error = "Script not found." });
-            var connection = db.ConnectionDetails.Find(request?.ConnectionId);
-            if (connection == null)
-                return Task.FromResult<object>(new { success = false, error = "Connection not found." });
-            try
-            {
-                using var conn = new NpgsqlConnection(connection.ToConnectionString(request?.DatabaseName));
-                conn.Open();
-                using var cmd = new NpgsqlCommand(script, conn);
-                cmd.CommandTimeout = 300;
-                cmd.ExecuteNonQuery();
-                return Task.FromResult<object>(new { success = true });
-            }
-            catch (Exception ex)
-            {
-                return Task.FromResult<object>(new { success = false, error = ex.Message });
-            }
-        }
-
-        internal Task<object> GetDataDraftScriptText(DispatchContext ctx)
-        {
-            var draftService = ctx.Scope.GetRequiredService<IDataDraftScriptService>();
-            var request = ctx.Body<DataScriptTextRequest>();
-            var script = draftService.GetDraft(request?.DraftId ?? -1);
-            return Task.FromResult<object>(script);
-        }
-
-        internal Task<object> ReturnNothing(DispatchContext ctx)
-        {
-            return Task.FromResult<object>(null);
-        }
-
-        internal Comparison.Comparison DeserializeComparison(dynamic c)
-        {
-            return Newtonsoft.Json.JsonConvert.DeserializeObject<ComparisonDto>((string)c.SerializedComparison,
-                ComparisonModel.SerializationSettings).ToComparison();
+            return Task.FromResult<object>(new { success = false, error = ex.Message });
         }
     }
 
+    internal Task<object> DataScriptText(DispatchContext ctx)
+    {
+        var draftService = ctx.Scope.GetRequiredService<IDataDraftScriptService>();
+        var request = ctx.Body<DataScriptTextRequest>();
+        var script = draftService.GetDraft(request?.DraftId ?? -1);
+        return Task.FromResult<object>(script);
+    }
+
+    internal Task<object> ReturnNothing(DispatchContext ctx)
+    {
+        return Task.FromResult<object>(null);
+    }
+
+#if !START_ONLY
+    internal Comparison.Comparison DeserializeComparison(dynamic c)
+    {
+        return Newtonsoft.Json.JsonConvert.DeserializeObject<ComparisonDto>((string)c.SerializedComparison,
+            ComparisonModel.SerializationSettings).ToComparison();
+    }
+#endif
+
+#if !START_ONLY
     private sealed class SnapshotConnectionLookup
     {
         public DispatchContext ctx;
@@ -304,4 +303,5 @@ public partial class StdioDispatcher
         public int sinceId;
         public IComparisonService svc;
     }
+#endif
 }

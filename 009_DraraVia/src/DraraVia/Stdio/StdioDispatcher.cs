@@ -1,7 +1,9 @@
 using Microsoft.AspNetCore.Http.HttpResults;
 using Microsoft.Extensions.DependencyInjection;
 using ScriptPlanning;
+#if !START_ONLY
 using Scripting.Formatting;
+#endif
 using Scripting.Statements.Create.Table;
 
 namespace WebApplication1.Stdio;
@@ -9,7 +11,6 @@ namespace WebApplication1.Stdio;
 using Microsoft.AspNetCore.Mvc;
 using DraraVia.Controllers;
 using DraraVia.Models;
-using DraraVia.Providers;
 
 /// <summary>
 /// Dispatches stdio protocol requests to the appropriate controller methods.
@@ -198,6 +199,7 @@ public partial class StdioDispatcher
         return value;
     }
 
+#if !START_ONLY
     // ── DDL generation helpers ────────────────────────────────────────────────
 
     /// <summary>
@@ -333,6 +335,7 @@ public partial class StdioDispatcher
         };
     }
 
+#endif
     /// <summary>Builds the DataProject light payload with its latest finished comparison.</summary>
     private static object DataProjectPayload(DataProject project, PgCompareContext db)
     {

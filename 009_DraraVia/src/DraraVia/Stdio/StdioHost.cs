@@ -88,16 +88,16 @@ public static class StdioHost
             ServiceLifetime.Transient,
             ServiceLifetime.Scoped);
 
-#if !START_ONLY
         services.AddTransient<ISnapshotter,               PgSnapshotter>();
-#endif
         services.AddTransient<IConnectionTester,          PgConnectionTester>();
         services.AddTransient<IDatabaseListGetter,        PgDatabaseListGetter>();
         services.AddTransient<ISchemaListGetter,          PgSchemaListGetter>();
         services.AddTransient<IPgEnvironmentDetector,     PgEnvironmentDetector>();
 #if !START_ONLY
         services.AddTransient<IComparisonCreator,         PgComparisonCreator>();
+#endif
         services.AddTransient<IDataComparisonCreator,     PgDataComparisonCreator>();
+#if !START_ONLY
         services.AddTransient<ICreateScriptCreator,       PgCreateScriptCreator>();
         services.AddTransient<IChangeScriptCreator,       PgChangeScriptCreator>();
         services.AddTransient<IScriptFormatter,           PgScriptFormatter>();
@@ -144,8 +144,10 @@ public static class StdioHost
         services.AddSingleton<IDraftScriptCacheService,   DraftScriptCacheService>();
         services.AddSingleton<ICreateScriptCacheService,  CreateScriptCacheService>();
         services.AddSingleton<IScriptsFolderService,      ScriptsFolderService>();
+#endif
         services.AddSingleton<IDraftDataCompareOptionsService, DraftDataCompareOptionsService>();
         services.AddSingleton<IDataDraftScriptService,    DataDraftScriptService>();
+#if !START_ONLY
         services.AddSingleton<IScriptsFolderCreator,      PgScriptsFolderCreator>();
 #endif
 

@@ -1,21 +1,17 @@
 using System.Data.Common;
 using System.Diagnostics;
-using Catalogs.Postgres;
 using Catalogs;
 using DatabaseObjects;
 using DatabaseObjects.Postgres;
 using Microsoft.Extensions.DependencyInjection;
 using DataCompare;
-using DataCompare.Models;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using Npgsql;
 using DraraVia.Controllers;
-using DraraVia.Metadata;
 using WebApplication1;
 using DraraVia.Models;
 using DraraVia.Services;
-using ScriptPlanning.Scripting;
 using Comparison.Comparers.Cluster;
 using TaskStatus = DraraVia.Models.TaskStatus;
 
@@ -358,7 +354,7 @@ public partial class StdioDispatcher
 
             db.SaveChanges();
 
-            task.TaskStatus = task.TaskStatus == TaskStatus.Cancelled ? TaskStatus.Cancelled : TaskStatus.Finish;
+            task.TaskStatus = task.TaskStatus == TaskStatus.Cancelled ? TaskStatus.Cancelled : TaskStatus.Success;
             taskService.AddProgressMessage(taskId, "Data Comparison Complete");
 
             EmitEvent("dataComparison:done", new { resultId = result.Id, status = result.Status });

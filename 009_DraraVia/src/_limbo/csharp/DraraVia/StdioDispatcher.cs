@@ -13,6 +13,7 @@ using Models = DraraVia.Models;
 
 public partial class StdioDispatcher
 {
+#if !START_ONLY
     /// <summary>
     /// Starts an ad-hoc comparison. The submitted options are persisted on a new
     /// <see cref="DraraVia.Models.ComparisonResult"/> row and the comparison runs in the background.
@@ -389,10 +390,11 @@ public partial class StdioDispatcher
         return Task.FromResult<object>(new { Started = true });
     }
 
+#endif
     /// <summary>
     /// Creates a background task that runs a data comparison for the project.
     /// </summary>
-    private Task<object?> CreateDataComparable(DispatchContext ctx)
+    private Task<object?> DataProjectCompare(DispatchContext ctx)
     {
         var context = ctx.Scope.GetRequiredService<PgCompareContext>();
         var taskService = ctx.Scope.GetRequiredService<ITaskService>();

@@ -178,23 +178,25 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(scriptsFolderService.GetScriptsFolder(ctx.PathInt("id")));
     }
 
+#endif
+
     // --- data projects ---
 
-    public Task<object?> ListDataProjects(DispatchContext ctx)
+    public Task<object?> DataProjectsList(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var projects = db.DataProjects.OrderBy(p => p.Name).ToList().Select(p => (object)DataProjectPayload(p, db)).ToList();
         return Task.FromResult<object?>(projects);
     }
 
-    public Task<object?> GetDataProject(DispatchContext ctx)
+    public Task<object?> DataProjectGet(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var project = db.DataProjects.FirstOrDefault(p => p.DataProjectId == ctx.PathInt("id"));
         return Task.FromResult<object?>(project == null ? null : DataProjectPayload(project, db));
     }
 
-    public Task<object?> CreateDataProject(DispatchContext ctx)
+    public Task<object?> DataProjectCreate(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var p = ctx.Body<DataProject>();
@@ -205,7 +207,7 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(DataProjectPayload(p, db));
     }
 
-    public Task<object?> UpdateDataProject(DispatchContext ctx)
+    public Task<object?> DataProjectUpdate(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var p = ctx.Body<DataProject>();
@@ -228,7 +230,7 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(DataProjectPayload(project, db));
     }
 
-    public Task<object?> DeleteDataProject(DispatchContext ctx)
+    public Task<object?> DataProjectDelete(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var project = db.DataProjects.FirstOrDefault(p => p.DataProjectId == ctx.PathInt("id"));
@@ -242,7 +244,7 @@ public partial class StdioDispatcher
 
     // --- data comparisons ---
 
-    public Task<object?> ListDataComparisons(DispatchContext ctx)
+    public Task<object?> DataProjectComparisons(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var id = ctx.PathInt("id");
@@ -254,7 +256,7 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(list);
     }
 
-    public Task<object?> StartDataComparison(DispatchContext ctx)
+    public Task<object?> DataProjectDraft(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var draftDataCompareOptionsService = ctx.Scope.GetRequiredService<IDraftDataCompareOptionsService>();
@@ -268,5 +270,4 @@ public partial class StdioDispatcher
             degrees = draftDataCompareOptionsService.GetDraft(comparisonId)
         });
     }
-#endif
 }

@@ -1,0 +1,7 @@
+namespace DraraVia.Dto
+{
+    public class StarDataComparisonDto
+    {
+        public bool IsStarred { get; set; }
+    }
+}
