@@ -20,7 +20,7 @@ CREATE TABLE shop.tag (code text PRIMARY KEY, label text);
 ";
     private const string XRows = @"
 CREATE TABLE shop.gone (id integer PRIMARY KEY);
-INSERT INTO shop.item VALUES (1, 'one', 1), (2, 'two', 2), (3, 'three', 3), (4, 'it''s', 4);
+INSERT INTO shop.item VALUES (1, 'one', 1), (2, 'two', 2), (3, 'th''ree', 3), (4, 'it''s', 4);
 INSERT INTO shop.tag VALUES ('a', 'x'), ('b', 'x');";
     private const string YRows = @"
 INSERT INTO shop.item VALUES (2, 'two', 2), (3, 'three', 3.5), (4, 'it''s', 4), (5, 'five', 5);
@@ -244,8 +244,15 @@ INSERT INTO shop.tag VALUES ('a', 'x'), ('b', 'y'), ('c', 'x');";
         });
         var script = (string)await Call(d, "POST", "/api/datascripts/text", new { draftId = (int)draft["draftId"] });
         Assert.StartsWith("BEGIN;", script);
-        Assert.Contains("UPDATE \"shop\".\"item\" SET \"price\" = ", script);
+        Assert.Contains("UPDATE \"shop\".\"item\" SET \"name\" = '", script);
         Assert.Equal(2, draft["errorTables"].Count());   // a summary per table
+
+        // Only the kinds chosen: inserts alone.
+        var inserts = await Call(d, "POST", "/api/datascripts/draft", new { dataComparisonResultId = id, direction, includeInserts = true });
+        var insertsText = (string)await Call(d, "POST", "/api/datascripts/text", new { draftId = (int)inserts["draftId"] });
+        Assert.Equal(direction == "Forward" ? 1 : 2, insertsText.Split("INSERT INTO").Length - 1);   // item 1; item 5 and tag c
+        Assert.DoesNotContain("UPDATE", insertsText);
+        Assert.DoesNotContain("DELETE", insertsText);
 
         var target = direction == "Forward" ? y : x;
         int connectionId = (int)(await Call(d, "GET", "/api/connections"))[0]["id"];
