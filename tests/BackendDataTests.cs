@@ -262,4 +262,58 @@ INSERT INTO shop.tag VALUES ('a', 'x'), ('b', 'y'), ('c', 'x');";
         var (again, _) = await Compare(d, projectId);
         Assert.Equal("Identical", (string)(await Call(d, "GET", $"/api/datacomparisons/{again}"))["status"]);
     }
+
+    [Fact]
+    public async Task CompareADataProject_WhoseConnectionIsGone_FailsTheTaskAndTheComparison()
+    {
+        using var x = new PgTestDatabase(Schema);
+        var d = Start();
+        int projectId = await CreateProject(d, x, x);
+        await Call(d, "DELETE", $"/api/connections/{(int)(await Call(d, "GET", "/api/connections"))[0]["id"]}");
+
+        var href = (string)(await Call(d, "POST", $"/api/dataprojects/{projectId}/compare"))["taskHref"];
+        JToken task;
+        do { await Task.Delay(50); task = await Call(d, "GET", href); } while ((bool)task["isRunning"]);
+        Assert.False((bool)task["isComplete"]);
+        Assert.Equal("Source connection is not configured or has been deleted.", (string)task["errorMessage"]);
+        var comparison = await Call(d, "GET", $"/api/datacomparisons/{(int)task["resourceId"]}");
+        Assert.Equal("Failed", (string)comparison["status"]);
+        Assert.False((bool)comparison["inProgress"]);
+    }
+
+    [Fact]
+    public void PgDataComparisonCreator_SequentialAndParallel_HonourThePerTableIgnoreFilters()
+    {
+        using var x = new PgTestDatabase(Schema + XRows);
+        using var y = new PgTestDatabase(Schema + YRows);
+        var server = new NpgsqlConnectionStringBuilder(PgTestDatabase.ServerConnectionString);
+        var details = new ConnectionDetails { Name = "local", Host = server.Host, Port = server.Port.ToString(), Username = server.Username, Password = server.Password };
+        var snapshotter = new DraraVia.Services.PgSnapshotter();
+        var options = new DataProject().GetSnapshotOptions();
+        var creator = new DraraVia.Services.PgDataComparisonCreator();
+        foreach (var parallel in new[] { 1, 2 })
+        {
+            var comparables = creator.GetDraftComparisonOptions(
+                    snapshotter.TakeSnapshotForDataComparison(details, options, x.Name),
+                    snapshotter.TakeSnapshotForDataComparison(details, options, y.Name), "shop", "shop")
+                .Select((pair, i) =>
+                {
+                    var xTable = (DatabaseObjects.ITable)pair.CreateX();
+                    var yTable = (DatabaseObjects.ITable)pair.CreateY();
+                    List<DatabaseObjects.ColumnName> Key(DatabaseObjects.ITable t) =>
+                        t.PrimaryKeyConstraint.Columns.Select(c => new DatabaseObjects.ColumnName { SchemaName = c.SchemaName, Name = c.Name }).ToList();
+                    return new DataCompare.DataComparable
+                    {
+                        Id = i, XObject = xTable, YObject = yTable, XSortColumns = Key(xTable), YSortColumns = Key(yTable),
+                        IgnoreNewRows = true, IgnoreDeletedRows = pair.XName == "item", IgnoreIdenticalRows = pair.XName == "item",
+                    };
+                }).ToList();
+            var rows = new List<(string Table, string Status)>();
+            creator.CreateDataComparison(comparables, details.ToConnectionString(x.Name), details.ToConnectionString(y.Name),
+                _ => { }, _ => { }, (r, c) => rows.Add((c.Name, r.DataDiffStatus.DisplayName)), maxParallelConnections: parallel);
+
+            Assert.Equal(new[] { ("item", "Different") }, rows.Where(r => r.Table == "item"));
+            Assert.Equal(new[] { ("tag", "Different"), ("tag", "Identical"), ("tag", "Only in Y") }, rows.Where(r => r.Table == "tag").Order());
+        }
+    }
 }
