@@ -217,6 +217,14 @@ INSERT INTO shop.tag VALUES ('a', 'x'), ('b', 'y'), ('c', 'x');";
         Assert.Equal(2, (int)statistics["totalTables"]);
         Assert.Equal(2, (int)Assert.Single(statistics["statusCounts"])["count"]);
 
+        var file = Path.Combine(Path.GetTempPath(), "pgc_backend_data_" + Guid.NewGuid().ToString("N") + ".csv");
+        try
+        {
+            await Call(d, "POST", $"/api/datacomparisons/{id}/export", new { filename = file, format = "csv" });
+            Assert.Contains("item,shop,Only in X,id,1,,Only in X", File.ReadAllLines(file));
+        }
+        finally { File.Delete(file); }
+
         await Call(d, "PATCH", $"/api/datacomparisons/{id}/star", new { isStarred = true });
         await Call(d, "PATCH", $"/api/datacomparisons/{id}/note", new { note = "  before the release " });
         var comparison = await Call(d, "GET", $"/api/datacomparisons/{id}");
