@@ -1,4 +1,4 @@
-using Comparison;
+using Comparison.Comparers.Cluster;
 using DatabaseObjects;
 using Scripting;
 using Scripting.Differences.Interfaces;
@@ -7,6 +7,8 @@ using Scripting.Statements.Create.Table;
 using Utils;
 
 namespace ScriptPlanning;
+
+using Comparison;
 
 public class AlterColumnDataTypeMaxLengthPlanner : IAlterPlanner<ITable>
 {
@@ -60,7 +62,7 @@ public class AlterColumnDataTypeMaxLengthPlanner : IAlterPlanner<ITable>
                     Name = c.Name,
                     DataType = direction == ScriptingDirection.DeployingToY ? (c.XObject as IColumn).DataType : (c.YObject as IColumn).DataType,
                     DataTypeSchema = direction == ScriptingDirection.DeployingToY ? (c.XObject as IColumn).DataTypeSchema : (c.YObject as IColumn).DataTypeSchema,
-                    NewMaxLength = (long)(direction == ScriptingDirection.DeployingToY ? diff.XValue : diff.YValue)
+                    NewMaxLength = Convert.ToInt64(direction == ScriptingDirection.DeployingToY ? diff.XValue : diff.YValue)
                 };
 
                 return result;
