@@ -25,7 +25,22 @@ public class McpServeCommand : AsyncCommand<McpServeSettings>
 {
     public override async Task<int> ExecuteAsync(CommandContext context, McpServeSettings settings)
     {
-        await McpServer.RunAsync(settings, CancellationToken.None);
+        using var cts = new CancellationTokenSource();
+        ConsoleCancelEventHandler onCancel = (_, e) =>
+        {
+            e.Cancel = true;
+            cts.Cancel();
+        };
+        Console.CancelKeyPress += onCancel;
+
+        try
+        {
+            await GalteVel.Mcp.McpServer.RunAsync(settings, cts.Token);
+        }
+        finally
+        {
+            Console.CancelKeyPress -= onCancel;
+        }
         return 0;
     }
 }

@@ -51,8 +51,8 @@ public class DetectDriftTool
             {
                 changeType = d.DiffType switch
                 {
-                    DiffType.Added => "new_object",
-                    DiffType.Removed => "removed_object",
+                    DiffType.Removed => "new_object",
+                    DiffType.Added => "removed_object",
                     DiffType.Modified => "modified_object",
                     _ => "unknown"
                 },
@@ -60,8 +60,8 @@ public class DetectDriftTool
                 objectName = string.IsNullOrEmpty(d.Schema) ? d.ObjectName : $"{d.Schema}.{d.ObjectName}",
                 details = d.DiffType switch
                 {
-                    DiffType.Added => $"{d.ObjectType} '{(string.IsNullOrEmpty(d.Schema) ? d.ObjectName : $"{d.Schema}.{d.ObjectName}")}' exists in database but not in baseline",
-                    DiffType.Removed => $"{d.ObjectType} '{(string.IsNullOrEmpty(d.Schema) ? d.ObjectName : $"{d.Schema}.{d.ObjectName}")}' exists in baseline but has been dropped from the database",
+                    DiffType.Removed => $"{d.ObjectType} '{(string.IsNullOrEmpty(d.Schema) ? d.ObjectName : $"{d.Schema}.{d.ObjectName}")}' exists in database but not in baseline",
+                    DiffType.Added => $"{d.ObjectType} '{(string.IsNullOrEmpty(d.Schema) ? d.ObjectName : $"{d.Schema}.{d.ObjectName}")}' exists in baseline but has been dropped from the database",
                     DiffType.Modified => $"{d.ObjectType} '{(string.IsNullOrEmpty(d.Schema) ? d.ObjectName : $"{d.Schema}.{d.ObjectName}")}' has been modified outside of migrations",
                     _ => ""
                 },
@@ -77,13 +77,13 @@ public class DetectDriftTool
         return new
         {
             driftDetected = outOfBandChanges.Count > 0,
-            baselineSource = currentSchema.Name,
-            baselineTarget = baselineSchema.Name,
+            baselineSource = baselineSchema.Name,
+            baselineTarget = currentSchema.Name,
             stats = new
             {
                 total = result.Stats.Total,
-                added = result.Stats.Added,
-                removed = result.Stats.Removed,
+                added = result.Stats.Removed,
+                removed = result.Stats.Added,
                 modified = result.Stats.Modified
             },
             outOfBandChanges,

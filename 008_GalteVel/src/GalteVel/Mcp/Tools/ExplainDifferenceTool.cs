@@ -89,16 +89,17 @@ public class ExplainDifferenceTool
         return new
         {
             objectRef = @object,
-            diffType = diff.ObjectType,
+            objectType = diff.ObjectType,
+            diffType = diff.DiffType.ToString().ToLowerInvariant(),
             changeType,
             source = sourceSchema.Name,
             target = targetSchema.Name,
             propertyDiffs = diff.PropertyDiffs?.Select(p => new
             {
                 property = p.PropertyName,
-                sourceValue = sourceSchema.Name,
+                sourceValue = p.SourceValue,
                 sourceValInner = p.SourceValue,
-                targetValue = targetSchema.Name,
+                targetValue = p.TargetValue,
                 targetValInner = p.TargetValue
             }).ToList(),
             migrationFragment
