@@ -11,7 +11,7 @@ namespace Tests;
 public class ComparisonTests
 {
     // Every builder, as the backend's PgComparisonCreator lists them.
-    private static List<Comparison.Comparison> CompareAll(PgTestDatabase xDatabase, PgTestDatabase yDatabase,
+    internal static List<Comparison.Comparison> CompareAll(PgTestDatabase xDatabase, PgTestDatabase yDatabase,
         ComparisonOptions options = null, string xSchema = null, string ySchema = null)
     {
         ISchemaSource x = new PgCatalogSchemaSource(ModelTests.ReadCatalog(xDatabase));
@@ -136,7 +136,7 @@ CREATE PROCEDURE p() LANGUAGE sql AS 'SELECT 2';");
         Assert.DoesNotContain(comparisons, c => c.ComparisonObjectType == ComparisonObjectType.Function);
     }
 
-    private class RenamedTables(params RenamedObject[] renamed) : IComparisonModelsQuerier
+    internal class RenamedTables(params RenamedObject[] renamed) : IComparisonModelsQuerier
     {
         public List<RenamedObject> GetRenamedObjects() => renamed.ToList();
         public RenamedObject GetRenamedInfo(string XName, string XSchema, Catalogs.Oid XOid) => null;

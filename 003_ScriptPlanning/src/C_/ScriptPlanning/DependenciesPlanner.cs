@@ -2,11 +2,8 @@ using Catalogs;
 using Comparison;
 using Comparison.Comparers.Cluster;
 using DatabaseObjects;
-using DatabaseObjects.Postgres.IdentifierResolution;
-using DatabaseObjects.Postgres.Ordering;
 using Scripting;
 using Scripting.ParseTree;
-using Scripting.Statements.Alter.Column;
 using Scripting.Statements.Alter.Table;
 
 namespace ScriptPlanning;
@@ -371,7 +368,7 @@ public class DependenciesPlanner(
         AppendSectionIfNotEmpty(script.Changes, privileges, "Privileges");
         AppendWithPerItemHeaders(script.Changes, deleteTriggers);
         AppendWithPerItemHeaders(script.Changes, deleteFunctions);
-        AppendWithPerItemHeaders(script.Changes, objectsToDelete);
+        AppendWithPerItemHeaders(script.Changes, objectsToDelete.OrderBy(c => c.Statement.StatementType == StatementType.DropSchema).ToList());
     }
 
     private static ScriptChange CreateSectionHeader(string sectionName)
