@@ -82,5 +82,11 @@ public static class Program
             branch.AddCommand<EnvAddCommand>("add").WithDescription("Add an environment: pgc env add <name> --uri postgres://...");
             branch.AddCommand<EnvRemoveCommand>("remove").WithDescription("Remove an environment");
         });
+
+        config.AddBranch("mcp", branch =>
+        {
+            branch.SetDescription("MCP (Model Context Protocol) server for AI agents");
+            branch.AddCommand<McpServeCommand>("serve").WithDescription("Run the MCP server over stdio (--read-only, --allowed-envs a,b)");
+        });
     }
 }
