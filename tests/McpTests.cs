@@ -69,10 +69,9 @@ public sealed class McpTests : IDisposable
 
         var writer = new StreamWriter(new FileStream(new SafeFileHandle(input[1], true), FileAccess.Write, 1)) { AutoFlush = true, NewLine = "\n" };
         using var reader = new StreamReader(new FileStream(new SafeFileHandle(output[0], true), FileAccess.Read, 1));
-        Task<int> server = null;
         try
         {
-            server = Task.Run(() => GalteVel.Program.CreateApp().RunAsync(["mcp", "serve", .. options]));
+            var server = Task.Run(() => GalteVel.Program.CreateApp().RunAsync(["mcp", "serve", .. options]));
             JsonNode Send(int id, JsonObject request)
             {
                 request["id"] = id;
@@ -103,7 +102,7 @@ public sealed class McpTests : IDisposable
         }
     }
 
-    // A tool's answer: the JSON its text content holds (or, for an error, the text).
+    // A tool's answer: the JSON its text content holds.
     private static JsonNode Result(JsonNode answer)
     {
         Assert.NotEqual(true, (bool?)answer["isError"]);
