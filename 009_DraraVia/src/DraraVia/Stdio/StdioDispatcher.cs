@@ -53,7 +53,6 @@ public partial class StdioDispatcher
     }
 
 
-#if !START_ONLY
     // ─────────────────────────────────────────────────────────────────────────
     // Data Script Generation
     // ─────────────────────────────────────────────────────────────────────────
@@ -170,7 +169,6 @@ public partial class StdioDispatcher
         return name;
     }
 
-#endif
 
     // ─────────────────────────────────────────────────────────────────────────
     // Data Export helpers

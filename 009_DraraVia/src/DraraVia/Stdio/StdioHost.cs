@@ -90,9 +90,7 @@ public static class StdioHost
         services.AddTransient<ISchemaListGetter,          PgSchemaListGetter>();
         services.AddTransient<IPgEnvironmentDetector,     PgEnvironmentDetector>();
         services.AddTransient<IComparisonCreator,         PgComparisonCreator>();
-#if !START_ONLY
         services.AddTransient<IDataComparisonCreator,     PgDataComparisonCreator>();
-#endif
         services.AddTransient<ICreateScriptCreator,       PgCreateScriptCreator>();
         services.AddTransient<IChangeScriptCreator,       PgChangeScriptCreator>();
         services.AddTransient<IScriptFormatter,           PgScriptFormatter>();
@@ -142,8 +140,10 @@ public static class StdioHost
         services.AddSingleton<ICreateScriptCacheService,  CreateScriptCacheService>();
 #if !START_ONLY
         services.AddSingleton<IScriptsFolderService,      ScriptsFolderService>();
+#endif
         services.AddSingleton<IDraftDataCompareOptionsService, DraftDataCompareOptionsService>();
         services.AddSingleton<IDataDraftScriptService,    DataDraftScriptService>();
+#if !START_ONLY
         services.AddSingleton<IScriptsFolderCreator,      PgScriptsFolderCreator>();
 #endif
 

@@ -393,10 +393,11 @@ public partial class StdioDispatcher
         return Task.FromResult<object>(new { Started = true });
     }
 
+#endif
     /// <summary>
     /// Creates a background task that runs a data comparison for the project.
     /// </summary>
-    private Task<object?> CreateDataComparable(DispatchContext ctx)
+    private Task<object?> DataProjectCompare(DispatchContext ctx)
     {
         var context = ctx.Scope.GetRequiredService<PgCompareContext>();
         var taskService = ctx.Scope.GetRequiredService<ITaskService>();
@@ -412,8 +413,6 @@ public partial class StdioDispatcher
         taskService.UpdateTaskJobId(task.Id, jobId);
         return Task.FromResult<object>(new { TaskHref = $"/api/tasks/{jobId}" });
     }
-
-#endif
 
     internal static object? ComparisonResultPayload(ComparisonResult? c)
     {

@@ -179,23 +179,25 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(scriptsFolderService.GetScriptsFolder(ctx.PathInt("id")));
     }
 
+#endif
+
     // --- data projects ---
 
-    public Task<object?> ListDataProjects(DispatchContext ctx)
+    public Task<object?> DataProjectsList(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var projects = db.DataProjects.OrderBy(p => p.Name).ToList().Select(p => (object)DataProjectPayload(p, db)).ToList();
         return Task.FromResult<object?>(projects);
     }
 
-    public Task<object?> GetDataProject(DispatchContext ctx)
+    public Task<object?> DataProjectGet(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var project = db.DataProjects.FirstOrDefault(p => p.DataProjectId == ctx.PathInt("id"));
         return Task.FromResult<object?>(project == null ? null : DataProjectPayload(project, db));
     }
 
-    public Task<object?> CreateDataProject(DispatchContext ctx)
+    public Task<object?> DataProjectCreate(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var p = ctx.Body<DataProject>();
@@ -206,7 +208,7 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(DataProjectPayload(p, db));
     }
 
-    public Task<object?> UpdateDataProject(DispatchContext ctx)
+    public Task<object?> DataProjectUpdate(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var p = ctx.Body<DataProject>();
@@ -229,7 +231,7 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(DataProjectPayload(project, db));
     }
 
-    public Task<object?> DeleteDataProject(DispatchContext ctx)
+    public Task<object?> DataProjectDelete(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var project = db.DataProjects.FirstOrDefault(p => p.DataProjectId == ctx.PathInt("id"));
@@ -243,7 +245,7 @@ public partial class StdioDispatcher
 
     // --- data comparisons ---
 
-    public Task<object?> ListDataComparisons(DispatchContext ctx)
+    public Task<object?> DataProjectComparisons(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var id = ctx.PathInt("id");
@@ -255,7 +257,7 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(list);
     }
 
-    public Task<object?> StartDataComparison(DispatchContext ctx)
+    public Task<object?> DataProjectDraft(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var draftDataCompareOptionsService = ctx.Scope.GetRequiredService<IDraftDataCompareOptionsService>();
@@ -269,5 +271,4 @@ public partial class StdioDispatcher
             degrees = draftDataCompareOptionsService.GetDraft(comparisonId)
         });
     }
-#endif
 }
