@@ -152,9 +152,7 @@ public partial class StdioDispatcher
         Post("/api/licence", LicenceSet);
 
         Get("/api/snapshots", SnapshotsList);
-#if !START_ONLY
         Get(@"/api/snapshots/(?<id>\d+)/(?<pid>\d+)/(?<type>[^/]+)/(?<oid>\d+)", SnapshotObject);
-#endif
         Get(@"/api/snapshots/(?<id>\d+)", SnapshotGet);
         Post("/api/snapshots", SnapshotCreate);
         Delete(@"/api/snapshots/(?<id>\d+)", SnapshotDelete);

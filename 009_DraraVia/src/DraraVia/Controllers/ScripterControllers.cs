@@ -7,6 +7,19 @@ using Utils;
 
 namespace DraraVia.Controllers
 {
+    // Registered by StdioHost, written nowhere: the neighbours' pattern with 003's Database and database formatter.
+    public class CreateDatabaseScripter : ICreateDatabaseScripter
+    {
+        public string GetScript(PgCatalog pgCatalog, uint databaseId)
+        {
+            PgDatabase pgDatabase = pgCatalog.PgDatabases[new Oid(databaseId)];
+            var statement = new Scripting.Statements.Create.Database.CreateDatabaseStatement();
+            Node node = statement.Build(new DatabaseObjects.Postgres.Database(pgDatabase));
+            var formatter = new Scripting.Formatting.ScriptFormatter([Scripting.Formatting.FormatterFactory.GetDatabaseFormatter()]);
+            return formatter.Format([node]).ScriptText();
+        }
+    }
+
     public class CreatePublicationScripter : ICreatePublicationScripter
     {
         public string GetScript(PgCatalog pgCatalog, uint publicationId)

@@ -257,7 +257,6 @@ public partial class StdioDispatcher
     // Script-view endpoint helpers
     // ─────────────────────────────────────────────────────────────────────────
 
-#if !START_ONLY
     /// <summary>
     /// Generates DDL for a single snapshot object identified by its OID.
     /// Delegates to the appropriate C# controller scripter.
@@ -344,7 +343,6 @@ public partial class StdioDispatcher
         };
     }
 
-#endif
 
     /// <summary>Builds the DataProject light payload with its latest finished comparison.</summary>
     private static object DataProjectPayload(DataProject project, PgCompareContext db)

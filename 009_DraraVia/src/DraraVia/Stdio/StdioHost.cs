@@ -4,6 +4,7 @@ using Microsoft.Extensions.Logging;
 using DraraVia.Controllers;
 using DraraVia.Models;
 using DraraVia.Services;
+using DraraVia.Services.Postgres;
 using ScriptPlanning;
 using Utils;
 using Scripting.Formatting;
@@ -94,7 +95,6 @@ public static class StdioHost
         services.AddTransient<ICreateScriptCreator,       PgCreateScriptCreator>();
         services.AddTransient<IChangeScriptCreator,       PgChangeScriptCreator>();
         services.AddTransient<IScriptFormatter,           PgScriptFormatter>();
-#if !START_ONLY
 
         services.AddTransient<ICreateDatabaseScripter,    CreateDatabaseScripter>();
         services.AddTransient<ICreateTableScripter,       CreateTableScripter>();
@@ -130,7 +130,6 @@ public static class StdioHost
         services.AddTransient<ICreateSequenceScripter,    CreateSequenceScripter>();
         services.AddTransient<ICreateOperatorScripter,    CreateOperatorScripter>();
         services.AddTransient<ICreateForeignTableScripter, CreateForeignTableScripter>();
-#endif
 
         services.AddSingleton<ITaskService,               TaskService>();
 #if !START_ONLY

@@ -2,6 +2,7 @@ using Catalogs;
 using DatabaseObjects.Postgres;
 using Scripting.Formatting;
 using Scripting.Statements.Create.Table;
+using DraraVia.Controllers;
 
 namespace DraraVia.Services.Postgres;
 

@@ -3,6 +3,7 @@ using Catalogs.V2;
 using DatabaseObjects.Postgres;
 using Scripting.Formatting;
 using Scripting.Statements.Create.Table;
+using DraraVia.Controllers;
 
 namespace DraraVia.Services.Postgres;
 
@@ -18,13 +19,13 @@ public class CreatePolicyScripter : ICreatePolicyScripter, IObjectScripter
         return scriptFormatter.Format(parseTreeNode).ScriptText();
     }
 
-    private PgPolicy FindPolicy(PgCatalog pgCatalog, uint policyId)
+    private Catalogs.V2.PgPolicy FindPolicy(PgCatalog pgCatalog, uint policyId)
     {
         foreach (var pair in pgCatalog.PgPolicies)
         {
             foreach (var policy in pair.Value)
             {
-                var pgClass = pgCatalog.PgClasses[policy.Oid];
+                var pgClass = pgCatalog.PgClasses[policy.PolRelId];
                 var pgNamespace = pgCatalog.PgNamespaces[pgClass.RelNamespace];
                 if (Utils.NameUtils.HashName($"{pgNamespace.NspName}.{pgClass.RelName}.{policy.PolName}") == policyId)
                     return policy;

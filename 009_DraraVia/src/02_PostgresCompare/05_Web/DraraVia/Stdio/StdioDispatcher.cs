@@ -85,7 +85,6 @@ public partial class StdioDispatcher
             .ToList());
     }
 
-#if !START_ONLY
     public Task<object?> SnapshotObject(DispatchContext ctx)
     {
         var context = ctx.Scope.GetRequiredService<PgCompareContext>();
@@ -99,8 +98,6 @@ public partial class StdioDispatcher
         var selectedObjectId = uint.Parse(ctx.PathStr("oid"));
         return Task.FromResult<object?>(new { script = SnapshotObjectScript(ctx.Scope, snapshot.Catalog, options, typeOfObject, selectedObjectId) });
     }
-
-#endif
 
     public Task<object?> SnapshotGet(DispatchContext ctx)
     {
