@@ -79,7 +79,6 @@ public partial class StdioDispatcher
         Get("/api/tasks/(?<id>[^/]+)/cancel", TaskCancel);
         Get("/api/tasks/(?<id>[^/]+)", TaskGet);
 
-#if !START_ONLY
         Get("/api/projects", ProjectsList);
         Post("/api/projects/sample", ProjectsCreateSample);
         Get(@"/api/projects/(?<id>\d+)/comparisons", ProjectComparisons);
@@ -91,6 +90,7 @@ public partial class StdioDispatcher
         Put(@"/api/projects/(?<id>\d+)", ProjectUpdate);
         Delete(@"/api/projects/(?<id>\d+)", ProjectDelete);
 
+#if !START_ONLY
         Get("/api/pipelines", PipelinesList);
         Get(@"/api/pipelines/(?<id>\d+)$", PipelineGet);
         Post("/api/pipelines", PipelineCreate);
@@ -108,6 +108,7 @@ public partial class StdioDispatcher
         Get(@"/api/pipelineruns/(?<id>\d+)", PipelineRunGet);
         Post(@"/api/pipelineruns/(?<id>\d+)/report", PipelineRunReport);
 
+#endif
         Get("/api/comparisons/search", ComparisonsSearch);
         Get("/api/comparisons/delta", ComparisonsDelta);
         Get(@"/api/comparisons/(?<id>\d+)/differences/(?<sinceId>\d+)$", ComparisonDifferencesSince);
@@ -118,14 +119,13 @@ public partial class StdioDispatcher
         Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/related", DifferenceRelated);
         Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/children", DifferenceChildren);
         Get(@"/api/comparisons/(?<id>\d+)/differences", ComparisonDifferences);
-#endif
         Get(@"/api/comparisons/(?<id>\d+)/statistics", ComparisonStatistics);
 #if !START_ONLY
         Post(@"/api/comparisons/(?<cid>\d+)/report", ComparisonReport);
+#endif
         Get(@"/api/comparisons/(?<id>\d+)", ComparisonGet);
         Get("/api/comparisons", ComparisonsList);
         Post("/api/comparisons", ComparisonCreate);
-#endif
         Delete(@"/api/comparisons/(?<id>\d+)", ComparisonDelete);
         Patch(@"/api/comparisons/(?<id>\d+)/star", ComparisonStar);
         Patch(@"/api/comparisons/(?<id>\d+)/note", ComparisonNote);
@@ -151,15 +151,19 @@ public partial class StdioDispatcher
         Get("/api/licence", LicenceGet);
         Post("/api/licence", LicenceSet);
 
-#if !START_ONLY
         Get("/api/snapshots", SnapshotsList);
+#if !START_ONLY
         Get(@"/api/snapshots/(?<id>\d+)/(?<pid>\d+)/(?<type>[^/]+)/(?<oid>\d+)", SnapshotObject);
+#endif
         Get(@"/api/snapshots/(?<id>\d+)", SnapshotGet);
         Post("/api/snapshots", SnapshotCreate);
         Delete(@"/api/snapshots/(?<id>\d+)", SnapshotDelete);
 
+#if !START_ONLY
         Get("/api/deployments", DeploymentsList);
+#endif
         Get(@"/api/comparisons/(?<id>\d+)/recompare", ComparisonRecompare);
+#if !START_ONLY
         Get(@"/api/deployments/(?<id>\d+)/recompare", DeploymentRecompare);
         Get(@"/api/deployments/(?<id>\d+)", DeploymentGet);
         Post("/api/deployments", DeploymentCreate);

@@ -1,9 +1,7 @@
 using Microsoft.AspNetCore.Http.HttpResults;
 using Microsoft.Extensions.DependencyInjection;
 using ScriptPlanning;
-#if !START_ONLY
 using Scripting.Formatting;
-#endif
 using Scripting.Statements.Create.Table;
 
 namespace WebApplication1.Stdio;
@@ -171,6 +169,7 @@ public partial class StdioDispatcher
         return name;
     }
 
+
     // ─────────────────────────────────────────────────────────────────────────
     // Data Export helpers
     // ─────────────────────────────────────────────────────────────────────────
@@ -199,7 +198,6 @@ public partial class StdioDispatcher
         return value;
     }
 
-#if !START_ONLY
     // ── DDL generation helpers ────────────────────────────────────────────────
 
     /// <summary>
@@ -215,6 +213,7 @@ public partial class StdioDispatcher
         if (obj is null) return string.Empty;
         return formatter.Format(creator.CreateChangeScript(opts, obj));
     }
+
 
     /// <summary>Builds the full deployment payload sent to clients.</summary>
     private static object DeploymentPayload(Deployment d, PgCompareContext db)
@@ -245,10 +244,20 @@ public partial class StdioDispatcher
         };
     }
 
+    /// <summary>The connection a comparison's snapshot was taken from (0 for a file); null without a snapshot.</summary>
+    private int? SnapshotConnectionId(int? snapshotId)
+    {
+        if (!snapshotId.HasValue) return null;
+        using var scope = _sp.CreateScope();
+        return scope.ServiceProvider.GetRequiredService<PgCompareContext>().Snapshots
+            .Where(s => s.Id == snapshotId.Value).Select(s => (int?)s.ConnectionDetailsId).FirstOrDefault();
+    }
+
     // ─────────────────────────────────────────────────────────────────────────
     // Script-view endpoint helpers
     // ─────────────────────────────────────────────────────────────────────────
 
+#if !START_ONLY
     /// <summary>
     /// Generates DDL for a single snapshot object identified by its OID.
     /// Delegates to the appropriate C# controller scripter.
@@ -336,6 +345,7 @@ public partial class StdioDispatcher
     }
 
 #endif
+
     /// <summary>Builds the DataProject light payload with its latest finished comparison.</summary>
     private static object DataProjectPayload(DataProject project, PgCompareContext db)
     {

@@ -4,13 +4,9 @@ using Microsoft.Extensions.Logging;
 using DraraVia.Controllers;
 using DraraVia.Models;
 using DraraVia.Services;
-#if !START_ONLY
 using ScriptPlanning;
-#endif
 using Utils;
-#if !START_ONLY
 using Scripting.Formatting;
-#endif
 using System.Collections.Concurrent;
 using TaskStatus = DraraVia.Models.TaskStatus;
 
@@ -84,7 +80,7 @@ public static class StdioHost
         var sqlitePath = ResolveSqlitePath();
 
         services.AddDbContext<PgCompareContext>(opt =>
-            opt.UseSqlite($"Data Source = {sqlitePath};Cache=Shared;Default Timeout=30"),
+            opt.UseSqlite($"Data Source = {sqlitePath};Cache=Shared;Default Timeout=30;Foreign Keys=False"),
             ServiceLifetime.Transient,
             ServiceLifetime.Scoped);
 
@@ -93,14 +89,12 @@ public static class StdioHost
         services.AddTransient<IDatabaseListGetter,        PgDatabaseListGetter>();
         services.AddTransient<ISchemaListGetter,          PgSchemaListGetter>();
         services.AddTransient<IPgEnvironmentDetector,     PgEnvironmentDetector>();
-#if !START_ONLY
         services.AddTransient<IComparisonCreator,         PgComparisonCreator>();
-#endif
         services.AddTransient<IDataComparisonCreator,     PgDataComparisonCreator>();
-#if !START_ONLY
         services.AddTransient<ICreateScriptCreator,       PgCreateScriptCreator>();
         services.AddTransient<IChangeScriptCreator,       PgChangeScriptCreator>();
         services.AddTransient<IScriptFormatter,           PgScriptFormatter>();
+#if !START_ONLY
 
         services.AddTransient<ICreateDatabaseScripter,    CreateDatabaseScripter>();
         services.AddTransient<ICreateTableScripter,       CreateTableScripter>();
@@ -142,7 +136,9 @@ public static class StdioHost
 #if !START_ONLY
         services.AddSingleton<IDraftScriptService,        DraftScriptService>();
         services.AddSingleton<IDraftScriptCacheService,   DraftScriptCacheService>();
+#endif
         services.AddSingleton<ICreateScriptCacheService,  CreateScriptCacheService>();
+#if !START_ONLY
         services.AddSingleton<IScriptsFolderService,      ScriptsFolderService>();
 #endif
         services.AddSingleton<IDraftDataCompareOptionsService, DraftDataCompareOptionsService>();
@@ -168,11 +164,13 @@ public static class StdioHost
         services.AddTransient<ISentryLogger,              SentryLogger>();
 #if !START_ONLY
         services.AddTransient<IDeployer,                  PgDeployer>();
+#endif
         services.AddTransient<IComparisonOrchestrationService, ComparisonOrchestrationService>();
         services.AddTransient<IComparisonDeltaService,    ComparisonDeltaService>();
         services.AddTransient<IDependencyGraphService,     DependencyGraphService>();
         services.AddTransient<IProjectService,             ProjectService>();
         services.AddTransient<IComparisonService,          ComparisonService>();
+#if !START_ONLY
         services.AddTransient<IPipelineService,            PipelineService>();
 #endif
 
