@@ -51,14 +51,26 @@ public static class Program
         config.SetApplicationName("pgc");
         config.SetApplicationVersion(typeof(Program).Assembly.GetName().Version?.ToString(3) ?? "unknown");
 
+        config.AddCommand<DiffCommand>("diff").WithAlias("compare")
+            .WithDescription("Compare two database schemas (exit 0 identical, 1 different, 2 error)");
+        config.AddCommand<ScriptCommand>("script")
+            .WithDescription("Generate a migration script from source to target");
         config.AddCommand<ApplyCommand>("apply")
             .WithDescription("Apply a migration script to a database (--dry-run, --confirm)");
         config.AddCommand<SnapshotCommand>("snapshot")
             .WithDescription("Save a snapshot (.json) of a database's schema");
+        config.AddCommand<ScriptsFolderCommand>("scripts-folder")
+            .WithDescription("Write a database's schema as a folder of .sql scripts");
+        config.AddCommand<ReportCommand>("report")
+            .WithDescription("Write a comparison report (html, markdown, json)");
         config.AddCommand<ValidateCommand>("validate")
             .WithDescription("Validate a .sql file, a pgc.yaml config, a snapshot or a connection");
         config.AddCommand<HealthCommand>("health")
             .WithDescription("Check the health of a database, or of all environments");
+        config.AddCommand<WatchCommand>("watch")
+            .WithDescription("Watch a database for schema changes");
+        config.AddCommand<InteractiveCommand>("interactive")
+            .WithDescription("Browse the differences interactively");
         config.AddCommand<LicenseCommand>("license").WithAlias("licence")
             .WithDescription("Show the licence status or activate a licence key");
 

@@ -1,5 +1,4 @@
 using GalteVel.Infrastructure;
-using GalteVel.Mcp;
 using GalteVel.Output;
 using GalteVel.Services;
 using Spectre.Console;
