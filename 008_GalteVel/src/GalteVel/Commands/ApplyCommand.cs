@@ -138,12 +138,14 @@ public class ApplyCommand : AsyncCommand<ApplySettings>
                     await using var cmd = new NpgsqlCommand(scriptContent, connection, transaction);
                     cmd.CommandTimeout = settings.Timeout;
                     await cmd.ExecuteNonQueryAsync();
-                    await transaction.CommitAsync();
+                    try { await transaction.CommitAsync(); }
+                    catch (InvalidOperationException) { } // completed: the script committed its own BEGIN ... COMMIT (pgc script)
                     applied = statements.Count;
                 }
                 catch
                 {
-                    await transaction.RollbackAsync();
+                    try { await transaction.RollbackAsync(); }
+                    catch (InvalidOperationException) { } // completed by the script's own COMMIT
                     throw;
                 }
             }

@@ -79,8 +79,8 @@ public class JUnitOutputFormatter : IOutputFormatter
         
         var (message, type) = diff.DiffType switch
         {
-            DiffType.Added => ($"Object '{name}' exists in target but not in source", "ObjectAdded"),
-            DiffType.Removed => ($"Object '{name}' exists in source but not in target", "ObjectRemoved"),
+            DiffType.Added => ($"Object '{name}' exists in source but not in target", "ObjectAdded"),
+            DiffType.Removed => ($"Object '{name}' exists in target but not in source", "ObjectRemoved"),
             DiffType.Modified => ($"Object '{name}' differs between source and target", "ObjectModified"),
             _ => ("Unknown difference", "Unknown")
         };
