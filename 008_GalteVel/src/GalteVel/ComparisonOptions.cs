@@ -41,7 +41,11 @@ public class ComparisonOptions
     {
         var filter = new ObjectTypeFilterOptions { IncludePartitions = !IgnorePartitions };
         if (ObjectTypes == null || ObjectTypes.Count == 0)
+        {
+            // everything, as SchemaLoader's default (and so pgc snapshot) reads it
+            filter.CompareRoles = filter.CompareDatabases = filter.CompareTablespaces = true;
             return filter;
+        }
 
         bool Has(params string[] names) => names.Any(n => ObjectTypes.Contains(n));
 
