@@ -248,4 +248,140 @@ public sealed class CliTests : IDisposable
         Assert.Equal(2, code);
         Assert.Contains("Cannot determine data source type", output);
     }
+
+    // Schema with a column, a view column, a function body and a table more.
+    internal const string Changed =
+        "CREATE TABLE t1 (id int PRIMARY KEY, name text NOT NULL DEFAULT 'x', extra int, CHECK (id > 0));" +
+        "CREATE VIEW v1 AS SELECT id, name FROM t1; CREATE TYPE mood AS ENUM ('sad', 'ok');" +
+        "CREATE FUNCTION f1(a int) RETURNS int LANGUAGE sql AS 'select a + 2'; CREATE TABLE t2 (a int);";
+
+    [Fact]
+    public void DiffInEachFormatWithItsExitCodes()
+    {
+        using var x = new PgTestDatabase(Changed);
+        using var y = new PgTestDatabase(Schema);
+        var expected = new Dictionary<string, string>
+        {
+            ["human"] = "public.t2", ["json"] = "\"modified\": 3", ["sql"] = "CREATE TABLE public.t2",
+            ["markdown"] = "| `public.t2` | ✚ New |", ["github"] = "::notice title=Schema Change::✚ NEW Table: public.t2",
+            ["junit"] = "Object 'public.t2' exists in source but not in target", ["quiet"] = "1 new, 3 modified, 0 dropped"
+        };
+        foreach (var (format, text) in expected)
+        {
+            var (code, output) = Pgc("diff", Uri(x), Uri(y), "-f", format, "--no-progress");
+            Assert.Equal(1, code);
+            Assert.Contains(text, output);
+        }
+
+        Assert.Equal(1, Pgc("diff", Uri(x), Uri(y), "-o", "diff.txt").Code);
+        Assert.Contains("public.t2", File.ReadAllText("diff.txt"));
+        Assert.Equal(0, Pgc("compare", Uri(y), Uri(y), "-f", "quiet").Code);
+        Assert.Equal(2, Pgc("diff", Uri(x), "@nosuchenv").Code);
+    }
+
+    [Fact]
+    public void ScriptBothWaysThenApplyItAndDiffIdentical()
+    {
+        using var x = new PgTestDatabase(Changed);
+        using var y = new PgTestDatabase(Schema);
+        var (code, output) = Pgc("script", Uri(x), Uri(y), "--direction", "to-source", "--no-transaction", "-q");
+        Assert.Equal(1, code);
+        Assert.Contains("DROP TABLE public.t2;", output);
+        Assert.Contains("DROP COLUMN extra;", output);
+        Assert.DoesNotContain("BEGIN", output);
+
+        File.WriteAllText("pre.sql", "SET lock_timeout = '5s';");
+        Assert.Equal(1, Pgc("script", Uri(x), Uri(y), "--pre-script", "pre.sql", "--post-script", "ANALYZE;", "-q", "-o", "m.sql").Code);
+        var script = File.ReadAllText("m.sql");
+        Assert.Matches(@"(?s)SET lock_timeout.*BEGIN TRANSACTION;.*CREATE TABLE public\.t2.*COMMIT TRANSACTION;.*ANALYZE;", script);
+
+        Assert.Equal(0, Pgc("apply", Uri(y), "m.sql", "--dry-run").Code);
+        Assert.Equal(1, Pgc("diff", Uri(x), Uri(y), "-f", "quiet").Code);
+        (code, output) = Pgc("apply", Uri(y), "m.sql", "--confirm");
+        Assert.Equal(0, code);
+        Assert.Contains("Successfully applied", output);
+        Assert.Equal(0, Pgc("diff", Uri(x), Uri(y), "-f", "quiet").Code);
+
+        (code, output) = Pgc("script", Uri(x), Uri(y), "-q");
+        Assert.Equal(0, code);
+        Assert.Contains("No changes detected", output);
+        Assert.Equal(2, Pgc("script", Uri(x), "nosuch.json", "-q").Code);
+    }
+
+    [Fact]
+    public void SnapshotDiffsIdenticalWithItsDatabaseAndMakesAScriptsFolder()
+    {
+        using var db = new PgTestDatabase(Schema);
+        Assert.Equal(0, Pgc("snapshot", Uri(db), "-o", "snap.json", "-q").Code);
+        Assert.Equal(0, Pgc("diff", "snap.json", Uri(db), "-f", "quiet").Code);
+
+        db.Execute("CREATE TABLE t9 (a int)");
+        var (code, output) = Pgc("diff", "snap.json", Uri(db), "-f", "quiet");
+        Assert.Equal(1, code);
+        Assert.Contains("0 new, 0 modified, 1 dropped", output);
+
+        Assert.Equal(0, Pgc("scripts-folder", "snap.json", "-o", "sf", "-q").Code);
+        Assert.Contains("CREATE TABLE public.t1", File.ReadAllText(Path.Combine("sf", db.Name, "schemas", "public", "tables", "t1.sql")));
+        Assert.Equal(0, Pgc("scripts-folder", Uri(db), "-o", "live", "-q").Code);
+        Assert.True(File.Exists(Path.Combine("live", db.Name, "schemas", "public", "tables", "t9.sql")));
+
+        File.WriteAllText("schema.sql", Schema);
+        (code, output) = Pgc("scripts-folder", "schema.sql", "-o", "sf");
+        Assert.Equal(2, code);
+        Assert.Contains("requires a live database connection or a .json snapshot", output);
+    }
+
+    [Fact]
+    public void ReportInHtmlMarkdownAndJson()
+    {
+        using var x = new PgTestDatabase(Changed);
+        using var y = new PgTestDatabase(Schema);
+        Assert.Equal(1, Pgc("report", Uri(x), Uri(y), "-q").Code);
+        Assert.Contains("<h3>Table (2)</h3>", File.ReadAllText("report.html"));
+        Assert.Equal(1, Pgc("report", Uri(x), Uri(y), "-f", "markdown", "-o", "r.md", "--title", "Rel 1", "--include-script", "-q").Code);
+        Assert.Matches(@"(?s)^# Rel 1.*\| public \| `t2` \|.*CREATE TABLE public\.t2", File.ReadAllText("r.md"));
+        Assert.Equal(1, Pgc("report", Uri(x), Uri(y), "-f", "json", "-o", "r.json", "-q").Code);
+        Assert.Contains("\"diffType\": \"Added\"", File.ReadAllText("r.json"));
+
+        var (code, output) = Pgc("report", Uri(x), "@nosuchenv");
+        Assert.Equal(2, code);
+        Assert.Contains("not found", output);
+    }
+
+    [Fact]
+    public void WatchReportsAChangeMadeWhileItWatches()
+    {
+        var db = new PgTestDatabase(Schema);
+        try
+        {
+            Assert.Equal(0, Pgc("snapshot", Uri(db), "-o", "base.json", "-q").Code);
+            var watch = Task.Run(() => Pgc("watch", Uri(db), "base.json", "-i", "1", "-f", "quiet", "--on-change", "touch changed"));
+            db.Execute("CREATE TABLE t9 (a int)");
+            for (var i = 0; i < 300 && !File.Exists("changed"); i++)
+                Thread.Sleep(100);
+            Assert.True(File.Exists("changed"));
+
+            db.Dispose(); // the next reload fails: watch ends with 2
+            var (code, output) = watch.Result;
+            Assert.Equal(2, code);
+            Assert.Contains("1 new, 0 modified, 0 dropped", output);
+        }
+        finally
+        {
+            db.Dispose();
+        }
+
+        var (badCode, badOutput) = Pgc("watch", "base.json");
+        Assert.Equal(2, badCode);
+        Assert.Contains("requires a database connection", badOutput);
+    }
+
+    [Fact]
+    public void InteractiveRefusesAnEnvThatDoesNotExist()
+    {
+        // Its key loop needs a terminal (Console.ReadKey): tried by hand under tmux.
+        var (code, output) = Pgc("interactive", "@nosuchenv", "@other");
+        Assert.Equal(2, code);
+        Assert.Contains("Environment 'nosuchenv' not found", output);
+    }
 }
