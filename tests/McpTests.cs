@@ -268,7 +268,7 @@ public sealed class McpTests : IDisposable
 
         var script = (string)Result(Serve([], Call("generate_migration", new { source = Uri(source), target = Uri(target) }))[0])["script"];
         Assert.Contains("audit", script);
-        target.Execute(script);
+        Assert.True((bool)Result(Serve([], Call("apply_migration", new { target = Uri(target), sql = script }))[0])["applied"]);
 
         Assert.False((bool)Result(Serve([], Call("compare_schemas", new { source = Uri(source), target = Uri(target) }))[0])["hasDifferences"]);
     }

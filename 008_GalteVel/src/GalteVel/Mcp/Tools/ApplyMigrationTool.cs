@@ -73,11 +73,13 @@ public class ApplyMigrationTool
         {
             await using var cmd = new NpgsqlCommand(sql, connection, transaction) { CommandTimeout = timeout };
             await cmd.ExecuteNonQueryAsync(cancellationToken);
-            await transaction.CommitAsync(cancellationToken);
+            try { await transaction.CommitAsync(cancellationToken); }
+            catch (InvalidOperationException) { } // completed: the script committed its own BEGIN ... COMMIT (generate_migration)
         }
         catch
         {
-            await transaction.RollbackAsync(cancellationToken);
+            try { await transaction.RollbackAsync(cancellationToken); }
+            catch (InvalidOperationException) { } // completed by the script's own COMMIT
             throw;
         }
 
