@@ -90,7 +90,6 @@ public partial class StdioDispatcher
         Put(@"/api/projects/(?<id>\d+)", ProjectUpdate);
         Delete(@"/api/projects/(?<id>\d+)", ProjectDelete);
 
-#if !START_ONLY
         Get("/api/pipelines", PipelinesList);
         Get(@"/api/pipelines/(?<id>\d+)$", PipelineGet);
         Post("/api/pipelines", PipelineCreate);
@@ -108,7 +107,6 @@ public partial class StdioDispatcher
         Get(@"/api/pipelineruns/(?<id>\d+)", PipelineRunGet);
         Post(@"/api/pipelineruns/(?<id>\d+)/report", PipelineRunReport);
 
-#endif
         Get("/api/comparisons/search", ComparisonsSearch);
         Get("/api/comparisons/delta", ComparisonsDelta);
         Get(@"/api/comparisons/(?<id>\d+)/differences/(?<sinceId>\d+)$", ComparisonDifferencesSince);

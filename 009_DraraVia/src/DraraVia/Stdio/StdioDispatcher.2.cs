@@ -133,18 +133,17 @@ namespace WebApplication1.Stdio
             return Task.FromResult<object>(EnqueueComparisonBackground(ctx, projectId, null, null));
         }
 
-#if !START_ONLY
-        private Task<object> RunPipeline(DispatchContext ctx)
+        private Task<object> PipelineRun(DispatchContext ctx)
         {
             return Task.FromResult<object>(EnqueuePipelineBackground(ctx, ctx.PathInt("id")));
         }
 
-        private Task<object> RunPipelineStep(DispatchContext ctx)
+        private Task<object> PipelineRunStep(DispatchContext ctx)
         {
             return Task.FromResult<object>(EnqueuePipelineStepBackground(ctx, ctx.PathInt("id"), ctx.PathInt("step")));
         }
 
-        private Task<object> ExportPipelineCsv(DispatchContext ctx)
+        private Task<object> PipelineRunReport(DispatchContext ctx)
         {
             var opts = ctx.Body<CsvOptions>();
             var db = ctx.Scope.GetRequiredService<PgCompareContext>();
@@ -152,7 +151,6 @@ namespace WebApplication1.Stdio
             return Task.FromResult<object>(null);
         }
 
-#endif
 
         private async Task<object> DifferenceCreate(DispatchContext ctx)
         {

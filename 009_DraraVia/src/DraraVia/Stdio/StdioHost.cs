@@ -170,9 +170,7 @@ public static class StdioHost
         services.AddTransient<IDependencyGraphService,     DependencyGraphService>();
         services.AddTransient<IProjectService,             ProjectService>();
         services.AddTransient<IComparisonService,          ComparisonService>();
-#if !START_ONLY
         services.AddTransient<IPipelineService,            PipelineService>();
-#endif
 
         return services.BuildServiceProvider();
     }

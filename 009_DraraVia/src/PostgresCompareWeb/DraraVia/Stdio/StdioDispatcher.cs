@@ -127,48 +127,47 @@ namespace WebApplication1.Stdio
             return Task.FromResult<object>(null);
         }
 
-#if !START_ONLY
         // === Pipelines ===
         [StdioRoute("get", "/api/pipelines")]
-        public Task<object> GetPipelines(DispatchContext ctx) =>
+        public Task<object> PipelinesList(DispatchContext ctx) =>
             Task.FromResult<object>(ctx.Scope.GetRequiredService<IPipelineService>().GetAll());
 
         [StdioRoute("get", "/api/pipelines/{id}")]
-        public Task<object> GetPipeline(DispatchContext ctx) =>
+        public Task<object> PipelineGet(DispatchContext ctx) =>
             Task.FromResult<object>(ctx.Scope.GetRequiredService<IPipelineService>().Get(ctx.PathInt("id")));
 
         [StdioRoute("post", "/api/pipelines")]
-        public Task<object> CreatePipeline(DispatchContext ctx) =>
+        public Task<object> PipelineCreate(DispatchContext ctx) =>
             Task.FromResult<object>(ctx.Scope.GetRequiredService<IPipelineService>().Create(ctx.Body<Pipeline>()));
 
         [StdioRoute("put", "/api/pipelines/{id}")]
-        public Task<object> UpdatePipeline(DispatchContext ctx) =>
+        public Task<object> PipelineUpdate(DispatchContext ctx) =>
             Task.FromResult<object>(ctx.Scope.GetRequiredService<IPipelineService>().Update(ctx.PathInt("id"), ctx.Body<Pipeline>()));
 
         [StdioRoute("delete", "/api/pipelines/{id}")]
-        public Task<object> DeletePipeline(DispatchContext ctx)
+        public Task<object> PipelineDelete(DispatchContext ctx)
         {
             ctx.Scope.GetRequiredService<IPipelineService>().Delete(ctx.PathInt("id"));
             return Task.FromResult<object>(null);
         }
 
         [StdioRoute("post", "/api/pipelines/{id}/duplicate")]
-        public Task<object> DuplicatePipeline(DispatchContext ctx) =>
+        public Task<object> PipelineDuplicate(DispatchContext ctx) =>
             Task.FromResult<object>(ctx.Scope.GetRequiredService<IPipelineService>().Duplicate(ctx.PathInt("id")));
 
         [StdioRoute("get", "/api/pipelines/{id}/runs")]
-        public Task<object> GetPipelineRuns(DispatchContext ctx) =>
+        public Task<object> PipelineRuns(DispatchContext ctx) =>
             Task.FromResult<object>(ctx.Scope.GetRequiredService<IPipelineService>().GetRuns(ctx.PathInt("id")));
 
         [StdioRoute("delete", "/api/pipelines/{id}/runs")]
-        public Task<object> ClearPipelineRuns(DispatchContext ctx)
+        public Task<object> PipelineRunsDelete(DispatchContext ctx)
         {
             ctx.Scope.GetRequiredService<IPipelineService>().ClearRuns(ctx.PathInt("id"));
             return Task.FromResult<object>(null);
         }
 
         [StdioRoute("put", "/api/pipelines/{id}/stages/reorder")]
-        public Task<object> ReorderStages(DispatchContext ctx)
+        public Task<object> PipelineStagesPatch(DispatchContext ctx)
         {
             var body = ctx.Body<int[]>();
             ctx.Scope.GetRequiredService<IPipelineService>().ReorderStages(ctx.PathInt("id"), body);
@@ -176,7 +175,7 @@ namespace WebApplication1.Stdio
         }
 
         [StdioRoute("put", "/api/pipelines/{id}/stages/positions")]
-        public Task<object> UpdateStagePositions(DispatchContext ctx)
+        public Task<object> PipelineStagePositions(DispatchContext ctx)
         {
             var body = ctx.Body<StagePositionUpdate[]>();
             ctx.Scope.GetRequiredService<IPipelineService>().UpdateStagePositions(ctx.PathInt("id"), body);
@@ -184,18 +183,17 @@ namespace WebApplication1.Stdio
         }
 
         [StdioRoute("post", "/api/pipelines/{id}/stages")]
-        public Task<object> AddPipelineStage(DispatchContext ctx) =>
+        public Task<object> PipelineStageAdd(DispatchContext ctx) =>
             Task.FromResult<object>(ctx.Scope.GetRequiredService<IPipelineService>().AddStage(ctx.PathInt("id"), ctx.Body<PipelineStage>()));
 
         [StdioRoute("delete", "/api/pipelines/{id}/stages/{stageId}")]
-        public Task<object> DeletePipelineStage(DispatchContext ctx) =>
+        public Task<object> PipelineStageDelete(DispatchContext ctx) =>
             Task.FromResult<object>(ctx.Scope.GetRequiredService<IPipelineService>().DeleteStage(ctx.PathInt("id"), ctx.PathInt("stageId")));
 
         [StdioRoute("get", "/api/pipeline-runs/{id}")]
-        public Task<object> GetPipelineRun(DispatchContext ctx) =>
+        public Task<object> PipelineRunGet(DispatchContext ctx) =>
             Task.FromResult<object>(ctx.Scope.GetRequiredService<IPipelineService>().GetRun(ctx.PathInt("id")));
 
-#endif
 
         [StdioRoute("get", "/api/comparisons/search")]
         public Task<object> ComparisonsSearch(DispatchContext ctx) =>

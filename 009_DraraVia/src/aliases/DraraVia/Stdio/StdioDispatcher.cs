@@ -178,7 +178,7 @@ td{{padding:7px 12px;border-bottom:1px solid #f3f4f6}}tr:last-child td{{border-b
                 {
                     string schema = m.XSchema ?? m.YSchema ?? "";
                     string name   = !string.IsNullOrEmpty(schema) ? $"{schema}.{m.Name}" : m.Name;
-                    sb.AppendLine($"{CsvEscape(stepLabel)},{CsvEscape(fromLabel ?? "")},{CsvEscape(toLabel ?? "")},{CsvEscape(m.DifferenceObjectType ?? "")},{CsvEscape(name ?? "")},{CsvEscape(MapStatusLabel(m.Status ?? ""))}");
+                    sb.AppendLine($"{CsvEscape(stepLabel)},{CsvEscape(fromLabel ?? "")},{CsvEscape(toLabel ?? "")},{CsvEscape(m.DifferenceObjectType ?? "")},{CsvEscape(name ?? "")},{CsvEscape(MapTableDiffValue(m.Status ?? ""))}");
                 }
             }
             return sb.ToString();
