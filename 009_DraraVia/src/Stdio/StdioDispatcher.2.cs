@@ -25,14 +25,12 @@ public partial class StdioDispatcher
         });
     }
 
-#if !START_ONLY
     internal Task<object?> GenerateReport(DispatchContext ctx)
     {
         ctx.Scope.GetRequiredService<DraraVia.Services.IComparisonService>()
             .GenerateReport(ctx.PathInt("cid"), ctx.Body<DraraVia.Models.CsvOptions>());
         return Task.FromResult<object?>(null);
     }
-#endif
 
     internal Task<object?> ComparisonGet(DispatchContext ctx)
     {

@@ -120,9 +120,7 @@ public partial class StdioDispatcher
         Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/children", DifferenceChildren);
         Get(@"/api/comparisons/(?<id>\d+)/differences", ComparisonDifferences);
         Get(@"/api/comparisons/(?<id>\d+)/statistics", ComparisonStatistics);
-#if !START_ONLY
-        Post(@"/api/comparisons/(?<cid>\d+)/report", ComparisonReport);
-#endif
+        Post(@"/api/comparisons/(?<cid>\d+)/report", GenerateReport);
         Get(@"/api/comparisons/(?<id>\d+)", ComparisonGet);
         Get("/api/comparisons", ComparisonsList);
         Post("/api/comparisons", ComparisonCreate);

@@ -95,7 +95,7 @@ namespace DraraVia.Controllers
 
                         if(includeChangeSql)
                         {
-                            var change = ChangeScriptCreator.CreateChangeScript(comparison, ScriptingDirection.YtoX, new List<Catalogs.PgDepend>(), scriptOptions);
+                            var change = ChangeScriptCreator.CreateChangeScript(comparison, ScriptingDirection.DeployingToX, new List<Catalogs.PgDepend>(), scriptOptions);
                             record.ChangeSql = ScriptFormatter.Format(change).ScriptText();
                         }
                         

@@ -1,4 +1,4 @@
-using CsvWritingService;
+using static DraraVia.Controllers.CsvWritingService;
 using Newtonsoft.Json;
 using OfficeOpenXml;
 using OfficeOpenXml.Drawing.Chart;
@@ -12,8 +12,6 @@ public class ExcelReportService
 {
     public void WriteExcel(string filename, IEnumerable<ReportRecord> records, ComparisonResult comparisonResult)
     {
-        ExcelPackage.LicenseContext = LicenseContext.Commercial;
-
         var recordList = records.ToList();
 
         using var package = new ExcelPackage();

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Comparison.Comparers.Postgres;
 using ScriptPlanning;
 using Scripting.Formatting;
 using Scripting.Statements.Create.Table;
@@ -83,14 +82,9 @@ namespace DraraVia.Controllers
                         {
                             var changePlan = ChangeScriptCreator.CreateChangeScript(
                                 comparison,
-                                ScriptingDirection.XToY,
+                                ScriptingDirection.DeployingToY,
                                 new List<Catalogs.PgDepend>(),
-                                scriptOptions,
-                                lastLine: null,
-                                removeDrop: false,
-                                removeOwnerTo: false,
-                                uncomparedDependentDropScripts: null,
-                                uncomparedDependentCreateScripts: null);
+                                scriptOptions);
                             var changeScript = ScriptFormatter.Format(changePlan).ScriptText();
                             if (!string.IsNullOrWhiteSpace(changeScript))
                                 detailSb.AppendLine($"<details class=\"sql-details\"><summary>Change SQL</summary><pre>{Escape(changeScript)}</pre></details>");

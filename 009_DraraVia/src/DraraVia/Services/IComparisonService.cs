@@ -16,8 +16,6 @@ public interface IComparisonService
     /// </summary>
     public IEnumerable<object> SearchDifferences(string q, string status, string type);
 
-#if !START_ONLY
     // Writes a CSV report of a project comparison's differences to the file at csvOptions.CsvFile.
     void GenerateReport(int comparisonId, Models.CsvOptions csvOptions);
-#endif
 }

@@ -201,7 +201,6 @@ public class ComparisonService : IComparisonService
         return items.Concat(notes).Concat(dataCmpNotes);
     }
 
-#if !START_ONLY
     //Generate a report of the comparison to a file in the requested format
     public void GenerateReport(int comparisonId, CsvOptions csvOptions)
     {
@@ -259,7 +258,6 @@ public class ComparisonService : IComparisonService
 
         m_SentryLogger.Log("Report generated");
     }
-#endif
 
     private static string FriendlyStatus(DiffStatus status) =>
         status == DiffStatus.OnlyInX ? "New" :
