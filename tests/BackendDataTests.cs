@@ -11,7 +11,7 @@ namespace Tests;
 // The backend's data projects, data comparisons and data scripts (009) through StdioDispatcher as StdioHost
 // builds it. Settings come from environment variables and events go to Console.Out, so these run alone ("pgc").
 [Collection("pgc")]
-public class BackendDataTests
+public partial class BackendDataTests
 {
     private const string Schema = @"
 CREATE SCHEMA shop;

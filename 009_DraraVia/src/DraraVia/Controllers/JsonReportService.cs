@@ -1,3 +1,4 @@
+using Comparison;
 using Newtonsoft.Json;
 using DraraVia.Dto;
 using DraraVia.Models;
@@ -59,13 +60,14 @@ public class JsonReportService
     private static IEnumerable<object> Changes(Comparison.Comparison comparison) =>
         comparison.Differences.Select(d => new { property = d.PropertyName, source = d.XValue?.ToString(), target = d.YValue?.ToString() });
 
+    // The sub-objects that differ; of one only on one side, its status alone.
     private static IEnumerable<object> SubObjects(Comparison.Comparison comparison) =>
-        comparison.SubComparisons.Select(s => new
+        comparison.SubComparisons.Where(s => s.Status() != DiffStatus.Identical).Select(s => new
         {
             objectType = s.ComparisonObjectType.DisplayName,
             name = s.Name,
             status = s.Status().DisplayName,
-            changes = Changes(s),
-            subObjects = SubObjects(s),
+            changes = s.Status() == DiffStatus.Different ? Changes(s) : null,
+            subObjects = s.Status() == DiffStatus.Different ? SubObjects(s) : null,
         });
 }

@@ -1,4 +1,5 @@
 using System.Text;
+using Comparison;
 using Newtonsoft.Json;
 using DraraVia.Dto;
 using DraraVia.Models;
@@ -78,12 +79,14 @@ public class MarkdownReportService
     {
         foreach (var diff in comparison.Differences)
             sb.AppendLine($"| {Cell(subObject)} | {Cell(diff.PropertyName)} | {Cell(diff.XValue?.ToString())} | {Cell(diff.YValue?.ToString())} |");
-        foreach (var sub in comparison.SubComparisons)
+        // The sub-objects that differ; of one only on one side, its status alone.
+        foreach (var sub in comparison.SubComparisons.Where(s => s.Status() != DiffStatus.Identical))
         {
             var name = $"{sub.ComparisonObjectType.DisplayName}: {sub.Name}";
-            if (!sub.Differences.Any() && !sub.SubComparisons.Any())
+            if (sub.Status() == DiffStatus.Different)
+                AppendDiffRows(sb, sub, name);
+            else
                 sb.AppendLine($"| {Cell(name)} | (status) | {sub.Status().DisplayName} | |");
-            AppendDiffRows(sb, sub, name);
         }
     }
 

@@ -230,7 +230,7 @@ public class ComparisonService : IComparisonService
             });
 
         var comparison = m_Context.Comparisons.AsNoTracking().FirstOrDefault(c => c.Id == comparisonId)!;
-        var scriptingOptions = m_Context.Projects.AsNoTracking().FirstOrDefault(p => p.ProjectId == comparison.ProjectId)!.GetScriptingOptions();
+        var scriptingOptions = (m_Context.Projects.AsNoTracking().FirstOrDefault(p => p.ProjectId == comparison.ProjectId) ?? new Project()).GetScriptingOptions();
 
         switch (csvOptions.Format?.ToLower())
         {
