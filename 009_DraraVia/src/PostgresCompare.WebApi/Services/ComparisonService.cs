@@ -201,7 +201,6 @@ public class ComparisonService : IComparisonService
         return items.Concat(notes).Concat(dataCmpNotes);
     }
 
-#if !START_ONLY
     //Generate a report of the comparison to a file in the requested format
     public void GenerateReport(int comparisonId, CsvOptions csvOptions)
     {
@@ -231,7 +230,7 @@ public class ComparisonService : IComparisonService
             });
 
         var comparison = m_Context.Comparisons.AsNoTracking().FirstOrDefault(c => c.Id == comparisonId)!;
-        var scriptingOptions = m_Context.Projects.AsNoTracking().FirstOrDefault(p => p.ProjectId == comparison.ProjectId)!.GetScriptingOptions();
+        var scriptingOptions = (m_Context.Projects.AsNoTracking().FirstOrDefault(p => p.ProjectId == comparison.ProjectId) ?? new Project()).GetScriptingOptions();
 
         switch (csvOptions.Format?.ToLower())
         {
@@ -259,7 +258,6 @@ public class ComparisonService : IComparisonService
 
         m_SentryLogger.Log("Report generated");
     }
-#endif
 
     private static string FriendlyStatus(DiffStatus status) =>
         status == DiffStatus.OnlyInX ? "New" :
