@@ -5,7 +5,7 @@ using System.Data.Common;
 using Catalogs;
 using CatalogBuilders;
 using Comparison.Comparers;
-using DatabaseObjects.Queries;
+using Snapshotting;
 using Npgsql;
 using DraraVia.Models;
 using ScriptPlanning;

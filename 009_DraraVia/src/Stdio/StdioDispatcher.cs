@@ -136,9 +136,7 @@ public partial class StdioDispatcher
         Get(@"/api/connections/(?<id>\d+)/databases", ConnectionDatabases);
         Get(@"/api/connections/(?<id>\d+)/databaseobjectcounts", ConnectionDatabaseObjectCounts);
         Get(@"/api/connections/(?<id>\d+)/(?<dbName>[^/]+)/schemas", ConnectionSchemas);
-#if !START_ONLY
         Post(@"/api/connections/(?<id>\d+)/createScriptsFolder", ConnectionCreateScriptsFolder);
-#endif
         Post(@"/api/connections/(?<id>\d+)/databases/create", ConnectionCreateDatabase);
         Post("/api/connections/test", ConnectionTestUnsaved);
         Post("/api/connections/databases", ConnectionDatabasesUnsaved);
@@ -159,11 +157,8 @@ public partial class StdioDispatcher
         Post("/api/snapshots", SnapshotCreate);
         Delete(@"/api/snapshots/(?<id>\d+)", SnapshotDelete);
 
-#if !START_ONLY
         Get("/api/deployments", DeploymentsList);
-#endif
         Get(@"/api/comparisons/(?<id>\d+)/recompare", ComparisonRecompare);
-#if !START_ONLY
         Get(@"/api/deployments/(?<id>\d+)/recompare", DeploymentRecompare);
         Get(@"/api/deployments/(?<id>\d+)", DeploymentGet);
         Post("/api/deployments", DeploymentCreate);
@@ -173,7 +168,6 @@ public partial class StdioDispatcher
         Post("/api/scripts/draft/prewarm", ScriptDraftPrewarm);
         Post("/api/scripts/text", ScriptText);
         Get(@"/api/scriptsfolder/(?<id>\d+)", ScriptsFolderGet);
-#endif
 
         Get("/api/dataprojects", DataProjectsList);
         Get(@"/api/dataprojects/(?<id>\d+)/comparisons", DataProjectComparisons);
@@ -203,8 +197,6 @@ public partial class StdioDispatcher
         Post("/api/datascripts/draft", DataScriptDraft);
         Post("/api/datascripts/run", DataScriptRun);
         Post("/api/datascripts/text", DataScriptText);
-#if !START_ONLY
         Put(@"/api/deployments/(?<id>\d+)/retry", DeploymentRetry);
-#endif
     }
 }

@@ -90,7 +90,8 @@ namespace DraraVia.Controllers
                 {
                     DeploymentStatus = DeploymentStatus.Fail,
                     ErrorMessage = ex.Message,
-                    Sql = script
+                    Sql = script,
+                    DatabaseName = connection.Database
                 };
             }
         }

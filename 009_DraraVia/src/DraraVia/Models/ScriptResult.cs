@@ -24,18 +24,18 @@ namespace DraraVia.Models
 
         public int NumChanges()
         {
-            return IncludedChanges.Split(",").Select(c => int.Parse(c)).Count();
+            return IncludedChanges.Split(",", StringSplitOptions.RemoveEmptyEntries).Select(c => int.Parse(c)).Count();
         }
 
         public string GetScriptText()
         {
-            var indexes = IncludedChanges.Split(",").Select(c => int.Parse(c)).ToList();
+            var indexes = IncludedChanges.Split(",", StringSplitOptions.RemoveEmptyEntries).Select(c => int.Parse(c)).ToList();
             return FormattedScript.ScriptText(indexes);
         }
 
         public List<string> GetScriptStatements()
         {
-            var indexes = IncludedChanges.Split(",").Select(c => int.Parse(c)).ToList();
+            var indexes = IncludedChanges.Split(",", StringSplitOptions.RemoveEmptyEntries).Select(c => int.Parse(c)).ToList();
             return FormattedScript.ScriptStatements(indexes);
         }
     }

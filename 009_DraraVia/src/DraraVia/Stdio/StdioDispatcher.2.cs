@@ -12,9 +12,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using DraraVia.Controllers;
 using DraraVia.Models;
-#if !START_ONLY
 using DraraVia.Presentation;
-#endif
 using DraraVia.Services;
 
 namespace WebApplication1.Stdio
@@ -33,7 +31,6 @@ namespace WebApplication1.Stdio
     /// </summary>
     public partial class StdioDispatcher
     {
-#if !START_ONLY
         private static DraftScript BuildDraft(IServiceProvider scope, DraftScriptOptions opts)
         {
             var comparison =
@@ -96,7 +93,6 @@ namespace WebApplication1.Stdio
             };
             return new DraftScript(formattedScript, draftId, meta);
         }
-#endif
 
         private static string BackgroundJob(IServiceProvider sp, Func<IServiceProvider, Task> work)
         {

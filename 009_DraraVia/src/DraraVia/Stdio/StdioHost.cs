@@ -133,19 +133,13 @@ public static class StdioHost
 #endif
 
         services.AddSingleton<ITaskService,               TaskService>();
-#if !START_ONLY
         services.AddSingleton<IDraftScriptService,        DraftScriptService>();
         services.AddSingleton<IDraftScriptCacheService,   DraftScriptCacheService>();
-#endif
         services.AddSingleton<ICreateScriptCacheService,  CreateScriptCacheService>();
-#if !START_ONLY
         services.AddSingleton<IScriptsFolderService,      ScriptsFolderService>();
-#endif
         services.AddSingleton<IDraftDataCompareOptionsService, DraftDataCompareOptionsService>();
         services.AddSingleton<IDataDraftScriptService,    DataDraftScriptService>();
-#if !START_ONLY
         services.AddSingleton<IScriptsFolderCreator,      PgScriptsFolderCreator>();
-#endif
 
         ILicenceService licenceService;
         var testLicence = Environment.GetEnvironmentVariable("PGCOMPARE_TEST_LICENCE");
@@ -162,9 +156,7 @@ public static class StdioHost
 
         services.AddTransient<IDbContextCreator,          DbContextCreator>();
         services.AddTransient<ISentryLogger,              SentryLogger>();
-#if !START_ONLY
         services.AddTransient<IDeployer,                  PgDeployer>();
-#endif
         services.AddTransient<IComparisonOrchestrationService, ComparisonOrchestrationService>();
         services.AddTransient<IComparisonDeltaService,    ComparisonDeltaService>();
         services.AddTransient<IDependencyGraphService,     DependencyGraphService>();

@@ -351,7 +351,6 @@ public partial class StdioDispatcher
         taskService.UpdateTaskJobId(task.Id, jobId);
         return new { message = "/api/tasks/" + jobId, comparisonId = newComparison.Id };
     }
-#if !START_ONLY
     /// <summary>
     /// A draft request may be served from cache only if it carries no
     /// user-specific state: with normalized Models.DraftScriptOptions the old
@@ -361,5 +360,4 @@ public partial class StdioDispatcher
     private static bool IsCacheableDraft(DraraVia.Models.DraftScriptOptions opts)
         => !opts.IncludeProgressLogging &&
            (opts.IncludedDifferences == null || opts.IncludedDifferences.Count == 0);
-#endif
 }

@@ -81,12 +81,11 @@ public partial class StdioDispatcher
         return Task.FromResult<object>(new { TaskHref = $"/api/tasks/{jobId}", ComparisonResultId = resultId });
     }
 
-#if !START_ONLY
     /// <summary>
     /// Extracts the catalog script files from the connection, then records them as a
     /// <see cref="DraraVia.Models.ScriptsFolder"/>.
     /// </summary>
-    private Task<object?> CreateScriptsFolder(DispatchContext ctx)
+    private Task<object?> ConnectionCreateScriptsFolder(DispatchContext ctx)
     {
         var context = ctx.Scope.GetRequiredService<PgCompareContext>();
         var taskService = ctx.Scope.GetRequiredService<ITaskService>();
@@ -132,8 +131,6 @@ public partial class StdioDispatcher
         taskService.UpdateTaskJobId(task.Id, jobId);
         return Task.FromResult<object>(new { TaskHref = $"/api/tasks/{jobId}" });
     }
-
-#endif
 
     /// <summary>
     /// Takes a snapshot of the connection's database, then records it.
@@ -210,7 +207,7 @@ public partial class StdioDispatcher
     /// <summary>
     /// Re-runs the comparison a deployment was made from.
     /// </summary>
-    private Task<object?> RecompareDeployment(DispatchContext ctx)
+    private Task<object?> DeploymentRecompare(DispatchContext ctx)
     {
         var context = ctx.Scope.GetRequiredService<PgCompareContext>();
         var deploymentId = ctx.PathInt("id");
@@ -229,11 +226,10 @@ public partial class StdioDispatcher
         return Task.FromResult<object>(EnqueueAdHocRecompare(ctx, priorComparison, deploymentId));
     }
 
-#if !START_ONLY
     /// <summary>
     /// Runs a background deployment and records the result.
     /// </summary>
-    private Task<object?> CreateDeployment(DispatchContext ctx)
+    private Task<object?> DeploymentCreate(DispatchContext ctx)
     {
         var opts = ctx.Body<NewDeploymentOptions>()!;
         var taskService = ctx.Scope.GetRequiredService<ITaskService>();
@@ -275,7 +271,7 @@ public partial class StdioDispatcher
                     ProjectId = opts.ProjectId ?? 0,
                 };
 
-                var databaseName = opts.Direction == ScriptPlanning.ScriptingDirection.XToY
+                var databaseName = opts.Direction == ScriptPlanning.ScriptingDirection.DeployingToY
                     ? project?.YDatabaseToCompare
                     : project?.XDatabaseToCompare;
 
@@ -283,7 +279,7 @@ public partial class StdioDispatcher
                 if (string.IsNullOrWhiteSpace(databaseName))
                 {
                     var comparison = context.Comparisons.FirstOrDefault(c => c.Id == opts.ComparisonResultId);
-                    databaseName = opts.Direction == ScriptPlanning.ScriptingDirection.XToY
+                    databaseName = opts.Direction == ScriptPlanning.ScriptingDirection.DeployingToY
                         ? comparison?.YDatabaseName
                         : comparison?.XDatabaseName;
                 }
@@ -354,9 +350,87 @@ public partial class StdioDispatcher
     }
 
     /// <summary>
+    /// Runs a deployment's stored script again on its target (after the target was mended) and records the
+    /// new result on the deployment.
+    /// </summary>
+    private Task<object?> DeploymentRetry(DispatchContext ctx)
+    {
+        var context = ctx.Scope.GetRequiredService<PgCompareContext>();
+        var deploymentId = ctx.PathInt("id");
+        if (!context.Deployments.Any(d => d.Id == deploymentId))
+        {
+            throw new InvalidOperationException("Deployment not found.");
+        }
+
+        var taskService = ctx.Scope.GetRequiredService<ITaskService>();
+        var task = taskService.CreateTask();
+        task.ResourceType = ResourceType.Deployment;
+        task.ResourceId = deploymentId;
+
+        var jobId = BackgroundJob(_sp, (serviceProviderScope) =>
+        {
+            try
+            {
+                var deployer = serviceProviderScope.GetRequiredService<DraraVia.Controllers.IDeployer>();
+                var context = serviceProviderScope.GetRequiredService<IDbContextCreator>().Create();
+                var taskService = serviceProviderScope.GetRequiredService<ITaskService>();
+
+                var deployment = context.Deployments.First(d => d.Id == deploymentId);
+                var connectionDetails = context.ConnectionDetails.FirstOrDefault(c => c.Id == deployment.ConnectionDetailsId)
+                    ?? throw new InvalidOperationException("Connection not found");
+
+                // The stored script is run as it was recorded (its pre-/post-deploy scripts in it).
+                var formattedScript = new Scripting.Formatting.FormattedScript();
+                formattedScript.FormattedStatements.Add(new Scripting.Formatting.FormattedStatement { Text = deployment.ScriptText });
+                var scriptResult = new ScriptResult
+                {
+                    ComparisonId = deployment.ComparisonBeforeDeployId,
+                    IncludedChanges = "0",
+                    FormattedScript = formattedScript,
+                    CreatedAt = DateTime.UtcNow,
+                    ProjectId = deployment.ProjectId ?? 0,
+                };
+
+                var result = deployer.Deploy(scriptResult, connectionDetails, deployment.DatabaseName ?? "",
+                    msg => taskService.AddProgressMessage(task.Id, msg),
+                    () => taskService.GetTaskById(task.Id).TaskStatus == Models.TaskStatus.Cancelled,
+                    null, null,
+                    notice => taskService.AddNoticeMessage(task.Id, notice));
+
+                if (result.DeploymentStatus == Models.DeploymentStatus.Cancelled)
+                {
+                    return Task.CompletedTask;
+                }
+
+                deployment.DeploymentResult = result.DeploymentStatus;
+                deployment.ErrorMessage = result.ErrorMessage;
+                deployment.DatabaseName = result.DatabaseName ?? deployment.DatabaseName;
+                deployment.CreatedAt = DateTime.UtcNow;
+                context.SaveChanges();
+
+                var t = taskService.GetTaskById(task.Id);
+                t.TaskStatus = deployment.DeploymentResult == Models.DeploymentStatus.Fail ? Models.TaskStatus.Fail : Models.TaskStatus.Success;
+                t.ErrorMessage = deployment.ErrorMessage;
+            }
+            catch (Exception ex)
+            {
+                using var ctx = _sp.CreateScope();
+                var t = ctx.ServiceProvider.GetRequiredService<ITaskService>().GetTaskById(task.Id);
+                t.TaskStatus = Models.TaskStatus.Fail;
+                t.ErrorMessage = ex.Message;
+                Console.Error.WriteLine($"[stdio] deployment retry failed: {ex}");
+            }
+
+            return Task.CompletedTask;
+        });
+        taskService.UpdateTaskJobId(task.Id, jobId);
+        return Task.FromResult<object>(new { TaskHref = $"/api/tasks/{jobId}" });
+    }
+
+    /// <summary>
     /// Renders a draft deployment script (cached for the common case).
     /// </summary>
-    private async Task<object?> CreateDraft(DispatchContext ctx)
+    private async Task<object?> ScriptDraft(DispatchContext ctx)
     {
         var draftScriptOptions = ctx.Body<DraftScriptOptions>();
         if (IsCacheableDraft(draftScriptOptions))
@@ -376,7 +450,7 @@ public partial class StdioDispatcher
     /// Fire-and-forget: renders and caches the draft so a later request is a cache hit.
     /// Always returns immediately.
     /// </summary>
-    private Task<object?> PrefetchDraft(DispatchContext ctx)
+    private Task<object?> ScriptDraftPrewarm(DispatchContext ctx)
     {
         var draftScriptOptions = ctx.Body<DraftScriptOptions>();
         if (IsCacheableDraft(draftScriptOptions))
@@ -393,7 +467,6 @@ public partial class StdioDispatcher
         return Task.FromResult<object>(new { Started = true });
     }
 
-#endif
     /// <summary>
     /// Creates a background task that runs a data comparison for the project.
     /// </summary>

@@ -5,9 +5,7 @@ using DraraVia.Controllers;
 using DraraVia.Models;
 using DraraVia.Presentation;
 using DraraVia.Services;
-#if !START_ONLY
 using Scripting.Formatting;
-#endif
 using Utils;
 
 namespace WebApplication1.Stdio;
@@ -129,24 +127,23 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(null);
     }
 
-#if !START_ONLY
     // --- deployments ---
 
-    public Task<object?> ListDeployments(DispatchContext ctx)
+    public Task<object?> DeploymentsList(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var deployments = db.Deployments.ToList().Select(d => (object)DeploymentPayload(d, db)).ToList();
         return Task.FromResult<object?>(deployments);
     }
 
-    public Task<object?> GetDeployment(DispatchContext ctx)
+    public Task<object?> DeploymentGet(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var deployment = db.Deployments.FirstOrDefault(x => x.Id == ctx.PathInt("id"));
         return Task.FromResult<object?>(deployment == null ? null : DeploymentPayload(deployment, db));
     }
 
-    public Task<object?> DeleteDeployment(DispatchContext ctx)
+    public Task<object?> DeploymentDelete(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<PgCompareContext>();
         var deployment = db.Deployments.FirstOrDefault(x => x.Id == ctx.PathInt("id"));
@@ -158,7 +155,7 @@ public partial class StdioDispatcher
         return Task.FromResult<object?>(null);
     }
 
-    public Task<object?> GetUnifiedScriptText(DispatchContext ctx)
+    public Task<object?> ScriptText(DispatchContext ctx)
     {
         var draftScriptService = ctx.Scope.GetRequiredService<IDraftScriptService>();
         var req = ctx.Body<ScriptTextOptions>();
@@ -173,13 +170,12 @@ public partial class StdioDispatcher
 
     // --- scripts folders ---
 
-    public Task<object?> GetScriptsFolder(DispatchContext ctx)
+    public Task<object?> ScriptsFolderGet(DispatchContext ctx)
     {
         var scriptsFolderService = ctx.Scope.GetRequiredService<IScriptsFolderService>();
-        return Task.FromResult<object?>(scriptsFolderService.GetScriptsFolder(ctx.PathInt("id")));
+        return Task.FromResult<object?>(new ScriptsFolderResult(scriptsFolderService.GetScriptsFolder(ctx.PathInt("id")).FullName));
     }
 
-#endif
 
     // --- data projects ---
 
