@@ -16,6 +16,7 @@ namespace ScriptPlanning {
                         StatementType.CreateView,
                         StatementType.CreateTable,
                         StatementType.AddColumn,
+                        StatementType.AlterColumnDatatype,
                         StatementType.CreateMaterializedView,
                         StatementType.CreateFunction
                     );
@@ -28,7 +29,8 @@ namespace ScriptPlanning {
                                 ret.Add(i);
                             }
                         } else if (refObj.ReferencedObjectType == ReferencedObjectType.Table &&
-                            (dependentScriptChange.Statement.StatementType == StatementType.CreateTable || dependentScriptChange.Statement.StatementType == StatementType.AddColumn)) {
+                            (dependentScriptChange.Statement.StatementType == StatementType.CreateTable || dependentScriptChange.Statement.StatementType == StatementType.AddColumn
+                             || dependentScriptChange.Statement.StatementType == StatementType.AlterColumnDatatype)) {
                             var changeTable = (dependentScriptChange.Comparison.XObject ?? dependentScriptChange.Comparison.YObject) as ITable;
                             if (changeTable.SchemaName == refObj.ReferencedObject.SchemaName && changeTable.Name == refObj.ReferencedObject.Name) {
                                 ret.Add(i);
