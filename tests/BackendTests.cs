@@ -119,6 +119,8 @@ public partial class BackendTests
         var ex = await Assert.ThrowsAsync<InvalidOperationException>(
             () => d.DispatchAsync("POST", "/api/licence", [], JToken.FromObject(new { licenceJwt = "not.a.key" })));
         Assert.Equal("Invalid licence signature", ex.Message);
+        var (_, gated) = await d.DispatchAsync("POST", "/api/projects", [], JToken.FromObject(new { name = "p" }));
+        Assert.Equal("Licence not active", gated);
 
         Assert.True(StdioDispatcher.RequiresActiveLicence("POST", "/api/projects", null));
         Assert.True(StdioDispatcher.RequiresActiveLicence("POST", "/api/comparisons/3/report", null));

@@ -221,15 +221,12 @@ public partial class StdioDispatcher
         return Task.FromResult<object>(null);
     }
 
-#if !START_ONLY
     internal Comparison.Comparison DeserializeComparison(dynamic c)
     {
         return Newtonsoft.Json.JsonConvert.DeserializeObject<ComparisonDto>((string)c.SerializedComparison,
             ComparisonModel.SerializationSettings).ToComparison();
     }
-#endif
 
-#if !START_ONLY
     private sealed class SnapshotConnectionLookup
     {
         public DispatchContext ctx;
@@ -263,7 +260,7 @@ public partial class StdioDispatcher
 
         internal object ToComparisonListItem(ComparisonResult c)
         {
-            var options = awa(c.ComparisonOptions);
+            var options = ParseComparisonOptions(c.ComparisonOptions);
             return new
             {
                 Id = c.Id,
@@ -303,5 +300,4 @@ public partial class StdioDispatcher
         public int sinceId;
         public IComparisonService svc;
     }
-#endif
 }
