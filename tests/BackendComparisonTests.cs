@@ -149,6 +149,20 @@ public partial class BackendTests
         Assert.Equal(xc, (int)snapshot["connectionDetailsId"]);
         Assert.IsType<JArray>(snapshot["cluster"]["databases"]);   // read only when databases are compared
 
+        // An object's DDL from the stored snapshot (the owners come from the snapshot's roles); the table's runs.
+        uint Oid(string name) { using var c = x.Open(); return (uint)new NpgsqlCommand($"SELECT '{name}'::regclass::oid", c).ExecuteScalar()!; }
+        var table = (string)(await Call(d, "GET", $"/api/snapshots/{sid}/0/table/{Oid("app.customer")}"))["script"];
+        Assert.Contains("CREATE TABLE app.customer", table);
+        Assert.Contains("OWNER TO", table);
+        var view = (string)(await Call(d, "GET", $"/api/snapshots/{sid}/0/view/{Oid("app.names")}"))["script"];
+        Assert.Contains("CREATE VIEW app.names AS", view);
+        using (var empty = new PgTestDatabase("CREATE SCHEMA app;"))
+        {
+            empty.Execute(table);
+            using var c = empty.Open();
+            Assert.Equal(3L, new NpgsqlCommand("SELECT count(*) FROM information_schema.columns WHERE table_name = 'customer'", c).ExecuteScalar());
+        }
+
         await Call(d, "DELETE", $"/api/snapshots/{sid}");
         Assert.DoesNotContain(await Call(d, "GET", "/api/snapshots"), s => (int)s["id"] == sid);
     }

@@ -146,9 +146,9 @@ namespace DatabaseObjects.Postgres
          column.Collation = string.Empty;
          column.Collatable = false;
 
-         if (pgAttribute.AttCollation != Catalogs.Oid.Zero)
+         // The catalog holds the collations outside pg_catalog (its "default" and built-in ones are not read)
+         if (pgAttribute.AttCollation != Catalogs.Oid.Zero && catalog.PgCollations.TryGetValue(pgAttribute.AttCollation, out var pgCollation))
          {
-            Catalogs.PgCollation pgCollation = catalog.PgCollations[pgAttribute.AttCollation];
             if (pgCollation.CollName != "default" )
             {
                bool collationIsInDifferentSchemaThanTable = pgCollation.CollNamespace != pgClass.RelNamespace;

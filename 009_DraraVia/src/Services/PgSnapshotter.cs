@@ -23,6 +23,9 @@ public class PgSnapshotter : ISnapshotter
         progressReporter($"Connecting to {connectionDetails.Name}");
 
         var queries = new Queries(snapshotOptions, schemaName ?? "");
+        // A stored snapshot names its objects' owners from pg_roles (the create scripters of its objects, its
+        // cluster's roles); whether roles are compared stays with the comparison's own options.
+        snapshotOptions.ObjectsToInclude.CompareRoles = true;
         var builder = new CatalogBuilders.CatalogBuilder(queries,
             snapshotOptions.ObjectsToInclude);
 
