@@ -147,7 +147,7 @@ public partial class BackendTests
         Assert.Equal("baseline", (string)listed["name"]);
         var snapshot = await Call(d, "GET", $"/api/snapshots/{sid}");
         Assert.Equal(xc, (int)snapshot["connectionDetailsId"]);
-        Assert.IsType<JArray>(snapshot["cluster"]["databases"]);   // read only when databases are compared
+        Assert.Contains(snapshot["cluster"]["databases"], db => (string)db["name"] == x.Name);
 
         // An object's DDL from the stored snapshot (the owners come from the snapshot's roles); the table's runs.
         uint Oid(string name) { using var c = x.Open(); return (uint)new NpgsqlCommand($"SELECT '{name}'::regclass::oid", c).ExecuteScalar()!; }
@@ -156,6 +156,8 @@ public partial class BackendTests
         Assert.Contains("OWNER TO", table);
         var view = (string)(await Call(d, "GET", $"/api/snapshots/{sid}/0/view/{Oid("app.names")}"))["script"];
         Assert.Contains("CREATE VIEW app.names AS", view);
+        uint databaseOid; using (var c = x.Open()) databaseOid = (uint)new NpgsqlCommand("SELECT oid FROM pg_database WHERE datname = current_database()", c).ExecuteScalar()!;
+        Assert.Contains("CREATE DATABASE", (string)(await Call(d, "GET", $"/api/snapshots/{sid}/0/database/{databaseOid}"))["script"]);
         using (var empty = new PgTestDatabase("CREATE SCHEMA app;"))
         {
             empty.Execute(table);

@@ -23,9 +23,10 @@ public class PgSnapshotter : ISnapshotter
         progressReporter($"Connecting to {connectionDetails.Name}");
 
         var queries = new Queries(snapshotOptions, schemaName ?? "");
-        // A stored snapshot names its objects' owners from pg_roles (the create scripters of its objects, its
-        // cluster's roles); whether roles are compared stays with the comparison's own options.
+        // A stored snapshot names its objects' owners from pg_roles and holds its database (the create scripters
+        // of its objects, its cluster); whether roles and databases are compared stays with the comparison's options.
         snapshotOptions.ObjectsToInclude.CompareRoles = true;
+        snapshotOptions.ObjectsToInclude.CompareDatabases = true;
         var builder = new CatalogBuilders.CatalogBuilder(queries,
             snapshotOptions.ObjectsToInclude);
 
