@@ -232,6 +232,7 @@ CREATE INDEX child_qty_idx ON child (qty);
                 "schemas/app/indexes/orders_customer_idx.sql", "schemas/app/sequences/counter.sql", "schemas/app/tables/customer.sql",
                 "schemas/app/tables/orders.sql", "schemas/app/triggers/orders_touch.sql", "schemas/app/views/big_orders.sql"
             }, files.Where(f => f.StartsWith("schemas/app")));
+            Assert.DoesNotContain(files, f => f.Contains("multirange"));   // built-in casts are not the database's
             Assert.StartsWith("CREATE TABLE app.orders", File.ReadAllText(Path.Combine(result.Directory.FullName, "schemas/app/tables/orders.sql")));
         }
         finally

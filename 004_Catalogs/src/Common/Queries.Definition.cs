@@ -571,6 +571,7 @@ ORDER BY a.attnum";
             INNER JOIN pg_type t ON c.castsource = t.oid
             INNER JOIN pg_type t2 ON c.casttarget = t2.oid
             WHERE (t.typtype != 'b' OR t2.typtype !='b')
+            AND c.oid >= 16384 -- FirstNormalObjectId: the built-in casts (e.g. range -> multirange) are not the database's own
             AND c.oid NOT IN (
                           select objid from pg_catalog.pg_depend
                           where refclassid::regclass::text = 'pg_extension'
