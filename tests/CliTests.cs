@@ -11,27 +11,9 @@ public class PgcCollection { }
 // pgc run as its start configures it: GalteVel.Program.Main for the licence check, GalteVel.Program.CreateApp() behind it.
 // Each test gets its own home (~/.pgc), data folder (licence) and working directory.
 [Collection("pgc")]
-public sealed class CliTests : IDisposable
+public sealed class CliTests : PgcHome
 {
-    private readonly string m_Dir = Directory.CreateTempSubdirectory("pgc-cli-").FullName;
-    private readonly string m_OldDir = Directory.GetCurrentDirectory();
-    private readonly string m_OldHome = Environment.GetEnvironmentVariable("HOME");
-    private readonly string m_OldData = Environment.GetEnvironmentVariable("PGCOMPARE_DATA_FOLDER");
-
-    public CliTests()
-    {
-        Environment.SetEnvironmentVariable("HOME", m_Dir);
-        Environment.SetEnvironmentVariable("PGCOMPARE_DATA_FOLDER", Path.Combine(m_Dir, "data"));
-        Directory.SetCurrentDirectory(m_Dir);
-    }
-
-    public void Dispose()
-    {
-        Directory.SetCurrentDirectory(m_OldDir);
-        Environment.SetEnvironmentVariable("HOME", m_OldHome);
-        Environment.SetEnvironmentVariable("PGCOMPARE_DATA_FOLDER", m_OldData);
-        Directory.Delete(m_Dir, true);
-    }
+    public CliTests() : base("pgc-cli-") { }
 
     internal static (int Code, string Output) Run(Func<string[], int> start, params string[] args)
     {

@@ -11,27 +11,9 @@ namespace Tests;
 // does: JSON-RPC lines on stdin, answers on stdout. The SDK's stdio transport opens the process's own standard streams
 // (fd 0 and 1), so for the start of a run fd 0 and 1 point at pipes of the test, until the server has answered initialize.
 [Collection("pgc")]
-public sealed class McpTests : IDisposable
+public sealed class McpTests : PgcHome
 {
-    private readonly string m_Dir = Directory.CreateTempSubdirectory("pgc-mcp-").FullName;
-    private readonly string m_OldDir = Directory.GetCurrentDirectory();
-    private readonly string m_OldHome = Environment.GetEnvironmentVariable("HOME");
-    private readonly string m_OldData = Environment.GetEnvironmentVariable("PGCOMPARE_DATA_FOLDER");
-
-    public McpTests()
-    {
-        Environment.SetEnvironmentVariable("HOME", m_Dir);
-        Environment.SetEnvironmentVariable("PGCOMPARE_DATA_FOLDER", Path.Combine(m_Dir, "data"));
-        Directory.SetCurrentDirectory(m_Dir);
-    }
-
-    public void Dispose()
-    {
-        Directory.SetCurrentDirectory(m_OldDir);
-        Environment.SetEnvironmentVariable("HOME", m_OldHome);
-        Environment.SetEnvironmentVariable("PGCOMPARE_DATA_FOLDER", m_OldData);
-        Directory.Delete(m_Dir, true);
-    }
+    public McpTests() : base("pgc-mcp-") { }
 
     [DllImport("libc", SetLastError = true)] private static extern int pipe2(int[] fds, int flags);
     [DllImport("libc", SetLastError = true)] private static extern int dup(int fd);

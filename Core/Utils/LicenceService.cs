@@ -244,19 +244,8 @@ namespace Utils
             return Convert.ToHexString(hash, 0, 16).ToLowerInvariant();
         }
 
-        private readonly struct FileStamp : IEquatable<FileStamp>
+        private readonly record struct FileStamp(bool Exists, DateTime LastWriteUtc, long Length)
         {
-            private readonly bool m_Exists;
-            private readonly DateTime m_LastWriteUtc;
-            private readonly long m_Length;
-
-            private FileStamp(bool exists, DateTime lastWriteUtc, long length)
-            {
-                m_Exists = exists;
-                m_LastWriteUtc = lastWriteUtc;
-                m_Length = length;
-            }
-
             public static FileStamp Of(string path)
             {
                 try
@@ -271,15 +260,6 @@ namespace Utils
                     return new FileStamp(false, DateTime.MinValue, -1);
                 }
             }
-
-            public bool Equals(FileStamp other)
-            {
-                return m_Exists == other.m_Exists && m_LastWriteUtc == other.m_LastWriteUtc && m_Length == other.m_Length;
-            }
-
-            public override bool Equals(object? obj) => obj is FileStamp other && Equals(other);
-
-            public override int GetHashCode() => HashCode.Combine(m_Exists, m_LastWriteUtc, m_Length);
         }
     }
 }

@@ -53,54 +53,23 @@ public partial class StdioDispatcher
     internal Task<object?> ComparisonsList(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<DraraVia.Models.PgCompareContext>();
-        var pipelineOwned = db.PipelineRunSteps
-            .Where(s => s.ComparisonResultId != null)
-            .Select(s => s.ComparisonResultId!.Value)
-            .ToList();
-        var snapshotConnections = db.Snapshots
-            .ToDictionary(s => s.Id, s => s.ConnectionDetailsId);
+        // The D4 projection (ComparisonListProjection): adds the source types, file paths and deploy scripts
+        // of the submitted options.
+        var projection = new ComparisonListProjection
+        {
+            pipelineOwned = db.PipelineRunSteps
+                .Where(s => s.ComparisonResultId != null)
+                .Select(s => s.ComparisonResultId!.Value)
+                .ToList(),
+            snapshotConnections = db.Snapshots
+                .ToDictionary(s => s.Id, s => s.ConnectionDetailsId)
+        };
 
         var result = db.Comparisons.Where(c => c.ProjectId == null && c.Active)
             .OrderByDescending(c => c.CreatedAt)
             .AsEnumerable()
-            .Where(c => !pipelineOwned.Contains(c.Id))
-            .Select(c =>
-            {
-                // The D4 projection (ComparisonListProjection.ToComparisonListItem): adds the source types,
-                // file paths and deploy scripts of the submitted options.
-                var options = StdioDispatcher.ParseComparisonOptions(c.ComparisonOptions);
-                int? ConnectionId(int? snapshotId) => snapshotId.HasValue && snapshotConnections.TryGetValue(snapshotId.Value, out var connId) ? connId : null;
-                return new
-                {
-                    Id = c.Id,
-                    CreatedAt = c.CreatedAt.ToLocalTime().ToString("o"),
-                    Status = c.Status,
-                    ProjectId = c.ProjectId,
-                    IsSingleSchemaComparison = c.IsSingleSchemaComparison,
-                    XSnapshotId = c.XSnapshotId,
-                    XConnectionDetailsId = ConnectionId(c.XSnapshotId),
-                    XDatabaseName = c.XDatabaseName,
-                    XSchemaName = c.XSchemaName,
-                    XSourceType = options?.XSourceType ?? "live",
-                    XFilePath = options?.XFilePath,
-                    YSnapshotId = c.YSnapshotId,
-                    YConnectionDetailsId = ConnectionId(c.YSnapshotId),
-                    YDatabaseName = c.YDatabaseName,
-                    YSchemaName = c.YSchemaName,
-                    YSourceType = options?.YSourceType ?? "live",
-                    YFilePath = options?.YFilePath,
-                    InProgress = c.InProgress,
-                    Duration = c.Duration,
-                    IsStarred = c.IsStarred,
-                    Note = c.Note,
-                    PreDeployScript = options?.PreDeployScript,
-                    PostDeployScript = options?.PostDeployScript,
-                    PreDeployScriptPath = options?.PreDeployScriptPath,
-                    PostDeployScriptPath = options?.PostDeployScriptPath,
-                    PreDeployScriptSource = options?.PreDeployScriptSource,
-                    PostDeployScriptSource = options?.PostDeployScriptSource
-                };
-            })
+            .Where(projection.IsNotPipelineOwned)
+            .Select(projection.ToComparisonListItem)
             .ToList();
         return Task.FromResult<object?>(result);
     }
