@@ -184,6 +184,19 @@ CREATE INDEX child_qty_idx ON child (qty);
         AssertIdentical(x, y, script);
     }
 
+    // A column on one side only is the add/drop column planners' work: the reorder rebuild (which a view blocks) stays out.
+    [Fact]
+    public void ChangeScriptDropsAMiddleColumnThatShiftsTheOthersWithoutRebuildingTheTable()
+    {
+        using var x = new PgTestDatabase("CREATE TABLE t (id integer PRIMARY KEY, b text); CREATE VIEW v AS SELECT id, b FROM t;");
+        using var y = new PgTestDatabase("CREATE TABLE t (id integer PRIMARY KEY, a text, b text); CREATE VIEW v AS SELECT id, b FROM t;");
+
+        var script = ChangeScript(x, y, ScriptingDirection.DeployingToY);
+        y.Execute(script);
+
+        AssertIdentical(x, y, script);
+    }
+
     // Each object of a live database through PgCreateScriptCreator, kinds in the order they can be created.
     private static string CreateScriptOfDatabase(PgCatalog catalog)
     {

@@ -28,7 +28,10 @@ public class ReorderTableColumnsPlanner : IAlterPlanner<ITable>
 				&& s.Differences.Any(d => d.Status == DiffStatus.Different
 					&& d.DifferenceProperty == DifferenceProperty.Position));
 
-		if (!hasColumnOrderingDifference) return;
+		// A column on one side only shifts the others' positions: only the shared columns' order needs a rebuild
+		var xNames = tableComparison.X.Columns.OrderBy(c => c.Position).Select(c => c.Name).ToList();
+		var yNames = tableComparison.Y.Columns.OrderBy(c => c.Position).Select(c => c.Name).ToList();
+		if (!hasColumnOrderingDifference || xNames.Intersect(yNames).SequenceEqual(yNames.Intersect(xNames))) return;
 
 		var existingTable = script.Direction == ScriptingDirection.DeployingToY ? tableComparison.Y : tableComparison.X;
 		var desiredTable = script.Direction == ScriptingDirection.DeployingToY ? tableComparison.X : tableComparison.Y;
