@@ -8,9 +8,6 @@ namespace Scripting.Statements.Alter.Table
     {
         protected override Node BuildClause(ColumnCommentDifference columnCommentDifferent)
         {
-            if (string.IsNullOrWhiteSpace(columnCommentDifferent.Comment))
-                return ClauseTypeNode;
-
             var commentText = string.IsNullOrWhiteSpace(columnCommentDifferent.Comment)
                 ? NodeFactory.CreateKeywordNode(KeyWords.NULL)
                 : NodeFactory.CreateStringConstantNode(columnCommentDifferent.Comment.Replace("'", "''"));
