@@ -20,7 +20,7 @@ public static class AlterColumnSerialSqlWriter
         {
             if (i > 0)
             {
-                lines.Add(",");
+                lines.Add("");
             }
             var c = cols[i];
             var seq = NameUtils.GetName(schema, name + "_" + c.Name + "_seq");
@@ -29,7 +29,7 @@ public static class AlterColumnSerialSqlWriter
             lines.Add("ALTER TABLE " + NameUtils.GetName(schema, name));
             lines.Add("ALTER COLUMN " + colName + " SET DEFAULT nextval('" + seq + "') ,");
             lines.Add("ALTER COLUMN " + colName + " SET NOT NULL ;");
-            lines.Add("ALTER SEQUENCE " + seq + " OWNED BY " + NameUtils.GetName(name, c.Name) + " ;");
+            lines.Add("ALTER SEQUENCE " + seq + " OWNED BY " + NameUtils.GetName(schema, name) + "." + colName + " ;");
         }
         return string.Join(System.Environment.NewLine, lines);
     }
