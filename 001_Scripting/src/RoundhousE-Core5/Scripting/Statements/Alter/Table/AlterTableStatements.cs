@@ -87,8 +87,6 @@ internal class AlterColumnsSerialBuilder : ClauseBuilder<ColumnsSerialDifference
     {
         for (int i = 0; i < columnsToAlter.ColumnsToAlter.Count; i++)
         {
-            if (i > 0) ClauseTypeNode.AddChild(NodeFactory.CreateSpecialCharacterNode(SpecialCharacterTypes.COMMA));
-
             var c = columnsToAlter.ColumnsToAlter[i];
             var sequenceName = NameUtils.GetName(columnsToAlter.SchemaName, columnsToAlter.Name + "_" + c.Name + "_seq");
 
@@ -116,7 +114,7 @@ internal class AlterColumnsSerialBuilder : ClauseBuilder<ColumnsSerialDifference
                 NodeFactory.CreateKeywordNode(KeyWords.ALTER, KeyWords.SEQUENCE),
                 NodeFactory.CreateIdentifierNode(sequenceName),
                 NodeFactory.CreateKeywordNode(KeyWords.OWNED, KeyWords.BY),
-                NodeFactory.CreateIdentifierNode(NameUtils.GetName(columnsToAlter.Name, c.Name)),
+                NodeFactory.CreateIdentifierNode(NameUtils.GetName(columnsToAlter.SchemaName, columnsToAlter.Name) + "." + NameUtils.GetName(c.Name)),
                 NodeFactory.CreateSpecialCharacterNode(SpecialCharacterTypes.SEMI_COLON)
             );
         }
