@@ -243,13 +243,14 @@ namespace Scripting.Statements.Create.Table
 		}
 
 		/// <summary>
-		/// The identity-only signature used after the name (IN / INOUT
-		/// arguments, types only).
+		/// The identity-only signature used after the name (IN / INOUT /
+		/// VARIADIC arguments, types only).
 		/// </summary>
 		private static string Signature(IFunction f)
 		{
 			var args = f.Arguments.Where(a =>
-				a.ArgumentMode == ArgMode.IN || a.ArgumentMode == ArgMode.INOUT);
+				a.ArgumentMode == ArgMode.IN || a.ArgumentMode == ArgMode.INOUT
+				|| a.ArgumentMode == ArgMode.VARIADIC);
 
 			var parts = new List<string>();
 			foreach (var a in args)
