@@ -367,7 +367,7 @@ namespace Scripting.Statements.Create.Table
 		{
 			ClauseTypeNode.AddChild(NodeFactory.CreateSpecialCharacterNode(SpecialCharacterTypes.OPEN_PARENTHESIS));
 			var args = function.Arguments.Where(a =>
-				a.ArgumentMode == ArgMode.IN || a.ArgumentMode == ArgMode.INOUT).ToList();
+				a.ArgumentMode == ArgMode.IN || a.ArgumentMode == ArgMode.INOUT || a.ArgumentMode == ArgMode.VARIADIC).ToList();
 			for (int i = 0; i < args.Count; i++)
 			{
 				if (i > 0)
