@@ -83,6 +83,10 @@ namespace Scripting
             {
                 opts.Add(KeyWords.INHERIT.DisplayName);
             }
+            else
+            {
+                opts.Add("NOINHERIT");
+            }
 
             if (role.CanLogin)
             {
