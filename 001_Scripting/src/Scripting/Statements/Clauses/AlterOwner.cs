@@ -21,7 +21,7 @@ public class AlterOwner<T> : ClauseBuilder<T> where T : INameable
 
     protected override Node BuildClause(T ownedObject)
     {
-        if (Options.IgnoreOwner) return ClauseTypeNode!;
+        if (Options.IgnoreOwner || GetOwner == null) return ClauseTypeNode!;
         var identifierBuilder = new NameableIdentifierBuilder<T>();
         return ClauseTypeNode!.AddChildren([
             NodeFactory.CreateKeywordNode(KeyWords.ALTER, ObjectType),
