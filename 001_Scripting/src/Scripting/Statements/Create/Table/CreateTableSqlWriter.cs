@@ -102,7 +102,7 @@ namespace Scripting.Statements.Create.Table
 				{
 					foreach (var objectAcl in col.Privileges ?? new List<ObjectAcl>())
 					{
-						privilegeLines.Add("GRANT " + string.Join(", ", objectAcl.Privileges.Select(p => p.Name)) + " " + NameUtils.GetName(col) + " ON TABLE " + NameUtils.GetName(table) + " TO " + NameUtils.GetName(objectAcl.Grantee) + " ;");
+						privilegeLines.Add("GRANT " + string.Join(", ", objectAcl.Privileges.Select(p => p.Name + " ( " + NameUtils.GetName(col) + " )")) + " ON TABLE " + NameUtils.GetName(table) + " TO " + NameUtils.GetName(objectAcl.Grantee) + " ;");
 					}
 				}
 
