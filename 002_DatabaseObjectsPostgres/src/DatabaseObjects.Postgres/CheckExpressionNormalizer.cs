@@ -131,7 +131,7 @@ namespace DatabaseObjects.Postgres
                         }
                         else if (a.EndsWith("'[]"))
                         {
-                            rebuilt.Add(a.Substring(0, a.Length - "'[]".Length));
+                            rebuilt.Add(a.Substring(0, a.Length - "[]".Length));
                         }
                         else
                         {
@@ -611,7 +611,7 @@ namespace DatabaseObjects.Postgres
         // Full match for temporal literals with their ::type cast tail (anchored by boundary).
         // The literal body may contain doubled quotes, so `''` is part of the alternation.
         private static readonly Regex TemporalCastPattern = new Regex(
-            @"'((?:[^']|'')*)'::(?:timestamp\s+without\s+time\s+zone|timestamp\s+with\s+time\s+zone|timestamp|timetz|time|date)(?!\w)",
+            @"'((?:[^']|'')*)'::(?:timestamp\s+without\s+time\s+zone|timestamp\s+with\s+time\s+zone|timestamp|time\s+without\s+time\s+zone|time\s+with\s+time\s+zone|timetz|time|date)(?!\w)",
             RegexOptions.Compiled);
 
         /// <summary>
@@ -961,9 +961,10 @@ namespace DatabaseObjects.Postgres
             string[] parts = fromClause.Split(' ');
             string tablePart = parts[0];
             string prefix;
-            if (parts.Length >= 2 && IsIdentifier(parts[1]))
+            int aliasIdx = parts.Length >= 3 && parts[1] == "as" ? 2 : 1;
+            if (parts.Length > aliasIdx && IsIdentifier(parts[aliasIdx]))
             {
-                prefix = parts[1];
+                prefix = parts[aliasIdx];
             }
             else
             {
@@ -1220,12 +1221,26 @@ namespace DatabaseObjects.Postgres
                 sb.Append(text, i, clauseStart + marker.Length - i);
                 int exprStart = clauseStart + marker.Length;
                 int exprEnd = FindClauseBoundary(text, exprStart);
+                if (keyword == "on")
+                {
+                    exprEnd = FindJoinBoundary(text, exprStart, exprEnd);
+                }
                 string expr = text.Substring(exprStart, exprEnd - exprStart);
                 string normalizedExpr = NormalizeViewExpressionParens(expr);
                 sb.Append(normalizedExpr);
                 i = exprEnd;
             }
             return sb.ToString();
+        }
+
+        private static int FindJoinBoundary(string text, int start, int end)
+        {
+            foreach (string kw in new[] { " join ", " left join ", " right join ", " full join ", " cross join ", " natural " })
+            {
+                int idx = IndexOfTopLevel(text, kw, start);
+                if (idx >= 0 && idx < end) { end = idx; }
+            }
+            return end;
         }
 
         private static int SkipStringLiteral(string text, int i)
