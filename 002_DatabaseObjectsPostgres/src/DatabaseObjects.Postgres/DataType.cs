@@ -114,7 +114,7 @@ namespace DatabaseObjects.Postgres
       {
          if (IsTimeType(typeName))
          {
-            return string.Format(m_TimeTypeTemplates[typeName], precision);
+            return string.Format(m_TimeTypeTemplates[GetDataTypeCommonName(typeName)], precision);
          }
          return typeName;
       }
