@@ -131,7 +131,7 @@ namespace DatabaseObjects.Postgres
                 }
                 else
                 {
-                    var defaults = Regex.Split(pgFunction.ProArgDefaults, @"(?![^)(]*\([^)(]*?\)\)), (?![^\[]*\])").ToList();
+                    var defaults = SplitDefaults(pgFunction.ProArgDefaults);
                     for(int i = defaults.Count - 1; i > -1; i--)
                     {
                         function.Arguments.FindLast(a => (a.ArgumentMode == ArgMode.IN || a.ArgumentMode == ArgMode.INOUT)
@@ -141,6 +141,30 @@ namespace DatabaseObjects.Postgres
             }
 
             function.Arguments = function.Arguments ?? new List<IFunctionArgument>();
+        }
+
+        private static List<string> SplitDefaults(string value)
+        {
+            var parts = new List<string>();
+            int depth = 0, start = 0;
+            bool inSingle = false, inDouble = false;
+            for (int i = 0; i < value.Length; i++)
+            {
+                char c = value[i];
+                if (inSingle) { if (c == '\'') inSingle = false; }
+                else if (inDouble) { if (c == '"') inDouble = false; }
+                else if (c == '\'') inSingle = true;
+                else if (c == '"') inDouble = true;
+                else if (c == '(' || c == '[') depth++;
+                else if (c == ')' || c == ']') depth--;
+                else if (c == ',' && depth == 0)
+                {
+                    parts.Add(value.Substring(start, i - start));
+                    start = i + 1;
+                }
+            }
+            parts.Add(value.Substring(start));
+            return parts;
         }
     }
 }
