@@ -53,6 +53,14 @@ namespace DatabaseObjects.Postgres
           Name = "UPDATE"
         });
       }
+
+      if ((pgTrigger.TgType & 32) == 32)
+      {
+        trigger.Events.Add(new DatabaseObjectName
+        {
+          Name = "TRUNCATE"
+        });
+      }
     }
 
     private void SetTriggerForEach(ITrigger trigger, PgTrigger pgTrigger)
