@@ -19,7 +19,7 @@ namespace DatabaseObjects.Postgres
     {
       IEnumerable<string> options = userMapping.UmOptions?.Select(s =>
       {
-        var kvp = s.Split('=');
+        var kvp = s.Split(new[] { '=' }, 2);
         return kvp[0] + " '" + kvp[1] + "'";
       });
 
