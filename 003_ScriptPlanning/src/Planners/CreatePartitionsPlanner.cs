@@ -28,7 +28,7 @@ public class CreatePartitionsPlanner : IAlterPlanner<ITable>
         newPartitions.ForEach(np => {
             var stmt = new ScriptStatement(
                 StatementType.CreatePartition,
-                CreatePartitionSqlWriter.Write(np.XObject as IPartition)
+                CreatePartitionSqlWriter.Write((script.Direction == ScriptingDirection.DeployingToY ? np.XObject : np.YObject) as IPartition)
             );
             script.AddScriptStatement(stmt, tableToAlter, tableComparison);
         });
