@@ -28,7 +28,7 @@ public class DropPartitionsPlanner : IAlterPlanner<ITable>
         dropPartitions.ForEach(np => {
             var stmt = new ScriptStatement(
                 StatementType.DropPartition,
-                DropPartitionSqlWriter.Write(np.YObject as IPartition)
+                DropPartitionSqlWriter.Write((script.Direction == ScriptingDirection.DeployingToY ? np.YObject : np.XObject) as IPartition)
             );
             script.AddScriptStatement(stmt, tableToAlter, tableComparison);
         });
