@@ -12,6 +12,7 @@ namespace ScriptPlanning {
                 var fks = tableBeingCreated.ForeignKeyConstraints.Where(
                     fk => fk.ReferencedTableSchema != tableBeingCreated.SchemaName || fk.ReferencedTable != tableBeingCreated.Name
                 );
+                if (!fks.Any()) fks = tableBeingCreated.ForeignKeyConstraints;
                 foreach (var fk in fks) {
                     var tableAndAddColumnIndexes = typeIndex.OfAny(StatementType.CreateTable, StatementType.AddColumn);
                     foreach (var i in tableAndAddColumnIndexes) {
