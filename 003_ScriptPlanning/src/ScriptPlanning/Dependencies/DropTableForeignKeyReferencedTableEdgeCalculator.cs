@@ -14,7 +14,7 @@ namespace ScriptPlanning {
                     if (dependentScriptChange.Statement.StatementType == StatementType.DropTable) {
                         var changeTable = (dependentScriptChange.Comparison.YObject ?? dependentScriptChange.Comparison.XObject) as ITable;
                         foreach (var fk in changeTable.ForeignKeyConstraints) {
-                            if (tableBeingDropped.SchemaName == fk.ReferencedTableSchema && tableBeingDropped.Name == fk.ReferencedTable) {
+                            if (!ReferenceEquals(dependentScriptChange, scriptChange) && tableBeingDropped.SchemaName == fk.ReferencedTableSchema && tableBeingDropped.Name == fk.ReferencedTable) {
                                 ret.Add(i);
                             }
                         }
