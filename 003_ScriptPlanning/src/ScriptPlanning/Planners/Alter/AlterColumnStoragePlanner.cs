@@ -57,8 +57,9 @@ public class AlterColumnStoragePlanner : IAlterPlanner<ITable>
     public List<ColumnStorageDifference> FindColumnsToAlter(IEnumerable<Comparison> columnDifferences, ScriptingDirection direction)
     {
         return columnDifferences.Where(c => 
-            !(direction == ScriptingDirection.DeployingToY ? c.XObject as IColumn : c.YObject as IColumn).StorageIsDefaultForType
-            && c.Differences.Any(d => d.Status == DiffStatus.Different && d.DifferenceProperty == DifferenceProperty.ColumnDatatype))
+            (!(direction == ScriptingDirection.DeployingToY ? c.XObject as IColumn : c.YObject as IColumn).StorageIsDefaultForType
+                || !c.Differences.Any(d => d.Status == DiffStatus.Different && d.DifferenceProperty == DifferenceProperty.ColumnDatatype))
+            && c.Differences.Any(d => d.Status == DiffStatus.Different && d.DifferenceProperty == DifferenceProperty.Storage))
             .Select(c => 
             {
                 var diff = c.Differences.First(d => d.DifferenceProperty == DifferenceProperty.Storage);
