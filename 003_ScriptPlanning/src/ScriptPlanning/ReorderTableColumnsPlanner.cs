@@ -83,9 +83,23 @@ public class ReorderTableColumnsPlanner : IAlterPlanner<ITable>
 
 		// Phase 2: Copy data
 		sb.AppendLine($"INSERT INTO {qualifiedTempName} ({columnList})");
+		if (createTableColumns.Any(c => c.IdentityCol == IdentityColType.GeneratedAlways))
+		{
+			sb.AppendLine("OVERRIDING SYSTEM VALUE");
+		}
 		sb.AppendLine($"SELECT {columnList}");
 		sb.AppendLine($"FROM {qualifiedExistingName};");
 		sb.AppendLine();
+
+		// Advance identity/serial sequences past the copied values
+		foreach (var col in createTableColumns.Where(c => c.IdentityCol == IdentityColType.GeneratedAlways
+			|| c.IdentityCol == IdentityColType.GeneratedByDefault || c.IsSerial))
+		{
+			var tableLiteral = qualifiedTempName.Replace("'", "''");
+			var columnLiteral = col.Name.Replace("'", "''");
+			sb.AppendLine($"SELECT setval(pg_get_serial_sequence('{tableLiteral}', '{columnLiteral}'), MAX({NameUtils.GetName(col.Name)})) FROM {qualifiedTempName};");
+			sb.AppendLine();
+		}
 
 		// Phase 3: Drop old table
 		sb.AppendLine($"DROP TABLE {qualifiedExistingName};");
