@@ -31,7 +31,7 @@ public class TableColumnDependenciesCalculator : IEdgeCalculator
                     {
                         var typeObj = (changeObj.Comparison.XObject ?? changeObj.Comparison.YObject) as ICompositeType;
 
-                        if (typeObj.SchemaName == column.DataTypeSchema && typeObj.Name == column.DataType)
+                        if (typeObj.SchemaName == column.DataTypeSchema && IsSameType(typeObj.Name, column.DataType))
                         {
                             startNodes.Add(i);
                         }
@@ -40,7 +40,7 @@ public class TableColumnDependenciesCalculator : IEdgeCalculator
                     {
                         var typeObj = (changeObj.Comparison.XObject ?? changeObj.Comparison.YObject) as IDomain;
 
-                        if (typeObj.SchemaName == column.DataTypeSchema && typeObj.Name == column.DataType)
+                        if (typeObj.SchemaName == column.DataTypeSchema && IsSameType(typeObj.Name, column.DataType))
                         {
                             startNodes.Add(i);
                         }
@@ -49,7 +49,7 @@ public class TableColumnDependenciesCalculator : IEdgeCalculator
                     {
                         var typeObj = (changeObj.Comparison.XObject ?? changeObj.Comparison.YObject) as IEnum;
 
-                        if (typeObj.SchemaName == column.DataTypeSchema && typeObj.Name == column.DataType)
+                        if (typeObj.SchemaName == column.DataTypeSchema && IsSameType(typeObj.Name, column.DataType))
                         {
                             startNodes.Add(i);
                         }
@@ -58,5 +58,10 @@ public class TableColumnDependenciesCalculator : IEdgeCalculator
             }
         }
         return startNodes;
+    }
+
+    private static bool IsSameType(string typeName, string dataType)
+    {
+        return dataType == typeName || dataType == "_" + typeName || dataType == typeName + "[]";
     }
 }
