@@ -124,7 +124,7 @@ AND n.nspname not like 'pg_%'";
             n.nspname as relationnspname,
             p.proname as functionname,
             n1.nspname as functionnspname,
-            (SELECT ((regexp_matches(pg_get_triggerdef(t.oid), '.{35,} WHEN \((.+)\) EXECUTE [PROCEDURE|FUNCTION]'::text))::information_schema.character_data)) AS tgqual,
+            (SELECT ((regexp_matches(pg_get_triggerdef(t.oid), '.{35,} WHEN \((.+)\) EXECUTE [PROCEDURE|FUNCTION]'::text))[1])::information_schema.character_data) AS tgqual,
             NULL AS tgoldtable,
             NULL AS tgnewtable
             FROM pg_trigger t
@@ -2149,7 +2149,7 @@ AND n.nspname not like 'pg_%'";
             t.tgnargs,
             t.tgattr::text,
             t.tgargs,
-            (SELECT ((regexp_matches(pg_get_triggerdef(t.oid), '.{35,} WHEN \((.+)\) EXECUTE [PROCEDURE|FUNCTION]'::text))::information_schema.character_data)) AS tgqual,
+            (SELECT ((regexp_matches(pg_get_triggerdef(t.oid), '.{35,} WHEN \((.+)\) EXECUTE [PROCEDURE|FUNCTION]'::text))[1])::information_schema.character_data) AS tgqual,
             NULL AS tgoldtable,
             NULL AS tgnewtable,
             p.proname as functionname,
