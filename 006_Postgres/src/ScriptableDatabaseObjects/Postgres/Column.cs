@@ -66,7 +66,7 @@ namespace Scripting.ScriptableDatabaseObjects.Postgres
             
             if (pgAttribute.AttIdentity != default && pgAttribute.AttIdentity != ' ')
             {
-                column.IdentityCol = (pgAttribute.AttIdentity == 'd') ? IdentityColType.GeneratedAlways : IdentityColType.GeneratedByDefault;
+                column.IdentityCol = (pgAttribute.AttIdentity == 'a') ? IdentityColType.GeneratedAlways : IdentityColType.GeneratedByDefault;
             }
 
 			column.Comment = pgAttribute.Comment ?? string.Empty;
