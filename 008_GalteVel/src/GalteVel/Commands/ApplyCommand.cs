@@ -163,7 +163,7 @@ public class ApplyCommand : AsyncCommand<ApplySettings>
 
                     if (!settings.Quiet && !isJson)
                     {
-                        AnsiConsole.MarkupLine($"  [{applied}/{statements.Count}] Applied");
+                        AnsiConsole.MarkupLine($"  [[{applied}/{statements.Count}]] Applied");
                     }
                 }
             }
@@ -208,11 +208,37 @@ public class ApplyCommand : AsyncCommand<ApplySettings>
         var stringChar = ' ';
         var inComment = false;
         var inBlockComment = false;
+        var dollarTag = "";
 
         for (int i = 0; i < script.Length; i++)
         {
             var c = script[i];
             var next = i < script.Length - 1 ? script[i + 1] : '\0';
+
+            // Handle dollar-quoted bodies
+            if (dollarTag.Length > 0)
+            {
+                if (string.CompareOrdinal(script, i, dollarTag, 0, dollarTag.Length) == 0)
+                {
+                    current.Append(dollarTag);
+                    i += dollarTag.Length - 1;
+                    dollarTag = "";
+                    continue;
+                }
+                current.Append(c);
+                continue;
+            }
+            if (!inString && !inComment && !inBlockComment && c == '$')
+            {
+                var tag = ReadDollarTag(script, i);
+                if (tag.Length > 0)
+                {
+                    dollarTag = tag;
+                    current.Append(tag);
+                    i += tag.Length - 1;
+                    continue;
+                }
+            }
 
             // Handle comments
             if (!inString && !inBlockComment && c == '-' && next == '-')
@@ -279,6 +305,14 @@ public class ApplyCommand : AsyncCommand<ApplySettings>
         }
 
         return statements;
+    }
+
+    private static string ReadDollarTag(string script, int start)
+    {
+        if (start > 0 && (char.IsLetterOrDigit(script[start - 1]) || script[start - 1] == '_')) return "";
+        var end = start + 1;
+        while (end < script.Length && (char.IsLetter(script[end]) || script[end] == '_' || (end > start + 1 && char.IsDigit(script[end])))) end++;
+        return end < script.Length && script[end] == '$' ? script.Substring(start, end - start + 1) : "";
     }
 
     private static int WriteError(string code, string message, bool isJson, int exitCode = 2)
