@@ -43,7 +43,7 @@ public class EnvListCommand : Command<EnvListSettings>
                 {
                     var (host, db) = ParseHostDb(env.Uri);
                     var flags = env.ReadOnly ? "[yellow]readonly[/]" : "";
-                    table.AddRow($"[blue]@{env.Name}[/]", $"{host}/{db}", flags, env.Description ?? "");
+                    table.AddRow($"[blue]@{Markup.Escape(env.Name)}[/]", Markup.Escape($"{host}/{db}"), flags, Markup.Escape(env.Description ?? ""));
                 }
 
                 AnsiConsole.Write(table);
