@@ -97,7 +97,7 @@ public class HealthCommand : AsyncCommand<HealthSettings>
             }
             else
             {
-                AnsiConsole.MarkupLine($"[red]Error:[/] {ex.Message}");
+                AnsiConsole.MarkupLine($"[red]Error:[/] {Markup.Escape(ex.Message)}");
             }
 
             return 2;
@@ -165,10 +165,10 @@ public class HealthCommand : AsyncCommand<HealthSettings>
         {
             var status = result.Healthy
                 ? "[green]✓ Healthy[/]"
-                : $"[red]✗ {result.Error ?? "Unhealthy"}[/]";
+                : $"[red]✗ {Markup.Escape(result.Error ?? "Unhealthy")}[/]";
 
             var details = string.Join(", ", result.Info.Select(kv => $"{kv.Key}={kv.Value}"));
-            table.AddRow(result.Name, result.Type, status, details.Length > 50 ? details[..47] + "..." : details);
+            table.AddRow(Markup.Escape(result.Name), result.Type, status, Markup.Escape(details.Length > 50 ? details[..47] + "..." : details));
         }
 
         AnsiConsole.Write(table);
