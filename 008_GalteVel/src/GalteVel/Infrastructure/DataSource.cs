@@ -144,10 +144,10 @@ public class DatabaseSource : DataSource
         };
 
         if (match.Groups["user"].Success)
-            builder.Username = match.Groups["user"].Value;
+            builder.Username = Uri.UnescapeDataString(match.Groups["user"].Value);
         
         if (match.Groups["pass"].Success)
-            builder.Password = match.Groups["pass"].Value;
+            builder.Password = Uri.UnescapeDataString(match.Groups["pass"].Value);
         
         if (match.Groups["port"].Success)
             builder.Port = int.Parse(match.Groups["port"].Value);
@@ -165,7 +165,7 @@ public class DatabaseSource : DataSource
                 switch (key)
                 {
                     case "sslmode":
-                        builder.SslMode = Enum.Parse<SslMode>(value, ignoreCase: true);
+                        builder.SslMode = Enum.Parse<SslMode>(value.Replace("-", ""), ignoreCase: true);
                         break;
                     case "connect_timeout":
                         builder.Timeout = int.Parse(value);
