@@ -35,6 +35,7 @@ public class EnvironmentManager
 {
     private readonly string _environmentsPath;
     private Dictionary<string, ConnectionEnvironment> _environments;
+    private Exception? _loadError;
 
     public EnvironmentManager(string? environmentsPath = null)
     {
@@ -87,14 +88,20 @@ public class EnvironmentManager
             return envs?.ToDictionary(e => e.Name.ToLowerInvariant(), e => e, StringComparer.OrdinalIgnoreCase)
                    ?? new Dictionary<string, ConnectionEnvironment>(StringComparer.OrdinalIgnoreCase);
         }
-        catch
+        catch (Exception ex)
         {
+            _loadError = ex;
             return new Dictionary<string, ConnectionEnvironment>(StringComparer.OrdinalIgnoreCase);
         }
     }
 
     private void SaveEnvironments()
     {
+        if (_loadError != null)
+            throw new InvalidOperationException(
+                $"Environments file '{_environmentsPath}' could not be loaded and will not be overwritten: {_loadError.Message}",
+                _loadError);
+
         var envs = _environments.Values.ToList();
         var json = JsonSerializer.Serialize(envs, new JsonSerializerOptions
         {
