@@ -101,7 +101,7 @@ public class CreateSnapshotTool
             return;
 
         if (!input.StartsWith('@'))
-            return;
+            throw new InvalidOperationException("Only environments from the allowed list may be used when an allowed list is configured.");
 
         var envName = input[1..];
         var allowed = _settings.AllowedEnvs.Split(',').Select(s => s.Trim());
