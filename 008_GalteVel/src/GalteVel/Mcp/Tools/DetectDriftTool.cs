@@ -34,6 +34,7 @@ public class DetectDriftTool
         CancellationToken cancellationToken = default)
     {
         EnforceAllowedEnvs(target);
+        EnforceAllowedEnvs(baseline);
 
         var targetDatasource = DataSource.Parse(target, _envManager);
         var baselineDatasource = DataSource.Parse(baseline, _envManager);
@@ -99,7 +100,11 @@ public class DetectDriftTool
             return;
 
         if (!input.StartsWith('@'))
+        {
+            if (DataSource.Parse(input, _envManager) is DatabaseSource)
+                throw new InvalidOperationException("Only '@environment' database connections are permitted when an allowed environment list is configured.");
             return;
+        }
 
         var envName = input[1..];
         var allowed = _settings.AllowedEnvs.Split(',').Select(s => s.Trim());
