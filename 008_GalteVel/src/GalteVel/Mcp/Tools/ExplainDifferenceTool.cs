@@ -127,8 +127,9 @@ public class ExplainDifferenceTool
             if (line.TrimStart().StartsWith("-- ") && !inSection)
             {
                 var comment = line.Trim().TrimStart('-').Trim();
-                if (comment.Contains(objectName, StringComparison.OrdinalIgnoreCase) ||
-                    (!string.IsNullOrEmpty(objectSchema) && comment.Contains($"{objectSchema}.{objectName}", StringComparison.OrdinalIgnoreCase)))
+                if (string.IsNullOrEmpty(objectSchema)
+                    ? ContainsName(comment, objectName)
+                    : ContainsName(comment, $"{objectSchema}.{objectName}"))
                 {
                     inSection = true;
                     section.Clear();
@@ -163,13 +164,34 @@ public class ExplainDifferenceTool
         return sections.Count > 0 ? string.Join("\n\n", sections) : null;
     }
 
+    private static bool ContainsName(string text, string name)
+    {
+        var index = text.IndexOf(name, StringComparison.OrdinalIgnoreCase);
+        while (index >= 0)
+        {
+            var end = index + name.Length;
+            var startOk = index == 0 || !(char.IsLetterOrDigit(text[index - 1]) || text[index - 1] == '_');
+            var endOk = end == text.Length || !(char.IsLetterOrDigit(text[end]) || text[end] == '_');
+            if (startOk && endOk)
+                return true;
+            if (index + 1 >= text.Length)
+                return false;
+            index = text.IndexOf(name, index + 1, StringComparison.OrdinalIgnoreCase);
+        }
+        return false;
+    }
+
     private void EnforceAllowedEnvs(string input)
     {
         if (string.IsNullOrEmpty(_settings.AllowedEnvs))
             return;
 
         if (!input.StartsWith('@'))
+        {
+            if (DataSource.Parse(input, _envManager) is DatabaseSource)
+                throw new InvalidOperationException("Only '@environment' database connections are permitted when an allowed environment list is configured.");
             return;
+        }
 
         var envName = input[1..];
         var allowed = _settings.AllowedEnvs.Split(',').Select(s => s.Trim());
