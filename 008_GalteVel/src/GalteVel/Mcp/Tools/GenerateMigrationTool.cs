@@ -71,7 +71,11 @@ public class GenerateMigrationTool
             return;
 
         if (!input.StartsWith('@'))
+        {
+            if (DataSource.Parse(input, _envManager) is DatabaseSource)
+                throw new InvalidOperationException("Only '@environment' database connections are permitted when an allowed environment list is configured.");
             return;
+        }
 
         var envName = input[1..];
         var allowed = _settings.AllowedEnvs.Split(',').Select(s => s.Trim());
