@@ -50,17 +50,22 @@ public class SqlOutputFormatter : IOutputFormatter
             .GroupBy(d => d.ObjectType)
             .OrderBy(g => GetObjectTypeOrder(g.Key));
         
+        // Drop removed objects in reverse creation order so dependents go first; unranked types (roles, ...) stay last
+        foreach (var group in groupedDiffs.Where(g => GetObjectTypeOrder(g.Key) < 99).Reverse()
+                     .Concat(groupedDiffs.Where(g => GetObjectTypeOrder(g.Key) >= 99)))
+        {
+            foreach (var diff in group.Where(d => d.DiffType == DiffType.Removed))
+            {
+                WriteDropStatement(diff, writer);
+            }
+        }
+        
         foreach (var group in groupedDiffs)
         {
             writer.WriteLine($"-- ═══════════════════════════════════════════════════════════════");
             writer.WriteLine($"-- {group.Key.ToUpper()}S");
             writer.WriteLine($"-- ═══════════════════════════════════════════════════════════════");
             writer.WriteLine();
-            
-            foreach (var diff in group.Where(d => d.DiffType == DiffType.Removed))
-            {
-                WriteDropStatement(diff, writer);
-            }
             
             foreach (var diff in group.Where(d => d.DiffType == DiffType.Modified))
             {
