@@ -67,6 +67,7 @@ public class ScriptGeneratorService
         IProgress<string>? progress)
     {
         var comparisons = new List<Comparison.Comparison>();
+        Exception? buildError = null;
         
         // Build builders based on schema sources
         var builder = CreateComparisonBuilder(source.SchemaSource, target.SchemaSource, options);
@@ -89,9 +90,12 @@ public class ScriptGeneratorService
             status => progress?.Report(status),
             comparison => { if (comparison.Status() != Comparison.DiffStatus.Identical)
                             { comparisons.Add(comparison); } },
-            ex => progress?.Report($"Error: {ex.Message}"),
+            ex => { progress?.Report($"Error: {ex.Message}"); buildError ??= ex; },
             () => false,
             compareOptions);
+
+        if (buildError != null)
+            throw new InvalidOperationException($"Schema comparison failed: {buildError.Message}", buildError);
 
         return comparisons;
     }
