@@ -88,7 +88,7 @@ public class ReportCommand : AsyncCommand<ReportSettings>
             
             if (!settings.Quiet)
             {
-                AnsiConsole.MarkupLine($"[green]Report generated:[/] {settings.OutputFile}");
+                AnsiConsole.MarkupLine($"[green]Report generated:[/] {Markup.Escape(settings.OutputFile)}");
                 AnsiConsole.MarkupLine($"  Format: {settings.Format}");
                 AnsiConsole.MarkupLine($"  Size: {new FileInfo(settings.OutputFile).Length:N0} bytes");
             }
@@ -97,7 +97,7 @@ public class ReportCommand : AsyncCommand<ReportSettings>
         }
         catch (Exception ex)
         {
-            AnsiConsole.MarkupLine($"[red]Error:[/] {ex.Message}");
+            AnsiConsole.MarkupLine($"[red]Error:[/] {Markup.Escape(ex.Message)}");
             return 2;
         }
     }
