@@ -239,6 +239,7 @@ END $$;
             {
                 return await File.ReadAllTextAsync(input);
             }
+            throw new FileNotFoundException($"Script file not found: {input}", input);
         }
 
         // Treat as direct script content
