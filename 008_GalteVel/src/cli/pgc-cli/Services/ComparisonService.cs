@@ -49,6 +49,8 @@ public class ComparisonService : IComparisonService
 
         progress?.Report("Comparing objects...");
 
+        Exception? buildError = null;
+
         // Build and run comparison
         builder.Build(
             status => progress?.Report(status),
@@ -124,9 +126,16 @@ public class ComparisonService : IComparisonService
                     PropertyDiffs = propertyDiffs.Count > 0 ? propertyDiffs : null
                 });
             },
-            ex => progress?.Report($"Error: {ex.Message}"),
+            ex =>
+            {
+                progress?.Report($"Error: {ex.Message}");
+                buildError ??= ex;
+            },
             () => false,
             comparisonOptions);
+
+        if (buildError != null)
+            throw new InvalidOperationException($"Schema comparison failed: {buildError.Message}", buildError);
 
         var endTime = DateTime.UtcNow;
 
