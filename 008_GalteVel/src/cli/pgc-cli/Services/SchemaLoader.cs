@@ -7,8 +7,10 @@ using PostgreSQLParser;
 using ScriptPlanning;
 using Snapshotting;
 using System.Data.Common;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 
 namespace GalteVel.Services;
@@ -25,18 +27,71 @@ public class SchemaLoader : ISchemaLoader
     private static readonly JsonSerializerSettings SerializationSettings = new()
     {
         TypeNameHandling = TypeNameHandling.Auto,
+        SerializationBinder = new SnapshotTypeBinder(),
         PreserveReferencesHandling = PreserveReferencesHandling.All,
         NullValueHandling = NullValueHandling.Ignore,
         DefaultValueHandling = DefaultValueHandling.IgnoreAndPopulate,
         Converters = new List<JsonConverter>
         {
-            new ShortArrayConverter()
+            new ShortArrayConverter(),
+            new PreservedArrayConverter()
         },
         Error = (sender, args) =>
         {
-            args.ErrorContext.Handled = true;
+            args.ErrorContext.Handled = false;
         }
     };
+
+    // Snapshots written with PreserveReferencesHandling.All (create_snapshot) wrap arrays as {"$id":..,"$values":[..]},
+    // which Json.NET cannot read back into an array ("Cannot preserve reference to array").
+    private sealed class PreservedArrayConverter : JsonConverter
+    {
+        public override bool CanConvert(Type objectType) => objectType.IsArray && objectType != typeof(byte[]);
+        public override bool CanWrite => false;
+
+        public override object? ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer)
+        {
+            if (reader.TokenType == JsonToken.Null)
+                return null;
+            var token = JToken.Load(reader);
+            if (token is JObject obj && obj["$ref"] is JToken reference)
+                return serializer.ReferenceResolver!.ResolveReference(serializer, (string)reference!);
+            var values = token is JObject wrapped ? wrapped["$values"] as JArray ?? new JArray() : (JArray)token;
+            var elementType = objectType.GetElementType()!;
+            var array = Array.CreateInstance(elementType, values.Count);
+            for (var i = 0; i < values.Count; i++)
+                array.SetValue(values[i].ToObject(elementType, serializer), i);
+            if (token is JObject withId && withId["$id"] is JToken id)
+                serializer.ReferenceResolver!.AddReference(serializer, (string)id!, array);
+            return array;
+        }
+
+        public override void WriteJson(JsonWriter writer, object? value, JsonSerializer serializer) => throw new NotSupportedException();
+    }
+
+    private sealed class SnapshotTypeBinder : DefaultSerializationBinder
+    {
+        private static readonly Assembly[] AllowedAssemblies =
+        {
+            typeof(SnapshotFile).Assembly,
+            typeof(CatalogBuilder).Assembly,
+            typeof(SnapshotFile).GetProperty(nameof(SnapshotFile.Catalog))!.PropertyType.Assembly
+        };
+
+        public override Type BindToType(string? assemblyName, string typeName)
+        {
+            var type = base.BindToType(assemblyName, typeName);
+            if (!IsAllowed(type))
+                throw new JsonSerializationException($"Type not permitted in snapshot: {typeName}");
+            return type;
+        }
+
+        private static bool IsAllowed(Type type) =>
+            type.IsArray ? IsAllowed(type.GetElementType()!) :
+            type.IsGenericType ? (AllowedAssemblies.Contains(type.Assembly) || type.Namespace == "System.Collections.Generic" || type.Namespace == "System")
+                                 && type.GetGenericArguments().All(IsAllowed) :
+            AllowedAssemblies.Contains(type.Assembly) || type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal);
+    }
 
     public async Task<LoadedSchema> LoadAsync(
         DataSource source,
