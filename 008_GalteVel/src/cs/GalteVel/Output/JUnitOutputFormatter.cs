@@ -21,7 +21,7 @@ public class JUnitOutputFormatter : IOutputFormatter
             xml.WriteAttributeString("name", "PostgresCompare Schema Comparison");
             xml.WriteAttributeString("tests", result.Differences.Count.ToString());
             xml.WriteAttributeString("failures", (result.Stats.Added + result.Stats.Modified + result.Stats.Removed).ToString());
-            xml.WriteAttributeString("time", result.Duration.TotalSeconds.ToString("F3"));
+            xml.WriteAttributeString("time", result.Duration.TotalSeconds.ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
 
             // Group by object type
             var grouped = result.Differences
@@ -55,7 +55,7 @@ public class JUnitOutputFormatter : IOutputFormatter
                 xml.WriteStartElement("testcase");
                 xml.WriteAttributeString("name", "Schemas are identical");
                 xml.WriteAttributeString("classname", "schema.comparison");
-                xml.WriteAttributeString("time", result.Duration.TotalSeconds.ToString("F3"));
+                xml.WriteAttributeString("time", result.Duration.TotalSeconds.ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
                 xml.WriteEndElement(); // testcase
                 xml.WriteEndElement(); // testsuite
             }
