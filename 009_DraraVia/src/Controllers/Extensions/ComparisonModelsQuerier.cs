@@ -45,7 +45,8 @@ namespace DraraVia.Controllers
                 nameParameter.Value = XName ?? string.Empty;
                 command.Parameters.Add(nameParameter);
 
-                conn.Open();
+                if (conn.State != System.Data.ConnectionState.Open)
+                    conn.Open();
                 using (var reader = command.ExecuteReader())
                 {
                     if (reader.Read())
@@ -80,8 +81,13 @@ namespace DraraVia.Controllers
                 "AND cm.ComparisonResultId != cm2.ComparisonResultId " +
                 "INNER JOIN ComparisonModels cm3 ON cm3.Name = cm2.Name " +
                 "AND cm3.DifferenceObjectType = cm2.DifferenceObjectType AND cm3.ComparisonResultId = cm.ComparisonResultId " +
-                "WHERE cm.DifferenceObjectType = 'Table' AND cm.Status = 'Only in X' AND cm2.Status != 'Only in X'  AND cm3.Status = 'Only in Y'";
-                    conn.Open();
+                "WHERE cm.DifferenceObjectType = 'Table' AND cm.Status = 'Only in X' AND cm2.Status != 'Only in X'  AND cm3.Status = 'Only in Y'" +
+                (ProjectId > 0
+                    ? " AND cm.ComparisonResultId IN (SELECT Id FROM Comparisons WHERE ProjectId = " + ProjectId + ")" +
+                      " AND cm2.ComparisonResultId IN (SELECT Id FROM Comparisons WHERE ProjectId = " + ProjectId + ")"
+                    : "");
+                    if (conn.State != System.Data.ConnectionState.Open)
+                        conn.Open();
                     using (var reader = command.ExecuteReader())
                     {
                         while (reader.Read())
