@@ -45,7 +45,7 @@ public class DeploymentsController : Controller
     [HttpGet]
     public IActionResult Get()
     {
-        return new JsonResult(m_Context.Deployments.Select(d => GetDeploymentObject(d)))
+        return new JsonResult(m_Context.Deployments.ToList().Select(d => GetDeploymentObject(d)).ToList())
         {
             StatusCode = 200,
         };
@@ -105,6 +105,10 @@ public class DeploymentsController : Controller
     private object? GetDeploymentObject(int id)
     {
         var deployment = FindDeployment(id);
+        if (deployment is null)
+        {
+            return null;
+        }
 
         return GetDeploymentObject(deployment);
     }
@@ -112,7 +116,13 @@ public class DeploymentsController : Controller
     [HttpGet("{id}", Name = GET_DEPLOYMENT_ROUTE)]
     public IActionResult Get(int id)
     {
-        return new JsonResult(GetDeploymentObject(id))
+        var result = GetDeploymentObject(id);
+        if (result is null)
+        {
+            return NotFound();
+        }
+
+        return new JsonResult(result)
         {
             StatusCode = 200,
         };
