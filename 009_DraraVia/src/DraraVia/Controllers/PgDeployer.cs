@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Npgsql;
 using DraraVia.Models;
 
@@ -98,9 +99,44 @@ namespace DraraVia.Controllers
 
         private static IEnumerable<string> SplitStatements(string script)
         {
-            return script.Split(';')
+            var statements = new List<string>();
+            var start = 0;
+            var i = 0;
+            while (i < script.Length)
+            {
+                var c = script[i];
+                var dollarTag = c == '$' && (i == 0 || !(char.IsLetterOrDigit(script[i - 1]) || script[i - 1] == '_'))
+                    ? Regex.Match(script.Substring(i), @"^\$([A-Za-z_]\w*)?\$")
+                    : Match.Empty;
+                if (c == '\'' || c == '"')
+                    i = SkipPast(script, c.ToString(), i + 1);
+                else if (dollarTag.Success)
+                    i = SkipPast(script, dollarTag.Value, i + dollarTag.Length);
+                else if (c == '-' && i + 1 < script.Length && script[i + 1] == '-')
+                    i = SkipPast(script, "\n", i + 2);
+                else if (c == '/' && i + 1 < script.Length && script[i + 1] == '*')
+                    i = SkipPast(script, "*/", i + 2);
+                else
+                {
+                    if (c == ';')
+                    {
+                        statements.Add(script.Substring(start, i - start));
+                        start = i + 1;
+                    }
+                    i++;
+                }
+            }
+            statements.Add(script.Substring(start));
+
+            return statements
                 .Select(statement => statement.Trim())
                 .Where(statement => !string.IsNullOrWhiteSpace(statement));
+        }
+
+        private static int SkipPast(string script, string terminator, int from)
+        {
+            var end = script.IndexOf(terminator, from, StringComparison.Ordinal);
+            return end < 0 ? script.Length : end + terminator.Length;
         }
     }
 }
