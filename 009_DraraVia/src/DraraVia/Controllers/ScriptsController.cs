@@ -80,6 +80,9 @@ namespace DraraVia.Controllers
                 var comparisons = modelsList.Select(c => JsonConvert
                     .DeserializeObject<ComparisonDto>(c.SerializedComparison, ComparisonModel.SerializationSettings)
                     .ToComparison());
+                if (comparison == null)
+                    return NotFound();
+
                 var project = m_Context.Projects.Where(p => p.ProjectId == comparison.ProjectId).FirstOrDefault();
 
                 var scriptingOptions = project.GetScriptingOptions();
