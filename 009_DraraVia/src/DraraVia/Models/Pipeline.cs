@@ -139,6 +139,7 @@ public class Pipeline
 		CompareSubscriptions = CompareSubscriptions,
 		CompareStatistics = CompareStatistics,
 		ComparePolicies = ComparePolicies,
+		CompareCollations = CompareCollations,
 		CompareSequences = CompareSequences,
 		CompareOperators = CompareOperators,
 		CompareForeignTables = CompareForeignTables,
