@@ -154,6 +154,7 @@ public class Project
 		CompareSubscriptions = CompareSubscriptions,
 		CompareStatistics = CompareStatistics,
 		ComparePolicies = ComparePolicies,
+		CompareCollations = CompareCollations,
 		CompareSequences = CompareSequences,
 		CompareOperators = CompareOperators,
 		CompareForeignTables = CompareForeignTables,
