@@ -121,7 +121,11 @@ namespace DraraVia.Services
                 if (group.Count() == 1)
                 {
                     var model = group.First();
-                    result[new DeltaKey(group.Key.Item1, group.Key.Item2, group.Key.Item3, null, 0)] = model;
+                    var singleTable = ParentTableOf(m_Context.ComparisonModels
+                        .Where(c => c.Id == model.Id)
+                        .Select(c => c.SerializedComparison)
+                        .FirstOrDefault());
+                    result[new DeltaKey(group.Key.Item1, group.Key.Item2, group.Key.Item3, singleTable, 0)] = model;
                     continue;
                 }
 
