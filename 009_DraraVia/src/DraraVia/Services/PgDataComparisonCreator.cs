@@ -105,6 +105,7 @@ namespace DraraVia.Services
             // bounded buffer and the calling thread consumes it. The output Action<>
             // delegates are invoked ONLY on the calling thread.
             using var completed = new BlockingCollection<TableResult>(boundedCapacity: degree * 2);
+            using var consumerStopped = new System.Threading.CancellationTokenSource();
             var workerErrors = new ConcurrentQueue<System.Exception>();
 
             var workers = new Task[degree];
@@ -119,7 +120,7 @@ namespace DraraVia.Services
                         xConnection.Open(); yConnection.Open();
                         var comparer = new DataComparer(new DataReaderFactory(xConnection), new DataReaderFactory(yConnection));
 
-                        while (!shouldCancel() && queue.TryDequeue(out var dc))
+                        while (!shouldCancel() && !consumerStopped.IsCancellationRequested && queue.TryDequeue(out var dc))
                         {
                             var result = new TableResult();
                             comparer.Compare(
@@ -133,11 +134,14 @@ namespace DraraVia.Services
                                 if (!ShouldPersist(r, dc)) return;
                                 result.Rows.Add(r);
                             },
-                            shouldCancel: shouldCancel);
+                            shouldCancel: () => shouldCancel() || consumerStopped.IsCancellationRequested);
 
                             if (result.Comparison != null)
-                                completed.Add(result);   // blocks only if consumer is slow
+                                completed.Add(result, consumerStopped.Token);   // blocks only if consumer is slow
                         }
+                    }
+                    catch (System.OperationCanceledException) when (consumerStopped.IsCancellationRequested)
+                    {
                     }
                     catch (System.Exception ex)
                     {
@@ -147,20 +151,28 @@ namespace DraraVia.Services
             }
 
             // Close the channel once every worker has finished, so the consumer below naturally ends.
-            Task.Run(() =>
+            var allWorkersDone = Task.Run(() =>
             {
                 try { Task.WaitAll(workers); }
                 finally { completed.CompleteAdding(); }
             });
 
             // Consumer on the calling thread.
-            foreach (TableResult tr in completed.GetConsumingEnumerable())
+            try
             {
-                if (shouldCancel()) break;
-                progressReporter("Writing " + (tr.Comparison.XObject?.Name ?? tr.Comparison.YObject?.Name));
-                newDataComparison(tr.Comparison);
-                foreach (var r in tr.Rows) saveDataDifferenceRow(r, tr.Comparison);
-                dataComparisonComplete(tr.Comparison);
+                foreach (TableResult tr in completed.GetConsumingEnumerable())
+                {
+                    if (shouldCancel()) break;
+                    progressReporter("Writing " + (tr.Comparison.XObject?.Name ?? tr.Comparison.YObject?.Name));
+                    newDataComparison(tr.Comparison);
+                    foreach (var r in tr.Rows) saveDataDifferenceRow(r, tr.Comparison);
+                    dataComparisonComplete(tr.Comparison);
+                }
+            }
+            finally
+            {
+                consumerStopped.Cancel();
+                allWorkersDone.Wait();
             }
 
             // If a worker faulted, fail the job instead of finishing with missing tables.
