@@ -101,6 +101,8 @@ public class ComparisonOrchestrationService : IComparisonOrchestrationService
 
             if (task.TaskStatus == TaskStatus.Cancelled)
             {
+                context.Comparisons.Remove(comparisonResult);
+                context.SaveChanges();
                 m_TaskService.AddProgressMessage(taskId, "Cancelled");
                 return;
             }
@@ -356,7 +358,14 @@ public class ComparisonOrchestrationService : IComparisonOrchestrationService
 
             if (task.TaskStatus == TaskStatus.Cancelled)
             {
+                stopwatch.Stop();
+                comparisonResult.InProgress = false;
+                comparisonResult.Duration = stopwatch.ElapsedMilliseconds;
+                comparisonResult.Status = "Cancelled";
+                context.Comparisons.Remove(comparisonResult);
+                context.SaveChanges();
                 m_TaskService.AddProgressMessage(taskId, "Cancelled");
+                UpdatePipelineRunStatus(pipelineRunId);
                 return;
             }
 
