@@ -103,7 +103,11 @@ public partial class StdioDispatcher
         var cid = ctx.PathInt("cid");
         var did = ctx.PathInt("did");
 
-        var model = db.ComparisonModels.FirstOrDefault(c => c.Id == did);
+        var model = db.ComparisonModels.FirstOrDefault(c => c.Id == did && c.ComparisonResultId == cid);
+        if (model == null)
+        {
+            return Task.FromResult<object>(null!);
+        }
         var projectId = db.Comparisons
             .Where(c => c.Id == cid)
             .Select(c => c.ProjectId)
