@@ -228,7 +228,7 @@ namespace DraraVia.Migrations
 				table: "Projects");
 
 			migrationBuilder.DropColumn(
-				name: "CompareDatabaes",
+				name: "CompareDatabases",
 				table: "Projects");
 
 			migrationBuilder.DropColumn(
