@@ -85,7 +85,7 @@ namespace WebApplication1.Stdio
                 if (c != null)
                 {
                     if (c.Status == "Different") diffSteps++;
-                    else identicalSteps++;
+                    else if (c.Status == "Identical") identicalSteps++;
                 }
             }
 
