@@ -69,8 +69,8 @@ namespace DraraVia.Controllers
         public IActionResult Get()
         {
             return Json(m_Context.Comparisons
-                .Select(c => new { id = c.Id, CreatedAt = c.CreatedAt.ToLocalTime().ToString("o") })
-                .OrderBy(c => c.CreatedAt));
+                .OrderBy(c => c.CreatedAt)
+                .Select(c => new { id = c.Id, CreatedAt = c.CreatedAt.ToLocalTime().ToString("o") }));
         }
 
         // GET api/comparisons/5
