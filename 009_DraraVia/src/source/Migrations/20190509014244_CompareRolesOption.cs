@@ -7,10 +7,12 @@ namespace DraraVia.Migrations
         protected override void Up(MigrationBuilder migrationBuilder)
         {
             migrationBuilder.RenameColumn("ExcludeRoles", "Projects", "CompareRoles");
+            migrationBuilder.Sql("UPDATE \"Projects\" SET \"CompareRoles\" = NOT \"CompareRoles\"");
         }
 
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.Sql("UPDATE \"Projects\" SET \"CompareRoles\" = NOT \"CompareRoles\"");
             migrationBuilder.RenameColumn("CompareRoles", "Projects", "ExcludeRoles");
         }
     }
