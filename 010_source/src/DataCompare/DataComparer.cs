@@ -4,6 +4,7 @@ using DatabaseObjects;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 
 namespace DataCompare
@@ -198,7 +199,9 @@ namespace DataCompare
 						{
 							diff.ColumnDifferences.Add(new DataColumnDifference
 							{
-								DataDiffStatus = xReader[columnName].Equals(yReader[columnName]) ? DataDiffStatus.Identical : DataDiffStatus.Different,
+								DataDiffStatus = xReader[columnName].Equals(yReader[columnName])
+									|| (xReader[columnName].GetType() != yReader[columnName].GetType() && CompareKeys(xReader[columnName], yReader[columnName]) == 0)
+									? DataDiffStatus.Identical : DataDiffStatus.Different,
 								XValue = xReader[columnName],
 								YValue = yReader[columnName]
 							});
@@ -286,11 +289,42 @@ namespace DataCompare
 			{
 				return string.CompareOrdinal(xs, ys);
 			}
-			if (x is IComparable comparable)
+			if (x is IComparable comparable && x.GetType() == y.GetType())
 			{
 				return comparable.CompareTo(y);
 			}
+			if (x.GetType() != y.GetType())
+			{
+				if (TryGetDecimal(x, out var xd) && TryGetDecimal(y, out var yd))
+				{
+					return xd.CompareTo(yd);
+				}
+				return string.CompareOrdinal(Convert.ToString(x, CultureInfo.InvariantCulture), Convert.ToString(y, CultureInfo.InvariantCulture));
+			}
 			return 0;
+		}
+
+		private static bool TryGetDecimal(object value, out decimal result)
+		{
+			result = 0;
+			if (value is string s)
+			{
+				return decimal.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out result);
+			}
+			var code = Type.GetTypeCode(value.GetType());
+			if (code < TypeCode.SByte || code > TypeCode.Decimal)
+			{
+				return false;
+			}
+			try
+			{
+				result = Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+				return true;
+			}
+			catch (OverflowException)
+			{
+				return false;
+			}
 		}
 
 		private static string StripQuotes(string s)
