@@ -149,7 +149,7 @@ internal class CsvDataReader : IDataReader
             return false;
         }
 
-        if (_csv.Read())
+        if ((_options.MaxRows <= 0 || ++_currentRowIndex < _options.MaxRows) && _csv.Read())
         {
             _currentRow = new string[_csv.Parser.Count];
             for (int i = 0; i < _csv.Parser.Count; i++)
