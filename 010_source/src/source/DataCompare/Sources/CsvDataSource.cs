@@ -29,9 +29,9 @@ public class CsvDataSource : IDataSource
         var columns = GetColumns();
         var reader = new CsvDataReader(_filePath, _delimiter, _hasHeaderRow, columns, options);
 
-        // Apply column filtering for excluded columns
-        var outputColumns = columns
-            .Where(c => !options.ExcludeColumns.Contains(c.Name, StringComparer.OrdinalIgnoreCase))
+        // Report the columns in the set and order the reader maps them
+        var outputColumns = Enumerable.Range(0, reader.FieldCount)
+            .Select(i => columns.First(c => string.Equals(c.Name, reader.GetName(i), StringComparison.OrdinalIgnoreCase)))
             .ToList();
 
         return new SourceDataReaderInfo
