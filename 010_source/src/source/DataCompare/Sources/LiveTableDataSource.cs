@@ -49,6 +49,8 @@ public class LiveTableDataSource : IDataSource
             if (options.MaxRows > 0)
                 sql += $" LIMIT {options.MaxRows}";
 
+            var estimatedRowCount = GetEstimatedRowCount(connection);
+
             var command = new NpgsqlCommand(sql, connection);
             var reader = command.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
 
@@ -69,7 +71,7 @@ public class LiveTableDataSource : IDataSource
             {
                 Reader = reader,
                 Columns = outputColumns,
-                EstimatedRowCount = GetEstimatedRowCount(connection),
+                EstimatedRowCount = estimatedRowCount,
                 UnderlyingResource = connection // Transfer ownership
             };
         }
