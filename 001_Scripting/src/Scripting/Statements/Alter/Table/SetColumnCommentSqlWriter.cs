@@ -1,16 +1,14 @@
 namespace Scripting.Statements.Alter.Table
 {
     // COMMENT ON COLUMN <schema>.<table>.<column>\n    IS '<comment>' ;
-    // Empty string when comment is null/empty.
+    // IS NULL when comment is null/empty.
     public static class SetColumnCommentSqlWriter
     {
         public static string Write(string schema, string table, string column, string? comment)
         {
-            if (string.IsNullOrWhiteSpace(comment))
-                return "";
-
+            var text = string.IsNullOrWhiteSpace(comment) ? "NULL" : "'" + comment!.Replace("'", "''") + "'";
             return "COMMENT ON COLUMN " + NameUtils.GetName(schema) + "." + NameUtils.GetName(table) + "." + NameUtils.GetName(column)
-                 + Environment.NewLine + "    IS '" + comment!.Replace("'", "''") + "' ;";
+                 + Environment.NewLine + "    IS " + text + " ;";
         }
     }
 }
