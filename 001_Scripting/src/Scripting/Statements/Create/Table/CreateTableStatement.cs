@@ -115,11 +115,13 @@ namespace Scripting.Statements.Create.Table
 						for (int i = 0; i < acl.Privileges.Count; i++)
 						{
 							if (i > 0) { privNode.AddChild(NodeFactory.CreateSpecialCharacterNode(SpecialCharacterTypes.COMMA, "")); }
-							privNode.AddChild(NodeFactory.CreateIdentifierNode(acl.Privileges[i].Name));
+							privNode.AddChildren(NodeFactory.CreateIdentifierNode(acl.Privileges[i].Name),
+								NodeFactory.CreateSpecialCharacterNode(SpecialCharacterTypes.OPEN_PARENTHESIS),
+								NodeFactory.CreateIdentifierNode(NameUtils.GetName(col)),
+								NodeFactory.CreateSpecialCharacterNode(SpecialCharacterTypes.CLOSE_PARENTHESIS));
 						}
 
-						privNode.AddChildren(NodeFactory.CreateIdentifierNode(NameUtils.GetName(col)),
-							NodeFactory.CreateKeywordNode(KeyWords.ON, KeyWords.TABLE),
+						privNode.AddChildren(NodeFactory.CreateKeywordNode(KeyWords.ON, KeyWords.TABLE),
 							NodeFactory.CreateIdentifierNode(NameUtils.GetName(table)),
 							NodeFactory.CreateKeywordNode(KeyWords.TO),
 							NodeFactory.CreateIdentifierNode(NameUtils.GetName(acl.Grantee)),
