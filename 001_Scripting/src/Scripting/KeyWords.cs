@@ -27,7 +27,7 @@ namespace Scripting
         public static readonly KeyWords COLLATE = new KeyWords(16, "COLLATE");
         public static readonly KeyWords DEFERRABLE = new KeyWords(17, "DEFERRABLE");
         public static readonly KeyWords INITIALLYDEFERRED = new KeyWords(18, "INITIALLY DEFERRED");
-        public static readonly KeyWords NOINHERIT = new KeyWords(19, "NO INHERIT");
+        public static readonly KeyWords NOINHERIT = new KeyWords(19, "NOINHERIT");
         public static readonly KeyWords ORREPLACE = new KeyWords(20, "OR REPLACE");
         public static readonly KeyWords IFEXISTS = new KeyWords(21, "IF EXISTS");
         public static readonly KeyWords ONLY = new KeyWords(22, "ONLY");
