@@ -208,13 +208,16 @@ namespace Scripting.Statements.Create.Table
 
 	public class CommentOnFunctionBuilder : ClauseBuilder<IFunction>
 	{
-		public CommentOnFunctionBuilder() : base(NonTerminalType.COMMENT)
+		private readonly bool m_NullWhenEmpty;
+
+		public CommentOnFunctionBuilder(bool nullWhenEmpty = false) : base(NonTerminalType.COMMENT)
 		{
+			m_NullWhenEmpty = nullWhenEmpty;
 		}
 
 		protected override Node BuildClause(IFunction function)
 		{
-			if(string.IsNullOrWhiteSpace(function.Comment))
+			if(!m_NullWhenEmpty && string.IsNullOrWhiteSpace(function.Comment))
 			{
 				return ClauseTypeNode;
 			}

@@ -6,7 +6,7 @@ namespace Scripting.Statements.Alter.Table
 {
     public class SetFunctionCommentStatement : Statement<IFunction>
     {
-        public SetFunctionCommentStatement() : base(new CommentOnFunctionBuilder())
+        public SetFunctionCommentStatement() : base(new CommentOnFunctionBuilder(true))
         { }
     }
 }
