@@ -96,7 +96,8 @@ namespace DatabaseObjects.Postgres
 
             if (securityBarrierSetting != null)
             {
-                view.SecurityBarrier = securityBarrierSetting.Value == "true";
+                view.SecurityBarrier = new[] { "true", "tru", "tr", "t", "on", "1", "yes", "ye", "y" }
+                    .Contains(securityBarrierSetting.Value.Trim(), StringComparer.OrdinalIgnoreCase);
             }
         }
 
