@@ -143,7 +143,7 @@ namespace DatabaseObjects.Postgres
             function.Arguments = function.Arguments ?? new List<IFunctionArgument>();
         }
 
-        private static List<string> SplitDefaults(string value)
+        internal static List<string> SplitDefaults(string value)
         {
             var parts = new List<string>();
             int depth = 0, start = 0;

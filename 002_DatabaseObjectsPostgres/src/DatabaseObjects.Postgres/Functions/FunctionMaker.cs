@@ -133,7 +133,7 @@ namespace DatabaseObjects.Postgres
                 }
                 else
                 {
-                    var defaults = Regex.Split(pgFunction.ProArgDefaults, @"(?![^)(]*\([^)(]*?\)\)), (?![^\[]*\])").ToList();
+                    var defaults = FunctionFactory.SplitDefaults(pgFunction.ProArgDefaults);
                     if (defaults.Count != pgFunction.ProNArgDefaults)
                     {
                         // regex does not work for all complex defaults
