@@ -272,5 +272,6 @@ namespace Scripting
         public static readonly KeyWords NULLS = new KeyWords(254, "NULLS");
         public static readonly KeyWords FIRST = new KeyWords(255, "FIRST");
         public static readonly KeyWords LAST = new KeyWords(256, "LAST");
+        public static readonly KeyWords TRUNCATE = new KeyWords(257, "TRUNCATE");
     }
 }

@@ -214,6 +214,9 @@ namespace Scripting.Statements.Create.Table
                     case "UPDATE":
                         ClauseTypeNode.AddChild(NodeFactory.CreateKeywordNode(KeyWords.UPDATE));
                         break;
+                    case "TRUNCATE":
+                        ClauseTypeNode.AddChild(NodeFactory.CreateKeywordNode(KeyWords.TRUNCATE));
+                        break;
                 }
             }
             return ClauseTypeNode;
