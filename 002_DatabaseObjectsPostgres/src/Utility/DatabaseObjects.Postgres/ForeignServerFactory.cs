@@ -19,7 +19,7 @@ namespace DatabaseObjects.Postgres
         {
             var serverOptions = server.SrvOptions?.Select(s =>
             {
-                var split = s.Split('=');
+                var split = s.Split(new[] { '=' }, 2);
                 return split[0] + " '" + split[1] + "'";
             }) ?? new string[0];
 
