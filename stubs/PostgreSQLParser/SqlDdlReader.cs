@@ -719,7 +719,7 @@ namespace PostgreSQLParser
             {
                 foreach (var option in ReadStorageParameters())
                 {
-                    if (option.Name == "security_barrier") view.SecurityBarrier = option.Value == "true";
+                    if (option.Name == "security_barrier") view.SecurityBarrier = option.Value == option.Name || new[] { "true", "tru", "tr", "t", "on", "1", "yes", "ye", "y" }.Contains(option.Value, StringComparer.OrdinalIgnoreCase);
                     if (option.Name == "check_option") view.CheckOptionType = option.Value == "cascaded" ? ViewCheckOption.Cascaded : ViewCheckOption.Local;
                 }
             }
@@ -941,10 +941,10 @@ namespace PostgreSQLParser
             while (Peek() != null && !Peek().IsWord("on"))
             {
                 var token = Next();
-                if (token.IsWord("insert") || token.IsWord("delete") || token.IsWord("update")) events.Add(token.Value.ToUpperInvariant());
+                if (token.IsWord("insert") || token.IsWord("delete") || token.IsWord("update") || token.IsWord("truncate")) events.Add(token.Value.ToUpperInvariant());
             }
             // TriggerMaker's order
-            foreach (var triggerEvent in new[] { "INSERT", "DELETE", "UPDATE" }.Where(events.Contains))
+            foreach (var triggerEvent in new[] { "INSERT", "DELETE", "UPDATE", "TRUNCATE" }.Where(events.Contains))
             {
                 trigger.Events.Add(new DatabaseObjectName { Name = triggerEvent });
             }
