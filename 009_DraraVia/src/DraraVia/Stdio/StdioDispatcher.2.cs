@@ -36,7 +36,8 @@ namespace WebApplication1.Stdio
             var comparison =
             (from c in scope.GetRequiredService<PgCompareContext>().Comparisons
              where c.Id == opts.ComparisonResultId
-             select new { c.ProjectId, c.SerializedDependencies, c.XDatabaseName, c.YDatabaseName, c.CreatedAt }).FirstOrDefault();
+             select new { c.ProjectId, c.SerializedDependencies, c.XDatabaseName, c.YDatabaseName, c.CreatedAt }).FirstOrDefault()
+                ?? throw new InvalidOperationException("Comparison not found");
 
             var pendingModels =
                 scope.GetRequiredService<PgCompareContext>().ComparisonModels
@@ -164,9 +165,10 @@ namespace WebApplication1.Stdio
 
                 // load the comparison being diffed and its project's scripting options
                 string serialized = pg.ComparisonModels
-                    .Where(c => c.Id == did)
+                    .Where(c => c.Id == did && c.ComparisonResultId == cid)
                     .Select(c => c.SerializedComparison)
                     .SingleOrDefault();
+                if (serialized == null) return (null, null);
                 int? projId = pg.Comparisons
                     .Where(c => c.Id == cid)
                     .Select(c => c.ProjectId)
