@@ -156,7 +156,11 @@ public class GetSchemaTool
 			return;
 
 		if (!input.StartsWith('@'))
+		{
+			if (DataSource.Parse(input, this.envManager) is DatabaseSource)
+				throw new InvalidOperationException("Only '@environment' database connections are permitted when an allowed environment list is configured.");
 			return;
+		}
 
 		var envName = input[1..];
 		var allowed = this.settings.AllowedEnvs.Split(',').Select(s => s.Trim()).ToList();

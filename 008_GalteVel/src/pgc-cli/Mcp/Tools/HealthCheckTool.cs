@@ -104,7 +104,11 @@ public class HealthCheckTool
 			return;
 
 		if (!input.StartsWith('@'))
+		{
+			if (DataSource.Parse(input, this.envManager) is DatabaseSource)
+				throw new InvalidOperationException("Only '@environment' database connections are permitted when an allowed environment list is configured.");
 			return;
+		}
 
 		var envName = input[1..];
 		var allowed = this.settings.AllowedEnvs.Split(',').Select(s => s.Trim()).ToList();
