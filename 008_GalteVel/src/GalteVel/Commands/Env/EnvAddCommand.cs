@@ -50,7 +50,7 @@ public class EnvAddCommand : Command<EnvAddSettings>
                 Description = settings.Description
             });
 
-            AnsiConsole.MarkupLine($"[green]✓[/] Environment [blue]@{settings.Name}[/] {(replaced ? "updated" : "added")}");
+            AnsiConsole.MarkupLine($"[green]✓[/] Environment [blue]@{Markup.Escape(settings.Name)}[/] {(replaced ? "updated" : "added")}");
             return 0;
         }
         catch (Exception ex)

@@ -27,13 +27,13 @@ public class EnvRemoveCommand : Command<EnvRemoveSettings>
             var existing = envManager.GetEnvironment(settings.Name);
             if (existing == null)
             {
-                AnsiConsole.MarkupLine($"[red]Error:[/] Environment '{settings.Name}' not found");
+                AnsiConsole.MarkupLine($"[red]Error:[/] Environment '{Markup.Escape(settings.Name)}' not found");
                 return 1;
             }
 
             if (!settings.Force)
             {
-                if (!AnsiConsole.Confirm($"Remove environment '{settings.Name}'?", false))
+                if (!AnsiConsole.Confirm($"Remove environment '{Markup.Escape(settings.Name)}'?", false))
                 {
                     return 1;
                 }
@@ -41,7 +41,7 @@ public class EnvRemoveCommand : Command<EnvRemoveSettings>
 
             if (envManager.RemoveEnvironment(settings.Name))
             {
-                AnsiConsole.MarkupLine($"[green]✓[/] Environment [blue]@{settings.Name}[/] removed");
+                AnsiConsole.MarkupLine($"[green]✓[/] Environment [blue]@{Markup.Escape(settings.Name)}[/] removed");
                 return 0;
             }
 
