@@ -200,7 +200,7 @@ public class ApplyCommand : AsyncCommand<ApplySettings>
     /// <summary>
     /// Parse SQL script into individual statements.
     /// </summary>
-    private static List<string> ParseStatements(string script)
+    internal static List<string> ParseStatements(string script)
     {
         var statements = new List<string>();
         var current = new System.Text.StringBuilder();

@@ -35,7 +35,7 @@ public class ApplyMigrationTool
 
         EnforceAllowedEnvs(target);
 
-        var statements = ParseStatements(sql);
+        var statements = ApplyCommand.ParseStatements(sql);
         var drops = statements.Count(s => s.Contains("DROP ", StringComparison.OrdinalIgnoreCase));
         var creates = statements.Count(s => s.StartsWith("CREATE ", StringComparison.OrdinalIgnoreCase));
         var alters = statements.Count(s => s.StartsWith("ALTER ", StringComparison.OrdinalIgnoreCase));
