@@ -60,13 +60,20 @@ public static class ConfigFileLoader
 		{
 			if (!string.IsNullOrEmpty(envConfig.Uri) && envManager.GetEnvironment(name) == null)
 			{
-				envManager.AddEnvironment(new ConnectionEnvironment
+				try
 				{
-					Name = name,
-					Uri = envConfig.Uri,
-					ReadOnly = envConfig.Readonly,
-					Description = envConfig.Description
-				});
+					envManager.AddEnvironment(new ConnectionEnvironment
+					{
+						Name = name,
+						Uri = envConfig.Uri,
+						ReadOnly = envConfig.Readonly,
+						Description = envConfig.Description
+					});
+				}
+				catch (InvalidOperationException)
+				{
+					// environments file unreadable: the config's environment stays in memory only
+				}
 			}
 		}
 	}
