@@ -39,7 +39,7 @@ public class DiffCommand : AsyncCommand<DiffSettings>
             }
             catch (Exception ex)
             {
-                AnsiConsole.MarkupLine($"[red]Error:[/] {ex.Message}");
+                AnsiConsole.MarkupLine($"[red]Error:[/] {Markup.Escape(ex.Message)}");
                 return 2;
             }
 
@@ -165,7 +165,7 @@ public class DiffCommand : AsyncCommand<DiffSettings>
 
     /// <summary>
     /// Resolves script content from either a file path or inline content.
-    /// If the input ends with .sql and the file exists, reads from file.
+    /// If the input ends with .sql, reads from file (which must exist).
     /// Otherwise, treats the input as inline script content.
     /// </summary>
     private static async Task<string?> ResolveScriptContentAsync(string? input)
@@ -174,9 +174,13 @@ public class DiffCommand : AsyncCommand<DiffSettings>
             return null;
 
         // Check if it's a file path
-        if (input.EndsWith(".sql", StringComparison.OrdinalIgnoreCase) && File.Exists(input))
+        if (input.EndsWith(".sql", StringComparison.OrdinalIgnoreCase))
         {
-            return await File.ReadAllTextAsync(input);
+            if (File.Exists(input))
+            {
+                return await File.ReadAllTextAsync(input);
+            }
+            throw new FileNotFoundException($"Script file not found: {input}", input);
         }
 
         // Treat as inline content
