@@ -64,7 +64,7 @@ public class DocsGenerateCommand : AsyncCommand<DocsGenerateSettings>
         }
         catch (Exception ex)
         {
-            AnsiConsole.MarkupLine($"[red]Error:[/] {ex.Message}");
+            AnsiConsole.MarkupLine($"[red]Error:[/] {Markup.Escape(ex.Message)}");
             return 2;
         }
 
@@ -98,7 +98,7 @@ public class DocsGenerateCommand : AsyncCommand<DocsGenerateSettings>
         }
         catch (Exception ex)
         {
-            AnsiConsole.MarkupLine($"[red]Error loading schema:[/] {ex.Message}");
+            AnsiConsole.MarkupLine($"[red]Error loading schema:[/] {Markup.Escape(ex.Message)}");
             return 2;
         }
 

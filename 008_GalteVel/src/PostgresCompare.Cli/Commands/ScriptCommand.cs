@@ -114,7 +114,7 @@ public class ScriptCommand : AsyncCommand<ScriptSettings>
             }
             catch (Exception ex)
             {
-                AnsiConsole.MarkupLine($"[red]Error:[/] {ex.Message}");
+                AnsiConsole.MarkupLine($"[red]Error:[/] {Markup.Escape(ex.Message)}");
                 return 2;
             }
 

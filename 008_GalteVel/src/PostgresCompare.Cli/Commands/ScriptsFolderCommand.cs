@@ -55,7 +55,7 @@ public class ScriptsFolderCommand : AsyncCommand<ScriptsFolderSettings>
             }
             catch (Exception ex)
             {
-                AnsiConsole.MarkupLine($"[red]Error:[/] {ex.Message}");
+                AnsiConsole.MarkupLine($"[red]Error:[/] {Markup.Escape(ex.Message)}");
                 return 2;
             }
 

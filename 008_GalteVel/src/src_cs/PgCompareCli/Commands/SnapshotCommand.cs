@@ -39,7 +39,7 @@ public class SnapshotCommand : AsyncCommand<SnapshotSettings>
             }
             catch (Exception parseEx)
             {
-                AnsiConsole.MarkupLine($"[red]Error:[/] {parseEx.Message}");
+                AnsiConsole.MarkupLine($"[red]Error:[/] {Markup.Escape(parseEx.Message)}");
                 return 2;
             }
 
