@@ -165,11 +165,12 @@ public sealed class CliTests : PgcHome
     public void ApplyDryRunThenConfirmAndRefusedForAReadOnlyEnv()
     {
         using var db = new PgTestDatabase();
-        File.WriteAllText("m.sql", "CREATE TABLE a (id int PRIMARY KEY);\nCREATE TABLE b (id int);\nDROP TABLE b;\n");
+        File.WriteAllText("m.sql", "CREATE TABLE a (id int PRIMARY KEY);\nCREATE TABLE b (id int);\nDROP TABLE b;\n" +
+            "CREATE FUNCTION g() RETURNS int LANGUAGE plpgsql AS $$ BEGIN RETURN 1; END $$;\n");
 
         var (code, output) = Pgc("apply", Uri(db), "m.sql", "--dry-run", "-f", "json");
         Assert.Equal(0, code);
-        Assert.Contains("\"statements\": 3", output);
+        Assert.Contains("\"statements\": 4", output);
         Assert.Contains("\"drops\": 1", output);
 
         (code, output) = Pgc("apply", Uri(db), "m.sql");

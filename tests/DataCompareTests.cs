@@ -53,9 +53,11 @@ CREATE TABLE shop.tag (code text COLLATE ""und-x-icu"" PRIMARY KEY, label text);
     {
         using var x = new PgTestDatabase(Schema + @"
 CREATE TABLE shop.gone (id integer PRIMARY KEY);
+CREATE TABLE shop.num (id integer PRIMARY KEY); INSERT INTO shop.num VALUES (1), (2);
 INSERT INTO shop.item VALUES (1, 'one', 1), (2, 'two', 2), (3, 'three', 3), (4, 'four', 4);
 INSERT INTO shop.tag VALUES ('a', 'x'), ('B', 'x'), ('b', 'x'), ('Z', 'x'), ('Ã¤', 'x');");
         using var y = new PgTestDatabase(Schema + @"
+CREATE TABLE shop.num (id bigint PRIMARY KEY); INSERT INTO shop.num VALUES (1), (2);
 INSERT INTO shop.item VALUES (2, 'two', 2), (3, 'three', 3.5), (4, 'four', 4), (5, 'five', 5);
 INSERT INTO shop.tag VALUES ('a', 'x'), ('aa', 'x'), ('B', 'x'), ('b', 'y'), ('Ã¤', 'x');");
         var xTables = ReadTables(x);
@@ -70,9 +72,10 @@ INSERT INTO shop.tag VALUES ('a', 'x'), ('aa', 'x'), ('B', 'x'), ('b', 'y'), ('Ã
             Comparable(xTables["gone"], xTables["gone"]),
             Comparable(xTables["item"], yTables["item"]),
             Comparable(xTables["tag"], yTables["tag"]),
+            Comparable(xTables["num"], yTables["num"]),
         });
 
-        Assert.Equal(new[] { "item", "tag" }, recorder.Completed.Select(c => c.Name));
+        Assert.Equal(new[] { "item", "tag", "num" }, recorder.Completed.Select(c => c.Name));
         var item = recorder.Completed[0];
         Assert.Equal(DataDiffStatus.Different, item.DataDiffStatus);
         Assert.Equal(Comparison.Comparers.Cluster.ComparisonObjectType.Table, item.ComparisonObjectType);
@@ -90,6 +93,10 @@ INSERT INTO shop.tag VALUES ('a', 'x'), ('aa', 'x'), ('B', 'x'), ('b', 'y'), ('Ã
         Assert.Equal(new object[] { "Z" }, recorder.Keys("tag", DataDiffStatus.OnlyInX));
         Assert.Equal(new object[] { "aa" }, recorder.Keys("tag", DataDiffStatus.OnlyInY));
         Assert.Equal(new object[] { "b" }, recorder.Keys("tag", DataDiffStatus.Different));
+
+        // An integer key against a bigint one: the rows pair and their values are equal.
+        var num = recorder.Completed[2];
+        Assert.Equal((0, 0, 0, 2), (num.Statistics.OnlyInX, num.Statistics.OnlyInY, num.Statistics.Different, num.Statistics.Identical));
     }
 
     [Fact]

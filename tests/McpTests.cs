@@ -175,7 +175,8 @@ public sealed class McpTests : PgcHome
     [Fact]
     public void CreateSnapshotThenDetectDrift()
     {
-        using var db = new PgTestDatabase(Schema);
+        // The stored snapshot keeps its arrays (a function's argument types) when it is read back.
+        using var db = new PgTestDatabase(Schema + "CREATE FUNCTION add(a int, b int) RETURNS int LANGUAGE sql AS 'SELECT a + b';");
         Assert.Equal(0, Pgc("env", "add", "prod", "--uri", Uri(db)).Code);
 
         var snapshot = Result(Serve([], Call("create_snapshot", new { source = "@prod", name = "baseline", outputDir = m_Dir }))[0]);
@@ -195,6 +196,7 @@ public sealed class McpTests : PgcHome
         Assert.Equal("removed_object", (string)changes.Single(c => (string)c["objectName"] == "public.adults")["changeType"]);
         Assert.Equal(1, (int)drift["stats"]["added"]);
         Assert.Equal(1, (int)drift["stats"]["removed"]);
+        Assert.Equal(0, (int)drift["stats"]["modified"]);
     }
 
     [Fact]

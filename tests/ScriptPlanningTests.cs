@@ -197,6 +197,42 @@ CREATE INDEX child_qty_idx ON child (qty);
         AssertIdentical(x, y, script);
     }
 
+    // A column comment that one side has not (IS NULL), storage on a column of the same type, and a VARIADIC function
+    // with a comment (its signature names the VARIADIC argument).
+    [Theory]
+    [InlineData(ScriptingDirection.DeployingToY)]
+    [InlineData(ScriptingDirection.DeployingToX)]
+    public void ChangeScriptAltersCommentsStorageAndVariadicFunctions(ScriptingDirection direction)
+    {
+        using var x = new PgTestDatabase(@"CREATE TABLE t (c text, d text);
+ALTER TABLE t ALTER COLUMN d SET STORAGE MAIN;
+CREATE FUNCTION vf(a integer, VARIADIC xs text[]) RETURNS integer LANGUAGE sql AS 'SELECT a';
+COMMENT ON FUNCTION vf(integer, text[]) IS 'v';");
+        using var y = new PgTestDatabase("CREATE TABLE t (c text, d text); COMMENT ON COLUMN t.c IS 'old';");
+
+        var script = ChangeScript(x, y, direction);
+        (direction == ScriptingDirection.DeployingToY ? y : x).Execute(script);
+
+        AssertIdentical(x, y, script);
+    }
+
+    // In a schema off the search path: serial columns made from integer ones (OWNED BY names the schema), and a
+    // reordered table with an ALWAYS identity, rebuilt (OVERRIDING SYSTEM VALUE) with the identity past the copied rows.
+    [Fact]
+    public void ChangeScriptMakesSerialAndIdentityColumnsThatGoOnCounting()
+    {
+        using var x = new PgTestDatabase(@"CREATE SCHEMA app; CREATE TABLE app.s (id serial, b serial);
+CREATE TABLE app.r (id integer GENERATED ALWAYS AS IDENTITY PRIMARY KEY, a text, b text);");
+        using var y = new PgTestDatabase(@"CREATE SCHEMA app; CREATE TABLE app.s (id integer NOT NULL, b integer NOT NULL);
+CREATE TABLE app.r (id integer GENERATED ALWAYS AS IDENTITY PRIMARY KEY, b text, a text); INSERT INTO app.r (b, a) VALUES ('b', 'a');");
+
+        var script = ChangeScript(x, y, ScriptingDirection.DeployingToY);
+        y.Execute(script);
+        y.Execute("INSERT INTO app.s DEFAULT VALUES; INSERT INTO app.r (a, b) VALUES ('a2', 'b2');");
+
+        AssertIdentical(x, y, script);
+    }
+
     // Each object of a live database through PgCreateScriptCreator, kinds in the order they can be created.
     private static string CreateScriptOfDatabase(PgCatalog catalog)
     {
@@ -216,14 +252,17 @@ CREATE INDEX child_qty_idx ON child (qty);
     [Fact]
     public void CreateScriptOfADatabaseBuildsItOnAnEmptyOne()
     {
-        using var x = new PgTestDatabase(ModelTests.SampleSchema);
+        // Plus a TRUNCATE trigger and privileges on a column (GRANT SELECT ( amount ), UPDATE ( amount )).
+        using var x = new PgTestDatabase(ModelTests.SampleSchema + @"
+CREATE TRIGGER orders_truncated AFTER TRUNCATE ON app.orders FOR EACH STATEMENT EXECUTE FUNCTION app.touch();
+GRANT SELECT (amount), UPDATE (amount) ON app.orders TO PUBLIC;");
         using var y = new PgTestDatabase();
 
         var script = CreateScriptOfDatabase(ModelTests.ReadCatalog(x));
         Assert.DoesNotContain("pg_attver", script);
         y.Execute(script);
 
-        AssertIdentical(x, y, script);
+        AssertIdentical(x, y, script, new ComparisonOptions { IgnorePrivileges = false });
     }
 
     [Fact]
