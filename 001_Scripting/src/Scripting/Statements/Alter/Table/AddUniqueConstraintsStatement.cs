@@ -1,30 +1,18 @@
-using DatabaseObjects;
-using Utils;
 using Scripting.Differences.Interfaces;
-using Scripting.ParseTree;
 using Scripting.Statements.Clauses;
-using Scripting.Statements.Create.Table.Builders.TableDefinition;
 
-namespace Scripting.Statements.Alter.Table;
-
-internal class AddUniqueConstraintsBuilder : ClauseBuilder<AddUniqueConstraintsDifference>
+namespace Scripting.Statements.Alter.Table
 {
-    public AddUniqueConstraintsBuilder()
-        : base(NonTerminalType.TABLE_CONSTRAINTS)
+    public class AddUniqueConstraintsStatement : Statement<AddUniqueConstraintsDifference>
     {
-    }
-
-    protected override Node BuildClause(AddUniqueConstraintsDifference constraints)
-    {
-        for (var i = 0; i < constraints.ConstraintsToAdd.Count; ++i)
+        public AddUniqueConstraintsStatement() : base(new ClauseBuilder<AddUniqueConstraintsDifference>[]
         {
-            if (i > 0)
-                ClauseTypeNode.AddChild(NodeFactory.CreateSpecialCharacterNode(SpecialCharacterTypes.COMMA));
-            var constraint = constraints.ConstraintsToAdd[i];
-            ClauseTypeNode.AddChildren(NodeFactory.CreateKeywordNode(KeyWords.ADD),
-                new UniqueConstraintBuilder().Build(constraint));
-        }
-
-        return ClauseTypeNode;
+            new KeywordBuilder<AddUniqueConstraintsDifference>(KeyWords.ALTER),
+            new KeywordBuilder<AddUniqueConstraintsDifference>(KeyWords.TABLE),
+            new NameableIdentifierBuilder<AddUniqueConstraintsDifference>(),
+            new AddUniqueConstraintsBuilder(),
+            new StatementTerminatorBuilder<AddUniqueConstraintsDifference>()
+        })
+        { }
     }
 }
