@@ -1,240 +1,196 @@
-using Catalogs;
-using Comparing;
-using Microsoft.EntityFrameworkCore;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
-using Newtonsoft.Json;
-using DraraVia.Controllers;
-using DraraVia.Dto;
+using Microsoft.EntityFrameworkCore;
 using DraraVia.Models;
-using DraraVia.Services;
-using Scripting.Formatting;
-using ScriptPlanning;
-using Scripting.Statements.Create.Table;
 
 namespace WebApplication1.Stdio;
 
+/// <summary>
+/// Maps (METHOD PATH) to a controller action.
+/// </summary>
 public partial class StdioDispatcher
 {
-    private static Task<object> ComparisonDifferencesSince(DispatchContext ctx)
+    private readonly IServiceProvider _sp;
+    private readonly List<(string Method, Regex Pattern, Func<DispatchContext, Task<object?>> Handler)> _routes = new();
+
+    // The licence gate. The blocked surface is analysis/draft/deploy/settings (non-GET
+    // Projects/Data Projects, report generation, export, scripts folders, snapshot writes,
+    // Pipelines authoring); licence, tasks, feedback, deletions and SAMPLE COMPARISONS stay
+    // allowed while expired. A sample comparison is a read-only demo by design and must stay
+    // viewable after the licence lapses.
+    internal static bool RequiresActiveLicence(string method, string path, IServiceProvider scope)
     {
-        var db = ctx.Scope.GetRequiredService<PgCompareContext>();
-        var comparisonService = ctx.Scope.GetRequiredService<IComparisonService>();
-        var id = ctx.PathInt("id");
-        var sinceId = ctx.PathInt("sinceId");
+        bool Is(string prefix) => path.StartsWith(prefix, StringComparison.OrdinalIgnoreCase);
+        bool Method(string m) => string.Equals(method, m, StringComparison.OrdinalIgnoreCase);
 
-        var rows = db.ComparisonModels
-            .Where(c => c.ComparisonResultId == id && c.Id > sinceId)
-            .Select(c => new
-            {
-                c.Id,
-                c.DifferenceObjectType,
-                c.Name,
-                c.XSchema,
-                c.YSchema,
-                c.Status,
-                c.X,
-                c.Y,
-                c.SerializedComparison
-            })
-            .ToList();
+        if (Is("/api/licence") || Is("/api/tasks") || Is("/api/feedback")) return false;
+        if (Is("/api/projects/sample")) return false;   // demo playground stays open when expired
+        if (Method("DELETE"))            return false;   // removing a row is a recovery path
+        if (IsSampleProjectComparison(method, path, scope)) return false;   // sample demo playground
+        // Pipelines: reads stay open when expired; any change (and starting a run) locks.
+        if (Is("/api/pipelines") || Is("/api/pipelineruns")) return !Method("GET");
+        if (path.EndsWith("/report", StringComparison.OrdinalIgnoreCase))            return true;
+        if (Is("/api/scriptsfolder")) return true; // folder reads power Write Reports; gate the whole family
+        if (path.EndsWith("/createScriptsFolder", StringComparison.OrdinalIgnoreCase)) return true;
+        if (path.EndsWith("/export", StringComparison.OrdinalIgnoreCase))            return true;
 
-        return Task.FromResult<object>(new
-        {
-            id,
-            items = rows.Select(c =>
-            {
-                var comparison = JsonConvert
-                    .DeserializeObject<ComparisonDto>(c.SerializedComparison, ComparisonModel.SerializationSettings)!
-                    .ToComparison();
-                var children = comparisonService.GetChildren(comparison);
-                return (object)new
-                {
-                    i = c.Id,
-                    t = c.DifferenceObjectType,
-                    n = c.Name,
-                    xs = c.XSchema,
-                    ys = c.YSchema,
-                    s = c.Status,
-                    x = c.X,
-                    y = c.Y,
-                    children = c.Status == "Different" ? children : null
-                };
-            })
-        });
+        bool projecty = Is("/api/projects") || Is("/api/dataprojects");
+        if (projecty && !Method("GET"))                                             return true; // any write is gated
+        if (projecty && Method("GET") && (path.EndsWith("/compare", StringComparison.OrdinalIgnoreCase)
+            || path.Contains("/compare/", StringComparison.OrdinalIgnoreCase)))     return true; // deprecated alias
+
+        // Baseline snapshots take a live grab of the target database, the same remote-only analysis as
+        // project comparisons, so any snapshot write (create/delete) is gated. GET stays open so an
+        // expired account can still see and recover the baselines it already took.
+        if (Is("/api/snapshots") && !Method("GET"))                                 return true;
+        return false;
     }
 
-    // No body in the first commit (nor a controller action): the difference's row as its neighbours give it
-    // (/differences, /differences/{sinceId}) with its property and sub-object differences (/children).
-    private static Task<object> DifferenceDetails(DispatchContext ctx)
+    // A request lists "sample" comparisons when it reads the comparisons of the sample project.
+    private static bool IsSampleProjectComparison(string method, string path, IServiceProvider scope)
     {
-        var db = ctx.Scope.GetRequiredService<PgCompareContext>();
-        var comparisonService = ctx.Scope.GetRequiredService<IComparisonService>();
-        var cid = ctx.PathInt("cid");
-        var did = ctx.PathInt("did");
-
-        var model = db.ComparisonModels.FirstOrDefault(c => c.Id == did && c.ComparisonResultId == cid);
-        if (model == null)
-        {
-            return Task.FromResult<object>(null!);
-        }
-
-        var comparison = JsonConvert
-            .DeserializeObject<ComparisonDto>(model.SerializedComparison, ComparisonModel.SerializationSettings)!
-            .ToComparison();
-        return Task.FromResult<object>(new
-        {
-            id = model.Id,
-            name = model.Name,
-            objectType = model.DifferenceObjectType,
-            xSchema = model.XSchema,
-            ySchema = model.YSchema,
-            status = model.Status,
-            x = model.X,
-            y = model.Y,
-            children = comparisonService.GetChildren(comparison)
-        });
+        if (scope is null || !string.Equals(method, "GET", StringComparison.OrdinalIgnoreCase)) return false;
+        var m = ProjectCompareRoute.Match(path);
+        if (!m.Success) return false;
+        var db = scope.GetService<PgCompareContext>();
+        if (db is null) return false;
+        int projectId = int.Parse(m.Groups["id"].Value);
+        return db.Projects.Any(p => p.ProjectId == projectId && p.IsSample);
     }
 
-    private static Task<object> DifferenceChange(DispatchContext ctx)
+    public StdioDispatcher(IServiceProvider sp) { _sp = sp; RegisterRoutes(); }
+
+    private void Get(string pattern, Func<DispatchContext, Task<object?>> h)    => _routes.Add(("GET",    Rx(pattern), h));
+    private void Post(string pattern, Func<DispatchContext, Task<object?>> h)   => _routes.Add(("POST",   Rx(pattern), h));
+    private void Put(string pattern, Func<DispatchContext, Task<object?>> h)    => _routes.Add(("PUT",    Rx(pattern), h));
+    private void Delete(string pattern, Func<DispatchContext, Task<object?>> h) => _routes.Add(("DELETE", Rx(pattern), h));
+    private void Patch(string pattern, Func<DispatchContext, Task<object?>> h)  => _routes.Add(("PATCH",  Rx(pattern), h));
+
+    private static Regex Rx(string p) => new("^" + p + "$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+    private void RegisterRoutes()
     {
-        var db = ctx.Scope.GetRequiredService<PgCompareContext>();
-        var changeScriptCreator = ctx.Scope.GetRequiredService<IChangeScriptCreator>();
-        var scriptFormatter = ctx.Scope.GetRequiredService<IScriptFormatter>();
-        var cid = ctx.PathInt("cid");
-        var did = ctx.PathInt("did");
+        Get("/api/tasks/ping", TasksPing);
+        Get("/api/tasks/kill", TasksKill);
+        Get("/api/tasks/(?<id>[^/]+)/progress", TaskProgress);
+        Get("/api/tasks/(?<id>[^/]+)/cancel", TaskCancel);
+        Get("/api/tasks/(?<id>[^/]+)", TaskGet);
 
-        var model = db.ComparisonModels.FirstOrDefault(c => c.Id == did && c.ComparisonResultId == cid);
-        if (model == null)
-        {
-            return Task.FromResult<object>(null!);
-        }
-        var projectId = db.Comparisons
-            .Where(c => c.Id == cid)
-            .Select(c => c.ProjectId)
-            .SingleOrDefault();
-        var project = db.Projects.FirstOrDefault(p => p.ProjectId == projectId) ?? new Project();
+        Get("/api/projects", ProjectsList);
+        Post("/api/projects/sample", ProjectsCreateSample);
+        Get(@"/api/projects/(?<id>\d+)/comparisons", ProjectComparisons);
+        Get(@"/api/projects/(?<id>\d+)/deployments", ProjectDeployments);
+        Get(@"/api/projects/(?<id>\d+)/compare/(?<snapshotId>\d+)", ProjectCompareSnapshot);
+        Get(@"/api/projects/(?<id>\d+)/compare", ProjectCompare);
+        Get(@"/api/projects/(?<id>\d+)", ProjectGet);
+        Post("/api/projects", ProjectCreate);
+        Put(@"/api/projects/(?<id>\d+)", ProjectUpdate);
+        Delete(@"/api/projects/(?<id>\d+)", ProjectDelete);
 
-        var comparison = JsonConvert
-            .DeserializeObject<ComparisonDto>(model!.SerializedComparison, ComparisonModel.SerializationSettings)!
-            .ToComparison();
-        var plan = changeScriptCreator.CreateChangeScript(
-            comparison,
-            ScriptingDirection.DeployingToY,
-            new List<PgDepend>(),
-            project.GetScriptingOptions(),
-            new ComparisonModelsQuerier(db, project.ProjectId, cid, model),
-            false,
-            false,
-            null,
-            null
-        );
+        Get("/api/pipelines", PipelinesList);
+        Get(@"/api/pipelines/(?<id>\d+)$", PipelineGet);
+        Post("/api/pipelines", PipelineCreate);
+        Put(@"/api/pipelines/(?<id>\d+)", PipelineUpdate);
+        Delete(@"/api/pipelines/(?<id>\d+)", PipelineDelete);
+        Post(@"/api/pipelines/(?<id>\d+)/duplicate", PipelineDuplicate);
+        Post(@"/api/pipelines/(?<id>\d+)/run$", PipelineRun);
+        Post(@"/api/pipelines/(?<id>\d+)/run/step/(?<step>\d+)", PipelineRunStep);
+        Get(@"/api/pipelines/(?<id>\d+)/runs", PipelineRuns);
+        Delete(@"/api/pipelines/(?<id>\d+)/runs", PipelineRunsDelete);
+        Patch(@"/api/pipelines/(?<id>\d+)/stages", PipelineStagesPatch);
+        Patch(@"/api/pipelines/(?<id>\d+)/stage-positions", PipelineStagePositions);
+        Post(@"/api/pipelines/(?<id>\d+)/stages", PipelineStageAdd);
+        Delete(@"/api/pipelines/(?<id>\d+)/stages/(?<stageId>\d+)", PipelineStageDelete);
+        Get(@"/api/pipelineruns/(?<id>\d+)", PipelineRunGet);
+        Post(@"/api/pipelineruns/(?<id>\d+)/report", PipelineRunReport);
 
-        return Task.FromResult<object>(scriptFormatter.Format(plan).ScriptText(null));
-    }
+        Get("/api/comparisons/search", ComparisonsSearch);
+        Get("/api/comparisons/delta", ComparisonsDelta);
+        Get(@"/api/comparisons/(?<id>\d+)/differences/(?<sinceId>\d+)$", ComparisonDifferencesSince);
+        Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/details", DifferenceDetails);
+        Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/change", DifferenceChange);
+        Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/create", DifferenceCreate);
+        Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<xOid>\d+)/(?<yOid>\d+)/create", DifferenceCreateByOids);
+        Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/related", DifferenceRelated);
+        Get(@"/api/comparisons/(?<cid>\d+)/differences/(?<did>\d+)/children", DifferenceChildren);
+        Get(@"/api/comparisons/(?<id>\d+)/differences", ComparisonDifferences);
+        Get(@"/api/comparisons/(?<id>\d+)/statistics", ComparisonStatistics);
+        Post(@"/api/comparisons/(?<cid>\d+)/report", GenerateReport);
+        Get(@"/api/comparisons/(?<id>\d+)", ComparisonGet);
+        Get("/api/comparisons", ComparisonsList);
+        Post("/api/comparisons", ComparisonCreate);
+        Delete(@"/api/comparisons/(?<id>\d+)", ComparisonDelete);
+        Patch(@"/api/comparisons/(?<id>\d+)/star", ComparisonStar);
+        Patch(@"/api/comparisons/(?<id>\d+)/note", ComparisonNote);
 
-    private static Task<object> DifferenceCreateByOids(DispatchContext ctx)
-    {
-        var db = ctx.Scope.GetRequiredService<PgCompareContext>();
-        var createScriptCreator = ctx.Scope.GetRequiredService<ICreateScriptCreator>();
-        var scriptFormatter = ctx.Scope.GetRequiredService<IScriptFormatter>();
-        var cid = ctx.PathInt("cid");
-        var ignoreColumnOrder = bool.TryParse(ctx.Q("ignoreColumnOrder"), out var parsed) && parsed;
+        Get("/api/connections/detect", ConnectionsDetect);
+        Get("/api/connections", ConnectionsList);
+        Get(@"/api/connections/(?<id>\d+)/test", ConnectionTest);
+        Get(@"/api/connections/(?<id>\d+)/databases", ConnectionDatabases);
+        Get(@"/api/connections/(?<id>\d+)/databaseobjectcounts", ConnectionDatabaseObjectCounts);
+        Get(@"/api/connections/(?<id>\d+)/(?<dbName>[^/]+)/schemas", ConnectionSchemas);
+        Post(@"/api/connections/(?<id>\d+)/createScriptsFolder", ConnectionCreateScriptsFolder);
+        Post(@"/api/connections/(?<id>\d+)/databases/create", ConnectionCreateDatabase);
+        Post("/api/connections/test", ConnectionTestUnsaved);
+        Post("/api/connections/databases", ConnectionDatabasesUnsaved);
+        Post("/api/connections", ConnectionCreate);
+        Put(@"/api/connections/(?<id>\d+)", ConnectionUpdate);
+        Get(@"/api/connections/(?<id>\d+)/dependents", ConnectionDependents);
+        Get(@"/api/connections/(?<id>\d+)", ConnectionGet);
+        Delete(@"/api/connections/(?<id>\d+)", ConnectionDelete);
 
-        uint? xOid = uint.TryParse(ctx.PathStr("xOid"), out var x) && x > 0u ? x : null;
-        uint? yOid = uint.TryParse(ctx.PathStr("yOid"), out var y) && y > 0u ? y : null;
+        Get("/api/licence", LicenceGet);
+        Post("/api/licence", LicenceSet);
 
-        ComparisonModel model;
-        if (!xOid.HasValue)
-        {
-            model = db.ComparisonModels
-                .FromSqlInterpolated($"SELECT Id, ComparisonResultId, SerializedComparison, Status, Name, XSchema, YSchema, DifferenceObjectType, X, Y FROM ComparisonModels WHERE X IS NULL AND Y = {yOid} AND ComparisonResultId = {cid}")
-                .First();
-        }
-        else if (!yOid.HasValue)
-        {
-            model = db.ComparisonModels
-                .FromSqlInterpolated($"SELECT Id, ComparisonResultId, SerializedComparison, Status, Name, XSchema, YSchema, DifferenceObjectType, X, Y FROM ComparisonModels WHERE Y IS NULL AND X = {xOid} AND ComparisonResultId = {cid}")
-                .First();
-        }
-        else
-        {
-            model = db.ComparisonModels
-                .FromSqlInterpolated($"SELECT Id, ComparisonResultId, SerializedComparison, Status, Name, XSchema, YSchema, DifferenceObjectType, X, Y FROM ComparisonModels WHERE Y = {yOid} AND X = {xOid} AND ComparisonResultId = {cid}")
-                .First();
-        }
+        Get("/api/snapshots", SnapshotsList);
+        Get(@"/api/snapshots/(?<id>\d+)/(?<pid>\d+)/(?<type>[^/]+)/(?<oid>\d+)", SnapshotObject);
+        Get(@"/api/snapshots/(?<id>\d+)", SnapshotGet);
+        Post("/api/snapshots", SnapshotCreate);
+        Delete(@"/api/snapshots/(?<id>\d+)", SnapshotDelete);
 
-        var compResult = db.Comparisons.FirstOrDefault(c => c.Id == cid);
-        var project = compResult != null && compResult.ProjectId.HasValue
-            ? db.Projects.FirstOrDefault(p => p.ProjectId == compResult.ProjectId)
-            : null;
+        Get("/api/deployments", DeploymentsList);
+        Get(@"/api/comparisons/(?<id>\d+)/recompare", ComparisonRecompare);
+        Get(@"/api/deployments/(?<id>\d+)/recompare", DeploymentRecompare);
+        Get(@"/api/deployments/(?<id>\d+)", DeploymentGet);
+        Post("/api/deployments", DeploymentCreate);
+        Delete(@"/api/deployments/(?<id>\d+)", DeploymentDelete);
 
-        var comparison = JsonConvert
-            .DeserializeObject<ComparisonDto>(model.SerializedComparison, ComparisonModel.SerializationSettings)!
-            .ToComparison();
-        project ??= new Project();
+        Post("/api/scripts/draft", ScriptDraft);
+        Post("/api/scripts/draft/prewarm", ScriptDraftPrewarm);
+        Post("/api/scripts/text", ScriptText);
+        Get(@"/api/scriptsfolder/(?<id>\d+)", ScriptsFolderGet);
 
-        var opts = project.GetScriptingOptions();
-        opts.OrderColumnsByName = ignoreColumnOrder;
+        Get("/api/dataprojects", DataProjectsList);
+        Get(@"/api/dataprojects/(?<id>\d+)/comparisons", DataProjectComparisons);
+        Post(@"/api/dataprojects/(?<id>\d+)/compare", DataProjectCompare);
+        Get(@"/api/dataprojects/(?<id>\d+)/draft", DataProjectDraft);
+        Get(@"/api/dataprojects/(?<id>\d+)", DataProjectGet);
+        Post("/api/dataprojects", DataProjectCreate);
+        Put(@"/api/dataprojects/(?<id>\d+)", DataProjectUpdate);
+        Delete(@"/api/dataprojects/(?<id>\d+)", DataProjectDelete);
+        Patch(@"/api/dataprojects/(?<id>\d+)/tableConfigs", DataProjectTableConfigs);
+        Post("/api/dataprojects/csv/columns", DataProjectCsvColumns);
 
-        return Task.FromResult<object>(new
-        {
-            xScript = CreateScript(createScriptCreator, scriptFormatter, opts, comparison.XObject),
-            yScript = CreateScript(createScriptCreator, scriptFormatter, opts, comparison.YObject)
-        });
-    }
+        Get(@"/api/datacomparisons/(?<id>\d+)", DataComparisonGet);
+        Get(@"/api/datacomparisons/(?<id>\d+)/differences", DataComparisonDifferences);
+        Get(@"/api/datacomparisons/(?<id>\d+)/objectDifferences/(?<sinceId>\d+)", DataComparisonObjectDifferences);
+        Get(@"/api/datacomparisons/(?<comparisonId>\d+)/differences/(?<differenceId>\d+)/all", DataDifferenceAll);
+        Get(@"/api/datacomparisons/(?<comparisonId>\d+)/differences/(?<differenceId>\d+)/deleted", DataDifferenceDeleted);
+        Get(@"/api/datacomparisons/(?<comparisonId>\d+)/differences/(?<differenceId>\d+)/identical", DataDifferenceIdentical);
+        Get(@"/api/datacomparisons/(?<comparisonId>\d+)/differences/(?<differenceId>\d+)/different", DataDifferenceDifferent);
+        Get(@"/api/datacomparisons/(?<comparisonId>\d+)/differences/(?<differenceId>\d+)/new", DataDifferenceNew);
+        Get(@"/api/datacomparisons/(?<id>\d+)/statistics", DataComparisonStatistics);
+        Post(@"/api/datacomparisons/(?<id>\d+)/export", DataComparisonExport);
+        Patch(@"/api/datacomparisons/(?<id>\d+)/star", DataComparisonStar);
+        Patch(@"/api/datacomparisons/(?<id>\d+)/note", DataComparisonNote);
+        Delete(@"/api/datacomparisons/(?<id>\d+)", DataComparisonDelete);
 
-    private static Task<object> DifferenceRelated(DispatchContext ctx)
-    {
-        var related = ctx.Scope
-            .GetRequiredService<IDependencyGraphService>()
-            .GetRelatedObjects(ctx.PathInt("cid"), ctx.PathInt("did"));
-        if (!related.HasValue)
-        {
-            return Task.FromResult<object>(null!);
-        }
-
-        var (dependencies, dependents) = related.Value;
-        return Task.FromResult<object>(new { dependencies, dependents });
-    }
-
-    private static Task<object> DifferenceChildren(DispatchContext ctx)
-    {
-        var db = ctx.Scope.GetRequiredService<PgCompareContext>();
-        var comparisonService = ctx.Scope.GetRequiredService<IComparisonService>();
-        var did = ctx.PathInt("did");
-
-        var serialized = db.ComparisonModels
-            .Where(c => c.Id == did)
-            .Select(c => c.SerializedComparison)
-            .SingleOrDefault();
-        if (serialized == null)
-        {
-            return Task.FromResult<object>(new { children = (object?)null });
-        }
-
-        var comparison = JsonConvert
-            .DeserializeObject<ComparisonDto>(serialized, ComparisonModel.SerializationSettings)!
-            .ToComparison();
-        return Task.FromResult<object>(new { children = comparisonService.GetChildren(comparison) });
-    }
-
-    private static Task<object> ComparisonDifferences(DispatchContext ctx)
-    {
-        var db = ctx.Scope.GetRequiredService<PgCompareContext>();
-        var id = ctx.PathInt("id");
-
-        var items = db.ComparisonModels
-            .Where(c => c.ComparisonResultId == id)
-            .Select(c => new
-            {
-                i = c.Id,
-                t = c.DifferenceObjectType,
-                n = c.Name,
-                xs = c.XSchema,
-                ys = c.YSchema,
-                s = c.Status
-            });
-
-        return Task.FromResult<object>(new { id, items });
+        Post("/api/datascripts/draft", DataScriptDraft);
+        Post("/api/datascripts/run", DataScriptRun);
+        Post("/api/datascripts/text", DataScriptText);
+        Put(@"/api/deployments/(?<id>\d+)/retry", DeploymentRetry);
     }
 }
