@@ -1,4 +1,4 @@
-// Stand-in for the PostgreSQLParser library, which is not in the first commit and which no served package
+// Stand-in for the PostgreSQLParser library, which this source does not hold and which no served package
 // provides. A small working replacement: it reads the DDL that `pg_dump --schema-only` writes (and hand-written
 // files of the same statements) for schemas, tables (columns, defaults, NOT NULL, primary key, unique, check and
 // foreign-key constraints, also when added by ALTER TABLE ... ADD CONSTRAINT), views, materialized views, indexes,

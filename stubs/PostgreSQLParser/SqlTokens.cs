@@ -1,4 +1,4 @@
-// Stand-in for the PostgreSQLParser library (not in the first commit, no served package provides it):
+// Stand-in for the PostgreSQLParser library (this source does not hold it, no served package provides it):
 // a small tokenizer that splits .sql text into statements of tokens. See SqlSchemaLoader.cs.
 using System.Text;
 

@@ -10,10 +10,10 @@ namespace WebApplication1.Stdio;
 
 public partial class StdioDispatcher
 {
-    // ── #181 helpers ──────────────────────────────────────────────────────
+    // ── background job helpers ──────────────────────────────────────────────────────
 
     /// <summary>
-    /// Pipeline Run relaunch (desktop #197). Creates the PipelineRun,
+    /// Pipeline Run relaunch. Creates the PipelineRun,
     /// then launches the edge comparisons as background jobs and returns
     /// their deterministic messages. Parity with
     /// PipelinesController.EnqueuePipelineBackground.
@@ -113,7 +113,7 @@ public partial class StdioDispatcher
     }
 
     /// <summary>
-    /// Pipeline Run step rerun/refresh (desktop #197). Relaunches one edge
+    /// Pipeline Run step rerun/refresh. Relaunches one edge
     /// comparison: refresh re-enqueues the stored edge; rerun launches the
     /// edited X/Y. Parity with PipelinesController.EnqueuePipelineStepBackground.
     /// </summary>
@@ -232,7 +232,7 @@ public partial class StdioDispatcher
     }
 
     /// <summary>
-    /// Recompare (desktop #190). Pre-enqueue approximation of
+    /// Recompare. Pre-enqueue approximation of
     /// ComparisonsController.RecompareComparison: reconstructs the original
     /// source connections from the before-comparison's snapshots and enqueues
     /// a fresh standalone comparison reproducing its options/deployment.
@@ -355,7 +355,7 @@ public partial class StdioDispatcher
     /// A draft request may be served from cache only if it carries no
     /// user-specific state: with normalized Models.DraftScriptOptions the old
     /// shape sniff collapses to two server-checkable fields. The real cache
-    /// key is the recompared result's SnapshotHash anyway (#195).
+    /// key is the recompared result's SnapshotHash anyway.
     /// </summary>
     private static bool IsCacheableDraft(DraraVia.Models.DraftScriptOptions opts)
         => !opts.IncludeProgressLogging &&

@@ -53,7 +53,7 @@ public partial class StdioDispatcher
     internal Task<object?> ComparisonsList(DispatchContext ctx)
     {
         var db = ctx.Scope.GetRequiredService<DraraVia.Models.PgCompareContext>();
-        // The D4 projection (ComparisonListProjection): adds the source types, file paths and deploy scripts
+        // The ComparisonListProjection: adds the source types, file paths and deploy scripts
         // of the submitted options.
         var projection = new ComparisonListProjection
         {

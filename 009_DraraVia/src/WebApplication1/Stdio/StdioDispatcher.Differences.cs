@@ -63,7 +63,7 @@ public partial class StdioDispatcher
         });
     }
 
-    // No body in the first commit (nor a controller action): the difference's row as its neighbours give it
+    // No controller action holds this: the difference's row as its neighbours give it
     // (/differences, /differences/{sinceId}) with its property and sub-object differences (/children).
     private static Task<object> DifferenceDetails(DispatchContext ctx)
     {
