@@ -20,13 +20,13 @@ public class AlterForeignKeyConstraintPlanner : IAlterPlanner<ITable>
             return;
         }
 
-        var fkcsToCreate = constraintDifferences.Select(d=>(script.Direction == ScriptingDirection.DeployingToY ? d.YObject : d.XObject) as IForeignKeyConstraint).ToList();
-        var fkcsToDelete = constraintDifferences.Select(d=>(script.Direction == ScriptingDirection.DeployingToY ? d.XObject : d.YObject) as IForeignKeyConstraint).ToList();
+        var fkcsToDrop = constraintDifferences.Select(d=>(script.Direction == ScriptingDirection.DeployingToY ? d.YObject : d.XObject) as IForeignKeyConstraint).ToList();
+        var fkcsToAdd = constraintDifferences.Select(d=>(script.Direction == ScriptingDirection.DeployingToY ? d.XObject : d.YObject) as IForeignKeyConstraint).ToList();
 
         var table = script.Direction == ScriptingDirection.DeployingToY ? tableComparison.Y : tableComparison.X;
 
         var scriptStatement = new ScriptStatement(StatementType.AlterForeignKeyConstraint,
-            AlterFkDeleteActionSqlWriter.Write(table.SchemaName, table.Name, fkcsToCreate, fkcsToDelete));
+            AlterFkDeleteActionSqlWriter.Write(table.SchemaName, table.Name, fkcsToDrop, fkcsToAdd));
 
         script.AddScriptStatement(scriptStatement, table, tableComparison);
     }
