@@ -1,32 +1,18 @@
-using DatabaseObjects;
-using Utils;
 using Scripting.Differences.Interfaces;
-using Scripting.ParseTree;
 using Scripting.Statements.Clauses;
 
-namespace Scripting.Statements.Alter.Table;
-
-internal class DropParentsBuilder : ClauseBuilder<DropParentsDifference>
+namespace Scripting.Statements.Alter.Table
 {
-    public DropParentsBuilder()
-        : base(NonTerminalType.TABLE_PARENT_TABLES)
+    public class DropParentsStatement : Statement<DropParentsDifference>
     {
-    }
-    
-    protected override Node BuildClause(DropParentsDifference parentsToDrop)
-    {
-        for (var i = 0; i < parentsToDrop.ParentsToDrop.Count; ++i)
+        public DropParentsStatement() : base(new ClauseBuilder<DropParentsDifference>[]
         {
-            if (i > 0)
-                ClauseTypeNode.AddChild(NodeFactory.CreateSpecialCharacterNode(SpecialCharacterTypes.COMMA));
-            var parent = parentsToDrop.ParentsToDrop[i];
-            var alterClause = NodeFactory.CreateClause(NonTerminalType.ALTER_TABLE_INHERIT);
-            alterClause.AddChildren(
-                NodeFactory.CreateKeywordNode(KeyWords.NO, KeyWords.INHERIT),
-                NodeFactory.CreateIdentifierNode(NameUtils.GetName(parent)));
-            ClauseTypeNode.AddChild(alterClause);
-        }
-
-        return ClauseTypeNode;
+            new KeywordBuilder<DropParentsDifference>(KeyWords.ALTER),
+            new KeywordBuilder<DropParentsDifference>(KeyWords.TABLE),
+            new NameableIdentifierBuilder<DropParentsDifference>(),
+            new DropParentsBuilder(),
+            new StatementTerminatorBuilder<DropParentsDifference>()
+        })
+        { }
     }
 }
