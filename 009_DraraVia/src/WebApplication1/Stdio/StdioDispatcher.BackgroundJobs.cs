@@ -188,17 +188,17 @@ public partial class StdioDispatcher
         db.Comparisons.Add(newComparison);
         db.SaveChanges();
 
-        var existingStep2 = db.PipelineRunSteps
+        var runStep = db.PipelineRunSteps
             .FirstOrDefault(s => s.PipelineRunId == runId && s.StepIndex == stepIndex);
-        if (existingStep2 == null)
+        if (runStep == null)
         {
-            existingStep2 = new PipelineRunStep { PipelineRunId = runId, StepIndex = stepIndex };
-            db.PipelineRunSteps.Add(existingStep2);
+            runStep = new PipelineRunStep { PipelineRunId = runId, StepIndex = stepIndex };
+            db.PipelineRunSteps.Add(runStep);
         }
 
-        existingStep2.ComparisonResultId = newComparison.Id;
-        existingStep2.XLabel = xStage.Label;
-        existingStep2.YLabel = yStage.Label;
+        runStep.ComparisonResultId = newComparison.Id;
+        runStep.XLabel = xStage.Label;
+        runStep.YLabel = yStage.Label;
         db.SaveChanges();
 
         task.ResourceId = newComparison.Id;

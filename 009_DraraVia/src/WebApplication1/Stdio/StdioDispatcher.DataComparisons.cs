@@ -42,7 +42,7 @@ namespace WebApplication1.Stdio
         {
             var context = ctx.Scope.GetRequiredService<PgCompareContext>();
             int id = ctx.PathInt("id");
-            var modelsStuff = context.DataComparisonModels.Where(m => m.DataComparisonResultId == id)
+            var differenceRows = context.DataComparisonModels.Where(m => m.DataComparisonResultId == id)
                     .Select(m => new
                     {
                         m.Id,
@@ -55,7 +55,7 @@ namespace WebApplication1.Stdio
                         m.Y
                     })
                     .ToList();
-            return new { comparisonId = id, differences = modelsStuff };
+            return new { comparisonId = id, differences = differenceRows };
         }
 
         private async Task<object?> DataComparisonObjectDifferences(DispatchContext ctx)
@@ -63,7 +63,7 @@ namespace WebApplication1.Stdio
             var context = ctx.Scope.GetRequiredService<PgCompareContext>();
             int id = ctx.PathInt("id");
             int sinceId = ctx.PathInt("sinceId");
-            var modelsStuff = context.DataComparisonModels.Where(m => m.DataComparisonResultId == id && m.Id > sinceId)
+            var differenceRows = context.DataComparisonModels.Where(m => m.DataComparisonResultId == id && m.Id > sinceId)
                     .ToList().Select(m =>
                     {
                         var idVal = m.Id;
@@ -103,7 +103,7 @@ namespace WebApplication1.Stdio
                             y
                         };
                     }).ToList();
-            return new { comparisonId = id, differences = modelsStuff };
+            return new { comparisonId = id, differences = differenceRows };
         }
 
         private async Task<object?> DataDifferenceAll(DispatchContext ctx)
@@ -114,8 +114,8 @@ namespace WebApplication1.Stdio
             var pageSize = ctx.Query["pageSize"]?.Value<int>() ?? 20;
             var difference = context.DataComparisonModels.First(d => d.Id == differenceId);
             var comparison = JsonConvert.DeserializeObject<DataCompare.DataComparison>(difference.SerliazedDataComparison, DataComparisonModel.SerializationSettings);
-            int myDifferenceDataCount = comparison.Statistics.Different + comparison.Statistics.Identical + comparison.Statistics.OnlyInX + comparison.Statistics.OnlyInY;
-            long totalPageCount = ((long)myDifferenceDataCount + (long)pageSize - 1L) / (long)pageSize;
+            int totalRowCount = comparison.Statistics.Different + comparison.Statistics.Identical + comparison.Statistics.OnlyInX + comparison.Statistics.OnlyInY;
+            long totalPageCount = ((long)totalRowCount + pageSize - 1) / pageSize;
             var allRows = GetDataRowDiffs(context, differenceId, null, pageNum, pageSize);
             return new { columns = comparison.PairedColumns, xSelectStatement = comparison.XSelectStatement, ySelectStatement = comparison.YSelectStatement, differenceData = allRows, totalSize = totalPageCount, pageCount = totalPageCount, rows = allRows };
         }
@@ -128,7 +128,7 @@ namespace WebApplication1.Stdio
             var pageSize = ctx.Query["pageSize"]?.Value<int>() ?? 20;
             var difference = context.DataComparisonModels.First(d => d.Id == differenceId);
             var comparison = JsonConvert.DeserializeObject<DataCompare.DataComparison>(difference.SerliazedDataComparison, DataComparisonModel.SerializationSettings);
-            long totalPageCount = ((long)comparison.Statistics.OnlyInY + (long)pageSize - 1L) / (long)pageSize;
+            long totalPageCount = ((long)comparison.Statistics.OnlyInY + pageSize - 1) / pageSize;
             var rows = GetDataRowDiffs(context, differenceId, "Only in Y", pageNum, pageSize);
             return new { columns = comparison.PairedColumns, xSelectStatement = comparison.XSelectStatement, ySelectStatement = comparison.YSelectStatement, differenceData = rows, totalSize = totalPageCount, pageCount = totalPageCount, rows = rows };
         }
@@ -141,7 +141,7 @@ namespace WebApplication1.Stdio
             var pageSize = ctx.Query["pageSize"]?.Value<int>() ?? 20;
             var difference = context.DataComparisonModels.First(d => d.Id == differenceId);
             var comparison = JsonConvert.DeserializeObject<DataCompare.DataComparison>(difference.SerliazedDataComparison, DataComparisonModel.SerializationSettings);
-            long totalPageCount = ((long)comparison.Statistics.Identical + (long)pageSize - 1L) / (long)pageSize;
+            long totalPageCount = ((long)comparison.Statistics.Identical + pageSize - 1) / pageSize;
             var rows = GetDataRowDiffs(context, differenceId, "Identical", pageNum, pageSize);
             return new { columns = comparison.PairedColumns, xSelectStatement = comparison.XSelectStatement, ySelectStatement = comparison.YSelectStatement, differenceData = rows, totalSize = totalPageCount, pageCount = totalPageCount, rows = rows };
         }
@@ -154,7 +154,7 @@ namespace WebApplication1.Stdio
             var pageSize = ctx.Query["pageSize"]?.Value<int>() ?? 20;
             var difference = context.DataComparisonModels.First(d => d.Id == differenceId);
             var comparison = JsonConvert.DeserializeObject<DataCompare.DataComparison>(difference.SerliazedDataComparison, DataComparisonModel.SerializationSettings);
-            long totalPageCount = ((long)comparison.Statistics.Different + (long)pageSize - 1L) / (long)pageSize;
+            long totalPageCount = ((long)comparison.Statistics.Different + pageSize - 1) / pageSize;
             var rows = GetDataRowDiffs(context, differenceId, "Different", pageNum, pageSize);
             return new { columns = comparison.PairedColumns, xSelectStatement = comparison.XSelectStatement, ySelectStatement = comparison.YSelectStatement, differenceData = rows, totalSize = totalPageCount, pageCount = totalPageCount, rows = rows };
         }
@@ -167,7 +167,7 @@ namespace WebApplication1.Stdio
             var pageSize = ctx.Query["pageSize"]?.Value<int>() ?? 20;
             var difference = context.DataComparisonModels.First(d => d.Id == differenceId);
             var comparison = JsonConvert.DeserializeObject<DataCompare.DataComparison>(difference.SerliazedDataComparison, DataComparisonModel.SerializationSettings);
-            long totalPageCount = ((long)comparison.Statistics.OnlyInX + (long)pageSize - 1L) / (long)pageSize;
+            long totalPageCount = ((long)comparison.Statistics.OnlyInX + pageSize - 1) / pageSize;
             var rows = GetDataRowDiffs(context, differenceId, "Only in X", pageNum, pageSize);
             return new { columns = comparison.PairedColumns, xSelectStatement = comparison.XSelectStatement, ySelectStatement = comparison.YSelectStatement, differenceData = rows, totalSize = totalPageCount, pageCount = totalPageCount, rows = rows };
         }

@@ -16,18 +16,18 @@ public partial class StdioDispatcher
     {
         var context = ctx.Scope.GetRequiredService<PgCompareContext>();
         var id = ctx.PathInt("id");
-        var pJinD = context.Projects.Where(p => p.XConnectionId == id || p.YConnectionId == id)
+        var dependentProjects = context.Projects.Where(p => p.XConnectionId == id || p.YConnectionId == id)
             .Select(p => new { id = p.ProjectId, name = p.Name }).ToList();
-        var dJinD = context.DataProjects.Where(p => p.XConnectionId == id || p.YConnectionId == id)
+        var dependentDataProjects = context.DataProjects.Where(p => p.XConnectionId == id || p.YConnectionId == id)
             .Select(p => new { id = p.DataProjectId, name = p.Name }).ToList();
         var affectedPipelineIds = context.PipelineStages.Where(s => s.ConnectionDetailsId == id).Select(s => s.PipelineId).Distinct().ToList();
-        var dJp = context.Pipelines.Where(p => affectedPipelineIds.Contains(p.PipelineId))
+        var dependentPipelines = context.Pipelines.Where(p => affectedPipelineIds.Contains(p.PipelineId))
             .Select(p => new { id = p.PipelineId, name = p.Name }).ToList();
         return Task.FromResult<object?>(new
         {
-            projectsDependingOnConnectionDetails = pJinD,
-            dataProjectsDependingOnConnectionDetails = dJinD,
-            pipelinesUsingConnectionDetails = dJp
+            projectsDependingOnConnectionDetails = dependentProjects,
+            dataProjectsDependingOnConnectionDetails = dependentDataProjects,
+            pipelinesUsingConnectionDetails = dependentPipelines
         });
     }
 

@@ -37,9 +37,9 @@ public partial class StdioDispatcher
         if (path.EndsWith("/createScriptsFolder", StringComparison.OrdinalIgnoreCase)) return true;
         if (path.EndsWith("/export", StringComparison.OrdinalIgnoreCase))            return true;
 
-        bool projecty = Is("/api/projects") || Is("/api/dataprojects");
-        if (projecty && !Method("GET"))                                             return true; // any write is gated
-        if (projecty && Method("GET") && (path.EndsWith("/compare", StringComparison.OrdinalIgnoreCase)
+        bool isProjectRoute = Is("/api/projects") || Is("/api/dataprojects");
+        if (isProjectRoute && !Method("GET"))                                             return true; // any write is gated
+        if (isProjectRoute && Method("GET") && (path.EndsWith("/compare", StringComparison.OrdinalIgnoreCase)
             || path.Contains("/compare/", StringComparison.OrdinalIgnoreCase)))     return true; // deprecated alias
 
         // Baseline snapshots take a live grab of the target database, the same remote-only analysis as
