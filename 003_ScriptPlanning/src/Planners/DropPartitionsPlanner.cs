@@ -25,10 +25,10 @@ public class DropPartitionsPlanner : IAlterPlanner<ITable>
 
         ITable tableToAlter = script.Direction == ScriptingDirection.DeployingToY ? tableComparison.Y : tableComparison.X;
 
-        dropPartitions.ForEach(np => {
+        dropPartitions.ForEach(droppedPartition => {
             var stmt = new ScriptStatement(
                 StatementType.DropPartition,
-                DropPartitionSqlWriter.Write((script.Direction == ScriptingDirection.DeployingToY ? np.YObject : np.XObject) as IPartition)
+                DropPartitionSqlWriter.Write((script.Direction == ScriptingDirection.DeployingToY ? droppedPartition.YObject : droppedPartition.XObject) as IPartition)
             );
             script.AddScriptStatement(stmt, tableToAlter, tableComparison);
         });

@@ -21,16 +21,15 @@ public class AlterForeignKeyDeferrabilityConstraintPlanner : IAlterPlanner<ITabl
         }
 
         var table = script.Direction == ScriptingDirection.DeployingToY ? tableComparison.Y : tableComparison.X;
-        var statemnt = new AlterFkDeferrabilityStatement();
 
         foreach (var con in constraintDifferences)
         {
-            var fkc = (script.Direction == ScriptingDirection.DeployingToY ? con.XObject : con.YObject) as IForeignKeyConstraint;
-            var isDeferrable = con.Differences.Any(diff => diff.DifferenceProperty == Comparison.DifferenceProperty.Deferrable);
-            var isInitiallyDeferred = con.Differences.Any(diff => diff.DifferenceProperty == Comparison.DifferenceProperty.InitiallyDeferred);
+            var foreignKey = (script.Direction == ScriptingDirection.DeployingToY ? con.XObject : con.YObject) as IForeignKeyConstraint;
+            var deferrableDifferent = con.Differences.Any(diff => diff.DifferenceProperty == Comparison.DifferenceProperty.Deferrable);
+            var initiallyDeferredDifferent = con.Differences.Any(diff => diff.DifferenceProperty == Comparison.DifferenceProperty.InitiallyDeferred);
 
             var scriptStatement = new ScriptStatement(StatementType.AlterForeignKeyDeferrabilityConstraint,
-                AlterFkDeferrabilitySqlWriter.Write(table.SchemaName, table.Name, fkc, isDeferrable, isInitiallyDeferred));
+                AlterFkDeferrabilitySqlWriter.Write(table.SchemaName, table.Name, foreignKey, deferrableDifferent, initiallyDeferredDifferent));
 
             script.AddScriptStatement(scriptStatement, table, tableComparison);
         }

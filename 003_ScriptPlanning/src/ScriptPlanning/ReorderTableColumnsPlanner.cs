@@ -37,9 +37,9 @@ public class ReorderTableColumnsPlanner : IAlterPlanner<ITable>
 		var desiredTable = script.Direction == ScriptingDirection.DeployingToY ? tableComparison.X : tableComparison.Y;
 		var statement = BuildMigrationSql(existingTable, desiredTable);
 
-		var cf = new NodeFactory();
-		var comment = cf.CreateClause(NonTerminalType.COMMENT);
-		comment.AddChild(cf.CreateTerminal(statement));
+		var nodeFactory = new NodeFactory();
+		var comment = nodeFactory.CreateClause(NonTerminalType.COMMENT);
+		comment.AddChild(nodeFactory.CreateTerminal(statement));
 
 		var scriptStatement = new ScriptStatement(
 			comment,

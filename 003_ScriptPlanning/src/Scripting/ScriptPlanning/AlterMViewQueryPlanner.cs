@@ -20,20 +20,20 @@ namespace ScriptPlanning
             }
 
             IMaterializedView oldMView = script.Direction == ScriptingDirection.DeployingToY ? mViewComparison.Y : mViewComparison.X;
-            var builder = new DropMaterializedViewStatement();
-            var sqlText = builder.Build(oldMView);
+            var dropBuilder = new DropMaterializedViewStatement();
+            var dropSql = dropBuilder.Build(oldMView);
 
-            var scriptStatement = new ScriptStatement(sqlText, StatementType.DropMaterializedView);
+            var dropStatement = new ScriptStatement(dropSql, StatementType.DropMaterializedView);
 
-            script.AddScriptStatement(scriptStatement, oldMView, mViewComparison);
+            script.AddScriptStatement(dropStatement, oldMView, mViewComparison);
 
             IMaterializedView newMView = script.Direction == ScriptingDirection.DeployingToY ? mViewComparison.X : mViewComparison.Y;
-            var builder2 = new CreateMaterializedViewStatement(scriptingOptions);
-            var sqlText2 = builder2.Build(newMView);
+            var createBuilder = new CreateMaterializedViewStatement(scriptingOptions);
+            var createSql = createBuilder.Build(newMView);
 
-            var scriptStatement2 = new ScriptStatement(sqlText2, StatementType.CreateMaterializedView);
+            var createStatement = new ScriptStatement(createSql, StatementType.CreateMaterializedView);
 
-            script.AddScriptStatement(scriptStatement2, newMView, mViewComparison);
+            script.AddScriptStatement(createStatement, newMView, mViewComparison);
         }
     }
 }

@@ -9,14 +9,14 @@ using Comparison;
 
 public class DropColumnPlanner : IAlterPlanner<ITable>
 {
-    public void Plan(ScriptPlan script, ScriptingOptions scriptingOptions, Comparison<ITable> tableToBeAltered)
+    public void Plan(ScriptPlan script, ScriptingOptions scriptingOptions, Comparison<ITable> tableComparison)
     {
-        DiffStatus newColumnStatus = script.Direction == ScriptingDirection.DeployingToX ? DiffStatus.OnlyInX : DiffStatus.OnlyInY;
-        ITable table = (newColumnStatus == DiffStatus.OnlyInY
-            ? tableToBeAltered.YObject
-            : tableToBeAltered.XObject) as ITable;
+        DiffStatus droppedColumnStatus = script.Direction == ScriptingDirection.DeployingToX ? DiffStatus.OnlyInX : DiffStatus.OnlyInY;
+        ITable table = (droppedColumnStatus == DiffStatus.OnlyInY
+            ? tableComparison.YObject
+            : tableComparison.XObject) as ITable;
 
-        var columnsToBeDropped = table.Columns.Where(c => c.IsScriptable && tableToBeAltered.SubComparisons.Any(s => s.ComparisonObjectType == ComparisonObjectType.Column && s.Status() == newColumnStatus && s.Name == c.Name)).ToList();
+        var columnsToBeDropped = table.Columns.Where(c => c.IsScriptable && tableComparison.SubComparisons.Any(s => s.ComparisonObjectType == ComparisonObjectType.Column && s.Status() == droppedColumnStatus && s.Name == c.Name)).ToList();
 
         if (columnsToBeDropped.Count == 0)
             return;
@@ -32,6 +32,6 @@ public class DropColumnPlanner : IAlterPlanner<ITable>
         script.AddScriptStatement(
             statement: dropColumnStatement,
             affectedObject: table,
-            relatedComparison: tableToBeAltered);
+            relatedComparison: tableComparison);
     }
 }

@@ -41,10 +41,10 @@ public class AddForeignKeyConstraintPlanner : IAlterPlanner<ITable>
 
     private List<Comparison> FindNewForeignKeys(Comparison<ITable> tableComparison, ScriptingDirection direction)
     {
-        var newUniqueConstraintStatus = direction == ScriptingDirection.DeployingToY ? DiffStatus.OnlyInX : DiffStatus.OnlyInY;
+        var newForeignKeyStatus = direction == ScriptingDirection.DeployingToY ? DiffStatus.OnlyInX : DiffStatus.OnlyInY;
 
         return tableComparison.SubComparisons.Where(s =>
             s.ComparisonObjectType == ComparisonObjectType.ForeignKeyConstraint
-            && s.Status() == newUniqueConstraintStatus).ToList();
+            && s.Status() == newForeignKeyStatus).ToList();
     }
 }
