@@ -7,21 +7,21 @@ namespace DatabaseObjects.Postgres
     {
         public IMaterializedView Create(Catalogs.V2.PgClassMaterializedView pgClassMView, IDictionary<Oid, List<ViewDependency>> viewDependencies)
         {
-            MaterializedView imaterializedView = new MaterializedView();
+            MaterializedView materializedView = new MaterializedView();
 
-            imaterializedView.Oid = pgClassMView.Oid.Value;
-            imaterializedView.Name = pgClassMView.RelName;
-            imaterializedView.SchemaName = pgClassMView.RelNamespace;
-            imaterializedView.RawQuery = pgClassMView.ViewDefinition?.TrimEnd(';') ?? string.Empty;
-            imaterializedView.Query = CheckExpressionNormalizer.NormalizeViewQuery(imaterializedView.RawQuery);
-            imaterializedView.WithData = pgClassMView.RelIsPopulated;
-            imaterializedView.Owner = pgClassMView.RelOwner;
-            imaterializedView.Tablespace = pgClassMView.RelTablespace;
-            imaterializedView.Comment = pgClassMView.Comment;
+            materializedView.Oid = pgClassMView.Oid.Value;
+            materializedView.Name = pgClassMView.RelName;
+            materializedView.SchemaName = pgClassMView.RelNamespace;
+            materializedView.RawQuery = pgClassMView.ViewDefinition?.TrimEnd(';') ?? string.Empty;
+            materializedView.Query = CheckExpressionNormalizer.NormalizeViewQuery(materializedView.RawQuery);
+            materializedView.WithData = pgClassMView.RelIsPopulated;
+            materializedView.Owner = pgClassMView.RelOwner;
+            materializedView.Tablespace = pgClassMView.RelTablespace;
+            materializedView.Comment = pgClassMView.Comment;
 
-            SetDependencies(imaterializedView, viewDependencies);
+            SetDependencies(materializedView, viewDependencies);
 
-            return imaterializedView;
+            return materializedView;
         }
 
         private void SetDependencies(IMaterializedView view, IDictionary<Oid, List<ViewDependency>> viewDependencies)

@@ -94,39 +94,39 @@ public class ComparisonOptions
 
     private DiffStatus CompareStrings(object xString, object yString, params Func<string, string>[] processors)
     {
-        var xs1 = xString as string;
-        var ys1 = yString as string;
+        var xText = xString as string;
+        var yText = yString as string;
 
-        if (xs1 == null && ys1 == null) return DiffStatus.Identical;
-        if (xs1 == null) return DiffStatus.OnlyInY;
-        if (ys1 == null) return DiffStatus.OnlyInX;
+        if (xText == null && yText == null) return DiffStatus.Identical;
+        if (xText == null) return DiffStatus.OnlyInY;
+        if (yText == null) return DiffStatus.OnlyInX;
 
         foreach (var processor in processors)
         {
-            xs1 = processor(xs1);
-            ys1 = processor(ys1);
+            xText = processor(xText);
+            yText = processor(yText);
         }
 
         foreach (var pair in PairedSchemas)
         {
-            if (xs1 == pair.XSchema && ys1 == pair.YSchema)
+            if (xText == pair.XSchema && yText == pair.YSchema)
                 return DiffStatus.Identical;
-            if (xs1 == pair.YSchema && ys1 == pair.XSchema)
+            if (xText == pair.YSchema && yText == pair.XSchema)
                 return DiffStatus.Identical;
             
-            if (xs1.Contains(pair.XSchema) && ys1.Contains(pair.YSchema))
+            if (xText.Contains(pair.XSchema) && yText.Contains(pair.YSchema))
             {
-                xs1 = xs1.Replace(pair.XSchema, string.Empty);
-                ys1 = ys1.Replace(pair.YSchema, string.Empty);
+                xText = xText.Replace(pair.XSchema, string.Empty);
+                yText = yText.Replace(pair.YSchema, string.Empty);
             }
-            else if (xs1.Contains(pair.YSchema) && ys1.Contains(pair.XSchema))
+            else if (xText.Contains(pair.YSchema) && yText.Contains(pair.XSchema))
             {
-                xs1 = xs1.Replace(pair.YSchema, string.Empty);
-                ys1 = ys1.Replace(pair.XSchema, string.Empty);
+                xText = xText.Replace(pair.YSchema, string.Empty);
+                yText = yText.Replace(pair.XSchema, string.Empty);
             }
         }
 
-        if (xs1 != ys1)
+        if (xText != yText)
             return DiffStatus.Different;
 
         return DiffStatus.Identical;

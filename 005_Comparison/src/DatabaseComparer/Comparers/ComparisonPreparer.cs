@@ -415,14 +415,14 @@ namespace Comparison.Comparers
 
         private static DiffStatus DefaultFieldCompare(object x, object y)
         {
-            var comparer = new object();
+            var nullSentinel = new object();
 
-            var xx = x ?? comparer;
-            var yy = y ?? comparer;
+            var xOrSentinel = x ?? nullSentinel;
+            var yOrSentinel = y ?? nullSentinel;
 
-            if (xx.Equals(yy)) return DiffStatus.Identical;
-            if (xx == comparer) return DiffStatus.OnlyInY;
-            if (yy == comparer) return DiffStatus.OnlyInX;
+            if (xOrSentinel.Equals(yOrSentinel)) return DiffStatus.Identical;
+            if (xOrSentinel == nullSentinel) return DiffStatus.OnlyInY;
+            if (yOrSentinel == nullSentinel) return DiffStatus.OnlyInX;
             return DiffStatus.Different;
         }
 

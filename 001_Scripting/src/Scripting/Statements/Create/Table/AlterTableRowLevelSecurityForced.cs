@@ -10,7 +10,7 @@ namespace Scripting.Statements.Alter.Table
             new KeywordBuilder<IRowLevelSecurityForcedDifference>(KeyWords.ALTER),
             new KeywordBuilder<IRowLevelSecurityForcedDifference>(KeyWords.TABLE),
             new NameableIdentifierBuilder<IRowLevelSecurityForcedDifference>(),
-            new KeywordBuilder<IRowLevelSecurityForcedDifference>(KeyWords.NO, includeKeyword: relst => ! relst.RowLevelSecurityForced),
+            new KeywordBuilder<IRowLevelSecurityForcedDifference>(KeyWords.NO, includeKeyword: rls => ! rls.RowLevelSecurityForced),
             new KeywordBuilder<IRowLevelSecurityForcedDifference>(KeyWords.FORCE),
             new KeywordBuilder<IRowLevelSecurityForcedDifference>(KeyWords.ROW),
             new KeywordBuilder<IRowLevelSecurityForcedDifference>(KeyWords.LEVEL),

@@ -10,8 +10,8 @@ namespace Scripting.Statements.Create.Table {
         }
 
         protected override Node BuildClause(DropAndRecreateEnum dropAndRecreateEnum) {
-            var dropTableStatement = new DropObjectStatement<IEnum>(KeyWords.TYPE);
-            return dropTableStatement.Build(dropAndRecreateEnum.EnumToDrop);
+            var dropEnumStatement = new DropObjectStatement<IEnum>(KeyWords.TYPE);
+            return dropEnumStatement.Build(dropAndRecreateEnum.EnumToDrop);
         }
     }
 }

@@ -13,8 +13,8 @@ namespace Scripting.Statements.Create.Table
 
         protected override Node BuildClause(DropAndRecreateFunction dropAndRecreateFunction)
         {
-            var createViewStatement = new CreateFunctionStatement(Options);
-            return createViewStatement.Build(dropAndRecreateFunction.FunctionToCreate);
+            var createFunctionStatement = new CreateFunctionStatement(Options);
+            return createFunctionStatement.Build(dropAndRecreateFunction.FunctionToCreate);
         }
     }
 }
