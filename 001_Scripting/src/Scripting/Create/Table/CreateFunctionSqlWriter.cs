@@ -81,13 +81,13 @@ namespace Scripting.Statements.Create.Table
 				sb.Append(NL).Append("PARALLEL RESTRICTED");
 			}
 
-			float defCost = (f.Language == "c" || f.Language == "internal") ? 1.0f : 100.0f;
+			float defCost = (f.Language == "c" || f.Language == "internal") ? CostClause.DEFAULT_C_INTERNAL_COST : CostClause.DEFAULT_COST;
 			if (f.Cost != defCost)
 			{
 				sb.Append(NL).Append("COST ").Append(Num(f.Cost));
 			}
 
-			if (f.ReturnsSet && f.Rows != 1000.0f)
+			if (f.ReturnsSet && f.Rows != RowsClause.DEFAULT_ROWS)
 			{
 				sb.Append(NL).Append("ROWS ").Append(Num(f.Rows));
 			}

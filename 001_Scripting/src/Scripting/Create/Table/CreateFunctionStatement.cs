@@ -151,8 +151,8 @@ namespace Scripting.Statements.Create.Table
 
 	public class CostClause : ClauseBuilder<IFunction>
 	{
-		private const float DEFAULT_COST = 100.0f;
-		private const float DEFAULT_C_INTERNAL_COST = 1.0f;
+		internal const float DEFAULT_COST = 100.0f;
+		internal const float DEFAULT_C_INTERNAL_COST = 1.0f;
 
 		public CostClause() : base(NonTerminalType.FUNCTION_COST)
 		{
@@ -172,7 +172,7 @@ namespace Scripting.Statements.Create.Table
 
 	public class RowsClause : ClauseBuilder<IFunction>
 	{
-		private const float DEFAULT_ROWS = 1000.0f;
+		internal const float DEFAULT_ROWS = 1000.0f;
 
 		public RowsClause() : base(NonTerminalType.FUNCTION_ROWS)
 		{
