@@ -719,7 +719,7 @@ namespace PostgreSQLParser
             {
                 foreach (var option in ReadStorageParameters())
                 {
-                    if (option.Name == "security_barrier") view.SecurityBarrier = option.Value == option.Name || new[] { "true", "tru", "tr", "t", "on", "1", "yes", "ye", "y" }.Contains(option.Value, StringComparer.OrdinalIgnoreCase);
+                    if (option.Name == "security_barrier") view.SecurityBarrier = option.Value == option.Name || ViewFactory.IsTrue(option.Value);
                     if (option.Name == "check_option") view.CheckOptionType = option.Value == "cascaded" ? ViewCheckOption.Cascaded : ViewCheckOption.Local;
                 }
             }

@@ -89,10 +89,13 @@ namespace DatabaseObjects.Postgres
 
             if (securityBarrierSetting != null)
             {
-                view.SecurityBarrier = new[] { "true", "tru", "tr", "t", "on", "1", "yes", "ye", "y" }
-                    .Contains(securityBarrierSetting.Value.Trim(), StringComparer.OrdinalIgnoreCase);
+                view.SecurityBarrier = IsTrue(securityBarrierSetting.Value);
             }
         }
+
+        // A boolean reloption as PostgreSQL stores it: written as given (on, yes, 1, a prefix of true, ...).
+        internal static bool IsTrue(string value) =>
+            new[] { "true", "tru", "tr", "t", "on", "1", "yes", "ye", "y" }.Contains(value.Trim(), StringComparer.OrdinalIgnoreCase);
 
         private void SetCheckOptionType(IView view, PgClass pgClass)
         {

@@ -96,8 +96,7 @@ namespace DatabaseObjects.Postgres
 
             if (securityBarrierSetting != null)
             {
-                view.SecurityBarrier = new[] { "true", "tru", "tr", "t", "on", "1", "yes", "ye", "y" }
-                    .Contains(securityBarrierSetting.Value.Trim(), StringComparer.OrdinalIgnoreCase);
+                view.SecurityBarrier = ViewFactory.IsTrue(securityBarrierSetting.Value);
             }
         }
 
