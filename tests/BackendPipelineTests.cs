@@ -48,6 +48,9 @@ public partial class BackendTests
         Assert.Equal("renamed", (string)got["name"]);
         Assert.True((bool)got["ignoreOwner"]);
         Assert.Equal(["dev", "test"], Labels(got["stages"]));
+        // Sent without stages, it keeps them.
+        await Call(d, "PUT", $"/api/pipelines/{pid}", new { name = "renamed" });
+        Assert.Equal(["dev", "test"], Labels((await Call(d, "GET", $"/api/pipelines/{pid}"))["stages"]));
 
         // A stage goes last; reordering and canvas positions are kept.
         var stages = (await Call(d, "POST", $"/api/pipelines/{pid}/stages", Stage(c, "prod", "c")))["stages"];

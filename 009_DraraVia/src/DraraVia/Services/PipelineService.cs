@@ -355,10 +355,10 @@ namespace DraraVia.Services
 
             var incomingComparisons = updated.Comparisons?.ToList() ?? new List<PipelineComparison>();
             m_Db.PipelineComparisons.RemoveRange(pipeline.Comparisons);
-            m_Db.PipelineStages.RemoveRange(pipeline.Stages);
 
             if (updated.Stages != null)
             {
+                m_Db.PipelineStages.RemoveRange(pipeline.Stages);
                 NormalizeStageOrder(updated.Stages);
 
                 foreach (var stage in updated.Stages)
