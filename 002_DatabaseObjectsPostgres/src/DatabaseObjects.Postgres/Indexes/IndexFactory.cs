@@ -85,14 +85,16 @@ namespace DatabaseObjects.Postgres
             var indExprList = SplitIndexExpressions(pgIndex.IndExpr);
             var pgAttributes = pgCatalog.PgAttributes[tableIndexIsOn.Oid];
             index.Columns = new List<IColumnName>();
+            index.IncludedColumns = new List<IColumnName>();
             for (int i = 0; i < pgColumnNumbers.Count(); i++)
             {
+                var columnName = i < pgIndex.IndnKeyAtts ? index.Columns : index.IncludedColumns;
                 int attributeNum = int.Parse(pgColumnNumbers[i]);
                 if (attributeNum == 0)
                 {
                     if (indExprList.Count > 0)
                     {
-                        index.Columns.Add(new ColumnName()
+                        columnName.Add(new ColumnName()
                         {
                             IsExpression = true,
                             Expression = indExprList[0],
@@ -106,7 +108,7 @@ namespace DatabaseObjects.Postgres
                 else
                 {
                     var attribute = pgAttributes.First(a => a.AttNum == attributeNum);
-                    index.Columns.Add(new ColumnName()
+                    columnName.Add(new ColumnName()
                     {
                         Name = attribute.AttName
                     });
