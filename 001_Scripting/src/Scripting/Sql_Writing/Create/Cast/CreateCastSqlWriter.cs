@@ -10,7 +10,7 @@ public static class CreateCastSqlWriter
 	{
 		var lines = new List<String>();
 		lines.Add($"CREATE CAST ( {c.SourceType} AS {c.TargetType} )");
-		var withFunctionType = c.WithFunction == string.Empty ? "WITHOUT FUNCTION"
+		var withFunctionType = c.WithFunction == string.Empty && c.CastMethodType != CastMethod.InOut ? "WITHOUT FUNCTION"
 			: c.CastMethodType == CastMethod.Function ? $"WITH FUNCTION {c.WithFunction}" : "WITH INOUT";
 		lines.Add($"    {withFunctionType}");
 		if (c.CastContextType != CastContext.Explicit)

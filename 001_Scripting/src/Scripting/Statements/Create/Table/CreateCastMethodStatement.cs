@@ -78,7 +78,7 @@ public class CastMethodClause : ClauseBuilder<ICast>
     
     protected override Node BuildClause(ICast cast)
     {
-        if (cast.WithFunction == string.Empty)
+        if (cast.WithFunction == string.Empty && cast.CastMethodType != CastMethod.InOut)
         {
             // without cast method
             return ClauseTypeNode.AddChildren(new Node[]
