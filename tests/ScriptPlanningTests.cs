@@ -299,8 +299,11 @@ GRANT SELECT (amount), UPDATE (amount) ON app.orders TO PUBLIC;");
     public void ChangeScriptGrantsAndRevokesPrivileges(ScriptingDirection direction)
     {
         var options = new ComparisonOptions { IgnorePrivileges = false };
-        using var x = new PgTestDatabase("CREATE TABLE t (id integer); GRANT SELECT, UPDATE ON t TO PUBLIC;");
-        using var y = new PgTestDatabase("CREATE TABLE t (id integer); GRANT SELECT, INSERT ON t TO PUBLIC;");
+        // A function is named with its arguments, in the revoke as in the grant.
+        const string f = "CREATE FUNCTION f(a integer) RETURNS integer LANGUAGE sql AS 'SELECT a';";
+        using var x = new PgTestDatabase("CREATE TABLE t (id integer); GRANT SELECT, UPDATE ON t TO PUBLIC;" + f);
+        using var y = new PgTestDatabase("CREATE TABLE t (id integer); GRANT SELECT, INSERT ON t TO PUBLIC;" + f +
+            "GRANT EXECUTE ON FUNCTION f(integer) TO pg_monitor;");
 
         var script = ChangeScript(x, y, direction, options);
         (direction == ScriptingDirection.DeployingToY ? y : x).Execute(script);

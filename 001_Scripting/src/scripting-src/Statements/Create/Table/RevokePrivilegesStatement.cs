@@ -39,7 +39,9 @@ namespace Scripting.Statements.Create.Table
 
             ClauseTypeNode.AddChildren(NodeFactory.CreateKeywordNode(KeyWords.ON),
                   NodeFactory.CreateIdentifierNode(typesWithoutSchema.Contains(newPrivileges.ComparisonObjectType) ? "TYPE" : newPrivileges.ComparisonObjectType.DisplayName.ToUpper()),
-                  NodeFactory.CreateIdentifierNode(NameUtils.GetName(new DatabaseObjectName() { Name = newPrivileges.Name, SchemaName = newPrivileges.SchemaName })),
+                  NodeFactory.CreateIdentifierNode(newPrivileges.ComparisonObjectType == ComparisonObjectType.Function || newPrivileges.ComparisonObjectType == ComparisonObjectType.Procedure
+                    ? newPrivileges.SchemaName + "." + newPrivileges.Name
+                    : NameUtils.GetName(new DatabaseObjectName() { Name = newPrivileges.Name, SchemaName = newPrivileges.SchemaName })),
                   NodeFactory.CreateKeywordNode(KeyWords.FROM),
                   NodeFactory.CreateIdentifierNode(newPrivileges.Grantee));
 
