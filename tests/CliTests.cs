@@ -265,7 +265,7 @@ public sealed class CliTests : PgcHome
     [Fact]
     public void ScriptBothWaysThenApplyItAndDiffIdentical()
     {
-        using var x = new PgTestDatabase(Changed);
+        using var x = new PgTestDatabase(Changed + "CREATE CAST (mood AS integer) WITH INOUT;");
         using var y = new PgTestDatabase(Schema);
         var (code, output) = Pgc("script", Uri(x), Uri(y), "--direction", "to-source", "--no-transaction", "-q");
         Assert.Equal(1, code);
@@ -277,6 +277,7 @@ public sealed class CliTests : PgcHome
         Assert.Equal(1, Pgc("script", Uri(x), Uri(y), "--pre-script", "pre.sql", "--post-script", "ANALYZE;", "-q", "-o", "m.sql").Code);
         var script = File.ReadAllText("m.sql");
         Assert.Matches(@"(?s)SET lock_timeout.*BEGIN TRANSACTION;.*CREATE TABLE public\.t2.*COMMIT TRANSACTION;.*ANALYZE;", script);
+        Assert.Contains("CREATE CAST ( mood AS int4 ) WITH INOUT;", script);
 
         Assert.Equal(0, Pgc("apply", Uri(y), "m.sql", "--dry-run").Code);
         Assert.Equal(1, Pgc("diff", Uri(x), Uri(y), "-f", "quiet").Code);
@@ -288,6 +289,16 @@ public sealed class CliTests : PgcHome
         (code, output) = Pgc("script", Uri(x), Uri(y), "-q");
         Assert.Equal(0, code);
         Assert.Contains("No changes detected", output);
+
+        // A materialized view of another query and owner is rebuilt with its owner, or with none under --ignore owner.
+        x.Execute("CREATE MATERIALIZED VIEW mv AS SELECT 1 AS a; ALTER MATERIALIZED VIEW mv OWNER TO pg_monitor;");
+        y.Execute("CREATE MATERIALIZED VIEW mv AS SELECT 2 AS a;");
+        (code, output) = Pgc("script", Uri(x), Uri(y), "--ignore", "owner", "-q");
+        Assert.Contains("CREATE MATERIALIZED VIEW public.mv", output);
+        Assert.DoesNotContain("pg_monitor", output);
+        Assert.Equal(1, Pgc("script", Uri(x), Uri(y), "-q", "-o", "mv.sql").Code);
+        Assert.Equal(0, Pgc("apply", Uri(y), "mv.sql", "--confirm").Code);
+        Assert.Equal(0, Pgc("diff", Uri(x), Uri(y), "-f", "quiet").Code);
         Assert.Equal(2, Pgc("script", Uri(x), "nosuch.json", "-q").Code);
     }
 
@@ -334,12 +345,13 @@ public sealed class CliTests : PgcHome
     [Fact]
     public void WatchReportsAChangeMadeWhileItWatches()
     {
-        var db = new PgTestDatabase(Schema);
+        var db = new PgTestDatabase(Schema + "CREATE FUNCTION tf() RETURNS trigger LANGUAGE plpgsql AS 'BEGIN RETURN NEW; END';" +
+            "CREATE TRIGGER tr BEFORE INSERT ON t1 FOR EACH ROW EXECUTE FUNCTION tf();");
         try
         {
             Assert.Equal(0, Pgc("snapshot", Uri(db), "-o", "base.json", "-q").Code);
-            var watch = Task.Run(() => Pgc("watch", Uri(db), "base.json", "-i", "1", "-f", "quiet", "--on-change", "touch changed"));
-            db.Execute("CREATE TABLE t9 (a int)");
+            var watch = Task.Run(() => Pgc("watch", Uri(db), "base.json", "-i", "1", "-f", "sql", "--on-change", "touch changed"));
+            db.Execute("CREATE TABLE t9 (a int); DROP TRIGGER tr ON t1;");
             for (var i = 0; i < 300 && !File.Exists("changed"); i++)
                 Thread.Sleep(100);
             Assert.True(File.Exists("changed"));
@@ -347,7 +359,8 @@ public sealed class CliTests : PgcHome
             db.Dispose(); // the next reload fails: watch ends with 2
             var (code, output) = watch.Result;
             Assert.Equal(2, code);
-            Assert.Contains("1 new, 0 modified, 0 dropped", output);
+            Assert.Contains("1 new, 0 modified, 1 dropped", output);
+            Assert.Contains("DROP TRIGGER IF EXISTS tr ON public.t1;", output);
         }
         finally
         {

@@ -9,7 +9,9 @@ namespace ScriptPlanning
 	{
 		public void Plan(ScriptPlan script, ScriptingOptions scriptingOptions, Comparison<IMaterializedView> mViewComparison)
 		{
-			if (mViewComparison.X.Owner == mViewComparison.Y.Owner)
+			// A changed query rebuilds the view (AlterMViewQueryPlanner), and its CREATE sets the owner
+			if (scriptingOptions.IgnoreOwner || mViewComparison.X.Owner == mViewComparison.Y.Owner
+				|| mViewComparison.Differences.Any(d => d.DifferenceProperty == DifferenceProperty.Query && d.Status == DiffStatus.Different))
 				return;
 
 			var targetView = script.Direction == ScriptingDirection.DeployingToY ? mViewComparison.Y : mViewComparison.X;

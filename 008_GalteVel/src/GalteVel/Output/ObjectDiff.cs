@@ -11,6 +11,7 @@ public class ObjectDiff
     public required string ObjectName { get; init; }
     public required string Schema { get; init; }
     public required DiffType DiffType { get; init; }
+    public string? TableName { get; init; }   // of a trigger or policy
     public string? SourceDefinition { get; init; }
     public string? TargetDefinition { get; init; }
     public List<PropertyDiff>? PropertyDiffs { get; init; }

@@ -100,7 +100,9 @@ public class SqlOutputFormatter : IOutputFormatter
         var fullName = GetFullName(diff);
         var objType = NormalizeSqlObjectType(diff.ObjectType);
         writer.WriteLine($"-- DROP: {fullName}");
-        writer.WriteLine($"DROP {objType} IF EXISTS {fullName};");
+        // A trigger or policy is named alone, ON its table
+        writer.WriteLine(diff.TableName == null ? $"DROP {objType} IF EXISTS {fullName};"
+            : $"DROP {objType} IF EXISTS {QuoteIdentifier(diff.ObjectName)} ON {QuoteIdentifier(diff.Schema)}.{QuoteIdentifier(diff.TableName)};");
         writer.WriteLine();
     }
     

@@ -43,7 +43,8 @@ public class ScriptGeneratorService
         // Generate the change script
         var scriptOptionsCore = new Scripting.Statements.Create.Table.ScriptingOptions
         {
-            IncludeProgressLogging = scriptOptions.IncludeProgressLogging
+            IncludeProgressLogging = scriptOptions.IncludeProgressLogging,
+            IgnoreOwner = options.IgnoreOwner
         };
 
         var creator = new PgChangeScriptCreator();

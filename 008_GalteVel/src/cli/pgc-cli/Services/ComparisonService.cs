@@ -122,6 +122,7 @@ public class ComparisonService : IComparisonService
                     ObjectType = objectType,
                     Schema = schema,
                     ObjectName = objectName,
+                    TableName = (obj as DatabaseObjects.ITrigger)?.RelationName ?? (obj as DatabaseObjects.IPolicy)?.Table?.Name,
                     DiffType = diffType,
                     PropertyDiffs = propertyDiffs.Count > 0 ? propertyDiffs : null
                 });
