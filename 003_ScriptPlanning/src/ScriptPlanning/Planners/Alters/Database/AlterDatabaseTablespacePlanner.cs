@@ -18,15 +18,16 @@ public class AlterDatabaseTablespacePlanner : Planner
         {
             var difference = databaseToAlter.Differences.First(d => d.DifferenceProperty == Comparison.DifferenceProperty.Tablespace) as Difference<DatabaseObjects.IDatabase>;
 
+            var targetDatabase = script.Direction == ScriptingDirection.DeployingToY ? databaseToAlter.YObject : databaseToAlter.XObject;
             IDatabaseTablespaceDifference dbDifference = new DatabaseTablespaceDifference()
             {
-                DatabaseToAlter = databaseToAlter.YObject.Name,
-                NewTablespaceName = difference.XValue as string
+                DatabaseToAlter = targetDatabase.Name,
+                NewTablespaceName = (script.Direction == ScriptingDirection.DeployingToY ? difference.XValue : difference.YValue) as string
             };
 
             script.AddScriptStatement(
                 new ScriptStatement(new AlterDatabaseTablespaceStatement().Build(dbDifference), StatementType.AlterDatabaseTablespace),
-                databaseToAlter.YObject, databaseToAlter, new[] { difference });
+                targetDatabase, databaseToAlter, new[] { difference });
         }
     }
 }
