@@ -24,7 +24,8 @@ public class TableColumnDependenciesCalculator : IEdgeCalculator
                 foreach (var i in typeIndex.OfAny(
                              StatementType.CreateCompositeType,
                              StatementType.CreateDomain,
-                             StatementType.CreateEnum))
+                             StatementType.CreateEnum,
+                             StatementType.CreateRange))
                 {
                     var changeObj = allChanges[i];
                     if (changeObj.Statement.StatementType == StatementType.CreateCompositeType)
@@ -48,6 +49,15 @@ public class TableColumnDependenciesCalculator : IEdgeCalculator
                     else if (changeObj.Statement.StatementType == StatementType.CreateEnum)
                     {
                         var typeObj = (changeObj.Comparison.XObject ?? changeObj.Comparison.YObject) as IEnum;
+
+                        if (typeObj.SchemaName == column.DataTypeSchema && IsSameType(typeObj.Name, column.DataType))
+                        {
+                            startNodes.Add(i);
+                        }
+                    }
+                    else if (changeObj.Statement.StatementType == StatementType.CreateRange)
+                    {
+                        var typeObj = (changeObj.Comparison.XObject ?? changeObj.Comparison.YObject) as IRange;
 
                         if (typeObj.SchemaName == column.DataTypeSchema && IsSameType(typeObj.Name, column.DataType))
                         {
