@@ -6,10 +6,10 @@ namespace Scripting.Statements.Clauses;
 
 public class CommentOnObjectBuilder<T> : ClauseBuilder<T> where T : INameable
 {
-    private readonly Func<T, KeyWords>? getObjectType;
+    private readonly Func<T, KeyWords> getObjectType;
     private readonly bool skipNullComments;
 
-    public CommentOnObjectBuilder(Func<T, KeyWords>? getObjectType = null, bool skipNullComments = true) : base(
+    public CommentOnObjectBuilder(Func<T, KeyWords> getObjectType, bool skipNullComments = true) : base(
         NonTerminalType.COMMENT)
     {
         this.getObjectType = getObjectType;

@@ -7,7 +7,7 @@ public class KeywordFuncBuilder<T> : ClauseBuilder<T>
 {
     private readonly Func<T, KeyWords> getKeyWord;
 
-    public KeywordFuncBuilder(Func<T, KeyWords>? getKeyWord = null) : base(NonTerminalType.KEYWORD)
+    public KeywordFuncBuilder(Func<T, KeyWords> getKeyWord) : base(NonTerminalType.KEYWORD)
     {
         this.getKeyWord = getKeyWord;
     }

@@ -15,7 +15,7 @@ namespace Scripting.Statements.Create.Table
         {
             var schemaNameNode = NodeFactory.CreateClause(NonTerminalType.SCHEMA_NAME)
                 .AddChildren(
-                    NodeFactory.CreateIdentifierNode(function.SchemaName),
+                    NodeFactory.CreateIdentifierNode(function.SchemaName.GetName()),
                     NodeFactory.CreateSpecialCharacterNode(SpecialCharacterTypes.DOT)
                 );
 

@@ -8,7 +8,7 @@ public class DatabaseTemplateBuilder : ClauseBuilder<IDatabase>
 {
     protected override Node BuildClause(IDatabase database)
     {
-        var keyWord = NodeFactory.CreateExpression(KeyWords.TEMPLATE, database.IsTemplate);
+        var keyWord = NodeFactory.CreateExpression(KeyWords.IS_TEMPLATE, database.IsTemplate);
         return ClauseTypeNode.AddChild(keyWord);
     }
 
